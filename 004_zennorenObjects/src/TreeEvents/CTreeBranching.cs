@@ -1,0 +1,19 @@
+using telrara.Common;
+using telrara.Executors.Queries;
+using telrara.Objects;
+using zennoren.BaseClasses.Calculation;
+using zennoren.BaseClasses.Incidents;
+using zennoren.BaseClasses.TreeEvents;
+using zennoren.Liquid.Services.Seli.Objects;
+using zennoren.Properties;
+
+namespace zennoren.Objects.TreeEvents
+{
+    /// <summary>
+    /// Common base for branching nodes. The probability rule is left to subclasses.
+    /// </summary>
+    public abstract class CTreeBranching : CTreeElement, ITreeBranching
+    {
+        public override string ImageName => "TreeBranching.png";
+    }
+}

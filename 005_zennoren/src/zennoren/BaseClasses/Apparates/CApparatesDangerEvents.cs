@@ -1,0 +1,31 @@
+using telrara;
+using telrara.Buses;
+using telrara.Objects;
+using telrara.Reports;
+using Microsoft.Win32;
+using NLog;
+using zennoren.BaseClasses.Calculation;
+using zennoren.BaseClasses.Incidents;
+using zennoren.BaseClasses.TreeEvents;
+using zennoren.Calculation.DangerousFactors;
+using zennoren.Constants;
+using zennoren.Objects;
+using zennoren.Reports;
+using System.Collections.Generic;
+
+namespace zennoren.BaseClasses.Apparates
+{
+  /// <summary>
+  /// Per substance-bearing object: each flare incident (факел) with all danger events from the dose
+  /// on that apparate.
+  /// </summary>
+  public class CApparatesDangerEvents: List<(IObjectWithSubstance,
+    List<
+      (
+        IIncident,       // факел
+        List<IDangerEvent> // все события с дозы на аппарат
+      )
+    >)>
+  {
+  }
+}

@@ -1,0 +1,146 @@
+using System;
+using System.Windows;
+using telrara.Controls;
+using telrara.Model;
+using zennoren.Controls.Dialogs;
+
+namespace zennoren.Controls.Dialogs
+{
+    /// <summary>
+    /// Общий класс для запуска длительных операций с индикатором прогресса
+    /// </summary>
+    public static class ZennoRenProgressDialog
+    {
+        #region Fields
+
+        /// <summary>
+        /// ProgressDialog
+        /// </summary>
+        private static ProgressDialog _dialog;
+
+        /// <summary>Всего итераций в прогрессбаре
+        /// </summary>
+        private static int _count;
+
+        /// <summary>
+        /// Текущая итерация в прогрессбаре
+        /// </summary>
+        private static int _progress;
+
+        #endregion
+
+        /// <summary>
+        /// Запрос окон пользователя
+        /// </summary>
+        /// <param name="messageBoxText"></param>
+        /// <param name="caption"></param>
+        /// <param name="button"></param>
+        /// <param name="icon"></param>
+        public static void ShowMesage(string messageBoxText, string caption, MessageBoxButton button, MessageBoxImage icon)
+        {
+            // With no progress window open the message is dropped.
+            if (_dialog == null)
+                return;
+            // межпоточный вызов
+            if (!_dialog.Dispatcher.CheckAccess())
+                _dialog.Dispatcher.Invoke(new Action<string, string, MessageBoxButton, MessageBoxImage>(ShowMesage), messageBoxText, caption, button, icon);
+            else
+                // вывод сообщения
+                MessageBox.Show(_dialog, messageBoxText, caption, button, icon);
+        }
+        
+        #region Methods
+
+        /// <summary>
+        /// Начать выполнение пространной операции.
+        /// </summary>
+        /// <param name="title">Заголовок операции</param>
+        /// <param name="message">Сообщение о выполняемой операции</param>
+        /// <param name="count">Количество высчитываемых итераций</param>
+        /// <param name="isBtnCancelVisible">Показывать ли кнопку отмены выполнения</param>
+        /// <param name="model">Модель, в которой идёт работа. Будет отключено автосохранение</param>
+        /// <param name="action">Код, который будет выполняться</param>
+        public static void StartProgress(string title, string message, int count, bool isBtnCancelVisible, bool isSubProgressVisible, IModel model, Action action)
+        {
+            // окно прогресса создаём в главном потоке вывода на экран
+            Application.Current.Dispatcher.Invoke(() =>
+            {
+                // если для модели включено автосохранение, то приостанавливаем
+                using (new AutoSaveDisabler(model))
+                {
+                    // создаём индикатор обработки строк
+                    _dialog = new ProgressDialog(isBtnCancelVisible, isSubProgressVisible, action) { Title = title };
+                    _dialog.setMessage(message);
+                    // Counters are reset for each run because they are static and shared by every
+                    // operation.
+                    _count = count;
+                    _progress = 0;
+                    _dialog.setProgress(0);
+                    // открываем
+                    _dialog.ShowDialog();
+                }
+            });
+        }
+
+        /// <summary>
+        /// Инкремент главного прогрессбара
+        /// </summary>
+        public static void IncProgress(int n = 1)
+        {
+            _progress += n;
+            // The bar is driven in percent: 30 of 120 steps gives 25; a count of zero gives a
+            // non-finite value.
+            _dialog?.setProgress((double)_progress / _count * 100);
+        }
+
+        public static void StartSubProgress(string message, int count)
+        {
+            // Unlike the other calls this one has no null check and needs an open progress window.
+            _dialog.StartSubProgress(message, count);
+        }
+
+        public static void IncSubProgress(int n = 1)
+        {
+            _dialog?.IncSubProgress(n);
+        }
+
+        /// <summary>
+        /// Текущий процент выполнения операции
+        /// </summary>
+        public static int Percent
+        { get => (int)((double)_progress / _count * 100); }
+
+        /// <summary>
+        /// Закрытие диалогового окна
+        /// </summary>
+        public static void CloseDialog()
+        {
+            if (_dialog == null)
+                return;
+            // выполняем в главном потоке
+            Application.Current.Dispatcher.Invoke( () =>
+            {
+                // Closing runs on the UI thread, and the field is cleared there so later calls see
+                // that no window is open.
+                _dialog.Close();
+                _dialog = null;
+            });
+        }
+
+        /// <summary>
+        /// Прерывает текущую операцию и закрывает окно
+        /// </summary>
+        public static void KillCurrentAction()
+        {
+            if (_dialog == null)
+                return;
+            // The action is stopped first, then the window is closed.
+            _dialog.KillCurrentAction();
+
+            CloseDialog();
+        }
+
+        #endregion
+    }
+
+}

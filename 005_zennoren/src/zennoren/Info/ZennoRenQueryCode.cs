@@ -1,0 +1,51 @@
+using zennoren.BaseClasses.TreeEvents;
+
+namespace zennoren.Info
+{
+  public enum ZennoRenQueryCode
+  {
+    /// <summary>
+    /// Starts at 0x1000 like the message codes, and the values after it follow their order, so
+    /// append new codes just before Last.
+    /// </summary>
+    First = 0x1000,
+
+		/// <summary>
+		/// Arguments, a file path and a flag, are handled by the model editor document.
+		/// </summary>
+		CREATE_REPORT,					// MessageArgs2 = (string outFilePath, bool opt = true/false)						- ZennoRenModelEditor\ZennoRenModelEditorDocument
+    CREATE_REPORT_TITLEPAGE,
+    CREATE_REPORT_PREVIEW,
+    CREATE_OBJECT_TREE_CONTEXT_MENU,
+    VALIDATE_PEOPLE_DISTRIBUTION_OBJECTS,
+    VALIDATE_LIQUIFIED_GAS_TEMPERATURE,
+		VALIDATE_SUBSTANCES_IN_APPARATELINES,
+		CHECK_IS_MODEL_CORRECT,
+		CHECK_IS_NEW_OBJECT_CORRECT,
+    CHECK_IS_PEOPLE_DISTRIBUTIONS_CORRECT,
+		CHECK_DEFAULT_OBJECTS,
+		SHOW_REPORT_SETTINGS_DIALOG,
+		UPDATE_CALCULATION,
+		UPDATE_PEOPLE_CALCULATION_ONLY,
+		ADDEVENTSTREE_FOR_TANKFIXEDCOVER,
+		ADDEVENTSTREE_FOR_TANKFLOATCOVER,
+		ADDINCIDENTEVENTSTREE,
+		UPDATE_EVENTSTREE_STATE,
+		INCREASE_SCALE,
+		DECREASE_SCALE,
+		FOCUS_OBJECT,
+		GEOMETRY_CHANGE,
+		CORRECT_PIPELINES,
+		GET_MAP_COORDINATES,
+		CLASS_OBJECT_NAME_TO_OBJECT_NAME,
+    UPDATE_SELECTED_COLOR_OBJECT,
+    APPLY_OBJECT_COLORS_TO_ALL_OBJECTS,
+		APPLY_3DMODELS_TO_ALL_OBJECTS,
+		CHANGE_POLYLINE_LENGTH,
+    /// <summary>
+    /// End marker. Keep it last so ranges can be checked against First and Last.
+    /// </summary>
+    Last
+  }
+
+}

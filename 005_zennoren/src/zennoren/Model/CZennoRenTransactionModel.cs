@@ -1,0 +1,113 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using telrara.Model;
+using telrara.Objects;
+using zennoren.BaseClasses;
+using telrara.Buses;
+using zennoren.Objects;
+using telrara.Post;
+using zennoren.BaseClasses.Substances;
+
+namespace zennoren.Model
+{
+    /// <summary>
+    /// Transaction model that, after undo/redo or load, refreshes changed objects and gathers every
+    /// substance under the factory's single substance manager.
+    /// </summary>
+    public class CZennoRenTransactionModel : CTransactionModel
+    {
+        /// <summary>
+        /// Geometry is refreshed and risk areas re-queried per object before the base call, so
+        /// listeners of the final change event see updated state.
+        /// </summary>
+        public override void AfterSetMemento(List<IObject> changed_objects)
+        {
+            foreach (var el in changed_objects)
+            {
+                if (el is IGraphicObject graphObj) graphObj.OnGeometryChange();
+                MessageBus.sendQuery(MsgDef.REQ_GetRiskAreaOfInfluence, Names.messageObject, el);
+            }
+            // Temporary entities are cleared by both request and response messages; only the first
+            // changed object is reported afterwards, and an empty list sends no change event.
+            MessageBus.sendMessage(MsgDef.REQ_DeleteTempEntity);
+            MessageBus.sendMessage(MsgDef.RESP_DeleteTempEntity);
+            base.AfterSetMemento(changed_objects);
+            if (changed_objects.Count > 0)
+            {
+                MessageBus.sendMessage(MsgDef.EVT_ObjectWasChanged, changed_objects[0]);
+            }
+        }
+
+        public override void executeAfterLoad()
+        {
+            // Substances are merged into the manager before the base load step runs.
+            MoveSubstancesToSubstanceManager();
+            base.executeAfterLoad();
+        }
+        #region Work with SubstanceManager
+        private void MoveSubstancesToSubstanceManager()
+        {
+            var factory = getFirstObject<IFactory>();
+            var manager = factory?.getDirectChildCast<ISubstanceManager>();
+            // Without a factory or a substance manager the model is left untouched.
+            if (manager == null) return;
+
+            //Ищем вещества, которые не лежат в подменеджере
+            var substances = getObjectsCast<ISubstance>().Where(s => s.getParent() != manager);
+            if (substances.Any())
+            {
+                // Reparenting below marks the model as changed, so the flag is read first and
+                // written back at the end; loading alone does not leave the model dirty.
+                bool isModelChanged = ParameterBus.getParameter(ParamDef.IsModelChanged, false); //Надо правильно сохранить флаг, т.к он будет изменён при перемещении
+                var managerSubstancesList = manager.getChildsCast<ISubstance>();
+                foreach (var substance in substances)
+                {
+                    var parent = substance.getParent();
+                    //У вещества может не быть родителя. Тогда это вещество не используется в модели. Его просто удаляем
+                    if (parent == null || !(parent is IObjectWithSetSubstance))
+                    {
+                        substance.Destroy();
+                        _objects.Remove(substance);
+                        continue;
+                    }
+
+                    //Ищем вещество с таким именем в SubstanceManager
+                    var exist_substance = managerSubstancesList.Find
+                    (
+                        s => s.SubstanceName.Equals(substance.SubstanceName)
+                    );
+                    if (exist_substance != null)
+                    {
+                        var obj = parent as IObjectWithSetSubstance;
+                        if (obj != null)
+                        {
+                            // Notifications are off while swapping so the swap raises no change
+                            // events; the previous state is restored, not forced on.
+                            bool primaryState = obj.IsChangeNotificationEnabled;
+                            obj.IsChangeNotificationEnabled = false;
+                            obj.Substance = exist_substance as IBurnableSubstance;
+                            substance.setParent(null);
+                            obj.IsChangeNotificationEnabled = primaryState;
+
+                            substance.Destroy();
+                            _objects.Remove(substance);
+                        }
+                    }
+                    else //Перемещаем вещество в SubstanceManager
+                    {
+                        bool primaryState = parent.IsChangeNotificationEnabled;
+                        parent.IsChangeNotificationEnabled = false;
+                        substance.setParent(manager);
+                        parent.IsChangeNotificationEnabled = primaryState;
+                        // Added to the local list so later substances with the same name reuse
+                        // this one.
+                        managerSubstancesList.Add(substance);
+                    }
+                }
+                ParameterBus.setParameter(ParamDef.IsModelChanged, isModelChanged);
+            }
+        }
+        #endregion
+    }
+}

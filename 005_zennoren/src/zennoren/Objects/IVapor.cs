@@ -1,0 +1,24 @@
+using telrara.Objects;
+using zennoren.Objects;
+using zennoren.Controls;
+using zennoren.Data;
+using zennoren.Info;
+using zennoren.Maps;
+
+namespace zennoren.Objects
+{
+  public interface IVapor : IBurnableSubstance
+  {
+    /// <summary>
+    /// Vapor fields: molar mass M, lower limit Clow, boiling point Tkip and liquid density.
+    /// </summary>
+    double M { get; set; }
+    double Clow { get; set; }
+    double Tkip { get; set; }
+    double getRo_vapor(double t);
+    double Ro_liquid { get; set; }
+    int SensitivityClass { get; set; }
+        double CorrectBeta { get; set; }
+
+    }
+}

@@ -1,0 +1,40 @@
+using telrara.Buses;
+using telrara.Components;
+using telrara.Controls;
+using telrara.Instruments;
+using zennoren.BaseClasses.Risks;
+using zennoren.Aliases.BaseClasses;
+using zennoren.Commands.Risks;
+using System.Windows.Forms;
+using telrara.Language;
+using telrara.Objects;
+using devDept.Geometry;
+
+
+namespace zennoren.Instruments.Graphic
+{
+    /// <summary>
+    /// Checkbox for automatic grid. It starts unchecked.
+    /// </summary>
+    class CGridAutoInstrument : CCheckBoxInstrument
+    {
+        public override void initialize()
+        {
+            base.initialize();
+            addComponentName("btnGridAuto");
+            setParameterName("GridAuto");
+            setToolTip("GridAuto");
+            _isChecked = false;
+        }
+        public override bool isCreatable()
+        {
+            return true;
+        }
+        public override void select()
+        {
+            // Unlike the show/hide checkboxes, base.select is not called here. Grid auto posts the
+            // same message 4100 as grid snap.
+            MessageBus.sendMessage(4100, null);
+        }
+    }
+}

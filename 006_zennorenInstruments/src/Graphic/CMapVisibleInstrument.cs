@@ -1,0 +1,35 @@
+using telrara.Buses;
+using telrara.Components;
+using telrara.Controls;
+using telrara.Instruments;
+using telrara.Language;
+using zennoren.BaseClasses.Risks;
+using zennoren.Commands.Risks;
+
+namespace zennoren.Instruments.Graphic
+{
+    /// <summary>
+    /// Checkbox for the base map. It starts checked.
+    /// </summary>
+    class CMapVisibleInstrument : CCheckBoxInstrument
+    {
+        public override void initialize()
+        {
+            base.initialize();
+            addComponentName("btnMapVisible");
+            setParameterName("MapVisible");
+            setToolTip("MapVisible");
+            _isChecked = true;
+        }
+        public override bool isCreatable()
+        {
+            return true;
+        }
+        public override void select()
+        {
+            // Posts message 4104, the same message used by the risk and underground-equipment
+            // toggles.
+            MessageBus.sendMessage(4104, null);
+        }
+    }
+}

@@ -1,0 +1,33 @@
+using telrara.Instruments;
+using telrara.Buses;
+using zennoren.Commands.Risks;
+
+namespace zennoren.Instruments.Graphic
+{
+    /// <summary>
+    /// Checkbox that hides underground equipment. It starts unchecked.
+    /// </summary>
+    class IsHideUnderGroundApparatesInstrument : CCheckBoxInstrument
+    {
+        public override bool isCreatable()
+        {
+            return true;
+        }
+
+        public override void initialize()
+        {
+            base.initialize();
+            addComponentName("btnIsHideUnderGroundApparates");
+            setParameterName("IsHideUnderGroundApparates");
+            setToolTip("IsHideUnderGroundApparates");
+            _isChecked = false;
+        }
+
+        public override void select()
+        {
+            // Base handling runs before message 4104 is posted. Keep this order.
+            base.select();
+            MessageBus.sendMessage(4104, null);
+        }
+    }
+}

@@ -1,0 +1,34 @@
+using telrara.Instruments;
+using telrara.Buses;
+using zennoren.Commands.Risks;
+
+namespace zennoren.Instruments.Graphic
+{
+    /// <summary>
+    /// Checkbox that shows or hides the model primitives. Unlike the other hide toggles, it starts
+    /// checked.
+    /// </summary>
+    class ShowHide3DModelPrimitiveInstrument : CCheckBoxInstrument
+    {
+        public override bool isCreatable()
+        {
+            return true;
+        }
+
+        public override void initialize()
+        {
+            base.initialize();
+            addComponentName("btn3DModelShowHidePrimitive");
+            setParameterName("ShowHide3DModelPrimitive");
+            setToolTip("ShowHide3DModelPrimitive");
+            _isChecked = true;
+        }
+
+        public override void select()
+        {
+            // Base handling runs before message 4104 is posted. Keep this order.
+            base.select();
+            MessageBus.sendMessage(4104, null);
+        }
+    }
+}
