@@ -4,7 +4,6 @@ using telrara.Objects;
 using Nevron.Diagram;
 using Nevron.Diagram.Shapes;
 using Nevron.GraphicsCore;
-using Nevron.Presentation;
 using zennoren.BaseClasses;
 using zennoren.BaseClasses.Incidents;
 using zennoren.BaseClasses.TreeEvents;

@@ -69,7 +69,7 @@ namespace zennoren.Objects
 
             CDoubleProperty numberOfFloorsProperty = new CDoubleProperty("Height", this, "_Height")
             {
-                DisplayName = Resources.Height,
+                DisplayName = zennoren.Properties.Resources.Height,
                 Category = "10_Calc",
                 isInReport = true,
                 Format = "0.##",
@@ -99,8 +99,8 @@ namespace zennoren.Objects
             CDoublePropertyWithCalc potentialRiskInBuildingProperty = new CDoublePropertyWithCalc("PotentialRiskInBuilding", this, "_PotentialRiskInBuilding", isPotentialRiskCalculatedProperty)
             {
                 Category = "10_Calc",
-                DisplayName = Resources.PotentialRisk,
-                ToolTip = Resources.PotentialRiskInBuilding,
+                DisplayName = zennoren.Properties.Resources.PotentialRisk,
+                ToolTip = zennoren.Properties.Resources.PotentialRiskInBuilding,
                 Format = "e3",
                 MeasureUnit = telrara.Properties.Resources.muPerYear,
                 MinValue = 0.0,
@@ -125,7 +125,7 @@ namespace zennoren.Objects
             CDoublePropertyWithCalc QfireProperty = new CDoublePropertyWithCalc("Qfire", this, "Qfire", isQfireCalculatedProperty)
             {
                 Category = "20_Calc",
-                DisplayName = Resources.QjToolTip,
+                DisplayName = zennoren.Properties.Resources.QjToolTip,
                 Format = "0.######",
                 MeasureUnit = telrara.Properties.Resources.muPerYear,
                 isAffectsTheResult = true,
@@ -140,7 +140,7 @@ namespace zennoren.Objects
             CDoubleProperty AllRoomsSquareProperty = new CDoubleProperty("AllRoomsSquare", this, "AllRoomsSquare")
             {
                 Category = "20_Calc",
-                DisplayName = Resources.AllRoomsSquare,
+                DisplayName = zennoren.Properties.Resources.AllRoomsSquare,
                 Format = "0.###",
                 MeasureUnit = telrara.Properties.Resources.muM2,
                 isAffectsTheResult = true,
@@ -155,7 +155,7 @@ namespace zennoren.Objects
             var QfireBuildingTypeProperty = new CIntProperty("QfireBuildingType", this, "QfireBuildingType")
             {
                 Category = "20_Calc",
-                DisplayName = Resources.QfireBuildingType,
+                DisplayName = zennoren.Properties.Resources.QfireBuildingType,
                 EditorType = ", zennoren.Controls.PropertyEditors.QfireBuildingTypeEditor",
                 isAffectsTheResult = true,
                 OnChangedByUser = o =>
@@ -186,7 +186,7 @@ namespace zennoren.Objects
                 Category = "20_Calc",
                 DisplayName = "Dn",
                 Format = "0.######",
-                ToolTip = Resources.DnToolTip,
+                ToolTip = zennoren.Properties.Resources.DnToolTip,
                 isAffectsTheResult = true,
                 OnChangedByUser = o =>
                 {
@@ -200,7 +200,7 @@ namespace zennoren.Objects
             CComboBoxProperty systemDependenciesProperty = new CComboBoxProperty("SystemDependencies", this, "SystemDependencies")
             {
                 Category = "20_Calc",
-                DisplayName = Resources.SystemDependencies,
+                DisplayName = zennoren.Properties.Resources.SystemDependencies,
                 isAffectsTheResult = true,
                 OnChangedByUser = o =>
                 {
@@ -217,10 +217,10 @@ namespace zennoren.Objects
             CKoefficientProperty DspsProperty = new CKoefficientProperty("DspsOption", this, "DspsOption")
             {
                 Category = "21_Devices",
-                DisplayName = Resources.Dsps,
+                DisplayName = zennoren.Properties.Resources.Dsps,
                 EditorType = ", zennoren.Controls.PropertyEditor.KoefficientPropertyEditor",
                 WidthEditField = 50,
-                ToolTip = Resources.DspsToolTip,
+                ToolTip = zennoren.Properties.Resources.DspsToolTip,
                 OptionToValueFunc = option => option > 0 ? 0.8 : 0.0,
                 isAffectsTheResult = true,
                 OnChangedByUser = o =>
@@ -234,10 +234,10 @@ namespace zennoren.Objects
             CKoefficientProperty DsoueProperty = new CKoefficientProperty("DsoueOption", this, "DsoueOption")
             {
                 Category = "21_Devices",
-                DisplayName = Resources.Dsoue,
+                DisplayName = zennoren.Properties.Resources.Dsoue,
                 EditorType = ", zennoren.Controls.PropertyEditor.KoefficientPropertyEditor",
                 WidthEditField = 50,
-                ToolTip = Resources.DsoueToolTip,
+                ToolTip = zennoren.Properties.Resources.DsoueToolTip,
                 OptionToValueFunc = option => option > 0 ? 0.8 : 0.0,
                 isAffectsTheResult = true,
                 OnChangedByUser = o =>
@@ -251,10 +251,10 @@ namespace zennoren.Objects
             CKoefficientProperty DaupProperty = new CKoefficientProperty("DaupOption", this, "DaupOption")
             {
                 Category = "21_Devices",
-                DisplayName = Resources.Daup,
+                DisplayName = zennoren.Properties.Resources.Daup,
                 EditorType = ", zennoren.Controls.PropertyEditor.KoefficientPropertyEditor",
                 WidthEditField = 50,
-                ToolTip = Resources.DaupToolTip,
+                ToolTip = zennoren.Properties.Resources.DaupToolTip,
                 OptionToValueFunc = option => option > 0 ? 0.9 : 0.0,
                 isAffectsTheResult = true,
                 OnChangedByUser = o =>
@@ -268,10 +268,10 @@ namespace zennoren.Objects
             CKoefficientProperty DpdzProperty = new CKoefficientProperty("DpdzOption", this, "DpdzOption")
             {
                 Category = "21_Devices",
-                DisplayName = Resources.Dpdz,
+                DisplayName = zennoren.Properties.Resources.Dpdz,
                 EditorType = ", zennoren.Controls.PropertyEditor.KoefficientPropertyEditor",
                 WidthEditField = 50,
-                ToolTip = Resources.DpdzToolTip,
+                ToolTip = zennoren.Properties.Resources.DpdzToolTip,
                 OptionToValueFunc = option => option > 0 ? 0.8 : 0.0,
                 isAffectsTheResult = true,
                 OnChangedByUser = o =>
@@ -285,11 +285,11 @@ namespace zennoren.Objects
             CDoubleProperty DdrProperty = new CDoubleProperty("Ddr", this, "Ddr")
             {
                 Category = "21_Devices",
-                DisplayName = Resources.Ddr,
+                DisplayName = zennoren.Properties.Resources.Ddr,
                 MinValue = 0.0,
                 MaxValue = 1.0,
                 WidthEditField = 50,
-                ToolTip = Resources.DdrToolTip,
+                ToolTip = zennoren.Properties.Resources.DdrToolTip,
                 isAffectsTheResult = true,
                 OnChangedByUser = o =>
                 {
@@ -316,7 +316,7 @@ namespace zennoren.Objects
             var EProperty = new CDoublePropertyWithCalc("E", this, "E", isEvacCalculatedProperty)
             {
                 Category = "24_Evac",
-                DisplayName = Resources.EvacuationProbability,
+                DisplayName = zennoren.Properties.Resources.EvacuationProbability,
                 Format = "0.####",
                 WidthEditField = 50,
                 isAffectsTheResult = true,
@@ -331,7 +331,7 @@ namespace zennoren.Objects
             CComboBoxProperty EvacFormulaOptionProperty = new CComboBoxProperty("EvacFormulaOption", this, "EvacFormulaOption")
             {
                 Category = "24_Evac",
-                DisplayName = Resources.EvacFormula,
+                DisplayName = zennoren.Properties.Resources.EvacFormula,
                 WidthEditField = 150,
                 isAffectsTheResult = true,
                 OnChangedByUser = o =>
@@ -348,7 +348,7 @@ namespace zennoren.Objects
             CDoubleProperty TevacstartProperty = new CDoubleProperty("Tevacstart", this, "Tevacstart")
             {
                 Category = "24_Evac",
-                DisplayName = Resources.TevacstartToolTip,
+                DisplayName = zennoren.Properties.Resources.TevacstartToolTip,
                 MeasureUnit = telrara.Properties.Resources.muSeconds,
                 MinValue = 0,
                 WidthEditField = 50,
@@ -364,7 +364,7 @@ namespace zennoren.Objects
             CDoubleProperty TevacProperty = new CDoubleProperty("Tevac", this, "Tevac")
             {
                 Category = "24_Evac",
-                DisplayName = Resources.TevacToolTip,
+                DisplayName = zennoren.Properties.Resources.TevacToolTip,
                 MeasureUnit = telrara.Properties.Resources.muSeconds,
                 MinValue = 0,
                 WidthEditField = 50,
@@ -380,7 +380,7 @@ namespace zennoren.Objects
             CDoubleProperty TblProperty = new CDoubleProperty("Tbl", this, "Tbl")
             {
                 Category = "24_Evac",
-                DisplayName = Resources.TblToolTip,
+                DisplayName = zennoren.Properties.Resources.TblToolTip,
                 MeasureUnit = telrara.Properties.Resources.muSeconds,
                 MinValue = 0,
                 WidthEditField = 50,
@@ -397,7 +397,7 @@ namespace zennoren.Objects
             CBoolProperty IsTrainedStaffProperty = new CBoolProperty("IsTrainedStaff", this, "IsTrainedStaff")
             {
                 Category = "24_Evac",
-                DisplayName = Resources.IsTrainedStaff,
+                DisplayName = zennoren.Properties.Resources.IsTrainedStaff,
                 isAffectsTheResult = true,
                 OnChangedByUser = o =>
                 {
@@ -411,7 +411,7 @@ namespace zennoren.Objects
             CBoolProperty IsExitsExistsProperty = new CBoolProperty("IsExitsExists", this, "IsExitsExists")
             {
                 Category = "24_Evac",
-                DisplayName = Resources.IsExitsExists,
+                DisplayName = zennoren.Properties.Resources.IsExitsExists,
                 isAffectsTheResult = true,
                 OnChangedByUser = o =>
                 {
@@ -491,7 +491,7 @@ namespace zennoren.Objects
 
         public override string getDefaultName()
         {
-            return Resources.IndustrialBuilding;
+            return zennoren.Properties.Resources.IndustrialBuilding;
         }
 
         public override string ImageName
@@ -709,10 +709,10 @@ namespace zennoren.Objects
                     using (var table = _latex.NewTable("Вероятности эффективной работы технических средств по обеспечению пожарной безопасности помещения (здания) при пожаре", new[] { 0.2, 0.6, 0.2 }))
                     {
                         table.AddRow("Параметр", "Описание", "Значение");
-                        table.AddRow("$D_{ауп}$", Resources.DaupToolTip + ". \\par " + BuildingSystemOptionsExt.ToLocalizedString((BuildingSystemOptions)DaupOption), $"${DaupStr}$");
-                        table.AddRow("$D_{спс}$", Resources.DspsToolTip + ". \\par " + BuildingSystemOptionsExt.ToLocalizedString((BuildingSystemOptions)DspsOption), $"${DspsStr}$");
-                        table.AddRow("$D_{соуэ}$", Resources.DsoueToolTip + ". \\par " + BuildingSystemOptionsExt.ToLocalizedString((BuildingSystemOptions)DsoueOption), $"${DsoueStr}$");
-                        table.AddRow("$D_{пдз}$", Resources.DpdzToolTip + ". \\par " + BuildingSystemOptionsExt.ToLocalizedString((BuildingSystemOptions)DpdzOption), $"${DpdzStr}$");
+                        table.AddRow("$D_{ауп}$", zennoren.Properties.Resources.DaupToolTip + ". \\par " + BuildingSystemOptionsExt.ToLocalizedString((BuildingSystemOptions)DaupOption), $"${DaupStr}$");
+                        table.AddRow("$D_{спс}$", zennoren.Properties.Resources.DspsToolTip + ". \\par " + BuildingSystemOptionsExt.ToLocalizedString((BuildingSystemOptions)DspsOption), $"${DspsStr}$");
+                        table.AddRow("$D_{соуэ}$", zennoren.Properties.Resources.DsoueToolTip + ". \\par " + BuildingSystemOptionsExt.ToLocalizedString((BuildingSystemOptions)DsoueOption), $"${DsoueStr}$");
+                        table.AddRow("$D_{пдз}$", zennoren.Properties.Resources.DpdzToolTip + ". \\par " + BuildingSystemOptionsExt.ToLocalizedString((BuildingSystemOptions)DpdzOption), $"${DpdzStr}$");
                     }
 
                     _latex.AddParagraph($"{Resources.SystemDependencies}: {BuildingSystemDependenciesExt.ToLocalizedString((BuildingSystemDependencies)SystemDependencies.Value)}.");

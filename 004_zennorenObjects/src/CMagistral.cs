@@ -80,7 +80,7 @@ namespace zennoren.Objects
             addProperty(new CBoolProperty("IsEnabled", this, nameof(_IsEnabled)) { IsVisible = false, isAffectsTheResult = true });
             addProperty(new CStringProperty("Description", this, nameof(_Description))
             {
-                DisplayName = Resources.Description,
+                DisplayName = zennoren.Properties.Resources.Description,
                 Category = GeneralCategories.Identification,
                 TextWrapping = TextWrapping.NoWrap,
                 MinWidthEditField = 200,
@@ -88,7 +88,7 @@ namespace zennoren.Objects
             });
             addProperty(new CDBFlammableSubstancesProperty("SubstanceName", this, nameof(_Substance))
             {
-                DisplayName = Resources.FireLoading,
+                DisplayName = zennoren.Properties.Resources.FireLoading,
                 Category = GeneralCategories.Identification,
                 OnChange = _ =>
                 {
@@ -107,15 +107,15 @@ namespace zennoren.Objects
 
             addProperty(new CBoolProperty("IsUsingStandardEventsTree", this, nameof(_IsUsingStandardEventsTree))
             {
-                DisplayName = Resources.IsUsingStandardEventsTree,
+                DisplayName = zennoren.Properties.Resources.IsUsingStandardEventsTree,
                 Category = GeneralCategories.Calc,
-                ToolTip = Resources.IsUsingStandardEventsTreeToolTip,
+                ToolTip = zennoren.Properties.Resources.IsUsingStandardEventsTreeToolTip,
                 isInReport = true,
                 Order = displayOrder++
             });
             addProperty(new CDoubleProperty("P", this, nameof(_P))
             {
-                DisplayName = Resources.Pressure,
+                DisplayName = zennoren.Properties.Resources.Pressure,
                 Category = GeneralCategories.Calc,
                 Format = "0.###",
                 MeasureUnit = telrara.Properties.Resources.muMPa,
@@ -127,7 +127,7 @@ namespace zennoren.Objects
             });
             addProperty(new CBoolProperty("T_by_atm", this, nameof(_T_by_atm))
             {
-                DisplayName = Resources.T_by_atm,
+                DisplayName = zennoren.Properties.Resources.T_by_atm,
                 Category = GeneralCategories.Calc,
                 isAffectsTheResult = true,
                 Order = displayOrder++,
@@ -146,7 +146,7 @@ namespace zennoren.Objects
             });
             addProperty(new CDoubleProperty("D", this, nameof(_D))
             {
-                DisplayName = Resources.InnerDiameter,
+                DisplayName = zennoren.Properties.Resources.InnerDiameter,
                 Category = GeneralCategories.Calc,
                 Format = "0.#",
                 MeasureUnit = telrara.Properties.Resources.muMM,
@@ -169,7 +169,7 @@ namespace zennoren.Objects
             });
             addProperty(new CDoubleProperty("Delta", this, nameof(_Delta))
             {
-                DisplayName = Resources.MagistralDelta,
+                DisplayName = zennoren.Properties.Resources.MagistralDelta,
                 Category = GeneralCategories.Calc,
                 Format = "0.#",
                 MeasureUnit = telrara.Properties.Resources.muMM,
@@ -185,7 +185,7 @@ namespace zennoren.Objects
             });
             addProperty(new CDoubleProperty("L", this, nameof(_L))
             {
-                DisplayName = Resources.Length,
+                DisplayName = zennoren.Properties.Resources.Length,
                 Category = GeneralCategories.Calc,
                 Format = "0.#",
                 MeasureUnit = telrara.Properties.Resources.muMeter,
@@ -204,7 +204,7 @@ namespace zennoren.Objects
             });
             addProperty(new CBoolProperty("IsUnderGround", this, nameof(_IsUnderGround))
             {
-                DisplayName = Resources.IsUnderGround,
+                DisplayName = zennoren.Properties.Resources.IsUnderGround,
                 Category = GeneralCategories.Calc,
                 isInReport = true,
                 Order = displayOrder++,
@@ -217,7 +217,7 @@ namespace zennoren.Objects
             });
             addProperty(new CDoubleProperty("Depth", this, nameof(_Depth))
             {
-                DisplayName = Resources.MagistralDepth,
+                DisplayName = zennoren.Properties.Resources.MagistralDepth,
                 Category = GeneralCategories.Calc,
                 Format = "0.##",
                 MeasureUnit = telrara.Properties.Resources.muMeter,
@@ -233,7 +233,7 @@ namespace zennoren.Objects
             });
             addProperty(new CBoolProperty("IsIncline", this, nameof(_IsIncline))
             {
-                DisplayName = Resources.MagistralIsIncline,
+                DisplayName = zennoren.Properties.Resources.MagistralIsIncline,
                 Category = GeneralCategories.Calc,
                 isAffectsTheResult = true,
                 isInReport = true,
@@ -246,8 +246,8 @@ namespace zennoren.Objects
             });
             addProperty(new CBoolProperty("IsTransition", this, nameof(_IsTransition))
             {
-                DisplayName = Resources.MagistralIsTransition,
-                ToolTip = Resources.MagistralIsTransitionToolTip,
+                DisplayName = zennoren.Properties.Resources.MagistralIsTransition,
+                ToolTip = zennoren.Properties.Resources.MagistralIsTransitionToolTip,
                 Category = GeneralCategories.Calc,
                 isAffectsTheResult = true,
                 isInReport = true,
@@ -261,8 +261,8 @@ namespace zennoren.Objects
             });
             addProperty(new CBoolProperty("IsInCase", this, nameof(_IsInCase))
             {
-                DisplayName = Resources.MagistralIsInCase,
-                ToolTip = Resources.MagistralIsInCaseToolTip,
+                DisplayName = zennoren.Properties.Resources.MagistralIsInCase,
+                ToolTip = zennoren.Properties.Resources.MagistralIsInCaseToolTip,
                 Category = GeneralCategories.Calc,
                 isAffectsTheResult = true,
                 isInReport = true,
@@ -275,8 +275,8 @@ namespace zennoren.Objects
             });
             addProperty(new CComboBoxProperty("WaterArea", this, nameof(_WaterArea))
             {
-                DisplayName = Resources.WaterArea,
-                ToolTip = Resources.WaterAreaToolTip,
+                DisplayName = zennoren.Properties.Resources.WaterArea,
+                ToolTip = zennoren.Properties.Resources.WaterAreaToolTip,
                 Category = GeneralCategories.Calc,
                 isAffectsTheResult = true,
                 Order = displayOrder++,
@@ -289,8 +289,8 @@ namespace zennoren.Objects
             });
             addProperty(new CBoolProperty("HasImprovedMaterial", this, nameof(_HasImprovedMaterial))
             {
-                DisplayName = Resources.MagistralHasImprovedMaterial,
-                ToolTip = Resources.MagistralHasImprovedMaterialToolTip,
+                DisplayName = zennoren.Properties.Resources.MagistralHasImprovedMaterial,
+                ToolTip = zennoren.Properties.Resources.MagistralHasImprovedMaterialToolTip,
                 Category = GeneralCategories.Calc,
                 isAffectsTheResult = true,
                 isInReport = true,
@@ -303,8 +303,8 @@ namespace zennoren.Objects
             });
             addProperty(new CBoolProperty("HasCorrosionProtection", this, nameof(_HasCorrosionProtection))
             {
-                DisplayName = Resources.MagistralHasCorrosionProtection,
-                ToolTip = Resources.MagistralHasCorrosionProtectionToolTip,
+                DisplayName = zennoren.Properties.Resources.MagistralHasCorrosionProtection,
+                ToolTip = zennoren.Properties.Resources.MagistralHasCorrosionProtectionToolTip,
                 Category = GeneralCategories.Calc,
                 isAffectsTheResult = true,
                 isInReport = true,
@@ -317,7 +317,7 @@ namespace zennoren.Objects
             });
             addProperty(new CDoubleProperty("Q", this, nameof(_Q)) // не в eyeshot
             {
-                DisplayName = Resources.sTransmissionCapacity,
+                DisplayName = zennoren.Properties.Resources.sTransmissionCapacity,
                 Category = GeneralCategories.Rate,
                 isInReport = true,
                 Format = "0.#",
@@ -327,7 +327,7 @@ namespace zennoren.Objects
             });
             addProperty(new CComboBoxProperty("SwitchOffMethod", this, nameof(_SwitchOffMethod))
             {
-                DisplayName = Resources.SwitchOffMethod,
+                DisplayName = zennoren.Properties.Resources.SwitchOffMethod,
                 Category = GeneralCategories.Rate,
                 isAffectsTheResult = true,
                 Items = { { ESwitchOffMethod.t_roll.ToLocalizedString(), (int)ESwitchOffMethod.t_roll },
@@ -346,7 +346,7 @@ namespace zennoren.Objects
             });
             addProperty(new CDoubleProperty("SwitchOffTime", this, nameof(_SwitchOffTime))
             {
-                DisplayName = Resources.SwitchOffTime,
+                DisplayName = zennoren.Properties.Resources.SwitchOffTime,
                 IsReadOnly = true,
                 Category = GeneralCategories.Rate,
                 Format = "0.#",
@@ -359,7 +359,7 @@ namespace zennoren.Objects
             addProperty(new CDictionaryDoublesProperty("SwitchOffTimeDict", this, nameof(_SwitchOffTimeDict),
                 "Время отключения в зависимости от расхода", "Q, кг/с", "t, с", SwitchOffTimeDict)
             {
-                DisplayName = Resources.SwitchOffTimeDict,
+                DisplayName = zennoren.Properties.Resources.SwitchOffTimeDict,
                 Category = GeneralCategories.Rate,
                 MeasureUnit = telrara.Properties.Resources.muSeconds,
                 isAffectsTheResult = true,
@@ -437,7 +437,7 @@ namespace zennoren.Objects
         }
         public override string getDefaultName()
         {
-            return Resources.Magistral;
+            return zennoren.Properties.Resources.Magistral;
         }
         public override bool isCreatable()
         {
@@ -894,7 +894,7 @@ namespace zennoren.Objects
             }
             FieldPoints.Legend = new ZennoRenLegend
             {
-                Title = Resources.PotentialRisk,
+                Title = zennoren.Properties.Resources.PotentialRisk,
                 Subtitle = telrara.Properties.Resources.muPerYear,
                 ValueConverter = v => Math.Log10(v),
                 LegendRanges_key = "PotentialRiskLegendRanges",

@@ -84,7 +84,7 @@ namespace zennoren.Objects
             addProperty(IsEnabledProp);
 
             var Description = new CStringProperty("Description", this, nameof(_Description));
-            Description.DisplayName = Resources.Description;
+            Description.DisplayName = zennoren.Properties.Resources.Description;
             Description.Category = "00_Identification";
             Description.TextWrapping = TextWrapping.NoWrap;
             Description.MinWidthEditField = 200;
@@ -143,7 +143,7 @@ namespace zennoren.Objects
             addProperty(Override3DModelColor);
 
             var SubstanceName = new CDBFlammableSubstancesProperty("SubstanceName", this, nameof(_Substance));
-            SubstanceName.DisplayName = Resources.FireLoading;
+            SubstanceName.DisplayName = zennoren.Properties.Resources.FireLoading;
             SubstanceName.Category = "00_Identification";
             SubstanceName.IsReadOnly = true;
             SubstanceName.IsRemoveLinkedObject = false;
@@ -172,9 +172,9 @@ namespace zennoren.Objects
             addProperty(Order);
 
             var IsUsingStandardEventsTree = new CBoolProperty("IsUsingStandardEventsTree", this, nameof(_IsUsingStandardEventsTree));
-            IsUsingStandardEventsTree.DisplayName = Resources.IsUsingStandardEventsTree;
+            IsUsingStandardEventsTree.DisplayName = zennoren.Properties.Resources.IsUsingStandardEventsTree;
             IsUsingStandardEventsTree.Category = "10_Calc";
-            IsUsingStandardEventsTree.ToolTip = Resources.IsUsingStandardEventsTreeToolTip;
+            IsUsingStandardEventsTree.ToolTip = zennoren.Properties.Resources.IsUsingStandardEventsTreeToolTip;
             IsUsingStandardEventsTree.isInReport = true;
             addProperty(IsUsingStandardEventsTree);
         }
@@ -500,7 +500,7 @@ namespace zennoren.Objects
             }
             FieldPoints.Legend = new ZennoRenLegend()
             {
-                Title = Resources.PotentialRisk,
+                Title = zennoren.Properties.Resources.PotentialRisk,
                 Subtitle = telrara.Properties.Resources.muPerYear,
                 ValueConverter = (double v) => Math.Log10(v),
                 LegendRanges_key = "PotentialRiskLegendRanges",

@@ -10,9 +10,7 @@ using telrara.Common;
 
 using devDept.Eyeshot.Translators;
 using devDept.Eyeshot.Entities;
-using devDept.Eyeshot.Heidi;
 using devDept.Eyeshot;
-using devDept.Serialization;
 using devDept.Geometry;
 
 using zennoren.BaseClasses;

@@ -38,7 +38,7 @@ namespace zennoren.Objects
         /// </summary>
         public override string getDefaultName()
         {
-            return Resources.Shield;
+            return zennoren.Properties.Resources.Shield;
         }
 
         public string ImageName
@@ -60,7 +60,7 @@ namespace zennoren.Objects
             // Общие
             CStringProperty aDescription = new CStringProperty("Description", this, "_Description")
             {
-                DisplayName = Resources.Description,
+                DisplayName = zennoren.Properties.Resources.Description,
                 Category = sCategory_defaults,
                 TextWrapping = TextWrapping.NoWrap,
                 MinWidthEditField = 200,
@@ -81,7 +81,7 @@ namespace zennoren.Objects
             //Высота
             CDoubleProperty aHeight = new CDoubleProperty("Height", this, "_Height")
             {
-                DisplayName = Resources.Height ,
+                DisplayName = zennoren.Properties.Resources.Height ,
                 Category = sCategory_calc,
                 Format = "0.#",
                 MeasureUnit = telrara.Properties.Resources.muMeter,

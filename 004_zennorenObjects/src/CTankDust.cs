@@ -40,7 +40,7 @@ namespace zennoren.Objects
             // Общие
             CDoubleProperty aD = new CDoubleProperty("D", this, "_D")
             {
-                DisplayName = Resources.Diameter,
+                DisplayName = zennoren.Properties.Resources.Diameter,
                 Category = sCategory_geometry,
                 Format = "0.##",
                 MeasureUnit = telrara.Properties.Resources.muMeter,
@@ -56,7 +56,7 @@ namespace zennoren.Objects
 
             CDoubleProperty aH = new CDoubleProperty("H", this, "_H")
             {
-                DisplayName = Resources.Height,
+                DisplayName = zennoren.Properties.Resources.Height,
                 Category = sCategory_geometry,
                 Format = "0.##",
                 MeasureUnit = telrara.Properties.Resources.muMeter,

@@ -54,7 +54,7 @@ namespace zennoren.Objects
 			d.Category = "10_Calc";
 			d.isInReport = true;
 			d.Format = "0.##";
-			d.MeasureUnit = Resources.muMeter;
+			d.MeasureUnit = telrara.Properties.Resources.muMeter;
 			d.MinValue = 0.2;
 			d.MaxValue = 50;
 			d.isAffectsTheResult = true;

@@ -2,7 +2,6 @@ using telrara.Objects;
 
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
-using devDept.Eyeshot.Labels;
 using devDept.Geometry;
 using System;
 using System.Windows;

@@ -17,7 +17,6 @@ using System.Text;
 using System.Windows.Controls;
 using devDept.Eyeshot;
 using System.Windows.Threading;
-using devDept.Eyeshot.Control.Wpf;
 using telrara.Data;
 using telrara.Instruments;
 using telrara.Exceptions;

@@ -1,5 +1,4 @@
 using telrara.Info;
-using System.Windows;
 
 namespace telrara.Buses
 {

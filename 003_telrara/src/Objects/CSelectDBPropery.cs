@@ -1,6 +1,5 @@
 using telrara.Common;
 using telrara.Helpers.DB;
-using telrara.Serialization;
 using System;
 using System.Collections.Generic;
 

@@ -4,7 +4,6 @@ using telrara.MVCE.UtilsExModule;
 using telrara.Executors;
 using telrara.Objects;
 using telrara.Project;
-using devDept.Eyeshot.Control;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using zennoren.BaseClasses;

@@ -3,7 +3,6 @@ using LaTeX;
 using Nevron.Chart;
 using Nevron.Chart.Wpf;
 using Nevron.GraphicsCore;
-using Nevron.Presentation;
 using zennoren;
 using zennoren.BaseClasses;
 using zennoren.BaseClasses.Apparates;

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Eyeshot.Entities;
 using LaTeX;
 using devDept.Eyeshot;
 using devDept.Geometry;

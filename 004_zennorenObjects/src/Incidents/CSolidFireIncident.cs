@@ -11,7 +11,6 @@ using zennoren.Properties;
 using LaTeX;
 using devDept.Geometry;
 using devDept.Eyeshot.Entities;
-using devDept.Serialization;
 
 namespace zennoren.Objects.Incidents
 {

@@ -9,7 +9,6 @@ using LaTeX;
 using Nevron.Chart;
 using Nevron.Dom;
 using Nevron.GraphicsCore;
-using Nevron.Presentation;
 using telrara.Common;
 using telrara.Objects;
 using zennoren.BaseClasses;

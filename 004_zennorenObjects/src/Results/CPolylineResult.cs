@@ -78,12 +78,12 @@ namespace zennoren.Objects.Results
 
 		/// <summary>Получить имя по умолчанию.</summary>
 		/// <returns>Имя по умолчанию.</returns>
-		public override string getDefaultName() => Resources.PolylineResult;
+		public override string getDefaultName() => zennoren.Properties.Resources.PolylineResult;
 
 		public override string ImageName => "PolylineResult.png";
 
-		public string ChartCaption => Resources.PolylineResult;
-		public string ScreenshotCaption => Resources.PolylineResult;
+		public string ChartCaption => zennoren.Properties.Resources.PolylineResult;
+		public string ScreenshotCaption => zennoren.Properties.Resources.PolylineResult;
 
 		/// <summary>Очистить.</summary>
 		public override void Clear()
@@ -166,7 +166,7 @@ namespace zennoren.Objects.Results
 			// Risk spans orders of magnitude, so a log axis is used with one major tick per decade
 			// and eight minor ticks between them.
 			NLogarithmicScaleConfigurator scale = new NLogarithmicScaleConfigurator();
-			scale.Title.Text = Resources.PotentialRisk + ", " + telrara.Properties.Resources.muPerYear;
+			scale.Title.Text = zennoren.Properties.Resources.PotentialRisk + ", " + telrara.Properties.Resources.muPerYear;
 			scale.MajorTickMode = MajorTickMode.CustomStep;
 			scale.CustomStep = 1;
 			scale.MinorTickCount = 8;

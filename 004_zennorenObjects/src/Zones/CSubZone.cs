@@ -2,7 +2,6 @@ using telrara.Common;
 using telrara.Helpers;
 using telrara.Objects;
 using devDept.Eyeshot;
-using devDept;
 using zennoren.BaseClasses.Graphic;
 using zennoren.BaseClasses.Zones;
 using zennoren.BaseClasses;

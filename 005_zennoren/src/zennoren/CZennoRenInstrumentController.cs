@@ -2,7 +2,6 @@ using telrara.Buses;
 using telrara.Helpers;
 using telrara.Instruments;
 using devDept.Geometry;
-using zennoRen.Controls.MeasurementTools;
 using zennoren.Instruments;
 using System.Collections.Generic;
 using System.Windows.Input;
@@ -30,7 +29,7 @@ namespace zennoren
             _selected_instrument = GetDefaultInstrument();
             // Each time a progress ends, the default instrument is selected and every other
             // instrument is cancelled.
-            MessageBus.subscribeToMessage(MessageBus.Messages.UiUpdate_EndProgress,
+            MessageBus.subscribeToMessage(MessageDefinitions.EndProgress,
                 (obj) => GraphicInstrument_OnSelectInstrument(GetDefaultInstrument(), true));
         }
 

@@ -7,8 +7,6 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
-using static telrara.Helpers.StringHelper;
-using static telrara.IO.CommonIO;
 using static System.Math;
 using Entity = devDept.Eyeshot.Entities.Entity;
 using Mesh = devDept.Eyeshot.Entities.Mesh;
@@ -21,8 +19,8 @@ namespace zennoren
         /// Shared model used by all helpers below; Initialize must be called before any of them, or
         /// they throw on a null model.
         /// </summary>
-        private static Model Model;
-        public static void Initialize(Model model) => Model = model;
+        private static devDept.Eyeshot.Model Model;
+        public static void Initialize(devDept.Eyeshot.Model model) => Model = model;
 
         public static void DisposeAndRemove(this Entity entity)
         {

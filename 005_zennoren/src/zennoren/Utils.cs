@@ -44,7 +44,7 @@ namespace zennoren {
 			// notification is off while the parent and name are set.
 			lock (createObjectLocker)
 			{
-				var query = new CQuery((int)CQuery.EKeys.CLASS_NAME, "ClassName", className);
+				var query = new CQuery((int)CQueryType.CREATE_OBJECT, "ClassName", className);
 				MessageBus.sendQuery(query);
 				var res = query.getParameter<IObject>("Object");
 				if (res != null)
@@ -597,7 +597,7 @@ namespace zennoren {
 			var pt2 = line.Select(c => c.StartPoint).Concat(new Point3D[] { line.Last().EndPoint});
 			// The second side comes from offsetting the reversed path to the same side. Joining
 			// both point chains gives one closed outline around the line.
-			var line2 = new LinearPath(Plane.XY, vertices.Reverse().ToArray()).Offset(width / 2, Vector3D.AxisZ, 0.1, true).GetIndividualCurves();
+			var line2 = new LinearPath(Plane.XY, Enumerable.Reverse(vertices).ToArray()).Offset(width / 2, Vector3D.AxisZ, 0.1, true).GetIndividualCurves();
 			var pt22 = line2.Select(c => c.StartPoint).Concat(new Point3D[] { line2.Last().EndPoint });
 			var pt23 = pt2.Concat(pt22);
 			while (Point2D.AreEqual(pt23.First(), pt23.Last(), 0.05))
@@ -742,7 +742,7 @@ namespace zennoren {
 			return res;
 		}
 
-		public static List<Point3D> WorldToScreen(Model viewportLayout, List<Point3D> points)
+		public static List<Point3D> WorldToScreen(devDept.Eyeshot.Model viewportLayout, List<Point3D> points)
 		{
 			var res = new List<Point3D>();
 			foreach (var pt in points)
@@ -754,7 +754,7 @@ namespace zennoren {
 			return res;
 		}
 
-		public static Point3D WorldToScreen(Model viewportLayout, Point3D point)
+		public static Point3D WorldToScreen(devDept.Eyeshot.Model viewportLayout, Point3D point)
 		{
 			return viewportLayout.WorldToScreen(point);
 		}

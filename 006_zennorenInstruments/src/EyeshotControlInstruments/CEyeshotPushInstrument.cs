@@ -1,7 +1,6 @@
 using System;
 using devDept.Eyeshot.Entities;
 using System.Windows.Controls;
-using devDept.Serialization;
 using devDept.Eyeshot;
 using System.Windows;
 

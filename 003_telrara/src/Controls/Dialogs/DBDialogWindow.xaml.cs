@@ -1,6 +1,5 @@
 using telrara.Buses;
 using telrara.Objects;
-using telrara.Serialization;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -33,8 +32,6 @@ namespace telrara.Controls.Dialogs
             dlgDB.OwnerWindow = this;
             dlgDB.DB = CSelectDBPropery.getDB(DBFilePath);
             dlgDB.refresh();
-            // Localization is requested after the rows are filled.
-            MessageBus.sendQuery(telrara.Buses.MessageType.GetLocalization, "Window" , this);
         }
 
         private void Button_Click(object sender, RoutedEventArgs e)

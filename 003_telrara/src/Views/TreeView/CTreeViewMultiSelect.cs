@@ -1,11 +1,8 @@
 using telrara.Buses;
-using telrara.Commands.ValueObjects;
 using telrara.Executors;
-using telrara.Managers;
 using telrara.Objects;
 using telrara.Utils;
 using telrara.Utils.Tree;
-using telrara.Views.ViewModel;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -56,15 +53,10 @@ namespace telrara.Views.TreeView
             _classNames = new List<string>();
             _treeBuilder = new CTreeBuilder();
             _multiSelector = new MultiSelector<TreeItemViewModel>();
-            // The Updated message carries no payload; any update rebuilds the whole tree.
-            MessageBus.subscribeToMessage((int)EMessages.Updated, (object _) => { update(); });
-            MessageBus.subscribeToMessage((int)EMessages.ObjectPropeperyChanged, onObjectPropertyChanged);
-            MessageBus.subscribeToMessage((int)EMessages.ExpandItems, onExpandItems);
-            MessageBus.subscribeToMessage((int)EMessages.ExpandItemsFromCurrent, onExpandFromCurrentItems);
-            MessageBus.subscribeToMessage((int)EMessages.CollapseItems, onCollapseItems);
-            // The rest of the class refers to this enum by its short name; this line spells the
-            // full namespace.
-            MessageBus.subscribeToMessage((int)telrara.Commands.ValueObjects.EMessages.CursorChanged, onCursorChanged);
+            // The list message carries no payload; any change of the object list rebuilds the whole tree.
+            MessageBus.subscribeToMessage(MessageDefinitions.ObjectListChanged, (object _) => { update(); });
+            MessageBus.subscribeToMessage(MessageDefinitions.ObjectPropertyChanged, onObjectPropertyChanged);
+            MessageBus.subscribeToMessage(MessageDefinitions.CursorChanged, onCursorChanged);
         }
 
         /// <summary>
@@ -695,9 +687,11 @@ namespace telrara.Views.TreeView
         {
             if (_trv == null)
                 return;
+            // The framework announces the changed object; a property may come as well. Of a
+            // property, only Name and IsEnabled changes affect how a node looks.
             IProperty prop = args as IProperty;
-            // Only Name and IsEnabled changes affect how a node looks.
-            if (prop == null || (prop.Name != "Name" && prop.Name != "IsEnabled"))
+            IObject obj = prop != null ? prop.LinkedObject : args as IObject;
+            if (obj == null || (prop != null && prop.Name != "Name" && prop.Name != "IsEnabled"))
                 return;
             if (!_trv.Dispatcher.CheckAccess())
             {
@@ -706,17 +700,11 @@ namespace telrara.Views.TreeView
                 return;
             }
 
-
-            IObject obj = prop.LinkedObject;
-            if (obj == null)
-                return;
-
             TreeItemViewModel item = getNodeByObject(obj);
 
             if (item == null)
                 return;
             item.DisplayName = obj.getName();
-            if (prop.Name == "IsEnabled")
             {
                 IDeactivatableObject deactivable_obj = obj as IDeactivatableObject;
                 if (deactivable_obj != null)

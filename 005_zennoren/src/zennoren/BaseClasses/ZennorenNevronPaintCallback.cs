@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Nevron.Chart;
 using Nevron.Chart.Wpf;
-using Nevron.Presentation;
 using Nevron.GraphicsCore;
 using System.Drawing;
 

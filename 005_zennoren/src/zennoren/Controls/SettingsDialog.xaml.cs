@@ -4,8 +4,6 @@ using telrara.Data;
 using telrara.Executors;
 using telrara.Helpers;
 using telrara.Objects;
-using Nevron.System;
-using Nevron.UI.WPF;
 using zennoren.BaseClasses;
 using zennoren.Controls.PropertyEditor;
 using zennoren.Controls.RendererPropertyEditor;

@@ -30,5 +30,11 @@ namespace zennoren.Info
 		/// Makes an object current and brings the tree view selection in line with it.
 		/// </summary>
 		SET_CURRENT_OBJECT_CORRECT_TREE_VIEW,
+		/// <summary> remove the temporary (preview) entities from the 2D3D views </summary>
+		DELETE_TEMP_ENTITY,
+		/// <summary> the temporary (preview) entities were removed </summary>
+		TEMP_ENTITY_DELETED,
+		/// <summary> the program's options stored in the config were changed </summary>
+		GLOBAL_APP_OPTIONS_UPDATED,
 	}
 }

@@ -42,6 +42,8 @@ namespace zennoren.Info
     APPLY_OBJECT_COLORS_TO_ALL_OBJECTS,
 		APPLY_3DMODELS_TO_ALL_OBJECTS,
 		CHANGE_POLYLINE_LENGTH,
+		/// <summary> re-query the risk area of influence of "Object" after it changed (undo/redo) </summary>
+		GET_RISK_AREA_OF_INFLUENCE,
     /// <summary>
     /// End marker. Keep it last so ranges can be checked against First and Last.
     /// </summary>

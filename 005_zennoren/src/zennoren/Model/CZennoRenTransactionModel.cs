@@ -6,8 +6,7 @@ using telrara.Objects;
 using zennoren.BaseClasses;
 using telrara.Buses;
 using zennoren.Objects;
-using telrara.Post;
-using zennoren.BaseClasses.Substances;
+using zennoren.Info;
 
 namespace zennoren.Model
 {
@@ -26,16 +25,16 @@ namespace zennoren.Model
             foreach (var el in changed_objects)
             {
                 if (el is IGraphicObject graphObj) graphObj.OnGeometryChange();
-                MessageBus.sendQuery(MsgDef.REQ_GetRiskAreaOfInfluence, Names.messageObject, el);
+                MessageBus.sendQuery((int)ZennoRenQueryCode.GET_RISK_AREA_OF_INFLUENCE, "Object", el);
             }
             // Temporary entities are cleared by both request and response messages; only the first
             // changed object is reported afterwards, and an empty list sends no change event.
-            MessageBus.sendMessage(MsgDef.REQ_DeleteTempEntity);
-            MessageBus.sendMessage(MsgDef.RESP_DeleteTempEntity);
+            MessageBus.sendMessage((int)ZennoRenMessageCode.DELETE_TEMP_ENTITY);
+            MessageBus.sendMessage((int)ZennoRenMessageCode.TEMP_ENTITY_DELETED);
             base.AfterSetMemento(changed_objects);
             if (changed_objects.Count > 0)
             {
-                MessageBus.sendMessage(MsgDef.EVT_ObjectWasChanged, changed_objects[0]);
+                MessageBus.sendMessage(MessageDefinitions.ObjectPropertyChanged, changed_objects[0]);
             }
         }
 
@@ -59,7 +58,7 @@ namespace zennoren.Model
             {
                 // Reparenting below marks the model as changed, so the flag is read first and
                 // written back at the end; loading alone does not leave the model dirty.
-                bool isModelChanged = ParameterBus.getParameter(ParamDef.IsModelChanged, false); //Надо правильно сохранить флаг, т.к он будет изменён при перемещении
+                bool isModelChanged = ParameterBus.getParameter("IsModelChanged", false); //Надо правильно сохранить флаг, т.к он будет изменён при перемещении
                 var managerSubstancesList = manager.getChildsCast<ISubstance>();
                 foreach (var substance in substances)
                 {
@@ -105,7 +104,7 @@ namespace zennoren.Model
                         managerSubstancesList.Add(substance);
                     }
                 }
-                ParameterBus.setParameter(ParamDef.IsModelChanged, isModelChanged);
+                ParameterBus.setParameter("IsModelChanged", isModelChanged);
             }
         }
         #endregion

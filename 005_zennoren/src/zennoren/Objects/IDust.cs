@@ -1,9 +1,6 @@
 using telrara.Objects;
 using zennoren.Objects;
-using zennoren.Controls;
-using zennoren.Data;
 using zennoren.Info;
-using zennoren.Maps;
 
 namespace zennoren.Objects
 {

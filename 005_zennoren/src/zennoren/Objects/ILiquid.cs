@@ -1,10 +1,7 @@
 using System.Text;
 using telrara.Objects;
 using zennoren.Objects;
-using zennoren.Controls;
-using zennoren.Data;
 using zennoren.Info;
-using zennoren.Maps;
 
 namespace zennoren.Objects
 {

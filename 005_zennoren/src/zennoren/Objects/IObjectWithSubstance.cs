@@ -1,7 +1,6 @@
 using telrara.Objects;
 using zennoren.BaseClasses.Calculation;
 using zennoren.Objects;
-using zennoren.Controls;
 using devDept.Graphics;
 using devDept.Eyeshot;
 

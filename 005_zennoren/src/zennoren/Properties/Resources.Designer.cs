@@ -356,6 +356,12 @@ namespace zennoren.Properties {
             }
         }
         
+        public static string AllDB {
+            get {
+                return ResourceManager.GetString("AllDB", resourceCulture);
+            }
+        }
+        
         public static string AllRoomsSquare {
             get {
                 return ResourceManager.GetString("AllRoomsSquare", resourceCulture);
@@ -365,6 +371,12 @@ namespace zennoren.Properties {
         public static string AllSquareFire {
             get {
                 return ResourceManager.GetString("AllSquareFire", resourceCulture);
+            }
+        }
+        
+        public static string AnySubtype {
+            get {
+                return ResourceManager.GetString("AnySubtype", resourceCulture);
             }
         }
         
@@ -389,6 +401,18 @@ namespace zennoren.Properties {
         public static string ApparateVolume {
             get {
                 return ResourceManager.GetString("ApparateVolume", resourceCulture);
+            }
+        }
+        
+        public static string Apply {
+            get {
+                return ResourceManager.GetString("Apply", resourceCulture);
+            }
+        }
+        
+        public static string Apply3DModelColor {
+            get {
+                return ResourceManager.GetString("Apply3DModelColor", resourceCulture);
             }
         }
         
@@ -425,6 +449,18 @@ namespace zennoren.Properties {
         public static string AutoCisternVolume {
             get {
                 return ResourceManager.GetString("AutoCisternVolume", resourceCulture);
+            }
+        }
+        
+        public static string BaseDB {
+            get {
+                return ResourceManager.GetString("BaseDB", resourceCulture);
+            }
+        }
+        
+        public static string BDCloseButton {
+            get {
+                return ResourceManager.GetString("BDCloseButton", resourceCulture);
             }
         }
         
@@ -656,6 +692,12 @@ namespace zennoren.Properties {
             }
         }
         
+        public static string Class {
+            get {
+                return ResourceManager.GetString("Class", resourceCulture);
+            }
+        }
+        
         public static string CleaningK1ToolTip {
             get {
                 return ResourceManager.GetString("CleaningK1ToolTip", resourceCulture);
@@ -689,6 +731,12 @@ namespace zennoren.Properties {
         public static string ClimateT {
             get {
                 return ResourceManager.GetString("ClimateT", resourceCulture);
+            }
+        }
+        
+        public static string Clip {
+            get {
+                return ResourceManager.GetString("Clip", resourceCulture);
             }
         }
         
@@ -821,6 +869,12 @@ namespace zennoren.Properties {
         public static string ConstDbSubstances {
             get {
                 return ResourceManager.GetString("ConstDbSubstances", resourceCulture);
+            }
+        }
+        
+        public static string Copy {
+            get {
+                return ResourceManager.GetString("Copy", resourceCulture);
             }
         }
         
@@ -971,6 +1025,12 @@ namespace zennoren.Properties {
         public static string DecreaseScale {
             get {
                 return ResourceManager.GetString("DecreaseScale", resourceCulture);
+            }
+        }
+        
+        public static string Delete {
+            get {
+                return ResourceManager.GetString("Delete", resourceCulture);
             }
         }
         
@@ -1808,6 +1868,12 @@ namespace zennoren.Properties {
             }
         }
         
+        public static string IsGrouping {
+            get {
+                return ResourceManager.GetString("IsGrouping", resourceCulture);
+            }
+        }
+        
         public static string IsGroupingByDb {
             get {
                 return ResourceManager.GetString("IsGroupingByDb", resourceCulture);
@@ -2168,6 +2234,12 @@ namespace zennoren.Properties {
             }
         }
         
+        public static string Model_3d {
+            get {
+                return ResourceManager.GetString("Model_3d", resourceCulture);
+            }
+        }
+        
         public static string MolarHeatOfVaporization {
             get {
                 return ResourceManager.GetString("MolarHeatOfVaporization", resourceCulture);
@@ -2204,9 +2276,57 @@ namespace zennoren.Properties {
             }
         }
         
+        public static string muKg {
+            get {
+                return ResourceManager.GetString("muKg", resourceCulture);
+            }
+        }
+        
+        public static string muKgPerM2s {
+            get {
+                return ResourceManager.GetString("muKgPerM2s", resourceCulture);
+            }
+        }
+        
+        public static string muKgPerS {
+            get {
+                return ResourceManager.GetString("muKgPerS", resourceCulture);
+            }
+        }
+        
+        public static string muM2 {
+            get {
+                return ResourceManager.GetString("muM2", resourceCulture);
+            }
+        }
+        
+        public static string muM3 {
+            get {
+                return ResourceManager.GetString("muM3", resourceCulture);
+            }
+        }
+        
+        public static string muM3PerS {
+            get {
+                return ResourceManager.GetString("muM3PerS", resourceCulture);
+            }
+        }
+        
+        public static string muSeconds {
+            get {
+                return ResourceManager.GetString("muSeconds", resourceCulture);
+            }
+        }
+        
         public static string Name {
             get {
                 return ResourceManager.GetString("Name", resourceCulture);
+            }
+        }
+        
+        public static string New {
+            get {
+                return ResourceManager.GetString("New", resourceCulture);
             }
         }
         
@@ -2588,6 +2708,12 @@ namespace zennoren.Properties {
             }
         }
         
+        public static string propCategoryCalc {
+            get {
+                return ResourceManager.GetString("propCategoryCalc", resourceCulture);
+            }
+        }
+        
         public static string PropertyNotDefined {
             get {
                 return ResourceManager.GetString("PropertyNotDefined", resourceCulture);
@@ -2828,6 +2954,12 @@ namespace zennoren.Properties {
             }
         }
         
+        public static string Solids {
+            get {
+                return ResourceManager.GetString("Solids", resourceCulture);
+            }
+        }
+        
         public static string SolidSubstance {
             get {
                 return ResourceManager.GetString("SolidSubstance", resourceCulture);
@@ -2951,6 +3083,12 @@ namespace zennoren.Properties {
         public static string StraitArea_LiquefiedGas_ForOutdoor_m2 {
             get {
                 return ResourceManager.GetString("StraitArea_LiquefiedGas_ForOutdoor_m2", resourceCulture);
+            }
+        }
+        
+        public static string sTransmissionCapacity {
+            get {
+                return ResourceManager.GetString("sTransmissionCapacity", resourceCulture);
             }
         }
         
@@ -3128,6 +3266,12 @@ namespace zennoren.Properties {
             }
         }
         
+        public static string UserDB {
+            get {
+                return ResourceManager.GetString("UserDB", resourceCulture);
+            }
+        }
+        
         public static string UserDbSubstances {
             get {
                 return ResourceManager.GetString("UserDbSubstances", resourceCulture);
@@ -3218,6 +3362,12 @@ namespace zennoren.Properties {
             }
         }
         
+        public static string Warn_PleaseCreateBoundaryFirst {
+            get {
+                return ResourceManager.GetString("Warn_PleaseCreateBoundaryFirst", resourceCulture);
+            }
+        }
+        
         public static string waSwamp {
             get {
                 return ResourceManager.GetString("waSwamp", resourceCulture);
@@ -3257,6 +3407,12 @@ namespace zennoren.Properties {
         public static string Width {
             get {
                 return ResourceManager.GetString("Width", resourceCulture);
+            }
+        }
+        
+        public static string Wiki {
+            get {
+                return ResourceManager.GetString("Wiki", resourceCulture);
             }
         }
         

@@ -1,16 +1,11 @@
 using telrara;
 using telrara.Buses;
 using telrara.Objects;
-using telrara.Reports;
 using Microsoft.Win32;
-using NLog;
 using zennoren.BaseClasses.Calculation;
 using zennoren.BaseClasses.Incidents;
 using zennoren.BaseClasses.TreeEvents;
-using zennoren.Calculation.DangerousFactors;
-using zennoren.Constants;
 using zennoren.Objects;
-using zennoren.Reports;
 using System.Collections.Generic;
 
 namespace zennoren.BaseClasses.Apparates

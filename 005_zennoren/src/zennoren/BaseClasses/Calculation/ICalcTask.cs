@@ -24,16 +24,6 @@ namespace zennoren.BaseClasses.Calculation
         Dictionary<BaseClasses.Results.IParametricResult, string> TableContentForParametricResults { get; }
     }
 
-    public interface ICalculatingObject : telrara.Objects.IObject, ICloneable
-    {
-        void Clear();
-        /// <summary>
-        /// Points must be prepared on the mesh before Calculate is called.
-        /// </summary>
-        Task PrepareCalculationPoints(CalculationMesh calcMesh, CancellationToken cancellationToken);
-        Task Calculate(CancellationToken cancellationToken);
-    }
-
     public interface IDanger : IRiskObject, ICalculatingObject, telrara.Objects.IObject, ICloneable, IGraphicObject, ISelectedEntityObject, IImagedObject, IReportingObject, ILineChartObject, IChartObject
     {
         (double Value, double R)[] DangerValues { get; }

@@ -5,12 +5,15 @@ using System.Threading.Tasks;
 
 namespace zennoren.BaseClasses.Calculation
 {
-  public interface ICalculatingObject: IObject
+  public interface ICalculatingObject: IObject, System.ICloneable
   {        
     Task Calculate(CancellationToken cancellationToken);
 
     void Clear();
 
+    /// <summary>
+    /// Points must be prepared on the mesh before Calculate is called.
+    /// </summary>
     Task PrepareCalculationPoints(CalculationMesh calcMesh, CancellationToken cancellationToken);
   }
 

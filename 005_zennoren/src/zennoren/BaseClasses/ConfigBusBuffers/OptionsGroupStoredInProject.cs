@@ -103,8 +103,8 @@ namespace zennoren.BaseClasses.ConfigBusBuffers
     /// </summary>
     public bool IsCalcExternalIncident
     {
-      get => ExternalIncidentCalcRule != ExternalIncidentCalcRule.None;
-      set => ExternalIncidentCalcRule = value ? ExternalIncidentCalcRule.StandardQ : ExternalIncidentCalcRule.None; //выбираем стандартное qf
+      get => ExternalIncidentCalcRule != ExternalIncidentCalcRule.NoExternalIncident;
+      set => ExternalIncidentCalcRule = value ? ExternalIncidentCalcRule.StandardQ : ExternalIncidentCalcRule.NoExternalIncident; //выбираем стандартное qf
     }
     /// <summary>
     /// These three flags are radio views over ExternalIncidentCalcRule. Only a true value writes,
@@ -274,7 +274,7 @@ namespace zennoren.BaseClasses.ConfigBusBuffers
 
         // A single notification after the loop, and only if at least one config value changed.
         if( config_updated )
-          MessageBus.sendMessage(MessageBusMessages.UpdateGlobalAppOptions, null);
+          MessageBus.sendMessage((int)ZennoRenMessageCode.GLOBAL_APP_OPTIONS_UPDATED, null);
 
 
         // обновялем в фабрике свойства, не сохраняющиеся в конфиге

@@ -2,7 +2,6 @@ using telrara.Buses;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using devDept.Graphics;
-using devDept.Serialization;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

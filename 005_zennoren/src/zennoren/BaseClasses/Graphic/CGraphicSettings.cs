@@ -7,7 +7,6 @@ using System.Windows.Media;
 using telrara.Objects;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
-using devDept.Serialization;
 using zennoren.BaseClasses.ConfigBusBuffers;
 using devDept.Graphics;
 using Color = System.Drawing.Color;

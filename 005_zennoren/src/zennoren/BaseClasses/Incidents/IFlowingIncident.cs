@@ -1,17 +1,13 @@
 using telrara.Objects;
 using zennoren.BaseClasses.Calculation;
 using zennoren.BaseClasses.TreeEvents;
-using zennoren.Calculation.Sources;
-using zennoren.Calculation.Incidents;
 using zennoren.BaseClasses.Zones;
 using zennoren.Objects;
-using zennoren.Parser;
 using devDept.Geometry;
 using devDept.Eyeshot.Translators;
 using devDept.Graphics;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
-using devDept.Eyeshot.Labels;
 
 
 namespace zennoren.BaseClasses.Incidents

@@ -5,8 +5,8 @@ namespace zennoren.BaseClasses.People
 {
     public enum EPeopleCategory
     {
-        Staff,
-        Civilian
+        Staff = 0,
+        Civilian = 1
     }
 
     /// <summary>

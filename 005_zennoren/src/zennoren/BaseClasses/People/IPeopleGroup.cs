@@ -3,7 +3,6 @@ using zennoren.BaseClasses;
 using zennoren.BaseClasses.Calculation;
 using zennoren.BaseClasses.Zones;
 using zennoren.Objects;
-using zennoren.Parser;
 using devDept.Geometry;
 using devDept.Graphics;
 using devDept.Eyeshot;

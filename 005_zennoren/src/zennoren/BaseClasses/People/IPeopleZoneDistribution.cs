@@ -1,7 +1,6 @@
 using telrara.Objects;
 using zennoren.BaseClasses.Calculation;
 using zennoren.BaseClasses.Zones;
-using zennoren.Parser;
 using zennoren.Objects;
 using devDept.Geometry;
 

@@ -4,15 +4,8 @@ using System.Collections.Concurrent;
 using telrara.Objects;
 using zennoren.BaseClasses.Calculation;
 using zennoren.BaseClasses.TreeEvents;
-using zennoren.Calculation.Results;
-using zennoren.Calculation.Sources;
 using zennoren.Objects;
-using zennoren.Calculation.Incidents;
-using zennoren.BaseClasses.Parser;
 using devDept.Eyeshot.Entities;
-using static zennoren.Density_WW;
-using Microsoft.Scripting.Hosting;
-using zennoren.Parser;
 
 namespace zennoren.BaseClasses.Results
 {

@@ -1,11 +1,7 @@
 using telrara.Objects;
 using zennoren.BaseClasses.Calculation;
 using zennoren.BaseClasses.TreeEvents;
-using zennoren.Calculation.Results;
-using zennoren.Calculation.Sources;
 using zennoren.Objects;
-using zennoren.Calculation.Incidents;
-using zennoren.BaseClasses.Parser;
 using devDept.Eyeshot.Entities;
 
 namespace zennoren.BaseClasses.Results

@@ -1,9 +1,6 @@
 using telrara.Objects;
 using zennoren.BaseClasses.Calculation;
-using zennoren.Calculation.TreeEvents;
-using zennoren.Calculation.Sources;
 using zennoren.Objects;
-using zennoren.Calculation.Incidents;
 
 namespace zennoren.BaseClasses.TreeEvents
 {

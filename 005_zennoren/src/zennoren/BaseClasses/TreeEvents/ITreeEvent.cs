@@ -1,6 +1,5 @@
 using telrara.Objects;
 using zennoren.BaseClasses.Calculation;
-using zennoren.Calculation.TreeEvents;
 using zennoren.BaseClasses;
 
 namespace zennoren.BaseClasses.TreeEvents

@@ -1,12 +1,8 @@
 using System;
-using telrara.AdditionalCalculation;
-using telrara.AdditionalCalculation.Correcting;
-using telrara.AdditionalCalculation.RiskProcesses;
 using telrara.Objects;
 using zennoren.BaseClasses.ConfigBusBuffers;
 using zennoren.Objects;
 using zennoren.Calculation;
-using zennoren.Objects.ConfigBusBuffers;
 
 namespace zennoren.BaseClasses.Zones
 {

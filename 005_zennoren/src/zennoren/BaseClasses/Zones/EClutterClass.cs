@@ -11,7 +11,7 @@ namespace zennoren.BaseClasses.Zones
         /// <summary>
         /// Класс пространства 1
         /// </summary>
-        cc1,
+        cc1 = 1,
         /// <summary>
         /// Класс пространства 2
         /// </summary>

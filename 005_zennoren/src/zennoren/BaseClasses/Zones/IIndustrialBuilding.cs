@@ -1,8 +1,6 @@
 using telrara.Objects;
-using zennoren.NormativeData;
 using zennoren.BaseClasses.People;
 using zennoren.Objects;
-using zennoren.Parser;
 using devDept.Geometry;
 using devDept.Graphics;
 using devDept.Eyeshot;

@@ -1,5 +1,4 @@
 using telrara.Objects;
-using zennoren.NormativeData;
 using zennoren.BaseClasses.People;
 using zennoren.BaseClasses.TreeEvents;
 using devDept.Geometry;
@@ -9,7 +8,6 @@ using zennoren.BaseClasses.Incidents;
 using devDept.Eyeshot.Entities;
 using zennoren.Info;
 using zennoren.Objects;
-using zennoren.Parser;
 
 namespace zennoren.BaseClasses.Zones
 {

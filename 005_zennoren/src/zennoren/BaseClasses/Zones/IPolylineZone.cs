@@ -1,7 +1,6 @@
 using telrara.Objects;
 using zennoren.BaseClasses.Calculation;
 using zennoren.Objects;
-using zennoren.Parser;
 using devDept.Geometry;
 using devDept.Graphics;
 using devDept.Eyeshot;

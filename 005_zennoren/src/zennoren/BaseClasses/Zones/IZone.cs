@@ -1,14 +1,11 @@
 using System.Collections.Generic;
 using telrara.Objects;
 using zennoren.BaseClasses.TreeEvents;
-using zennoren.Calculation.Sources;
 using zennoren.BaseClasses.Calculation;
 using zennoren.Objects;
-using zennoren.Calculation.Zones;
 using devDept.Geometry;
 using devDept.Graphics;
 using devDept.Eyeshot;
-using zennoren.Parser;
 using devDept.Eyeshot.Entities;
 using zennoren.Info;
 

@@ -1,0 +1,9 @@
+namespace telrara.Info
+{
+    public enum MessagePriority
+    {
+        Info,
+        Warning,
+        Error,
+    }
+}

@@ -1,0 +1,10 @@
+using telrara.Controllers;
+
+namespace telrara.Instruments
+{
+    public interface IInstrument : IComponent
+    {
+        void select();
+        void UpdateState();
+    }
+}

@@ -1,0 +1,7 @@
+namespace MementoPattern
+{
+    public class CCaretaker : ICaretaker
+    {
+        public CMemento Memento { get; set; }
+    }
+}

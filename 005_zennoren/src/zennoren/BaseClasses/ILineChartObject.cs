@@ -1,0 +1,9 @@
+namespace zennoren.BaseClasses
+{
+    /// <summary>
+    /// A chart object whose series are lines over X values.
+    /// </summary>
+    public interface ILineChartObject : IChartObject
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace zennoren.BaseClasses.Zones
+{
+    /// <summary>
+    /// A building: a polygon that shields the calculation points behind it.
+    /// </summary>
+    public interface IBuilding : IPolygonObject, IShield
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace zennoren.BaseClasses.Zones
+{
+    /// <summary>
+    /// The industrial site's territory zone.
+    /// </summary>
+    public interface IFactoryZone : IPolygonZone
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace zennoren.Objects
+{
+    /// <summary>
+    /// A gas mixture substance.
+    /// </summary>
+    public interface IMixtureGas : IGas
+    {
+    }
+}
