@@ -18,10 +18,8 @@ namespace telrara.Controllers
         public static List<object> register(IEnumerable<Assembly> assemblies, IModel model, CInstrumentController instrumentController, Func<string, object> findControl)
         {
             var created = new List<object>();
-            foreach (var type in assemblies.Distinct().SelectMany(loadableTypes).OrderBy(t => t.FullName))
+            foreach (var type in assemblies.Distinct().SelectMany(loadableTypes).Where(isCreatableType).OrderBy(t => t.FullName))
             {
-                if (type.IsAbstract || type.IsInterface || type.ContainsGenericParameters || type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null)
-                    continue;
                 if (typeof(CExecutor).IsAssignableFrom(type))
                 {
                     var executor = (CExecutor)Activator.CreateInstance(type, true);
@@ -52,6 +50,21 @@ namespace telrara.Controllers
             }
             instrumentController?.initialize();
             return created;
+        }
+
+        /// <summary> A concrete executor or component with a parameterless constructor; a type whose base types do not load here (e.g. WPF under Mono) is not one. </summary>
+        private static bool isCreatableType(Type type)
+        {
+            try
+            {
+                return !type.IsAbstract && !type.IsInterface && !type.ContainsGenericParameters
+                    && (typeof(CExecutor).IsAssignableFrom(type) || typeof(IComponent).IsAssignableFrom(type))
+                    && type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null;
+            }
+            catch (Exception ex) when (ex is TypeLoadException || ex is System.IO.FileNotFoundException)
+            {
+                return false;
+            }
         }
 
         private static IEnumerable<Type> loadableTypes(Assembly assembly)

@@ -1,7 +1,9 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using telrara.Buses;
 using telrara.Executors;
+using telrara.Info;
 using telrara.Objects;
 using telrara.Project;
 
@@ -53,7 +55,7 @@ namespace telrara.Model
                 }
                 foreach (var pair in loaded)
                     foreach (var value in pair.Value.Properties)
-                        pair.Key.getProperty(value.Key)?.parse(value.Value);
+                        readValue(pair.Key, value.Key, value.Value);
                 foreach (var pair in loaded)
                     pair.Key.IsChangeNotificationEnabled = true;
                 ParameterBus.setParameter("ProjectFileName", fileName);
@@ -68,6 +70,22 @@ namespace telrara.Model
             }
             MessageBus.sendMessage(MessageDefinitions.ProjectLoaded, fileName);
             MessageBus.sendMessage(MessageDefinitions.ObjectListChanged);
+        }
+
+        /// <summary> Sets a saved value; a value that cannot be read is logged and the property keeps its default. </summary>
+        private static void readValue(IObject obj, string name, string text)
+        {
+            var property = obj.getProperty(name);
+            try
+            {
+                if (property == null || property.parse(text))
+                    return;
+            }
+            catch (Exception ex)
+            {
+                LogBus.addRecord(MessagePriority.Warning, ex.Message);
+            }
+            LogBus.addRecord(MessagePriority.Warning, string.Format("{0} ({1}): the saved value of {2} was not read", obj.getName(), obj.getId(), name));
         }
 
         /// <summary> Empties the model: a new project without a file. </summary>
@@ -104,8 +122,9 @@ namespace telrara.Model
         }
 
         /// <summary>
-        /// Adds to the list the owners of link properties (isRemoveOwnerWithLinkedObject) whose linked
-        /// object is in the list, with their descendants, until nothing more is added.
+        /// Adds to the list, with their descendants, until nothing more is added: the owners of link
+        /// properties (isRemoveOwnerWithLinkedObject) whose linked object is in the list, and the
+        /// linked objects of links (IsRemoveLinkedObject) whose owner is in the list.
         /// </summary>
         public void getObjectsLinkPropertyLinks(List<IObject> objects)
         {
@@ -114,20 +133,26 @@ namespace telrara.Model
             {
                 added = false;
                 foreach (var owner in getAllObjects())
-                {
-                    if (objects.Contains(owner))
-                        continue;
-                    var linked = owner.getProperties().OfType<CLinkProperty>()
-                        .Any(p => p.isRemoveOwnerWithLinkedObject && p.getValue() != null && objects.Contains(p.getValue()));
-                    if (!linked)
-                        continue;
-                    var subtree = new List<IObject> { owner };
-                    owner.getAllChilds(subtree);
-                    objects.AddRange(subtree.Where(o => !objects.Contains(o)));
-                    added = true;
-                }
+                    foreach (var link in owner.getProperties().OfType<CLinkProperty>())
+                    {
+                        var linked = link.getValue();
+                        if (linked == null || !containsObject(linked))
+                            continue;
+                        if (link.isRemoveOwnerWithLinkedObject && objects.Contains(linked) && !objects.Contains(owner))
+                            added |= addWithChilds(objects, owner);
+                        else if (link.IsRemoveLinkedObject && objects.Contains(owner) && !objects.Contains(linked))
+                            added |= addWithChilds(objects, linked);
+                    }
             }
             while (added);
+        }
+
+        private static bool addWithChilds(List<IObject> objects, IObject obj)
+        {
+            var subtree = new List<IObject> { obj };
+            obj.getAllChilds(subtree);
+            objects.AddRange(subtree.Where(o => !objects.Contains(o)));
+            return true;
         }
 
         /// <summary> Prepares a copy (Clone) for the model: a new id if its id is taken, the next free name index, and registration. </summary>

@@ -119,7 +119,7 @@ namespace telrara.Objects
         {
             if (string.IsNullOrEmpty(_name))
                 _name = getDefaultName();
-            addProperty(new CStringProperty("Name", this, nameof(_name)) { DisplayName = "Имя", Category = "00_Identification", Order = -1000 });
+            addProperty(new CStringProperty("Name", this, nameof(_name)) { DisplayName = telrara.Properties.Resources.Name, Category = "00_Identification", Order = -1000 });
             addProperty(new CIntProperty("NumericID", this, nameof(_numericId))
             {
                 DisplayName = "ID",

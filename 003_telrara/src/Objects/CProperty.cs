@@ -56,7 +56,8 @@ namespace telrara.Objects
         {
             Name = name;
             LinkedObject = linkedObject;
-            if (setter == null && getter.Body is MemberExpression member && (member.Member is FieldInfo || member.Member is PropertyInfo))
+            if (setter == null && getter.Body is MemberExpression member && (member.Member is FieldInfo || member.Member is PropertyInfo)
+                && member.Expression is ConstantExpression target && ReferenceEquals(target.Value, linkedObject))
                 _member = member.Member;
             else
             {

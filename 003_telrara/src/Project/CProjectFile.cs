@@ -1,8 +1,11 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
 using System.Xml;
+using telrara.Buses;
+using telrara.Info;
 using telrara.Objects;
 
 namespace telrara.Project
@@ -54,9 +57,19 @@ namespace telrara.Project
             writer.WriteAttributeString("Parent", obj.getParent()?.getId() ?? string.Empty);
             foreach (var property in obj.getProperties().Where(p => p.IsSerializable))
             {
+                string text;
+                try
+                {
+                    text = property.ToString() ?? string.Empty;
+                }
+                catch (Exception ex)
+                {
+                    LogBus.addRecord(MessagePriority.Warning, string.Format("{0}: {1} not saved: {2}", obj.getName(), property.Name, ex.Message));
+                    continue;
+                }
                 writer.WriteStartElement("Property");
                 writer.WriteAttributeString("Name", property.Name);
-                writer.WriteString(property.ToString() ?? string.Empty);
+                writer.WriteString(text);
                 writer.WriteEndElement();
             }
             writer.WriteEndElement();

@@ -3,6 +3,7 @@ using telrara.Buses;
 using telrara.Model;
 using telrara.Objects;
 using zennoren.BaseClasses.Incidents;
+using zennoren.Info;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -9,7 +9,7 @@ using telrara.Data;
 using telrara.Objects;
 using telrara.Utils.Tree;
 
-namespace telrara.Views
+namespace telrara.Views.TreeView
 {
     /// <summary>
     /// A tree of model objects in a WPF TreeView (_trv) made of TreeViewItems whose Tag is the
