@@ -424,6 +424,9 @@ namespace telrara.Views.TreeView
         public override void onCursorChanged()
         {
             base.onCursorChanged();
+            // Not linked to a tree control: nothing to select.
+            if (_trv == null)
+                return;
             IObject obj = getCurrentObject();
 
             // The lock stops the ClearSelection and selectNode below from writing the selection
