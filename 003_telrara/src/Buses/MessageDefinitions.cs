@@ -27,5 +27,7 @@ namespace telrara.Buses
         public const int RunInstrument = 18;
         /// <summary> A long operation's progress ended. </summary>
         public const int EndProgress = 19;
+        /// <summary> A property's value changed; the argument is the property (IProperty). </summary>
+        public const int PropertyValueChanged = 20;
     }
 }

@@ -10,6 +10,12 @@ namespace telrara.Model
             return new TransactionScope(model);
         }
 
+        /// <summary> A model without undo gets no transaction. </summary>
+        public static IDisposable Transaction(IModel model)
+        {
+            return new TransactionScope(model as ITransactionModel);
+        }
+
         private sealed class TransactionScope : IDisposable
         {
             private ITransactionModel _model;

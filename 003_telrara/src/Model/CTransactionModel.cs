@@ -105,15 +105,22 @@ namespace telrara.Model
                     }
         }
 
-        /// <summary> The objects and all their descendants. </summary>
+        /// <summary> The objects, all their descendants, and what their beforeRemove() adds (with its descendants). </summary>
         public List<IObject> GetRemovingObjects(List<IObject> objects)
         {
             var result = new List<IObject>();
-            foreach (var obj in objects)
+            var pending = new List<IObject>(objects);
+            for (int i = 0; i < pending.Count; i++)
             {
-                var all = new List<IObject> { obj };
-                obj.getAllChilds(all);
-                result.AddRange(all.Where(o => !result.Contains(o) && !isDeleteProtected(o)));
+                var all = new List<IObject> { pending[i] };
+                pending[i].getAllChilds(all);
+                foreach (var obj in all.Where(o => !result.Contains(o) && !isDeleteProtected(o)).ToList())
+                {
+                    result.Add(obj);
+                    var added = new List<IObject>();
+                    obj.beforeRemove(added);
+                    pending.AddRange(added);
+                }
             }
             return result;
         }
