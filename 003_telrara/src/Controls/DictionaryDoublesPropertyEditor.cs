@@ -13,7 +13,7 @@ namespace telrara.Controls
     /// A table of numbers by number: the table in short and a "..." button that edits its rows in a
     /// grid (Key, Value, titled by the property's headers). OK commits the whole table.
     /// </summary>
-    public class DictionaryDoublesPropertyEditor : PropertyEditor
+    public class DictionaryDoublesPropertyEditor : TextButtonPropertyEditor
     {
         public class Row
         {
@@ -21,27 +21,7 @@ namespace telrara.Controls
             public double Value { get; set; }
         }
 
-        private TextBlock _text;
-
-        protected override FrameworkElement createValueControl()
-        {
-            var panel = new DockPanel();
-            var edit = new Button { Content = "...", MinWidth = 25 };
-            edit.Click += (s, e) => editTable();
-            DockPanel.SetDock(edit, Dock.Right);
-            panel.Children.Add(edit);
-            _text = new TextBlock { VerticalAlignment = VerticalAlignment.Center, TextTrimming = TextTrimming.CharacterEllipsis };
-            panel.Children.Add(_text);
-            return panel;
-        }
-
-        protected override void showValue(IProperty property)
-        {
-            _text.Text = shownText(property);
-            _text.ToolTip = _text.Text;
-        }
-
-        private void editTable()
+        protected override void onButtonClick()
         {
             var property = LinkedProperty as CDictionaryDoublesProperty;
             if (property == null)

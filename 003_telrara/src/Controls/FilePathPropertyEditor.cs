@@ -10,13 +10,7 @@ namespace telrara.Controls
     {
         protected override FrameworkElement createValueControl()
         {
-            var panel = new DockPanel();
-            var browse = new Button { Content = "...", MinWidth = 25 };
-            browse.Click += (s, e) => browseFile();
-            DockPanel.SetDock(browse, Dock.Right);
-            panel.Children.Add(browse);
-            panel.Children.Add(base.createValueControl());
-            return panel;
+            return withButton(base.createValueControl(), browseFile);
         }
 
         private void browseFile()

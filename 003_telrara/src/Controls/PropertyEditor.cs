@@ -62,6 +62,18 @@ namespace telrara.Controls
             return property.IsUndefinedState ? string.Empty : property.ToFormattedString();
         }
 
+        /// <summary> The control with a "..." button on its right that runs the action. </summary>
+        protected static FrameworkElement withButton(FrameworkElement control, System.Action click)
+        {
+            var panel = new DockPanel();
+            var button = new Button { Content = "...", MinWidth = 25 };
+            button.Click += (s, e) => click();
+            DockPanel.SetDock(button, Dock.Right);
+            panel.Children.Add(button);
+            panel.Children.Add(control);
+            return panel;
+        }
+
         protected virtual FrameworkElement createValueControl()
         {
             _textBox = new TextBox { VerticalContentAlignment = VerticalAlignment.Center };

@@ -10,29 +10,9 @@ namespace telrara.Controls.PropertyEditors
     /// Several objects of the model: the chosen names and a "..." button listing the model's other
     /// objects with check boxes; OK commits the ticked ones.
     /// </summary>
-    public class ComboBoxMultiSelectPropertyEditor : PropertyEditor
+    public class ComboBoxMultiSelectPropertyEditor : TextButtonPropertyEditor
     {
-        private TextBlock _text;
-
-        protected override FrameworkElement createValueControl()
-        {
-            var panel = new DockPanel();
-            var choose = new Button { Content = "...", MinWidth = 25 };
-            choose.Click += (s, e) => chooseObjects();
-            DockPanel.SetDock(choose, Dock.Right);
-            panel.Children.Add(choose);
-            _text = new TextBlock { VerticalAlignment = VerticalAlignment.Center, TextTrimming = TextTrimming.CharacterEllipsis };
-            panel.Children.Add(_text);
-            return panel;
-        }
-
-        protected override void showValue(IProperty property)
-        {
-            _text.Text = shownText(property);
-            _text.ToolTip = _text.Text;
-        }
-
-        private void chooseObjects()
+        protected override void onButtonClick()
         {
             var property = LinkedProperty as CComboBoxMultiProperty;
             var model = property?.LinkedObject?.Model;
