@@ -9,8 +9,6 @@ namespace telrara.Buses
     {
         private static readonly List<string> _records = new List<string>();
 
-        public static IReadOnlyList<string> Records => _records;
-
         public static void addRecord(MessagePriority priority, string message)
         {
             lock (_records)

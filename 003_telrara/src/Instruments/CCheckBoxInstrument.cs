@@ -13,8 +13,6 @@ namespace telrara.Instruments
         protected bool _isChecked;
         private string _parameterName;
 
-        public bool IsChecked => _isChecked;
-
         protected void setParameterName(string name)
         {
             _parameterName = name;
