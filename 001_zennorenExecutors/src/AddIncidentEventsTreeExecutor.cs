@@ -19,7 +19,7 @@ namespace zennoren.Executors
         public override void initialize()
         {
             base.initialize();
-            addOperationCode(4113);
+            addOperationCode((int)zennoren.Info.ZennoRenQueryCode.ADDINCIDENTEVENTSTREE);
         }
         public override bool isCreatable()
         {
@@ -94,7 +94,7 @@ namespace zennoren.Executors
                     // Liquefied gas goes to the ammonia tree only when the factory enables ammonia
                     // specifics and the substance name starts with the Russian word for ammonia,
                     // compared in lower case.
-                    if (gasState == EGasState.LIQUID)
+                    if (gasState == EGasState.Liquified)
                     {
                         if (_model.getFirstObject<IFactory>().IsUseSpecificsOfAmmonia && gas.SubstanceName.ToLower().StartsWith("аммиак"))
                         {
@@ -220,7 +220,7 @@ namespace zennoren.Executors
                 {
                     // Only impulse-fed process pipes and flexible connections are tested; trunk
                     // lines and pumps are tested whatever their supply method.
-                    if (techPipelineLiquid.SupplyMethod == ESupplyMethod.IMPULSE)
+                    if (techPipelineLiquid.SupplyMethod == ESupplyMethod.ByPressure)
                     {
                         // A jet burner is chosen when the hole is small against the line: hole
                         // diameter times sqrt 5 must not exceed the pipe diameter, i.e. hole area
@@ -234,7 +234,7 @@ namespace zennoren.Executors
                 IFlexibleConnectionLiquid flexibleConnectionLiquid = objectWithSubstance as IFlexibleConnectionLiquid;
                 if (flexibleConnectionLiquid != null)
                 {
-                    if (flexibleConnectionLiquid.SupplyMethod == ESupplyMethod.IMPULSE)
+                    if (flexibleConnectionLiquid.SupplyMethod == ESupplyMethod.ByPressure)
                     {
                         if (depressurizationIncident.d * Math.Sqrt(5) <= flexibleConnectionLiquid.D)
                             isHaveToInsertBurner = true;
@@ -319,7 +319,7 @@ namespace zennoren.Executors
                 IPipelineLiquid techPipelineLiquid = objectWithSubstance as IPipelineLiquid;
                 if (techPipelineLiquid != null)
                 {
-                    if (techPipelineLiquid.SupplyMethod == ESupplyMethod.IMPULSE)
+                    if (techPipelineLiquid.SupplyMethod == ESupplyMethod.ByPressure)
                     {
                         if (depressurizationIncident.d * Math.Sqrt(5) <= techPipelineLiquid.d)
                             isHaveToInsertBurner = true;
@@ -329,7 +329,7 @@ namespace zennoren.Executors
                 IFlexibleConnectionLiquid flexibleConnectionLiquid = objectWithSubstance as IFlexibleConnectionLiquid;
                 if (flexibleConnectionLiquid != null)
                 {
-                    if (flexibleConnectionLiquid.SupplyMethod == ESupplyMethod.IMPULSE)
+                    if (flexibleConnectionLiquid.SupplyMethod == ESupplyMethod.ByPressure)
                     {
                         if (depressurizationIncident.d * Math.Sqrt(5) <= flexibleConnectionLiquid.D)
                             isHaveToInsertBurner = true;

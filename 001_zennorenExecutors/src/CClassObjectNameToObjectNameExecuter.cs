@@ -43,7 +43,7 @@ namespace zennoren.Executors
         public override void initialize()
         {
             base.initialize();
-            addOperationCode(4121);
+            addOperationCode((int)zennoren.Info.ZennoRenQueryCode.CLASS_OBJECT_NAME_TO_OBJECT_NAME);
 
             _objectFactory = new CObjectFactoryNoModel();
             _objectFactory.initialize();

@@ -12,7 +12,7 @@ namespace zennoren.Executors
         public override void initialize()
         {
             base.initialize();
-            addOperationCode(4120);
+            addOperationCode((int)zennoren.Info.ZennoRenQueryCode.GET_MAP_COORDINATES);
         }
         public override bool isCreatable()
         {
@@ -23,7 +23,7 @@ namespace zennoren.Executors
             if (query == null)
                 return;
 
-            if (query.OperationCode == 4120)
+            if (query.OperationCode == (int)zennoren.Info.ZennoRenQueryCode.GET_MAP_COORDINATES)
                 GetMapCoordinates(query);
         }
         /// <summary>

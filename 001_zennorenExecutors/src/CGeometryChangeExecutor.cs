@@ -4,13 +4,11 @@ using zennoren.Objects;
 using System;
 using telrara.Buses;
 using telrara.Executors;
-using telrara.Loggers;
 using telrara.Objects;
 using zennoren.BaseClasses;
 using zennoren.BaseClasses.Apparates;
 using zennoren.BaseClasses.People;
 using zennoren.Calculation;
-using zennoren.Constants;
 using Point2D = devDept.Geometry.Point2D;
 using Point3D = devDept.Geometry.Point3D;
 
@@ -26,8 +24,8 @@ namespace zennoren.Executors
         public override void initialize()
         {
             base.initialize();
-            addOperationCode((int)EOperationCodes.CGeometryChangeExecutor_OnScaleChanged);
-            addOperationCode((int)EOperationCodes.CGeometryChangeExecutor_CorrectPipelines);
+            addOperationCode((int)zennoren.Info.ZennoRenQueryCode.GEOMETRY_CHANGE);
+            addOperationCode((int)zennoren.Info.ZennoRenQueryCode.CORRECT_PIPELINES);
         }
 
         public override bool isCreatable()
@@ -41,10 +39,10 @@ namespace zennoren.Executors
                 return;
             switch (query.OperationCode)
             {
-                case (int)EOperationCodes.CGeometryChangeExecutor_OnScaleChanged:
+                case (int)zennoren.Info.ZennoRenQueryCode.GEOMETRY_CHANGE:
                     OnScaleChanged(query);
                     break;
-                case (int)EOperationCodes.CGeometryChangeExecutor_CorrectPipelines:
+                case (int)zennoren.Info.ZennoRenQueryCode.CORRECT_PIPELINES:
                     CorrectPipelines(query);
                     break;
             }
@@ -65,7 +63,7 @@ namespace zennoren.Executors
                 graphicObject.ChangeScale(scale);
             }
 
-            MessageBus.sendMessage((int)EMessageCodes.ChangeScaleForm, null);
+            MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.EYESHOTVIEWPORTLAYOUT_RECREATE_ALL_ENTITIES, null);
         }
 
        
@@ -165,7 +163,7 @@ namespace zennoren.Executors
                         // whole line.
                         LinkLastPoint(pipeline);
                         pipeline.OnGeometryChange();
-                        MessageBus.sendMessage((int)EMessageCodes.ChangeScaleForm, null);
+                        MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.EYESHOTVIEWPORTLAYOUT_RECREATE_ALL_ENTITIES, null);
                     }
                 }
                 else if (pipeline.getParent() is IPipeline parentPipeline)
@@ -231,14 +229,14 @@ namespace zennoren.Executors
                             pipeline.setParent(liquidapparate);
                             if (liquidapparate is IPointObject liquidapparate_p)
                                 pipeline.Vertices[pipeline.Vertices.Count - 1] = liquidapparate_p.Location.Clone() as Point3D;
-                            MessageBus.sendMessage((int)EMessageCodes.ChangeScaleForm, null);
+                            MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.EYESHOTVIEWPORTLAYOUT_RECREATE_ALL_ENTITIES, null);
                         }
                         else if (FindFuelStation(pipeline.Vertices[pipeline.Vertices.Count - 1], out ILiquidStation liquidstation))
                         {
                             pipeline.setParent(liquidstation);
                             if (liquidstation is IPointObject liquidapparate_p)
                                 pipeline.Vertices[pipeline.Vertices.Count - 1] = liquidapparate_p.Location.Clone() as Point3D;
-                            MessageBus.sendMessage((int)EMessageCodes.ChangeScaleForm, null);
+                            MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.EYESHOTVIEWPORTLAYOUT_RECREATE_ALL_ENTITIES, null);
                         }
                     }
                     else if (pipeline is IPipelineGas)
@@ -248,14 +246,14 @@ namespace zennoren.Executors
                             pipeline.setParent(gasapparate);
                             if (gasapparate is IPointObject gasapparate_p)
                                 pipeline.Vertices[pipeline.Vertices.Count - 1] = gasapparate_p.Location.Clone() as Point3D;
-                            MessageBus.sendMessage((int)EMessageCodes.ChangeScaleForm, null);
+                            MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.EYESHOTVIEWPORTLAYOUT_RECREATE_ALL_ENTITIES, null);
                         }
                         else if (FindFuelStation(pipeline.Vertices[pipeline.Vertices.Count - 1], out IGasStation gasstation))
                         {
                             pipeline.setParent(gasstation);
                             if (gasstation is IPointObject gasapparate_p)
                                 pipeline.Vertices[pipeline.Vertices.Count - 1] = gasapparate_p.Location.Clone() as Point3D;
-                            MessageBus.sendMessage((int)EMessageCodes.ChangeScaleForm, null);
+                            MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.EYESHOTVIEWPORTLAYOUT_RECREATE_ALL_ENTITIES, null);
                         }
                     }
                 }
@@ -338,7 +336,7 @@ namespace zennoren.Executors
             // Other apparatus is moved back under the apparatus manager.
             if (child is IFuelStationSection)
             {
-                var query = new CQuery((int)EOperationCodes.CApparatesManagerExecutor_Delete);
+                var query = new CQuery((int)telrara.Data.CQueryType.DELETE_OBJECT);
                 query.setParameter("IsShowQueryDialog", false);
                 query.setParameter("IsChangeCursorAfterDeleting", false);
                 query.setParameter("Object", child);

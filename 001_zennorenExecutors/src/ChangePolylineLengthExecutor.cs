@@ -1,17 +1,13 @@
 using System.Collections.Generic;
 using telrara.Buses;
 using telrara.Executors;
-using telrara.Loggers;
 using telrara.Objects;
 using zennoren.BaseClasses;
 using zennoren.BaseClasses.Apparates;
-using zennoren.BaseClasses.Buildings;
-using zennoren.Constants;
 using zennoren.Objects;
 using Point3D = devDept.Geometry.Point3D;
 using Scaling = devDept.Geometry.Scaling;
 using System.Linq;
-using telrara.BaseClasses;
 using zennoren.BaseClasses.Calculation;
 using zennoren.Calculation;
 
@@ -32,7 +28,7 @@ namespace zennoren.Executors
         public override void initialize()
         {
             base.initialize();
-            addOperationCode((int)EOperationCodes.ChangeObjectLength_Change);
+            addOperationCode((int)zennoren.Info.ZennoRenQueryCode.CHANGE_POLYLINE_LENGTH);
         }
 
         public override bool isCreatable()
@@ -126,7 +122,7 @@ namespace zennoren.Executors
             }
 
             gObj.OnGeometryChange();
-            MessageBus.sendMessage((int)EMessageCodes.PipelinesLengthChanged, null);
+            MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.EYESHOTVIEWPORTLAYOUT_RECREATE_ALL_ENTITIES, null);
         }
 
         /// <summary>

@@ -1,5 +1,3 @@
-using zennoren.BaseClasses.Buildings;
-using zennoren.BaseClasses.Buildings.Vegetations;
 using system = System;
 using telrara.Buses;
 using zennoren.BaseClasses.Calculation;
@@ -7,17 +5,10 @@ using telrara.Executors;
 using telrara.Objects;
 using zennoren.BaseClasses;
 using zennoren.BaseClasses.Apparates;
-using zennoren.BaseClasses.Apparates.LinearApparates;
 using zennoren.BaseClasses.People;
-using zennoren.BaseClasses.Terrain;
 using zennoren.Calculation;
-using zennoren.Constants;
-using zennoren.Loggers;
 using zennoren.Objects;
 using zennoren.Objects.People;
-using zennoren.Objects.Protections;
-using zennoren.Objects.Risks;
-using zennoren.Objects.Terrain;
 
 namespace zennoren.Executors
 {
@@ -30,8 +21,8 @@ namespace zennoren.Executors
         public override void initialize()
         {
             base.initialize();
-            addOperationCode((int)EOperationCodes.ChangeScale_Increase);
-            addOperationCode((int)EOperationCodes.ChangeScale_Decrease);
+            addOperationCode((int)zennoren.Info.ZennoRenQueryCode.INCREASE_SCALE);
+            addOperationCode((int)zennoren.Info.ZennoRenQueryCode.DECREASE_SCALE);
         }
 
         public override bool isCreatable()
@@ -66,10 +57,10 @@ namespace zennoren.Executors
             var scale = ConfigBus.getParameter<int>(scaleParam, 0);
             switch (query.OperationCode)
             {
-                case (int)EOperationCodes.ChangeScale_Increase:
+                case (int)zennoren.Info.ZennoRenQueryCode.INCREASE_SCALE:
                     scale++;
                     break;
-                case (int)EOperationCodes.ChangeScale_Decrease:
+                case (int)zennoren.Info.ZennoRenQueryCode.DECREASE_SCALE:
                     scale--;
                     break;
             }

@@ -31,7 +31,7 @@ namespace zennoren.Executors
             // The message handler ignores its payload and runs the check with a null query, which
             // execute never reads.
             telrara.Buses.MessageBus.subscribeToMessage(
-                (int)zennoren.Common.EZennoRenMessages.CHECK_EXISTANCE_OF_SUBSTANCE_IN_PROJECT_AND_DB, obj => execute(null)
+                (int)zennoren.Info.ZennoRenMessageCode.CHECK_EXISTANCE_OF_SUBSTANCE_IN_PROJECT_AND_DB, obj => execute(null)
                 );
         }
 
@@ -60,19 +60,19 @@ namespace zennoren.Executors
 
                 // Marshalled to the UI thread because the bus message may arrive from a worker
                 // thread.
-                var questionResult = Application.Current.Dispatcher.Invoke(() =>
+                var questionResult = CDialogRunner.ask(() => Application.Current.Dispatcher.Invoke(() =>
                 {
-                    return MessageBox.Show(questionMsg, "Проверка модели", MessageBoxButton.YesNo, MessageBoxImage.Warning);
-                });
+                    return MessageBox.Show(questionMsg, "Проверка модели", MessageBoxButton.YesNo, MessageBoxImage.Warning) == MessageBoxResult.Yes;
+                }), true);
 
-                if (questionResult == MessageBoxResult.Yes)
+                if (questionResult)
                 {
                     AddSubstancesToUserDB(nonExistingSubstances);
 
-                    Application.Current.Dispatcher.Invoke(() =>
+                    CDialogRunner.show(() => Application.Current.Dispatcher.Invoke(() =>
                     {
                         MessageBox.Show("Вещества скопированы в базу данных", "Проверка модели", MessageBoxButton.OK, MessageBoxImage.Information);
-                    });
+                    }));
                 }
             }
         }

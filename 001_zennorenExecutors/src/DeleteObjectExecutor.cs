@@ -25,7 +25,7 @@ namespace zennoren.Executors
         public override void initialize()
         {
             base.initialize();
-            addOperationCode((int)EOperationCode.DELETE_OBJECT);
+            addOperationCode((int)telrara.Data.CQueryType.DELETE_OBJECT);
         }
 
         public override bool isCreatable() { return true; }
@@ -87,7 +87,7 @@ namespace zennoren.Executors
                     List<IObject> nextBrauzeCursorObject = new List<IObject>();
                     // The browse tree may fill the list with the node to select next, which takes
                     // priority over the parent.
-                    telrara.Buses.MessageBus.sendMessage((int)zennoren.Common.EZennoRenMessages.GET_NEXT_BROWSE_TREE_CURSOR_OBJECT_WHEN_CURSOR_IS_DELETED, nextBrauzeCursorObject);
+                    telrara.Buses.MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.GET_NEXT_BROWSE_TREE_CURSOR_OBJECT_WHEN_CURSOR_IS_DELETED, nextBrauzeCursorObject);
                     objListToRemove.Add(objToRemove);
 
                     nextCursorObject = objToRemove.getParent();
@@ -98,7 +98,7 @@ namespace zennoren.Executors
 
             if (!objListToRemove.Any())
             {
-                MessageBox.Show("Нет объектов для удаления", Resources.DeletingObjectHeader, MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                CDialogRunner.show(() => MessageBox.Show("Нет объектов для удаления", Resources.DeletingObjectHeader, MessageBoxButton.OK, MessageBoxImage.Asterisk));
                 return;
             }
             // In a mixed selection the substances are dropped, so substances are deleted only when
@@ -110,7 +110,7 @@ namespace zennoren.Executors
             var deletingSubstances = objListToRemove.Where(x => x is ISubstance).Cast<ISubstance>().ToList();
             if (deletingSubstances.Any())
             {
-                telrara.Buses.MessageBus.sendQuery(new CQuery((int)zennoren.Common.EZennoRenOperationCode.FILL_SUBSTANCE_GRID));
+                telrara.Buses.MessageBus.sendQuery(new CQuery((int)zennoren.Info.ZennoRenQueryCode.FILL_SUBSTANCE_GRID));
                 // The grid refresh is requested before the remaining substances are read. The
                 // query is lazy and is re-evaluated for each deleted substance.
                 var orderedSubstances = _model.getFirstObject<IFactory>().getDirectChildCast<ISubstanceManager>()
@@ -133,24 +133,27 @@ namespace zennoren.Executors
 
                         if (!allowedSubstance.Any())
                         {
-                            MessageBox.Show("Горючая нагрузка " + substance.SubstanceName + " используется в модели."
-                                + Environment.NewLine + "Удаление невозможно.", "Удаление горючей нагрузки", MessageBoxButton.OK, MessageBoxImage.Stop);
+                            CDialogRunner.show(() => MessageBox.Show("Горючая нагрузка " + substance.SubstanceName + " используется в модели."
+                                + Environment.NewLine + "Удаление невозможно.", "Удаление горючей нагрузки", MessageBoxButton.OK, MessageBoxImage.Stop));
                             objListToRemove.Remove(substance);
                             continue;
                         }
 
-                        var replacingDialog = new SubstanceReplaceDialog(substance, allowedSubstance);
-
                         // Cancelling the dialog keeps the substance and leaves its apparatuses
                         // untouched.
+                        if (!CDialogRunner.ask(() =>
+                        {
+                        var replacingDialog = new SubstanceReplaceDialog(substance, allowedSubstance);
                         if (replacingDialog.ShowDialog() == true)
                         {
                             apparates.ForEach(app =>
                             {
                                 app.Substance = replacingDialog.SelectedSubstance as IBurnableSubstance;
                             });
+                            return true;
                         }
-                        else
+                        return false;
+                        }, false))
                         {
                             objListToRemove.Remove(substance);
                         }
@@ -179,8 +182,8 @@ namespace zennoren.Executors
 
                 msg.Append("?");
 
-                if (MessageBox.Show(msg.ToString(),
-                  caption, MessageBoxButton.YesNo, MessageBoxImage.Question) != MessageBoxResult.Yes)
+                if (!CDialogRunner.ask(() => MessageBox.Show(msg.ToString(),
+                  caption, MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes, true))
                     return;
             }
             var apparatuses = _model.getFirstObject<IFactory>()?.getDirectChildCast<IApparatesManager>();
@@ -246,7 +249,7 @@ namespace zennoren.Executors
                                 new MementoPattern.Commands.CObjectReparentCommand(child));
 
                             telrara.Buses.MessageBus.sendMessage(
-                                (int)telrara.Common.EASFMessages.REGISTER_MEMENTO, objectReparentCaretaker);
+                                telrara.Buses.MessageDefinitions.RegisterMemento, objectReparentCaretaker);
 
                             child.setParent(tempParent);
                         }
@@ -257,7 +260,7 @@ namespace zennoren.Executors
                             new MementoPattern.Commands.CCreateObjectCommand(objsToReturn));
 
                         telrara.Buses.MessageBus.sendMessage(
-                            (int)telrara.Common.EASFMessages.REGISTER_MEMENTO, removeCaretaker);
+                            telrara.Buses.MessageDefinitions.RegisterMemento, removeCaretaker);
 
                         foreach (var removedObject in objsToReturn)
                         {
@@ -268,10 +271,10 @@ namespace zennoren.Executors
                                 MementoPattern.ICaretaker recalcHumansCaretaker = new MementoPattern.CCaretaker();
                                 recalcHumansCaretaker.Memento = new MementoPattern.CMemento(
                                     new MementoPattern.Commands.CActionCommand(
-                                        () => telrara.Buses.MessageBus.sendQuery((int)zennoren.Common.EZennoRenOperationCode.RECALC_PEOPLES)));
+                                        () => telrara.Buses.MessageBus.sendQuery((int)zennoren.Info.ZennoRenQueryCode.UPDATE_PEOPLE_CALCULATION_ONLY)));
 
                                 telrara.Buses.MessageBus.sendMessage(
-                                    (int)telrara.Common.EASFMessages.REGISTER_MEMENTO, recalcHumansCaretaker);
+                                    telrara.Buses.MessageDefinitions.RegisterMemento, recalcHumansCaretaker);
                                 break;
                             }
                         }

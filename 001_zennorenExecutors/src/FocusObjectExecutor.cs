@@ -3,7 +3,6 @@ using telrara.Executors;
 using telrara.Objects;
 using System.Linq;
 using zennoren.BaseClasses;
-using zennoren.Common;
 using devDept.Eyeshot.Entities;
 
 namespace zennoren.Executors
@@ -16,7 +15,7 @@ namespace zennoren.Executors
         public override void initialize()
         {
             base.initialize();
-            addOperationCode((int)EZennoRenOperationCode.FOCUS_OBJECT);
+            addOperationCode((int)zennoren.Info.ZennoRenQueryCode.FOCUS_OBJECT);
         }
 
         public override bool isCreatable() { return true; }
@@ -50,7 +49,7 @@ namespace zennoren.Executors
                 {
                     var entity = entityObj.GetEntity();
                     if (entity != null)
-                        telrara.Buses.MessageBus.sendMessage((int)EZennoRenMessages.ZOOM_ENTITY, entity);
+                        telrara.Buses.MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.EYESHOTVIEWPORTLAYOUT_LOOK_AT_ENTITY, entity);
                 }
             }
         }

@@ -1,5 +1,5 @@
 using devDept.Geometry;
-using LaTeX;
+using zennoren.BaseClasses.LaTeX;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -12,7 +12,6 @@ using DB_SQLITE;
 using DB_SQLITE.DBCols;
 using zennoren.BaseClasses;
 using zennoren.BaseClasses.Apparates;
-using zennoren.BaseClasses.Factory;
 using zennoren.BaseClasses.People;
 using zennoren.BaseClasses.Results;
 using zennoren.BaseClasses.Zones;
@@ -30,12 +29,13 @@ namespace zennoren.Executors
         public override void initialize()
         {
             base.initialize();
-            addOperationCode((int)EZennorenOperationCode.ValidatePeopleDistributionObjects);
-            addOperationCode((int)EZennorenOperationCode.ValidateLiquifiedGasTemperature);
-            addOperationCode((int)EZennorenOperationCode.ValidateModel);
-            addOperationCode((int)EZennorenOperationCode.ValidateAfterCreateObject);
-            addOperationCode((int)EZennorenOperationCode.ValidatePeopleZoneDistributions);
-            addOperationCode((int)EZennorenOperationCode.CheckDefaultObjects);
+            addOperationCode((int)zennoren.Info.ZennoRenQueryCode.VALIDATE_PEOPLE_DISTRIBUTION_OBJECTS);
+            addOperationCode((int)zennoren.Info.ZennoRenQueryCode.VALIDATE_LIQUIFIED_GAS_TEMPERATURE);
+            addOperationCode((int)zennoren.Info.ZennoRenQueryCode.CHECK_IS_MODEL_CORRECT);
+            addOperationCode((int)zennoren.Info.ZennoRenQueryCode.CHECK_IS_NEW_OBJECT_CORRECT);
+            addOperationCode((int)zennoren.Info.ZennoRenQueryCode.CHECK_IS_PEOPLE_DISTRIBUTIONS_CORRECT);
+            addOperationCode((int)zennoren.Info.ZennoRenQueryCode.CHECK_DEFAULT_OBJECTS);
+            addOperationCode((int)zennoren.Info.ZennoRenQueryCode.VALIDATE_SUBSTANCES_IN_APPARATELINES);
         }
         public override bool isCreatable()
         {
@@ -48,34 +48,34 @@ namespace zennoren.Executors
             {
                 return;
             }
-            switch ((EZennorenOperationCode)query.OperationCode)
+            switch ((zennoren.Info.ZennoRenQueryCode)query.OperationCode)
             {
-                case EZennorenOperationCode.ValidatePeopleDistributionObjects:
+                case zennoren.Info.ZennoRenQueryCode.VALIDATE_PEOPLE_DISTRIBUTION_OBJECTS:
                     ValidatePeopleDistributionObjects();
-                    MessageBus.sendMessage((int)EZennorenMessageCode.BuildingsPropertiesChanged);
+                    MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectListChanged);
                     break;
-                case EZennorenOperationCode.ValidateLiquifiedGasTemperature:
+                case zennoren.Info.ZennoRenQueryCode.VALIDATE_LIQUIFIED_GAS_TEMPERATURE:
                     ValidateLiquifiedGasTemperature(query.getParameter<IObject>("Object"), false);
                     break;
-                case EZennorenOperationCode.ValidateModel:
+                case zennoren.Info.ZennoRenQueryCode.CHECK_IS_MODEL_CORRECT:
                     if (IsModelCorrect())
                     {
                         query.setParameter("IsModelCorrect", true);
                     }
                     break;
-                case EZennorenOperationCode.ValidateSubstanceInApparateLines:
+                case zennoren.Info.ZennoRenQueryCode.VALIDATE_SUBSTANCES_IN_APPARATELINES:
                     ValidateSubstancesInApparateLines();
                     break;
-                case EZennorenOperationCode.ValidatePeopleZoneDistributions:
+                case zennoren.Info.ZennoRenQueryCode.CHECK_IS_PEOPLE_DISTRIBUTIONS_CORRECT:
                     if (IsPeopleZoneDistributionsCorrect())
                     {
                         query.setParameter("IsPeopleDistributionsCorrect", true);
                     }
                     break;
-                case EZennorenOperationCode.ValidateAfterCreateObject:
+                case zennoren.Info.ZennoRenQueryCode.CHECK_IS_NEW_OBJECT_CORRECT:
                     ValideteAfterCreateObject(query);
                     break;
-                case EZennorenOperationCode.CheckDefaultObjects:
+                case zennoren.Info.ZennoRenQueryCode.CHECK_DEFAULT_OBJECTS:
                     checkDefaultObjects(query);
                     break;
             }
@@ -122,7 +122,7 @@ namespace zennoren.Executors
                 IPeopleZoneDistribution pzd = peopleZoneDistributions.FirstOrDefault(x => x.LinkedZone is IFactoryZone) as IPeopleZoneDistribution;
                 if (pzd == null)
                 {
-                    CQuery createPeopleZoneDistributionQuery = new CQuery((int)EOperationCode.CreateObject, "ClassName", dbFactoryZone.PeopleZoneDistributionClassName);
+                    CQuery createPeopleZoneDistributionQuery = new CQuery((int)telrara.Data.CQueryType.CREATE_OBJECT, "ClassName", dbFactoryZone.PeopleZoneDistributionClassName);
                     MessageBus.sendQuery(createPeopleZoneDistributionQuery);
                     pzd = createPeopleZoneDistributionQuery.getParameter<IPeopleZoneDistribution>("Object", null);
                     if (pzd != null)
@@ -201,7 +201,7 @@ namespace zennoren.Executors
                     // new distribution in a civilian zone.
                     if (pg.PeopleCategory == EPeopleCategory.Worker || !(zone is ICivilianZone))
                     {
-                        CQuery createPeopleZoneDistributionQuery = new CQuery((int)EOperationCode.CreateObject, "ClassName", zone.PeopleZoneDistributionClassName);
+                        CQuery createPeopleZoneDistributionQuery = new CQuery((int)telrara.Data.CQueryType.CREATE_OBJECT, "ClassName", zone.PeopleZoneDistributionClassName);
                         MessageBus.sendQuery(createPeopleZoneDistributionQuery);
                         pzd = createPeopleZoneDistributionQuery.getParameter<IPeopleZoneDistribution>("Object", null);
                         if (pzd != null)
@@ -295,7 +295,7 @@ namespace zennoren.Executors
             {
                 // This deletes the results manager when it has no children, with no dialog and
                 // with undo locked. The deletion does not become an undoable step.
-                CQuery deleuteResultsQuery = new CQuery((int)EOperationCode.DeleteObject);
+                CQuery deleuteResultsQuery = new CQuery((int)telrara.Data.CQueryType.DELETE_OBJECT);
                 deleuteResultsQuery.setParameter("IsShowQueryDialog", false);
                 deleuteResultsQuery.setParameter("IsChangeCursorAfterDeleting", true);
                 deleuteResultsQuery.setParameter("Object", resultsManager);
@@ -332,8 +332,8 @@ namespace zennoren.Executors
             {
                 // Geometry errors are reported one at a time. The first thrown exception stops the
                 // check, and the objects it names are selected for the user.
-                System.Windows.MessageBox.Show(exception.Message, "Проверка модели", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Exclamation);
-                MessageBus.sendQuery((int)EZennorenOperationCode.SelectObjects, "Object", exception.FaultObjects);
+                CDialogRunner.show(() => System.Windows.MessageBox.Show(exception.Message, "Проверка модели", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Exclamation));
+                MessageBus.sendQuery((int)zennoren.Info.ZennoRenQueryCode.FOCUS_OBJECT, "Object", exception.FaultObjects);
                 result = false;
             }
             return result;
@@ -489,6 +489,7 @@ namespace zennoren.Executors
                 }
 
                 if (differences.Any())
+                CDialogRunner.ask(() =>
                 {
                     var changesWindow = new SubstanceDbPropertiesDialog(substance.SubstanceName, differences);
                     if (changesWindow.ShowDialog().GetValueOrDefault())
@@ -514,7 +515,8 @@ namespace zennoren.Executors
                             }
                         }
                     }
-                }
+                    return true;
+                }, false);
             }
 
             // Both databases are closed only on the normal path. The method always returns true,
@@ -564,8 +566,8 @@ namespace zennoren.Executors
             }
             catch (ZennoRenNotSupportedException exception)
             {
-                System.Windows.MessageBox.Show(exception.Message, "Проверка модели", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Exclamation);
-                MessageBus.sendQuery((int)EZennorenOperationCode.SelectObjects, "Object", exception.FaultObjects);
+                CDialogRunner.show(() => System.Windows.MessageBox.Show(exception.Message, "Проверка модели", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Exclamation));
+                MessageBus.sendQuery((int)zennoren.Info.ZennoRenQueryCode.FOCUS_OBJECT, "Object", exception.FaultObjects);
                 result = false;
             }
             return result;
@@ -573,7 +575,7 @@ namespace zennoren.Executors
 
         private static void DeleteDistribution(IPeopleZoneDistribution pzd)
         {
-            CQuery deleuteResultsQuery = new CQuery((int)EOperationCode.DeleteObject);
+            CQuery deleuteResultsQuery = new CQuery((int)telrara.Data.CQueryType.DELETE_OBJECT);
             deleuteResultsQuery.setParameter("IsShowQueryDialog", false);
             deleuteResultsQuery.setParameter("IsChangeCursorAfterDeleting", false);
             deleuteResultsQuery.setParameter("Object", pzd);
@@ -611,24 +613,24 @@ namespace zennoren.Executors
                         // parent of 0.5 lift it to 0.7.
                         if(s > 1)
                         {
-                            System.Windows.MessageBox.Show(
+                            CDialogRunner.show(() => System.Windows.MessageBox.Show(
                                 string.Format(zennoren.Properties.Resources.PeoplePresentChildProbabilityError, peopleZoneDistribution.getName() ?? ""),
                                 "Проверка модели. " + group.getName(),
-                                System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Exclamation);
-                            MessageBus.sendQuery((int)EZennorenOperationCode.SelectObjects, "Object", group);
+                                System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Exclamation));
+                            MessageBus.sendQuery((int)zennoren.Info.ZennoRenQueryCode.FOCUS_OBJECT, "Object", group);
                             return false;
                         }
-                        var dialogResult = System.Windows.MessageBox.Show(
+                        var dialogResult = CDialogRunner.ask(() => System.Windows.MessageBox.Show(
                             string.Format(zennoren.Properties.Resources.PeoplePresentChildProbabilityError, peopleZoneDistribution.getName())
                             + "\n" + zennoren.Properties.Resources.PeoplePresentChildProbabilityQuestion,
                             "Проверка модели. " + group.getName(),
                             System.Windows.MessageBoxButton.YesNo,
-                            System.Windows.MessageBoxImage.Exclamation);
-                        if (dialogResult == System.Windows.MessageBoxResult.Yes)
+                            System.Windows.MessageBoxImage.Exclamation) == System.Windows.MessageBoxResult.Yes, true);
+                        if (dialogResult)
                             peopleZoneDistribution.Qim = s;
                         else
                         {
-                            MessageBus.sendQuery((int)EZennorenOperationCode.SelectObjects, "Object", group);
+                            MessageBus.sendQuery((int)zennoren.Info.ZennoRenQueryCode.FOCUS_OBJECT, "Object", group);
                             return false;
                         }
                     }
@@ -649,20 +651,20 @@ namespace zennoren.Executors
                 // 1]. Above 1 and exactly 0 are both rejected.
                 if (probabilitySum > 1)
                 {
-                    System.Windows.MessageBox.Show(
+                    CDialogRunner.show(() => System.Windows.MessageBox.Show(
                         string.Format(zennoren.Properties.Resources.PeoplePresentProbabilityError, group.getName()),
                         "Проверка модели",
-                        System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Exclamation);
-                    MessageBus.sendQuery((int)EZennorenOperationCode.SelectObjects, "Object", group);
+                        System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Exclamation));
+                    MessageBus.sendQuery((int)zennoren.Info.ZennoRenQueryCode.FOCUS_OBJECT, "Object", group);
                     return false;
                 }
                 else if (probabilitySum == 0)
                 {
-                    System.Windows.MessageBox.Show(
+                    CDialogRunner.show(() => System.Windows.MessageBox.Show(
                         string.Format(zennoren.Properties.Resources.PeoplePresentProbabilityIsZeroError, group.getName()),
                         "Проверка модели",
-                        System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Exclamation);
-                    MessageBus.sendQuery((int)EZennorenOperationCode.SelectObjects, "Object", group);
+                        System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Exclamation));
+                    MessageBus.sendQuery((int)zennoren.Info.ZennoRenQueryCode.FOCUS_OBJECT, "Object", group);
                     return false;
                 }
             }
@@ -694,10 +696,10 @@ namespace zennoren.Executors
             {
                 string resultMessage = "Не указано значение потенциального риска в здании (зданиях), где присутствуют люди:" + Environment.NewLine + "- ";
                 IEnumerable<string> namesEnumerable = zonesWhere0.OrderBy(x => x, new ZennoRenObjectComparer()).Select(x => x.Name);
-                if (System.Windows.MessageBox.Show(resultMessage + string.Join(";" + Environment.NewLine + "- ", namesEnumerable) + "." + Environment.NewLine + "Продолжить?",
+                if (!CDialogRunner.ask(() => System.Windows.MessageBox.Show(resultMessage + string.Join(";" + Environment.NewLine + "- ", namesEnumerable) + "." + Environment.NewLine + "Продолжить?",
                     "Проверка модели",
                     System.Windows.MessageBoxButton.YesNo,
-                    System.Windows.MessageBoxImage.Exclamation) == System.Windows.MessageBoxResult.No)
+                    System.Windows.MessageBoxImage.Exclamation) != System.Windows.MessageBoxResult.No, true))
                     return false;
             }
             return true;
@@ -861,11 +863,11 @@ namespace zennoren.Executors
                 // Temperature t is in °C and Tc is in kelvins, using 273 as the offset. For
                 // example, t = 100 with Tc = 369.8 gives 373 > 369.8, so the liquid state is
                 // rejected.
-                if (obj is ITechApparateGas tAG && tAG.GasState == EGasState.Liquid && (tAG.t + 273) > tAG.Gas.Tc)
+                if (obj is ITechApparateGas tAG && tAG.GasState == EGasState.Liquified && (tAG.t + 273) > tAG.Gas.Tc)
                 {
                     AddIncorrectApparate(tAG, tAG.Gas);
                 }
-                else if (obj is IMagistralGas mG && mG.GasState == EGasState.Liquid && (mG.t + 273) > mG.Gas.Tc)
+                else if (obj is IMagistralGas mG && mG.GasState == EGasState.Liquified && (mG.t + 273) > mG.Gas.Tc)
                 {
                     AddIncorrectApparate(mG, mG.Gas);
                 }
@@ -923,7 +925,7 @@ namespace zennoren.Executors
             // through a chain of pipelines. That chain is followed by Inlet.
             var notValidApparates = apparatesManager
                  .GetAllChildsCast<IPipelineLiquid>()
-                 .Where(p => p.IsEnabled && p.SupplyMethod == ESupplyMethod.Gravitation);
+                 .Where(p => p.IsEnabled && p.SupplyMethod == ESupplyMethod.ByGravity);
 
             List<IPipelineLiquid> pipelinesPumperSupplyMethodIsNotCorrect = new();
             foreach (var pipeline in notValidApparates)
@@ -958,7 +960,7 @@ namespace zennoren.Executors
 
             foreach (var pipeline in apparatesManager
                 .GetAllChildsCast<IPipelineLiquid>()
-                .Where(p => p.IsEnabled && p.SupplyMethod == ESupplyMethod.Pumper))
+                .Where(p => p.IsEnabled && p.SupplyMethod == ESupplyMethod.ByPressure))
             {
                 if (TryGetInsertingPumper<IPumperLiquid>(pipeline, out var insertedPumper))
                 {
@@ -988,9 +990,9 @@ namespace zennoren.Executors
                     message += group.Key.Name + " - " + string.Join(", ", group.Select(g => g.pipeline.Name)) + System.Environment.NewLine;
                 }
                 message += "Продолжить?";
-                if (System.Windows.MessageBox.Show(message, "Проверка модели",
+                if (!CDialogRunner.ask(() => System.Windows.MessageBox.Show(message, "Проверка модели",
                         System.Windows.MessageBoxButton.YesNo,
-                        System.Windows.MessageBoxImage.Exclamation) == System.Windows.MessageBoxResult.No)
+                        System.Windows.MessageBoxImage.Exclamation) != System.Windows.MessageBoxResult.No, true))
                 {
                     return false;
                 }
@@ -1013,8 +1015,8 @@ namespace zennoren.Executors
             }
             catch (ZennoRenNotSupportedException exception)
             {
-                System.Windows.MessageBox.Show(exception.Message, "Проверка модели", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Exclamation);
-                MessageBus.sendQuery((int)EZennorenOperationCode.SelectObjects, "Object", exception.FaultObjects);
+                CDialogRunner.show(() => System.Windows.MessageBox.Show(exception.Message, "Проверка модели", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Exclamation));
+                MessageBus.sendQuery((int)zennoren.Info.ZennoRenQueryCode.FOCUS_OBJECT, "Object", exception.FaultObjects);
             }
         }
 
@@ -1062,8 +1064,8 @@ namespace zennoren.Executors
             }
             catch (ZennoRenNotSupportedException exception)
             {
-                System.Windows.MessageBox.Show(exception.Message, "Проверка модели", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Exclamation);
-                MessageBus.sendQuery((int)EZennorenOperationCode.SelectObjects, "Object", exception.FaultObjects);
+                CDialogRunner.show(() => System.Windows.MessageBox.Show(exception.Message, "Проверка модели", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Exclamation));
+                MessageBus.sendQuery((int)zennoren.Info.ZennoRenQueryCode.FOCUS_OBJECT, "Object", exception.FaultObjects);
             }
         }
 
@@ -1077,7 +1079,7 @@ namespace zennoren.Executors
             // nothing, the model is left unchanged.
             if (mapTerritoryManager is null)
             {
-                CQuery createMapTerritoryManagerQuery = new CQuery((int)EOperationCode.CreateObject, "ClassName", "CMapTerritoryManager");
+                CQuery createMapTerritoryManagerQuery = new CQuery((int)telrara.Data.CQueryType.CREATE_OBJECT, "ClassName", "CMapTerritoryManager");
                 MessageBus.sendQuery(createMapTerritoryManagerQuery);
                 mapTerritoryManager = createMapTerritoryManagerQuery.getParameter<IMapTerritoryManager>("Object", null);
                 if (mapTerritoryManager is not null)

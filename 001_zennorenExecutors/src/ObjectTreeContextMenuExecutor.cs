@@ -39,7 +39,7 @@ namespace zennoren.Executors
         public override void initialize()
         {
             base.initialize();
-            addOperationCode((int)zennoren.Common.EZennoRenOperationCode.CREATE_OBJECT_TREE_COTNEXTMENU);
+            addOperationCode((int)zennoren.Info.ZennoRenQueryCode.CREATE_OBJECT_TREE_CONTEXT_MENU);
 
             string[] properties = { "Header", "IsEnabled", "Tag", "Icon", "InputGestureText", "Visibility" };
 
@@ -55,7 +55,7 @@ namespace zennoren.Executors
             if (query == null)
                 return;
 
-            if (query.OperationCode == (int)zennoren.Common.EZennoRenOperationCode.CREATE_OBJECT_TREE_COTNEXTMENU)
+            if (query.OperationCode == (int)zennoren.Info.ZennoRenQueryCode.CREATE_OBJECT_TREE_CONTEXT_MENU)
                 createObjectTreeContextMenu(query);
         }
 

@@ -7,8 +7,8 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Windows;
-using telrara.AppStarter;
 using telrara.Buses;
+using telrara.Common;
 using telrara.Controls.Dialogs;
 using telrara.Executors;
 using telrara.Helpers;
@@ -31,11 +31,11 @@ namespace zennoren.Executors
         public override void initialize()
         {
             base.initialize();
-            addOperationCode(CommandCodes.CreateReport);
-            addOperationCode(CommandCodes.CreateReportTitlePage);
-            addOperationCode(CommandCodes.ReportSettings);
-            addOperationCode(CommandCodes.CreateReportPreview);
-            MessageBus.subscribeToMessage(EventCodes.CancelCurrentOperation, OnCancelCurrentOperation);
+            addOperationCode((int)zennoren.Info.ZennoRenQueryCode.CREATE_REPORT);
+            addOperationCode((int)zennoren.Info.ZennoRenQueryCode.CREATE_REPORT_TITLEPAGE);
+            addOperationCode((int)zennoren.Info.ZennoRenQueryCode.SHOW_REPORT_SETTINGS_DIALOG);
+            addOperationCode((int)zennoren.Info.ZennoRenQueryCode.CREATE_REPORT_PREVIEW);
+            MessageBus.subscribeToMessage((int)zennoren.Info.ZennoRenMessageCode.CANCEL_CURRENT_OPERATION, OnCancelCurrentOperation);
         }
 
         private void OnCancelCurrentOperation(object a = null)
@@ -65,19 +65,19 @@ namespace zennoren.Executors
 
             switch (query.OperationCode)
             {
-                case CommandCodes.CreateReport:
+                case (int)zennoren.Info.ZennoRenQueryCode.CREATE_REPORT:
                     createReport(query);
                     break;
 
-                case CommandCodes.CreateReportTitlePage:
+                case (int)zennoren.Info.ZennoRenQueryCode.CREATE_REPORT_TITLEPAGE:
                     CreateReportTitlePage(query);
                     break;
 
-                case CommandCodes.CreateReportPreview:
+                case (int)zennoren.Info.ZennoRenQueryCode.CREATE_REPORT_PREVIEW:
                     CreateReportPreview(query);
                     break;
 
-                case CommandCodes.ReportSettings:
+                case (int)zennoren.Info.ZennoRenQueryCode.SHOW_REPORT_SETTINGS_DIALOG:
                     showReportSettingsDialog(query);
                     break;
             }
@@ -138,15 +138,15 @@ namespace zennoren.Executors
                     // A screenshot failure ends the whole command, and the conversion stage is
                     // skipped.
                     _isCanceled = true;
-                    MessageBox.Show(screenshotException.Message, TelraraResources.ReportCreationError, MessageBoxButton.OK, MessageBoxImage.Hand);
+                    CDialogRunner.show(() => MessageBox.Show(screenshotException.Message, TelraraResources.ReportCreationError, MessageBoxButton.OK, MessageBoxImage.Hand));
                 }
                 catch (Exception exception)
                 {
                     _isCanceled = true;
-                    Application.Current.Dispatcher.Invoke(() =>
+                    CDialogRunner.show(() => Application.Current.Dispatcher.Invoke(() =>
                     {
                         ErrorMessageDialog.ShowErrorMessageWithStackTrace(exception, TelraraResources.ReportCreationError);
-                    });
+                    }));
                 }
             });
 
@@ -166,12 +166,13 @@ namespace zennoren.Executors
             var is2DView = ConfigBus.getParameter("Is2DView", false);
 
             if (is2DView)
+            CDialogRunner.show(() =>
             {
                 var mw = ParameterBus.getParameter<Window>("MainWindow");
                 var viewportLayout = mw?.FindName("viewportLayout1") as devDept.Eyeshot.Model;
 
                 viewportLayout?.ZoomFit(false, 20);
-            }
+            });
 
             _isInProcess = true;
             ZennoRenProgressDialog.StartProgress("ZennoRen", Resources.ReportConvertingToDocx, 2, true, false, _model, () =>
@@ -188,10 +189,10 @@ namespace zennoren.Executors
                 catch (Exception exception)
                 {
                     _isCanceled = true;
-                    Application.Current.Dispatcher.Invoke(() =>
+                    CDialogRunner.show(() => Application.Current.Dispatcher.Invoke(() =>
                     {
                         ErrorMessageDialog.ShowErrorMessageWithStackTrace(exception, TelraraResources.ReportCreationError);
-                    });
+                    }));
                 }
 
                 ZennoRenProgressDialog.CloseDialog();
@@ -208,7 +209,7 @@ namespace zennoren.Executors
 
             // The CreateReport code is broadcast only after the final file has been copied into
             // place.
-            MessageBus.sendMessage(CommandCodes.CreateReport);
+            MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.REPORT_CREATION_FINISHED);
             TryToOpenFileQueryDialog(TelraraResources.OpenReportQuery, fileName);
         }
 
@@ -216,8 +217,8 @@ namespace zennoren.Executors
         {
             try
             {
-                var pandocExe = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location) + "\\3rdparty\\LaTeX\\pandoc.exe";
-                var docxStylesheet = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location) + "\\3rdparty\\LaTeX\\stylesheet.docx";
+                var pandocExe = CCommonFunctions.getFullFileNameFromExeApp(@"3rdparty\LaTeX\pandoc.exe");
+                var docxStylesheet = CCommonFunctions.getFullFileNameFromExeApp(@"3rdparty\LaTeX\stylesheet.docx");
 
                 // The stylesheet is copied to the user's AppData once and never overwritten. Later
                 // edits there take effect, and changes to the shipped stylesheet do not reach
@@ -247,7 +248,7 @@ namespace zennoren.Executors
                 var stdErr = pandocProcess.StandardError.ReadToEnd();
                 if (!string.IsNullOrWhiteSpace(stdErr))
                 {
-                    MessageBox.Show(stdErr, TelraraResources.ReportCreationError, MessageBoxButton.OK, MessageBoxImage.Hand);
+                    CDialogRunner.show(() => MessageBox.Show(stdErr, TelraraResources.ReportCreationError, MessageBoxButton.OK, MessageBoxImage.Hand));
                     return false;
                 }
             }
@@ -266,7 +267,7 @@ namespace zennoren.Executors
         {
             var fileName = query.getParameter("FileName", string.Empty);
 
-            var titlePagePath = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location) + "\\3rdparty\\LaTeX\\TitlePage.docx";
+            var titlePagePath = CCommonFunctions.getFullFileNameFromExeApp(@"3rdparty\LaTeX\TitlePage.docx");
             var tmpFileName = TempFilesBus.GetTempFileName();
 
             // The template is copied to a temp file so the shipped TitlePage.docx is never
@@ -344,7 +345,7 @@ namespace zennoren.Executors
                 {
                     // Only SystemException is caught here, which includes IOException and
                     // UnauthorizedAccessException. Other exceptions propagate.
-                    if (MessageBox.Show("Не удается заменить файл " + destination + "." + Environment.NewLine + "Если файл открыт, закройте его и повторите попытку." + Environment.NewLine + "Повторить попытку?", "Ошибка записи файла", MessageBoxButton.YesNo, MessageBoxImage.Warning) != MessageBoxResult.Yes)
+                    if (!CDialogRunner.ask(() => MessageBox.Show("Не удается заменить файл " + destination + "." + Environment.NewLine + "Если файл открыт, закройте его и повторите попытку." + Environment.NewLine + "Повторить попытку?", "Ошибка записи файла", MessageBoxButton.YesNo, MessageBoxImage.Warning) == MessageBoxResult.Yes, false))
                         return false;
                 }
             }
@@ -356,7 +357,7 @@ namespace zennoren.Executors
         /// </summary>
         private bool TryToOpenFileQueryDialog(string messageBoxText, string filename)
         {
-            if (MessageBox.Show(messageBoxText, TelraraResources.Report, MessageBoxButton.YesNo, MessageBoxImage.Question) != MessageBoxResult.Yes)
+            if (!CDialogRunner.ask(() => MessageBox.Show(messageBoxText, TelraraResources.Report, MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes, false))
                 return false;
 
             while (true)
@@ -368,7 +369,7 @@ namespace zennoren.Executors
                 }
                 catch (Exception exception)
                 {
-                    if (MessageBox.Show("Ошибка при открытии файла: " + exception.Message + Environment.NewLine + "Повторить попытку?", TelraraResources.Error, MessageBoxButton.YesNo, MessageBoxImage.Error) != MessageBoxResult.Yes)
+                    if (!CDialogRunner.ask(() => MessageBox.Show("Ошибка при открытии файла: " + exception.Message + Environment.NewLine + "Повторить попытку?", TelraraResources.Error, MessageBoxButton.YesNo, MessageBoxImage.Error) == MessageBoxResult.Yes, false))
                         return false;
                 }
             }
@@ -409,10 +410,10 @@ namespace zennoren.Executors
             try
             {
                 var buffer = string.Empty;
-                var pandocExe = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location) + "\\3rdparty\\LaTeX\\pandoc.exe";
-                var mathJs = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location) + "\\3rdparty\\MathJax\\es5\\tex-mml-chtml.js";
+                var pandocExe = CCommonFunctions.getFullFileNameFromExeApp(@"3rdparty\LaTeX\pandoc.exe");
+                var mathJs = CCommonFunctions.getFullFileNameFromExeApp(@"3rdparty\MathJax\es5\tex-mml-chtml.js");
 
-                var templateFile = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location) + "\\3rdparty\\LaTeX\\template.html";
+                var templateFile = CCommonFunctions.getFullFileNameFromExeApp(@"3rdparty\LaTeX\template.html");
 
                 var stylesDirectory = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\ZennoRen\\Styles\\";
                 Directory.CreateDirectory(stylesDirectory);
@@ -453,7 +454,7 @@ namespace zennoren.Executors
                     var stdErr = pandocProcess.StandardError.ReadToEnd();
                     if (!string.IsNullOrWhiteSpace(stdErr))
                     {
-                        MessageBox.Show(stdErr, TelraraResources.ReportCreationError, MessageBoxButton.OK, MessageBoxImage.Hand);
+                        CDialogRunner.show(() => MessageBox.Show(stdErr, TelraraResources.ReportCreationError, MessageBoxButton.OK, MessageBoxImage.Hand));
                         return false;
                     }
                 }

@@ -15,7 +15,7 @@ namespace zennoren.Executors
     {
       base.initialize ();
       
-      addOperationCode ( 4124 );
+      addOperationCode ( (int)zennoren.Info.ZennoRenQueryCode.APPLY_3DMODELS_TO_ALL_OBJECTS );
     }
     
     public override bool isCreatable()
@@ -58,7 +58,7 @@ namespace zennoren.Executors
       }
       
       //send update 3D model message
-      telrara.Buses.MessageBus.sendMessage ( 4101,
+      telrara.Buses.MessageBus.sendMessage ( (int)zennoren.Info.ZennoRenMessageCode.EYESHOTVIEWPORTLAYOUT_RECREATE_ALL_ENTITIES,
                                          null );
     }
   }

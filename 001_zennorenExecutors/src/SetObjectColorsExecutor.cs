@@ -1,10 +1,8 @@
 using System.Collections.Generic;
-using telrara.Values;
 using telrara.Data;
 using telrara.Executors;
 using telrara.Model;
 using telrara.Objects;
-using telrara.Visual3d;
 using telrara.Helpers;
 
 namespace zennoren.Executors
@@ -19,7 +17,7 @@ namespace zennoren.Executors
     {
       base.initialize ();
       
-      addOperationCode ( 4123 );
+      addOperationCode ( (int)zennoren.Info.ZennoRenQueryCode.APPLY_OBJECT_COLORS_TO_ALL_OBJECTS );
     }
     
     public override bool isCreatable()
@@ -46,7 +44,7 @@ namespace zennoren.Executors
         
         // The colour is converted once per entry and stored as an ARGB integer shared by all
         // matching objects.
-        int levelColor = ColorHelper.ToArgb ( colorInfo.Color );
+        int levelColor = colorInfo.Argb;
         foreach ( IObject obj in objects )
         {
           // Change events are suppressed per object; the messages after the loop refresh the scene
@@ -59,9 +57,9 @@ namespace zennoren.Executors
         }
       }
       
-      telrara.Buses.MessageBus.sendMessage ( 4102,
+      telrara.Buses.MessageBus.sendMessage ( (int)zennoren.Info.ZennoRenMessageCode.EYESHOTVIEWPORTLAYOUT_REGEN_FIELDPOINTS,
                                          null );
-      telrara.Buses.MessageBus.sendMessage ( 4099,
+      telrara.Buses.MessageBus.sendMessage ( (int)zennoren.Info.ZennoRenMessageCode.EYESHOTVIEWPORTLAYOUT_INVALIDATE,
                                          null );
     }
   }

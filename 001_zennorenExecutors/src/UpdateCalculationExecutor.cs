@@ -6,17 +6,11 @@ using System.Windows;
 using System.Windows.Media.Media3D;
 using telrara.Buses;
 using telrara.Executors;
-using telrara.Helpers.SQLiteHelperNamespace;
-using telrara.Buses.ParallelProgressDialogBusNamespace;
-using telrara.Log;
 using telrara.Model;
 using telrara.Objects;
 using telrara.Properties;
-using telrara.Values;
-using telrara.Visual3d;
 using zennoren.BaseClasses;
 using zennoren.BaseClasses.Calculation;
-using zennoren.Controls.Windows;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using zennoren.Objects.Calculation;
@@ -36,8 +30,8 @@ namespace zennoren.Executors
     {
       base.initialize ();
       
-      addOperationCode ( 4109 );
-      addOperationCode ( 4110 );
+      addOperationCode ( (int)zennoren.Info.ZennoRenQueryCode.UPDATE_CALCULATION );
+      addOperationCode ( (int)zennoren.Info.ZennoRenQueryCode.UPDATE_PEOPLE_CALCULATION_ONLY );
     }
     
     public override bool isCreatable()
@@ -67,14 +61,14 @@ namespace zennoren.Executors
           {
             switch ( query.OperationCode )
             {
-              case 4109 :
+              case (int)zennoren.Info.ZennoRenQueryCode.UPDATE_CALCULATION :
                 // Closing the dialog cancels the token; disposing it after the await closes the
                 // dialog however the task ends.
                 using ( ParallelProgressDialog.ShowDialog ( Properties.Resources.CalculatingProgress, 
                                                             () => cts.Cancel () ) )
                   await Task.Run ( () => factory.Calculate ( cts.Token ) );
                 break;
-              case 4110 :
+              case (int)zennoren.Info.ZennoRenQueryCode.UPDATE_PEOPLE_CALCULATION_ONLY :
                 // The people recalculation runs only on existing results; otherwise nothing runs
                 // and the success branch still follows.
                 if ( factory.IsCalculated )
@@ -92,12 +86,12 @@ namespace zennoren.Executors
           // Each failure path cancels the token so the check below clears partial results.
           cts.Cancel ();
 
-          System.Windows.Application.Current.Dispatcher.Invoke ( () => System.Windows.MessageBox.Show ( nse.Message,
+          CDialogRunner.show ( () => System.Windows.Application.Current.Dispatcher.Invoke ( () => { System.Windows.MessageBox.Show ( nse.Message,
                                                                           Resources.CalculationError,
                                                                           MessageBoxButton.OK, 
-                                                                          MessageBoxImage.Hand ) );
+                                                                          MessageBoxImage.Hand ); } ) );
 
-          MessageBus.sendQuery ( 4117,
+          MessageBus.sendQuery ( (int)zennoren.Info.ZennoRenQueryCode.FOCUS_OBJECT,
                                  "Object",
                                  nse.FaultObjects );
         }
@@ -137,6 +131,7 @@ namespace zennoren.Executors
           // is sent.
           if ( sb.Length > 0 )
           {
+            CDialogRunner.show ( () => {
             var cd = new CCustomScrollingDialog ()
             {
               Message = sb.ToString ()
@@ -152,8 +147,9 @@ namespace zennoren.Executors
               Width = 650,
               Height = 500
             }.ShowDialog ();
+            } );
 
-            MessageBus.sendQuery ( 4117,
+            MessageBus.sendQuery ( (int)zennoren.Info.ZennoRenQueryCode.FOCUS_OBJECT,
                                    "Object",
                                    faultObjects );
           }
@@ -172,13 +168,13 @@ namespace zennoren.Executors
         {
           ConfigBus.setParameter ( "IsRiskVisible",
                                    true );
-          MessageBus.sendMessage ( 9 );
+          MessageBus.sendMessage ( MessageDefinitions.RedrawScene );
         }
       }
       
       // Sent in every case, after success, failure or cancellation.
-      MessageBus.sendMessage ( 4104 );
-      MessageBus.sendMessage ( 2 );
+      MessageBus.sendMessage ( (int)zennoren.Info.ZennoRenMessageCode.EYESHOTVIEWPORTLAYOUT_UPDATE_SELECTED_ENTITY );
+      MessageBus.sendMessage ( MessageDefinitions.ModelChanged );
     }
   }
 }

@@ -1,11 +1,9 @@
 using telrara.Buses;
 using telrara.Executors;
-using telrara.Log;
 using telrara.Model;
 using telrara.Objects;
 using zennoren.BaseClasses;
 using zennoren.BaseClasses.TreeEvents;
-using zennoren.Presentations.Calculation;
 using System.Collections.Generic;
 
 namespace zennoren.Executors
@@ -20,7 +18,7 @@ namespace zennoren.Executors
     {
       base.initialize ();
 
-      addOperationCode ( 4114 );
+      addOperationCode ( (int)zennoren.Info.ZennoRenQueryCode.UPDATE_EVENTSTREE_STATE );
     }
 
     public override bool isCreatable ()
@@ -40,7 +38,7 @@ namespace zennoren.Executors
       else
         CalculateAll ();
 
-      MessageBus.sendMessage ( 2,
+      MessageBus.sendMessage ( telrara.Buses.MessageDefinitions.ModelChanged,
                                null );
     }
 

@@ -1,6 +1,5 @@
 using telrara.Buses;
 using telrara.Common;
-using telrara.Interfaces;
 using telrara.Views;
 using devDept.Eyeshot;
 using System;
@@ -20,7 +19,7 @@ namespace zennoren.Views
         protected Border _transparency_block;
         protected Slider _slider;
         protected TextBox _text_box;
-        protected Model _viewport;
+        protected devDept.Eyeshot.Model _viewport;
         private bool _bTransparencyStart;
         //Ограничение частоты отсылки сообщения, чтобы дальше программа работала без тормозов, а перерисовка была. С одной отправкой сообщений при движении
         //слайдера всегда будут тормоза либо вообще ничего не будет перерисовываться.
@@ -60,9 +59,9 @@ namespace zennoren.Views
             }
             // This check is not part of the else chain, so a control is tested against Model even
             // after an earlier match.
-            if (control is Model)
+            if (control is devDept.Eyeshot.Model)
             {
-                _viewport = control as Model;
+                _viewport = control as devDept.Eyeshot.Model;
             }
 
         }

@@ -8,12 +8,7 @@ using telrara.Buses;
 using telrara.Executors;
 using telrara.Helpers;
 using telrara.Objects;
-using telrara.Types;
-using telrara.Statements;
 using telrara.Views;
-using telrara.Widgets;
-using telrara.Widgets.DialogWidgets;
-using telrara.Widgets.PropertyFilters;
 
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
@@ -23,8 +18,6 @@ using devDept.Graphics;
 using zennoren.BaseClasses;
 using zennoren.BaseClasses.Apparates;
 using zennoren.BaseClasses.Graphic;
-using zennoren.BaseClasses.UI.Drawing;
-using zennoren.BaseClasses.UI;
 using zennoren.BaseClasses.Zones;
 using zennoren.Objects;
 
@@ -36,7 +29,7 @@ namespace zennoren.Views
 	/// </summary>
 	public class GraphicModelView : CCursorView
 	{
-		protected Model _viewport;
+		protected devDept.Eyeshot.Model _viewport;
 
 		public override bool isCreatable()
 		{
@@ -49,39 +42,39 @@ namespace zennoren.Views
 			addComponentName("viewportLayout1");
 			// Handlers touch _viewport, so they assume linkWithControl has already supplied a
 			// Model control.
-			MessageBus.subscribeToMessage((int)EMessageTypes.MT_MODELCHANGED, o => {
+			MessageBus.subscribeToMessage(MessageDefinitions.ModelChanged, o => {
 				_viewport.Invalidate();
 			});
-			MessageBus.subscribeToMessage((int)EGraphicEditMessages.VIEWPORT_INVALIDATE, o => {
+			MessageBus.subscribeToMessage((int)zennoren.Info.ZennoRenMessageCode.EYESHOTVIEWPORTLAYOUT_INVALIDATE, o => {
 				_viewport.Invalidate();
 			});
-			MessageBus.subscribeToMessage((int)EGraphicEditMessages.CHNAGEWIND, OnMessage);
+			MessageBus.subscribeToMessage((int)zennoren.Info.ZennoRenMessageCode.EYESHOTVIEWPORTLAYOUT_RECREATE_ALL_ENTITIES, OnMessage);
 
 			// Subscribed to the message id one above CHNAGEWIND, so the two ids must stay
 			// adjacent.
-			MessageBus.subscribeToMessage((int)EGraphicEditMessages.CHNAGEWIND + 1, OnRegenFieldpoints);
+			MessageBus.subscribeToMessage((int)zennoren.Info.ZennoRenMessageCode.EYESHOTVIEWPORTLAYOUT_RECREATE_ALL_ENTITIES + 1, OnRegenFieldpoints);
 
-			MessageBus.subscribeToMessage((int)EGraphicEditMessages.REBUILD3D, o => {
+			MessageBus.subscribeToMessage((int)zennoren.Info.ZennoRenMessageCode.EYESHOTVIEWPORTLAYOUT_UPDATE_2D3D_VIEW, o => {
 				Update2D3DView();
 			});
 
-			MessageBus.subscribeToMessage((int)EGraphicEditMessages.CURSOR_WAS_CHANGED, o => {
+			MessageBus.subscribeToMessage((int)zennoren.Info.ZennoRenMessageCode.EYESHOTVIEWPORTLAYOUT_UPDATE_SELECTED_ENTITY, o => {
 				onCursorChanged();
 			});
 
 			// Both the alarm and the activate message carry an optional view object; without one,
 			// the single project-level view object is looked up.
-			MessageBus.subscribeToMessage((int)EMessageTypes.MT_ALARM, o =>
+			MessageBus.subscribeToMessage(MessageDefinitions.ProjectSaving, o =>
 			{
 				StoreCameraView(o);
 			});
 
-			MessageBus.subscribeToMessage((int)EMessageTypes.MT_ACTIVATE, o =>
+			MessageBus.subscribeToMessage(MessageDefinitions.ProjectLoaded, o =>
 			{
 				RestoreCameraView(o);
 			});
 
-			MessageBus.subscribeToMessage((int)EGraphicEditMessages.MESSAGE_LOOK_AT_ENTITY, o => LookAtEntity(o));
+			MessageBus.subscribeToMessage((int)zennoren.Info.ZennoRenMessageCode.EYESHOTVIEWPORTLAYOUT_LOOK_AT_ENTITY, o => LookAtEntity(o));
 		}
 
 
@@ -178,9 +171,9 @@ namespace zennoren.Views
 
 		public override void linkWithControl(object control)
 		{
-			if (control is Model)
+			if (control is devDept.Eyeshot.Model)
 			{
-				_viewport = control as Model;
+				_viewport = control as devDept.Eyeshot.Model;
 			}
 		}
 
@@ -359,7 +352,7 @@ namespace zennoren.Views
 			List<IGraphicModelViewObject> graphic_model_view_objects = Model.getObjectsCast<IGraphicModelViewObject>();
 			if (!graphic_model_view_objects.Any())
 			{
-				CQuery query = new CQuery((int)EQueryTypes.QT_GETFIRSTOBJECTBYCLASSNAME, "ClassName", "CGraphicModelViewObject");
+				CQuery query = new CQuery((int)telrara.Data.CQueryType.CREATE_OBJECT, "ClassName", "CGraphicModelViewObject");
 				MessageBus.sendQuery(query);
 				graphic_model_view_object = query.getParameter<IObject>("Object") as IGraphicModelViewObject;
 			}
@@ -416,7 +409,7 @@ namespace zennoren.Views
 				_viewport.AdjustNearAndFarPlanes();
 				_viewport.Invalidate();
 
-				MessageBus.sendMessage((int)MessageTypes.MT_RUNACTION, "Is2DViewInstrument");
+				MessageBus.sendMessage(MessageDefinitions.RunInstrument, "Is2DViewInstrument");
 			}
 		}
 

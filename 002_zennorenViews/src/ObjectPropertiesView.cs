@@ -45,7 +45,7 @@ namespace zennoren.Views
 				UIElement tmpEditor = null;
 
 				// Получение типа 
-				Type assemblyEditorType = Type.GetType(assemblyEditorName);
+				Type assemblyEditorType = resolveEditorType(property.EditorType);
 				// Type.GetType without an assembly-qualified name searches only the calling
 				// assembly and mscorlib, so every loaded assembly is scanned as a fallback, and
 				// the first match wins.

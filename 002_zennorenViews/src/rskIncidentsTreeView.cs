@@ -8,21 +8,16 @@ using System.Windows.Input;
 using System.Windows.Media;
 
 using telrara.Buses;
-using telrara.Buses.PersistentBus;
 using telrara.Executors;
 using telrara.Helpers;
 using telrara.Objects;
-using telrara.Popups;
-using telrara.Tables;
 using telrara.Utils.Tree;
 using telrara.Views.TreeView;
-using telrara.Widgets;
 
 using zennoren.BaseClasses;
 using zennoren.BaseClasses.Calculation;
 using zennoren.BaseClasses.TreeEvents;
 using zennoren.Objects;
-using zennoren.Virtuals;
 
 
 namespace zennoren.Views
@@ -51,7 +46,7 @@ namespace zennoren.Views
 
 			_objectComparer = new ZennoRenTreeNodeObjectComparer();
 
-			MessageBus.subscribeToMessage((int)EMessageTypes.MT_PROJECTUNLOADED, (obj) => { update(); });
+			MessageBus.subscribeToMessage(MessageDefinitions.ProjectLoaded, (obj) => { update(); });
 		}
 
 		public override bool isCreatable()
@@ -371,15 +366,15 @@ namespace zennoren.Views
 					}
 				}
 
-				CQuery query = new CQuery((int)EQueryTypes.QT_DELETEOBJECT, "Object", current_object);
+				CQuery query = new CQuery((int)telrara.Data.CQueryType.DELETE_OBJECT, "Object", current_object);
 				query.setParameter("IsShowQueryDialog", true);
 				query.setParameter("IsChangeCursorAfterDeleting", true);
 				MessageBus.sendQuery(query);
 
 				((ICalculatingObject)_model.getFirstObject<IFactory>()).Clear();
-				MessageBus.sendMessage((int)MessageTypes.MT_CLEAR_RESULTS_TABLES);
+				MessageBus.sendMessage(MessageDefinitions.RedrawScene);
 
-				MessageBus.sendMessage((int)EMessageTypes.MT_MODELCHANGED);
+				MessageBus.sendMessage(MessageDefinitions.ModelChanged);
 
 				_trv.Focus();
 				e.Handled = true;

@@ -12,7 +12,6 @@ using telrara.Model;
 using telrara.Objects;
 using telrara.Utils.Tree;
 using telrara.Views.TreeView;
-using telrara.Views.ViewModel;
 using zennoren.Objects;
 using zennoren.BaseClasses.Apparates;
 using zennoren.BaseClasses;
@@ -38,7 +37,7 @@ namespace zennoren.Views
 			base.initialize();
 			addComponentName("trvObjects");
 			// The context-menu query code is derived from the view's base message code plus one.
-			setCreateContextMenuQueryCode(CMessageCodes.ViewRscTreeView + 1);
+			setCreateContextMenuQueryCode((int)zennoren.Info.ZennoRenQueryCode.CREATE_OBJECT_TREE_CONTEXT_MENU);
 
 			// Only objects whose runtime class name is in this list are shown, and only they can
 			// be selected when an entity is picked.
@@ -93,7 +92,7 @@ namespace zennoren.Views
 
 			// When an entity is picked elsewhere, the matching tree object is looked up; see
 			// OnSetCurrentObjectCorrectTreeView.
-			MessageBus.subscribeToMessage((int)zennoren.CMessageCodes.EntitySelectedMessage, OnSetCurrentObjectCorrectTreeView);
+			MessageBus.subscribeToMessage((int)zennoren.Info.ZennoRenMessageCode.SET_CURRENT_OBJECT_CORRECT_TREE_VIEW, OnSetCurrentObjectCorrectTreeView);
 		}
 
 		/// <summary>
@@ -126,7 +125,7 @@ namespace zennoren.Views
 				var ent = objGraphic.GetEntity();
 				if (ent == null)
 					return;
-				telrara.Buses.MessageBus.sendMessage((int)(zennoren.CMessageCodes.EntityToSelectMessage), ent);
+				telrara.Buses.MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.EYESHOTVIEWPORTLAYOUT_LOOK_AT_ENTITY, ent);
 			}
 		}
 
@@ -142,7 +141,7 @@ namespace zennoren.Views
 
 			if (currObject == null)
 				return;
-			MessageBus.sendQuery(MessageBus.MSGC_SELECT_OBJECT, "Object", currObject);
+			MessageBus.sendQuery((int)telrara.Data.CQueryType.SELECT_OBJECT, "Object", currObject);
 		}
 
 
@@ -160,7 +159,7 @@ namespace zennoren.Views
 			// of nodes.
 			if (prop.Name != "IsEnabled")
 				return;
-			MessageBus.sendMessage((int)(zennoren.CMessageCodes.UpdateTreeViewMessage));
+			MessageBus.sendMessage(MessageDefinitions.ObjectListChanged);
 		}
 
 		/// <summary>

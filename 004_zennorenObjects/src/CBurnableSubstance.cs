@@ -51,7 +51,7 @@ namespace zennoren.Objects
             // Switching method must refresh visibility so the manual Ef field appears only for
             // Custom.
             cp.OnChange = _ => { UpdatePropertiesCondition(); };
-            cp.OnChangedByUser = _ => { telrara.Buses.MessageBus.sendMessage((int)zennoren.Buses.EMessage.ValueChangedByUser, this); };
+            cp.OnChangedByUser = _ => { telrara.Buses.MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectPropertyChanged, this); };
             addProperty(cp);
 
             dp = new CDoubleProperty("Ef", this, "_Ef");
@@ -151,7 +151,7 @@ namespace zennoren.Objects
         {
             var EfProperty = getProperty("Ef");
             if (EfProperty != null)
-                EfProperty.IsVisible = EfProperty.isInReport = (CalcEfMethod == ECalcEfMethod.Custom);
+                EfProperty.IsVisible = EfProperty.isInReport = (CalcEfMethod == ECalcEfMethod.ceManual);
 
             base.UpdatePropertiesCondition(bWithChilds);
         }

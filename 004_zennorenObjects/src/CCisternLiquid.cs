@@ -11,13 +11,9 @@ using devDept.Geometry;
 using zennoren.BaseClasses;
 using zennoren.BaseClasses.Apparates;
 using zennoren.BaseClasses.Calculation;
-using zennoren.BaseClasses.Extentions;
-using zennoren.BaseClasses.Local;
 using zennoren.Objects.Incidents;
 using zennoren.Properties;
-using zennoren.Objects.User;
 using zennoren.BaseClasses.Incidents;
-using zennoren.Objects.Calc;
 
 namespace zennoren.Objects
 {
@@ -66,7 +62,7 @@ namespace zennoren.Objects
                 OnChangedByUser = (v) =>
                 {
                     OnGeometryChange();
-                    MessageBus.sendMessage(MessageBus.Messages.UPDATE_BY_D_L_H_CHANCHED);
+                    MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ModelChanged);
                 }
             };
             addProperty(L);
@@ -76,11 +72,11 @@ namespace zennoren.Objects
                 setOnChangedByUser((v) =>
                 {
                     OnGeometryChange();
-                    MessageBus.sendMessage(MessageBus.Messages.UPDATE_BY_D_L_H_CHANCHED);
+                    MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ModelChanged);
                     if (_D < _Hliquid) 
                     { 
                         Hliquid = _D; 
-                        MessageBus.sendMessage((ulong)CMessage.RefreshLine, this); 
+                        MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectPropertyChanged, this); 
                     }
                 });
 
@@ -98,9 +94,9 @@ namespace zennoren.Objects
                 },
                 OnChangedByUser = (v) =>
                 {
-                    MessageBus.sendMessage(MessageBus.Messages.UPDATE_BY_D_L_H_CHANCHED);
+                    MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ModelChanged);
                     this.ClearEventsTree();
-                    MessageBus.sendMessage(MessageBus.Messages.REFRESH_INCIDENT_EVENTS, this);
+                    MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ModelChanged, this);
                 }
             };
             addProperty(IsUnderGround);
@@ -111,7 +107,7 @@ namespace zennoren.Objects
             {
                 // Only horizontal cylinder models fit a cistern, so the override model list is
                 // filtered to them.
-                return Utils.GetCylinderType(file_name) == zennoren.BaseClasses.Calculation.ECylinderType.Horizontal;
+                return Utils.GetCylinderType(file_name) == 0;
             });
 
 
@@ -169,7 +165,7 @@ namespace zennoren.Objects
             getProperty("IsUnderGround")?.then(p => p.isInReport = _IsUnderGround);
 
             if (IsChangeNotificationEnabled)
-                MessageBus.sendMessage((ulong)CMessage.RefreshLine, this);
+                MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectPropertyChanged, this);
         }
 
         protected override void CreatePolygon()
@@ -272,7 +268,7 @@ namespace zennoren.Objects
                 e.Qrate = StandardQrateOfDepressurizationIncident_25;
                 e.PropertyOnWhichDepends = propertyOnWhichIncidentDepends;
                 e.UpdateQ();
-                MessageBus.sendQuery(CQuery.EMessages.CREATE_CHANCE_EVENT_CHILDS_FROM_INCIDENT, "Incident", e);
+                MessageBus.sendQuery((int)zennoren.Info.ZennoRenQueryCode.ADDINCIDENTEVENTSTREE, "Incident", e);
             });
 
             // 2) Depressurization if diameter is 100mm
@@ -282,7 +278,7 @@ namespace zennoren.Objects
                 e.Qrate = StandardQrateOfDepressurizationIncident_100;
                 e.PropertyOnWhichDepends = propertyOnWhichIncidentDepends;
                 e.UpdateQ();
-                MessageBus.sendQuery(CQuery.EMessages.CREATE_CHANCE_EVENT_CHILDS_FROM_INCIDENT, "Incident", e);
+                MessageBus.sendQuery((int)zennoren.Info.ZennoRenQueryCode.ADDINCIDENTEVENTSTREE, "Incident", e);
             });
 
             // 3) Destruction 
@@ -291,7 +287,7 @@ namespace zennoren.Objects
                 e.Qrate = StandardQrateOfDestructionIncident;
                 e.PropertyOnWhichDepends = propertyOnWhichIncidentDepends;
                 e.UpdateQ();
-                MessageBus.sendQuery(CQuery.EMessages.CREATE_CHANCE_EVENT_CHILDS_FROM_INCIDENT, "Incident", e);
+                MessageBus.sendQuery((int)zennoren.Info.ZennoRenQueryCode.ADDINCIDENTEVENTSTREE, "Incident", e);
             });
 
 
@@ -308,16 +304,16 @@ namespace zennoren.Objects
             // Налив при высокой температуре
             if (t > Liquid.Tkip)
             {
-                this.as_const<ICistern>(c =>
+                (this as ICistern).then(c =>
                 {
                     if (!c.IsUnderGround)
                     {
                         // 5) if temperature is higher than the liquid boiling temperature
-                        if (getObjectCast<IFactory>().ExternalIncidentCalcRule != ExternalIncidentCalcRule.NoCalculation)
+                        if (getObjectCast<IFactory>().ExternalIncidentCalcRule != ExternalIncidentCalcRule.NoExternalIncident)
                             (Utils.CreateObject("CExternalIncident", this) as CExternalIncident).then(i =>
                             {
                                 i.PropertyOnWhichDepends = propertyOnWhichIncidentDepends;
-                                MessageBus.sendQuery(CQuery.EMessages.CREATE_CHANCE_EVENT_CHILDS_FROM_INCIDENT, "Incident", i);
+                                MessageBus.sendQuery((int)zennoren.Info.ZennoRenQueryCode.ADDINCIDENTEVENTSTREE, "Incident", i);
                             });
                     }
                 });
@@ -338,17 +334,17 @@ namespace zennoren.Objects
                 foreach (var (diameter, q) in new[] { (25d, StandardQrateOfDepressurizationIncident_25), (100, StandardQrateOfDepressurizationIncident_100) })
                 {
                     var incident = depressurizationIncidents.FirstOrDefault(i => i.d == diameter);
-                    if (incident != null && !incident.Qrate.EqualsApproximately(q))
+                    if (incident != null && !telrara.Common.CCommonFunctions.EqualsApproximately(incident.Qrate, q))
                         return true;
                 }
 
                 var incidentDestroyed = getDirectChildCast<CDestructionIncident>();
-                if (incidentDestroyed != null && !incidentDestroyed.Qrate.EqualsApproximately(StandardQrateOfDestructionIncident))
+                if (incidentDestroyed != null && !telrara.Common.CCommonFunctions.EqualsApproximately(incidentDestroyed.Qrate, StandardQrateOfDestructionIncident))
                     return true;
 
 
                 var incidentAllSquare = getDirectChildCast<CAllSquareFireIncident>();
-                if (incidentAllSquare != null && !incidentAllSquare.Qrate.EqualsApproximately(StandardQrateOfAllSquareFireIncident))
+                if (incidentAllSquare != null && !telrara.Common.CCommonFunctions.EqualsApproximately(incidentAllSquare.Qrate, StandardQrateOfAllSquareFireIncident))
                     return true;
 
 

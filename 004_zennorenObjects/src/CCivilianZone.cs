@@ -2,11 +2,9 @@ namespace zennoren.Objects
 {
     using BaseClasses;
     using telrara;
-    using telrara.Projects;
     using telrara.Objects;
     using devDept.Eyeshot.Entities;
     using devDept.Geometry;
-    using Constants;
     using static devDept.Geometry.Utility;
     /// <summary>
     /// Гражданская зона ЧС.

@@ -4,8 +4,6 @@ using telrara;
 using telrara.Objects;
 
 using zennoren.BaseClasses;
-using zennoren.ChartHelper;
-using zennoren.IForm;
 using zennoren.Properties;
 
 using static telrara.Properties.Resources;

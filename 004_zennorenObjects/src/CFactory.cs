@@ -1,15 +1,12 @@
 using telrara.Buses;
 using telrara.Controls.Dialogs.ParallelProgressDialog;
-using telrara.GeoZebra;
 using telrara.Objects;
 using zennoren.BaseClasses;
 using zennoren.BaseClasses.Apparates;
 using zennoren.BaseClasses.Calculation;
 using zennoren.BaseClasses.Graphic;
 using zennoren.BaseClasses.Incidents;
-using zennoren.BaseClasses.Scenario;
 using zennoren.BaseClasses.TreeEvents;
-using zennoren.GeoZebra;
 using zennoren.Maps;
 using zennoren.Objects.People;
 using zennoren.Objects.Properties;
@@ -124,7 +121,6 @@ namespace zennoren.Objects
             {
                 DisplayName = zennoren.Properties.Resources.Description,
                 Category = "00_Identification",
-                TextWrapping = TextWrapping.NoWrap,
                 MinWidthEditField = 200,
                 AcceptsReturn = true
             });
@@ -138,7 +134,6 @@ namespace zennoren.Objects
             {
                 DisplayName = telrara.Properties.Resources.Address,
                 Category = "00_Identification",
-                TextWrapping = TextWrapping.NoWrap,
                 MinWidthEditField = 200
             });
 
@@ -174,8 +169,8 @@ namespace zennoren.Objects
                 isAffectsTheResult = false,
                 Items =
                 {
-                    {ReasonForCalculationExtentions.ToLocalizedString(ReasonForCalculation.DecisionToOperate), (int)ReasonForCalculation.DecisionToOperate},
-                    {ReasonForCalculationExtentions.ToLocalizedString(ReasonForCalculation.PlacementPermission), (int)ReasonForCalculation.PlacementPermission},
+                    {ReasonForCalculationExtentions.ToLocalizedString(ReasonForCalculation.StandardViolation), (int)ReasonForCalculation.StandardViolation},
+                    {ReasonForCalculationExtentions.ToLocalizedString(ReasonForCalculation.StandardAbsence), (int)ReasonForCalculation.StandardAbsence},
                 },
                 MinWidthEditField = 400,
                 IsVisible = false,
@@ -423,7 +418,7 @@ namespace zennoren.Objects
             }
             // The returned handle is needed by Destroy to unsubscribe; without it the facility
             // would keep receiving property change messages after removal.
-            onPropertyChangedMessageDelegate = MessageBus.subscribeToMessage(MessageBus.EMessage.PropertyChanged, onPropertyChanged);
+            onPropertyChangedMessageDelegate = MessageBus.subscribeToMessage(telrara.Buses.MessageDefinitions.PropertyValueChanged, onPropertyChanged);
 
             getProperty("Url").IsVisible = false;
         }
@@ -432,7 +427,7 @@ namespace zennoren.Objects
         {
             base.afterLoad();
 
-            MessageBus.sendQuery(ScenarioManagerQueryExtentions.CreateParametersDockPanel);
+            MessageBus.sendQuery((int)zennoren.Info.ZennoRenQueryCode.CREATE_PARAMETERS_DOCK_PANEL);
 
             var _url_property = getProperty("Url");
             if (_url_property != null)
@@ -455,11 +450,11 @@ namespace zennoren.Objects
                 // ReasonForCalculation keep the results. The guard above returns early when
                 // nothing has been calculated yet, so edits before the first run cost nothing.
                 Clear();
-                MessageBus.sendMessage(MessageBus.EMessage.ModelStateChanged, null);
+                MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ModelChanged, null);
 
                 // The events tree refresh is requested after ModelStateChanged has been announced,
                 // so listeners first see the model as no longer calculated.
-                MessageBus.sendMessage(MessageBus.EMessage.DoAutoUpdateEventsTree, this);
+                MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectPropertyChanged, this);
             }
         }
 
@@ -508,7 +503,7 @@ namespace zennoren.Objects
             // then drops the cached results.
             ClearEntity();
 
-            MessageBus.unsubscribeFromMessage(MessageBus.EMessage.PropertyChanged, onPropertyChangedMessageDelegate);
+            MessageBus.unsubscribeFromMessage(telrara.Buses.MessageDefinitions.PropertyValueChanged, onPropertyChangedMessageDelegate);
 
             base.Destroy();
 

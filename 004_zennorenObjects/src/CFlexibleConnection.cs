@@ -36,7 +36,7 @@ namespace zennoren.Objects
         protected double _D;
         protected double _Q = 36;
         protected int _OperationsPerYear = 52;
-        protected KeyValuePair<string, int> _SwitchOffMethod = new KeyValuePair<string, int>(ESwitchOffMethod.ByPerssureDifference.ToLocalizedString(), (int) ESwitchOffMethod.ByPerssureDifference);
+        protected KeyValuePair<string, int> _SwitchOffMethod = new KeyValuePair<string, int>(ESwitchOffMethod.soAutomatic120.ToLocalizedString(), (int) ESwitchOffMethod.soAutomatic120);
         protected double _SwitchOffTime = 300;
         /// <summary>
         /// Flow-to-time table used when the switch-off method is ByProcessTime; it starts with the
@@ -83,17 +83,17 @@ namespace zennoren.Objects
             addProperty(_Q);
 
             CComboBoxProperty _SwitchOffMethod = new CComboBoxProperty("SwitchOffMethod", this, () => this._SwitchOffMethod) { DisplayName = Resources.SwitchOffMethod, Category = "20_Calc", isAffectsTheResult = true };
-            _SwitchOffMethod.Items.Add(ESwitchOffMethod.ByPerssureDifference.ToLocalizedString(), (int) ESwitchOffMethod.ByPerssureDifference);
-            _SwitchOffMethod.Items.Add(ESwitchOffMethod.ByProcessTime.ToLocalizedString(), (int) ESwitchOffMethod.ByProcessTime);
-            _SwitchOffMethod.Items.Add(ESwitchOffMethod.Default.ToLocalizedString(), (int) ESwitchOffMethod.Default);
-            _SwitchOffMethod.Items.Add(ESwitchOffMethod.ByUser.ToLocalizedString(), (int) ESwitchOffMethod.ByUser);
+            _SwitchOffMethod.Items.Add(ESwitchOffMethod.soAutomatic120.ToLocalizedString(), (int) ESwitchOffMethod.soAutomatic120);
+            _SwitchOffMethod.Items.Add(ESwitchOffMethod.soByExpense.ToLocalizedString(), (int) ESwitchOffMethod.soByExpense);
+            _SwitchOffMethod.Items.Add(ESwitchOffMethod.soManual.ToLocalizedString(), (int) ESwitchOffMethod.soManual);
+            _SwitchOffMethod.Items.Add(ESwitchOffMethod.soAutomaticX.ToLocalizedString(), (int) ESwitchOffMethod.soAutomaticX);
             // When the method changes, the fixed time for the new method is copied into
             // SwitchOffTime. ByProcessTime and ByExpence are skipped so that the dictionary or the
             // current value is kept. Afterwards the read-only and visibility flags are refreshed.
             _SwitchOffMethod.OnChange = (obj) =>
             {
                 var newSwitchOffMethod = (ESwitchOffMethod) (obj as CComboBoxProperty).getValue().Value;
-                if (newSwitchOffMethod != ESwitchOffMethod.ByExpence && newSwitchOffMethod != ESwitchOffMethod.ByProcessTime)
+                if (newSwitchOffMethod != ESwitchOffMethod.soByExpense && newSwitchOffMethod != ESwitchOffMethod.soByExpense)
                     getProperty("SwitchOffTime").setValue(newSwitchOffMethod.SwitchOffTime());
 
                 UpdatePropertiesCondition();
@@ -109,7 +109,7 @@ namespace zennoren.Objects
             addProperty(_SwitchOffTimeDict);
 
             // Moving or rotating the connection rebuilds its 3D entity through OnGeometryChange.
-            CPoint3DProperty _Location = new CPoint3DProperty("Location", this, () => this._Location) { IsVisible = false, isAffectsTheResult = true, OnChange = (_) => this.OnGeometryChange() };
+            CPoint3DProperty _Location = new CPoint3DProperty("Location", this, nameof(_Location)) { IsVisible = false, isAffectsTheResult = true, OnChange = (_) => this.OnGeometryChange() };
             addProperty(_Location);
 
             CDoubleProperty _Orientation = new CDoubleProperty("Orientation", this, () => this._Orientation) { IsVisible = false, OnChange = (_) => this.OnGeometryChange() };
@@ -297,10 +297,10 @@ namespace zennoren.Objects
             {
                 // Time is editable only for ByUser and hidden for ByProcessTime. In that case the
                 // flow-to-time table is shown instead.
-                switchOffTimeProperty.IsReadOnly = this.SwitchOffMethod != ESwitchOffMethod.ByUser;
-                switchOffTimeProperty.IsVisible = this.SwitchOffMethod != ESwitchOffMethod.ByProcessTime;
+                switchOffTimeProperty.IsReadOnly = this.SwitchOffMethod != ESwitchOffMethod.soAutomaticX;
+                switchOffTimeProperty.IsVisible = this.SwitchOffMethod != ESwitchOffMethod.soByExpense;
             }
-            getProperty("SwitchOffTimeDict").IsVisible = this.SwitchOffMethod == ESwitchOffMethod.ByProcessTime;
+            getProperty("SwitchOffTimeDict").IsVisible = this.SwitchOffMethod == ESwitchOffMethod.soByExpense;
 
             // This re-assigns _t from its own property before the read-only flag on the "t"
             // property is set from _T_by_atm.
@@ -402,12 +402,12 @@ namespace zennoren.Objects
                     // Exact double equality on d; this works because the standard incidents set d
                     // to exactly 5 and 15.
                     var depressurizationIncident = depressurizationIncidents.FirstOrDefault(i => i.d == diameter);
-                    if (depressurizationIncident != null && !depressurizationIncident.Qrate.EqualsApproximately(Qrate))
+                    if (depressurizationIncident != null && !telrara.Common.CCommonFunctions.EqualsApproximately(depressurizationIncident.Qrate, Qrate))
                         return true;
                 }
 
                 var destructionIncident = getDirectChildCast<CDestructionIncident>();
-                if (destructionIncident != null && !destructionIncident.Qrate.EqualsApproximately(StandardQrateOfDestructionIncident))
+                if (destructionIncident != null && !telrara.Common.CCommonFunctions.EqualsApproximately(destructionIncident.Qrate, StandardQrateOfDestructionIncident))
                     return true;
 
                 return false;

@@ -31,7 +31,7 @@ namespace zennoren.Objects
         /// Stored as a display-text/enum-int pair because the combo box property binds to this
         /// field. The text is the localized name and the int is the EGasState value.
         /// </summary>
-        protected KeyValuePair<string, int> _GasState = new KeyValuePair<string, int>(EGasState.GST_superheated_vapor.ToLocalizedString(), (int)EGasState.GST_superheated_vapor);
+        protected KeyValuePair<string, int> _GasState = new KeyValuePair<string, int>(EGasState.Compressed.ToLocalizedString(), (int)EGasState.Compressed);
 
 
         /// <summary>
@@ -103,8 +103,8 @@ namespace zennoren.Objects
                 prop.Category = "01_Calc";
                 prop.isInReport = true;
                 prop.Order = order += 10;
-                prop.Items.Add(EGasState.GST_superheated_vapor.ToLocalizedString(), (int)EGasState.GST_superheated_vapor);
-                prop.Items.Add(EGasState.GST_two_phase.ToLocalizedString(), (int)EGasState.GST_two_phase);
+                prop.Items.Add(EGasState.Compressed.ToLocalizedString(), (int)EGasState.Compressed);
+                prop.Items.Add(EGasState.Liquified.ToLocalizedString(), (int)EGasState.Liquified);
 
                 // OnChange runs for every value change, including the one pushed down from the
                 // parent. OnChangedByUser runs only for edits made in the grid.
@@ -198,7 +198,7 @@ namespace zennoren.Objects
             var sub = subsManager.getChildsCast<CGas>().OrderBy(x => x.SubstanceName).FirstOrDefault();
             if (sub == null)
             {
-                CQuery query = new CQuery((int)EQueryType.SYSTEM, "ClassName", "CSingleGas");
+                CQuery query = new CQuery((int)telrara.Data.CQueryType.CREATE_OBJECT, "ClassName", "CSingleGas");
                 MessageBus.sendQuery(query);
                 sub = query.getParameter<IObject>("Object") as CGas;
 
@@ -246,10 +246,10 @@ namespace zennoren.Objects
                 IProperty prop = getProperty("FillRate");
                 // Fill rate matters only for superheated vapour, so it is hidden for two-phase
                 // flow. This reads the effective GasState, which may come from the inlet.
-                prop.IsVisible = (GasState == EGasState.GST_superheated_vapor);
+                prop.IsVisible = (GasState == EGasState.Compressed);
             }
 
-            MessageBus.sendMessage((int)EMessageBusType.request_update_control,this);
+            MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectPropertyChanged,this);
         }
 
         void OnGasStateChanged(object value)
@@ -270,7 +270,7 @@ namespace zennoren.Objects
             // A user change of state makes existing event trees invalid, so they are cleared for
             // this object and its children, and the 3D view is asked to resync.
             this.ClearEventsTreeWithChilds();
-            MessageBus.sendMessage((int)EMessageBusType.request_sync_with_3d, null);
+            MessageBus.sendMessage(telrara.Buses.MessageDefinitions.RedrawScene, null);
         }
     }
 }

@@ -2,7 +2,6 @@ using telrara.Buses;
 using telrara.Objects;
 using devDept.Eyeshot.Entities;
 using zennoren.BaseClasses.Apparates;
-using zennoren.BaseClasses.Technology;
 using zennoren.BaseClasses;
 using System.Linq;
 using zennoren.Properties;
@@ -11,7 +10,6 @@ using System;
 using telrara.Executors;
 using devDept.Geometry;
 using devDept.Eyeshot.Translators;
-using zennoren.BaseClasses.Extentions;
 using zennoren.Objects.Substance;
 
 namespace zennoren.Objects
@@ -22,7 +20,7 @@ namespace zennoren.Objects
     class CFlexibleConnectionLiquid : CFlexibleConnection, IFlexibleConnectionLiquid
     {
         protected double _dP = 100;
-        protected KeyValuePair<string, int> _SupplyMethod = new KeyValuePair<string, int>(ESupplyMethod.ByHeight.ToLocalizedString(), (int)ESupplyMethod.ByHeight);
+        protected KeyValuePair<string, int> _SupplyMethod = new KeyValuePair<string, int>(ESupplyMethod.ByGravity.ToLocalizedString(), (int)ESupplyMethod.ByGravity);
 
         public CFlexibleConnectionLiquid() : base()
         {
@@ -39,7 +37,7 @@ namespace zennoren.Objects
                     p.OnChangedByUser = _ =>
                     {
                         this.ClearEventsTreeWithChilds();
-                        MessageBus.sendMessage(MessageBus.Messages.REFRESH_INCIDENT_EVENTS);
+                        MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ModelChanged);
                     };
                 });
                 (getProperty("t")).then(p =>
@@ -48,7 +46,7 @@ namespace zennoren.Objects
                     p.OnChangedByUser = _ =>
                     {
                         this.ClearEventsTreeWithChilds();
-                        MessageBus.sendMessage(MessageBus.Messages.REFRESH_INCIDENT_EVENTS);
+                        MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ModelChanged);
                     };
                 });
 
@@ -64,8 +62,8 @@ namespace zennoren.Objects
                     isAffectsTheResult = true,
                     isInReport = true,
                     Items = {
-                        { ESupplyMethod.ByHeight.ToLocalizedString(), (int)ESupplyMethod.ByHeight },
-                        { ESupplyMethod.ByDeltaPressure.ToLocalizedString(), (int)ESupplyMethod.ByDeltaPressure }
+                        { ESupplyMethod.ByGravity.ToLocalizedString(), (int)ESupplyMethod.ByGravity },
+                        { ESupplyMethod.ByPressure.ToLocalizedString(), (int)ESupplyMethod.ByPressure }
                     },
                     OnChange = (_) =>
                     {
@@ -74,7 +72,7 @@ namespace zennoren.Objects
                     OnChangedByUser = (_) =>
                     {
                         this.ClearEventsTree();
-                        MessageBus.sendMessage(MessageBus.Messages.REFRESH_INCIDENT_EVENTS);
+                        MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ModelChanged);
                     }
                 };
                 addProperty(SupplyMethod);
@@ -109,7 +107,7 @@ namespace zennoren.Objects
 
                 // When 3D models are unavailable, or the parameter is missing, the override
                 // property is removed.
-                getParameter<bool>("Is3DModelAvailable").then(b => { if (!(b ?? true)) delProperty("Override3DModel"); });
+                ParameterBus.getParameter<bool?>("Is3DModelAvailable").then(b => { if (!(b ?? true)) delProperty("Override3DModel"); });
             }
 
 
@@ -120,7 +118,7 @@ namespace zennoren.Objects
                 // Diameters below 50 are never accepted.
                 double MinDiameter = 50;
 
-                if (SupplyMethod == ESupplyMethod.ByHeight)
+                if (SupplyMethod == ESupplyMethod.ByGravity && Liquid != null)
                 {
                     // For height supply, a diameter is kept only if the liquid vapour pressure
                     // exceeds the computed maximum pressure, scaled by 1000, plus 100; otherwise D
@@ -129,23 +127,23 @@ namespace zennoren.Objects
 
                     Func<double, bool> Valid = (d) =>
                     {
-                        double np = getMaxPressure(Liquid.Rho, d, h) * 1000;
-                        return d >= MinDiameter && Liquid.Parob > (np + 100);
+                        double np = getMaxPressure(Liquid.Ro_liquid, d, h) * 1000;
+                        return d >= MinDiameter && Liquid.GetPn(t) > (np + 100);
                     };
 
                     if (!Valid(D))
                         D = 75;
                 }
 
-                if (this is IPointObject point)
+                if (this is IPointObject point && Liquid != null)
                 {
                     // For a point object, the diameter is raised to the minimum cylinder diameter
                     // for flow Q at the pressure from the head between Hmax and the point height,
                     // and never lowered.
                     double
                         Rmax = getMaxGabarite(),
-                        H = Hmax - point.Z,
-                        p = getMaxPressure(Liquid.Rho, 50 / 2.0, H) * 1000,
+                        H = Hmax - point.Location.Z,
+                        p = getMaxPressure(Liquid.Ro_liquid, 50 / 2.0, H) * 1000,
                         d = Math.Max(MinDiameter, GetCylinderMinDiameter(Q, p));
 
                     if (d > D)
@@ -196,7 +194,7 @@ namespace zennoren.Objects
 
             if (newSubstance == null)
             {
-                CQuery query = new CQuery(CQuery.EMessages.CREATE_NEW_OBJECT, "ClassName", nameof(CMixtureLiquid));
+                CQuery query = new CQuery((int)telrara.Data.CQueryType.CREATE_OBJECT, "ClassName", nameof(CMixtureLiquid));
                 MessageBus.sendQuery(query);
 
                 newSubstance = query.getParameter<IObject>("Object") as CLiquid; newSubstance.SetDefaultSubstanceProperties();
@@ -209,6 +207,39 @@ namespace zennoren.Objects
 
 
         public ILiquid Liquid => Substance as ILiquid;
+
+        /// <summary> Top of the liquid column that feeds the hose: its location plus the liquid level, m. </summary>
+        private double Hmax => Location.Z + Hliquid;
+
+        /// <summary> Height where the liquid leaves the hose into the open air: its location, m. </summary>
+        private double Hatm => Location.Z;
+
+        /// <summary> Largest half-size of the hose section: half its diameter D (mm), in m. </summary>
+        private double getMaxGabarite() => D / 2000.0;
+
+        /// <summary>
+        /// Hydrostatic pressure at the bottom of a pipe of diameter d (mm) under a head h (m):
+        /// p = rho * g * (h + d / 1000), in MPa (so that * 1000 gives kPa).
+        /// </summary>
+        private static double getMaxPressure(double rho, double d, double h) => rho * 9.81 * (h + d / 1000.0) / 1e6;
+
+        /// <summary>
+        /// Smallest diameter (mm) of a cylinder that passes the flow q (m3/h) at the pressure p (kPa):
+        /// Bernoulli v = sqrt(2 p / rho), and q = v * pi * d^2 / 4, so d = sqrt(4 q / (pi v)).
+        /// </summary>
+        private double GetCylinderMinDiameter(double q, double p) => Math.Sqrt(4 * (q / 3600.0) / (Math.PI * Math.Sqrt(2 * p * 1000 / Liquid.Ro_liquid))) * 1000;
+
+        /// <summary> Bounding box of the hose model, m (the smallest type that Origin needs). </summary>
+        protected class Box
+        {
+            public Point3D Min = new Point3D(), Max = new Point3D();
+            public Box() { }
+            public Box(double x0, double y0, double z0, double x1, double y1, double z1) { Min = new Point3D(x0, y0, z0); Max = new Point3D(x1, y1, z1); }
+            public void SetValue(Box box) { Min = box.Min; Max = box.Max; }
+        }
+
+        /// <summary> The hose's bounding box, set in initialize. </summary>
+        protected Box Origin = new Box();
 
         public double dP
         {
@@ -230,14 +261,14 @@ namespace zennoren.Objects
 
             // dP and Q matter only for overpressure supply, the liquid level only for height
             // supply.
-            getProperty("dP")?.then(p => p.IsVisible = SupplyMethod == ESupplyMethod.ByDeltaPressure);
-            getProperty("Q")?.then(p => p.IsVisible = SupplyMethod == ESupplyMethod.ByDeltaPressure);
-            getProperty("Hliquid")?.then(p => p.IsVisible = SupplyMethod == ESupplyMethod.ByHeight);
+            getProperty("dP")?.then(p => p.IsVisible = SupplyMethod == ESupplyMethod.ByPressure);
+            getProperty("Q")?.then(p => p.IsVisible = SupplyMethod == ESupplyMethod.ByPressure);
+            getProperty("Hliquid")?.then(p => p.IsVisible = SupplyMethod == ESupplyMethod.ByGravity);
 
             // Fill rate appears in the report only when below 1.
             getProperty("FillRate")?.then(p => p.isInReport = _FillRate < 1);
 
-            MessageBus.sendMessage((ulong)CMessage.RefreshLine, this);
+            MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectPropertyChanged, this);
         }
     }
 }

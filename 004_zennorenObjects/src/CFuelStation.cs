@@ -62,7 +62,6 @@ namespace zennoren.Objects
             {
                 DisplayName = Resources.Description,
                 Category = "00_Identification",
-                TextWrapping = System.Windows.TextWrapping.NoWrap,
                 MinWidthEditField = 200,
                 AcceptsReturn = true,
             });
@@ -129,9 +128,9 @@ namespace zennoren.Objects
                     UpdateEntities();
                     // After the model changes, the view is refreshed, the tree rebuilt and the
                     // edit closed, in that order.
-                    MessageBus.sendMessage(MessageType.Refresh3dView, null);
-                    MessageBus.sendMessage(MessageType.RebuildTree, this);
-                    MessageBus.sendMessage(MessageType.EndChangeData, null);
+                    MessageBus.sendMessage(telrara.Buses.MessageDefinitions.RedrawScene, null);
+                    MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectListChanged, this);
+                    MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ModelChanged, null);
                 }
             };
             addProperty(property_Override3DModel);
@@ -147,12 +146,12 @@ namespace zennoren.Objects
                 OnChangedByUser = (_) =>
                 {
                     UpdateEntities();
-                    MessageBus.sendMessage(MessageType.Refresh3dView, null);
-                    MessageBus.sendMessage(MessageType.RebuildTree, this);
+                    MessageBus.sendMessage(telrara.Buses.MessageDefinitions.RedrawScene, null);
+                    MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectListChanged, this);
                     // Unlike a model change, a colour-flag change also sends ChangeData for this
                     // object.
-                    MessageBus.sendMessage(MessageType.ChangeData, this);
-                    MessageBus.sendMessage(MessageType.EndChangeData, null);
+                    MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectPropertyChanged, this);
+                    MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ModelChanged, null);
                 }
             };
             addProperty(property_Override3DModelColor);
@@ -173,16 +172,16 @@ namespace zennoren.Objects
                 Category = "10_Calc",
                 isAffectsTheResult = true,
             };
-            property_SwitchOffMethod.Items.Add(ESwitchOffMethod.None.ToLocalizedString(), (int)ESwitchOffMethod.None);
-            property_SwitchOffMethod.Items.Add(ESwitchOffMethod.ESD.ToLocalizedString(), (int)ESwitchOffMethod.ESD);
-            property_SwitchOffMethod.Items.Add(ESwitchOffMethod.CustomTime.ToLocalizedString(), (int)ESwitchOffMethod.CustomTime);
+            property_SwitchOffMethod.Items.Add(ESwitchOffMethod.soManual.ToLocalizedString(), (int)ESwitchOffMethod.soManual);
+            property_SwitchOffMethod.Items.Add(ESwitchOffMethod.soAutomatic120.ToLocalizedString(), (int)ESwitchOffMethod.soAutomatic120);
+            property_SwitchOffMethod.Items.Add(ESwitchOffMethod.soAutomaticX.ToLocalizedString(), (int)ESwitchOffMethod.soAutomaticX);
             property_SwitchOffMethod.OnChange = (obj) =>
             {
                 // Any method other than Automatic or Manual overwrites SwitchOffTime with that
                 // method's own time, so picking CustomTime resets the value before it becomes
                 // editable.
                 ESwitchOffMethod method = (ESwitchOffMethod)(obj as CComboBoxProperty).getValue().Value;
-                if (method != ESwitchOffMethod.Automatic && method != ESwitchOffMethod.Manual)
+                if (method != ESwitchOffMethod.soNotDefined && method != ESwitchOffMethod.soByExpense)
                     getProperty(nameof(SwitchOffTime)).setValue(method.SwitchOffTime());
 
                 // This runs after the time is written so read-only and visibility flags match the
@@ -297,7 +296,7 @@ namespace zennoren.Objects
         }
 
         // метод отключения 
-        protected KeyValuePair<string, int> _SwitchOffMethod = new KeyValuePair<string, int>(ESwitchOffMethod.None.ToLocalizedString(), (int)ESwitchOffMethod.None);
+        protected KeyValuePair<string, int> _SwitchOffMethod = new KeyValuePair<string, int>(ESwitchOffMethod.soManual.ToLocalizedString(), (int)ESwitchOffMethod.soManual);
         public ESwitchOffMethod SwitchOffMethod
         {
             get => (ESwitchOffMethod)_SwitchOffMethod.Value;
@@ -325,13 +324,13 @@ namespace zennoren.Objects
             {
                 // The time is editable only for CustomTime and hidden only for Manual; other
                 // methods show a fixed value.
-                property.IsReadOnly = !(SwitchOffMethod == ESwitchOffMethod.CustomTime);
-                property.IsVisible = !(SwitchOffMethod == ESwitchOffMethod.Manual);
+                property.IsReadOnly = !(SwitchOffMethod == ESwitchOffMethod.soAutomaticX);
+                property.IsVisible = !(SwitchOffMethod == ESwitchOffMethod.soByExpense);
             }
 
             // The tree is only rebuilt while change notification is on.
             if (IsChangeNotificationEnabled)
-                MessageBus.sendMessage(MessageType.RebuildTree, this);
+                MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectListChanged, this);
         }
 
         #endregion

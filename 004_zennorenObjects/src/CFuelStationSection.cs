@@ -214,7 +214,7 @@ namespace zennoren.Objects
                 // UpdateQ applies it right away.
                 incident.PropertyOnWhichDepends = getProperty("HoursInYear") as CDoubleProperty;
                 incident.UpdateQ();
-                MessageBus.sendQuery(new CQuery((int)EQuery.CreateObject, "Incident", incident));
+                MessageBus.sendQuery(new CQuery((int)zennoren.Info.ZennoRenQueryCode.ADDINCIDENTEVENTSTREE, "Incident", incident));
             }
         }
 
@@ -231,7 +231,7 @@ namespace zennoren.Objects
                 var inc = getDirectChildCast<CDestructionIncident>();
                 // Any Qrate other than the standard one means the frequency was set on purpose,
                 // and section properties must not be reset to defaults.
-                if (inc != null && !inc.Qrate.EqualsApproximately(this.StandardQrateOfDestructionIncident))
+                if (inc != null && !telrara.Common.CCommonFunctions.EqualsApproximately(inc.Qrate, this.StandardQrateOfDestructionIncident))
                 {
                     return true;
                 }
@@ -318,7 +318,7 @@ namespace zennoren.Objects
                 Subtitle = telrara.Properties.Resources.muPerYear,
                 ValueConverter = (double v) => Math.Log10(v),
                 LegendRanges_key = "PotentialRiskLegendRanges",
-                LevelToStringConverter = (double level) => ((int)level).ToPowerOfTenString(),
+                LevelToStringConverter = (double level) => telrara.Common.CCommonFunctions.ToPowerOfTenString((int)level),
                 IsSmooth_key = "IsPotentialRiskLegendSmooth",
                 Visible = false
             };

@@ -4,9 +4,10 @@ using System.Diagnostics.CodeAnalysis;
 using System.Text;
 using telrara.Objects;
 using zennoren.BaseClasses;
-using zennoren.LaTeX;
 
 using static telrara.Properties.Resources;
+using zennoren.BaseClasses.LaTeX;
+using LaTeX;
 
 namespace zennoren.Objects
 {
@@ -52,10 +53,10 @@ namespace zennoren.Objects
             // The list is rebuilt here so this substance offers only these four methods, whatever
             // the base class registered.
             cbp.Items.Clear();
-            cbp.Items.Add(ECalcEfMethod.Custom.ToLocalizedString(), (int)ECalcEfMethod.Custom);
-            cbp.Items.Add(ECalcEfMethod.Method1.ToLocalizedString(), (int)ECalcEfMethod.Method1);
-            cbp.Items.Add(ECalcEfMethod.Method3.ToLocalizedString(), (int)ECalcEfMethod.Method3);
-            cbp.Items.Add(ECalcEfMethod.VariablePsi.ToLocalizedString(), (int)ECalcEfMethod.VariablePsi);
+            cbp.Items.Add(ECalcEfMethod.ceSPG.ToLocalizedString(), (int)ECalcEfMethod.ceSPG);
+            cbp.Items.Add(ECalcEfMethod.ceSUG.ToLocalizedString(), (int)ECalcEfMethod.ceSUG);
+            cbp.Items.Add(ECalcEfMethod.ceHydrogen.ToLocalizedString(), (int)ECalcEfMethod.ceHydrogen);
+            cbp.Items.Add(ECalcEfMethod.ceManual.ToLocalizedString(), (int)ECalcEfMethod.ceManual);
             //
             CDoubleProperty p = getProperty("psi") as CDoubleProperty;
             if (p != null)
@@ -195,11 +196,11 @@ namespace zennoren.Objects
                 double r;
                 switch (CalcEfMethod)
                 {
-                    case ECalcEfMethod.Custom:
+                    case ECalcEfMethod.ceSPG:
                         r = 0.08; break;
-                    case ECalcEfMethod.Method3:
+                    case ECalcEfMethod.ceHydrogen:
                         r = 0.17; break;
-                    case ECalcEfMethod.Method1:
+                    case ECalcEfMethod.ceSUG:
                         r = 0.1; break;
                     default:
                         // VariablePsi and any other method reach this branch and use the
@@ -396,11 +397,11 @@ namespace zennoren.Objects
         public double GetEf(double d, EGasState gasState, System.Text.StringBuilder log = null)
         {
             double r;
-            if (gasState == EGasState.CommonGas)
+            if (gasState == EGasState.Liquified)
             {
                 switch (CalcEfMethod)
                 {
-                    case ECalcEfMethod.Custom:
+                    case ECalcEfMethod.ceSPG:
                         // Linear interpolation over d = 10 to 50 m. For example, d = 25 gives 165.
                         r = Utils.Interpolate(new[] { 10.0, 20, 30, 40, 50 }, new[] { 220.0, 180, 150, 130, 120 }, d);
                         if (log != null)
@@ -410,7 +411,7 @@ namespace zennoren.Objects
                             log.AddParagraph("Среднеповерхностная интенсивность теплового излучения пламени принимается по таблице П3.4 [3] и при $d = " + substr + "$~м составляет $" + substr2 + "$.");
                         }
                         break;
-                    case ECalcEfMethod.Method1:
+                    case ECalcEfMethod.ceSUG:
                         // Method1 and Method3 use the same table and the same report text.
                         r = Utils.Interpolate(new[] { 10.0, 20, 30, 40, 50 }, new[] { 80.0, 63, 50, 42, 40 }, d);
                         if (log != null)
@@ -420,7 +421,7 @@ namespace zennoren.Objects
                             log.AddParagraph("Среднеповерхностная интенсивность теплового излучения пламени принимается по таблице П3.4 [3] и при $d = " + substr + "$~м составляет $" + substr2 + "$.");
                         }
                         break;
-                    case ECalcEfMethod.Method3:
+                    case ECalcEfMethod.ceHydrogen:
                         r = Utils.Interpolate(new[] { 10.0, 20, 30, 40, 50 }, new[] { 80.0, 63, 50, 42, 40 }, d);
                         if (log != null)
                         {
@@ -429,7 +430,7 @@ namespace zennoren.Objects
                             log.AddParagraph("Среднеповерхностная интенсивность теплового излучения пламени принимается по таблице П3.4 [3] и при $d = " + substr + "$~м составляет $" + substr2 + "$.");
                         }
                         break;
-                    case ECalcEfMethod.Exponential:
+                    case ECalcEfMethod.ceLiquid:
                         // Blends 140 at d = 0 toward 20 for large d. For example, d = 10 gives g ≈
                         // 0.301 and Ef ≈ 42.2 + 14.0 ≈ 56.1.
                         double g = Math.Exp(-0.12 * d);
@@ -444,7 +445,7 @@ namespace zennoren.Objects
                         }
                         break;
                     // Uses the user-entered Ef directly and writes nothing to the log.
-                    case ECalcEfMethod.VariablePsi:
+                    case ECalcEfMethod.ceManual:
                         UseProperty("Ef");
                         CheckProperty("Ef");
                         r = _Ef;
@@ -500,7 +501,7 @@ namespace zennoren.Objects
             {
                 // psi is shown and reported only under VariablePsi, the one method whose getter
                 // returns the user-entered value.
-                p.IsVisible = p.isInReport = CalcEfMethod == ECalcEfMethod.VariablePsi;
+                p.IsVisible = p.isInReport = CalcEfMethod == ECalcEfMethod.ceManual;
             }
         }
 

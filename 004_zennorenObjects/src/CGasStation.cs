@@ -115,7 +115,7 @@ namespace zennoren.Objects
             {
                 if ((x as IObject).getObjectCast<ITechApparateGas>() is ITechApparateGas gas)
                 {
-                    if (gas.GasState == EGasState.GST_superheated_vapor)
+                    if (gas.GasState == EGasState.Compressed)
                         return true;
                 }
 

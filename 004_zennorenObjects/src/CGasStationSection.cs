@@ -1,6 +1,5 @@
 using telrara.Buses;
 using telrara.Common;
-using telrara.EyeshotExtensions;
 using telrara.Objects;
 using telrara.Objects.Properties;
 using devDept.Eyeshot.Entities;

@@ -3,7 +3,6 @@ using telrara.Common;
 using telrara.Objects;
 using telrara.Objects.Attributes;
 using telrara.Objects.Properties;
-using telrara.Serialization;
 using devDept.Geometry;
 using zennoren.Objects.Properties;
 using System.Drawing;

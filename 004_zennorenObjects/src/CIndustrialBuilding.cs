@@ -6,7 +6,6 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using telrara;
-using telrara.Atributes;
 using telrara.Buses;
 using telrara.Common;
 using telrara.Objects;
@@ -20,6 +19,7 @@ using zennoren.BaseClasses.Zones;
 using zennoren.Objects.Properties;
 using zennoren.Objects.Zones;
 using zennoren.Properties;
+using zennoren.BaseClasses.LaTeX;
 
 namespace zennoren.Objects
 {
@@ -439,7 +439,7 @@ namespace zennoren.Objects
                     MessageBus.sendMessage(MessageDefinitions.RedrawScene);
                     MessageBus.sendMessage(MessageDefinitions.ObjectPropertyChanged, this);
                     MessageBus.sendMessage(MessageDefinitions.ObjectPropertyReloaded, this);
-                    MessageBus.sendMessage(MessageDefinitions.SceneEntityChanged, this);
+                    MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectPropertyChanged, this);
                 },
             };
             addProperty(Override3DModelProperty);
@@ -458,7 +458,7 @@ namespace zennoren.Objects
                     MessageBus.sendMessage(MessageDefinitions.RedrawScene);
                     MessageBus.sendMessage(MessageDefinitions.ObjectPropertyChanged, this);
                     MessageBus.sendMessage(MessageDefinitions.ObjectPropertyReloaded, this);
-                    MessageBus.sendMessage(MessageDefinitions.SceneEntityChanged, this);
+                    MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectPropertyChanged, this);
                 },
             };
             addProperty(Override3DModelColorProperty);
@@ -715,7 +715,7 @@ namespace zennoren.Objects
                         table.AddRow("$D_{пдз}$", zennoren.Properties.Resources.DpdzToolTip + ". \\par " + BuildingSystemOptionsExt.ToLocalizedString((BuildingSystemOptions)DpdzOption), $"${DpdzStr}$");
                     }
 
-                    _latex.AddParagraph($"{Resources.SystemDependencies}: {BuildingSystemDependenciesExt.ToLocalizedString((BuildingSystemDependencies)SystemDependencies.Value)}.");
+                    _latex.AddParagraph($"{zennoren.Properties.Resources.SystemDependencies}: {BuildingSystemDependenciesExt.ToLocalizedString((BuildingSystemDependencies)SystemDependencies.Value)}.");
                     // Each topology combines the same four probabilities differently, e.g. Serial
                     // with every option on: 1 - 0.1·0.2·(1-0.64) = 0.9928. An unknown value throws
                     // rather than leaving D stale.

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Text;
 using telrara.Objects;
 using LaTeX;
+using zennoren.BaseClasses.LaTeX;
 
 namespace zennoren.Objects
 {
@@ -126,24 +127,24 @@ namespace zennoren.Objects
             var CalcEfMethodProperty = getProperty("CalcEfMethod") as CComboBoxProperty;
             CalcEfMethodProperty.Items.Clear();
  
-            CalcEfMethodProperty.Items.Add(ECalcEfMethod.MassBurningRate.ToLocalizedString(), (int)ECalcEfMethod.MassBurningRate); 
-            CalcEfMethodProperty.Items.Add(ECalcEfMethod.BakerStrej.ToLocalizedString(), (int)ECalcEfMethod.BakerStrej); 
-            CalcEfMethodProperty.Items.Add(ECalcEfMethod.ObjectVolume.ToLocalizedString(), (int)ECalcEfMethod.ObjectVolume); 
-            CalcEfMethodProperty.Items.Add(ECalcEfMethod.SHTURM_MassBurningRate.ToLocalizedString(), (int)ECalcEfMethod.SHTURM_MassBurningRate);
-            CalcEfMethodProperty.Items.Add(ECalcEfMethod.Custom.ToLocalizedString(), (int)ECalcEfMethod.Custom);
+            CalcEfMethodProperty.Items.Add(ECalcEfMethod.ceGasoline.ToLocalizedString(), (int)ECalcEfMethod.ceGasoline); 
+            CalcEfMethodProperty.Items.Add(ECalcEfMethod.ceDiesel.ToLocalizedString(), (int)ECalcEfMethod.ceDiesel); 
+            CalcEfMethodProperty.Items.Add(ECalcEfMethod.ceLiquid.ToLocalizedString(), (int)ECalcEfMethod.ceLiquid); 
+            CalcEfMethodProperty.Items.Add(ECalcEfMethod.ceOil.ToLocalizedString(), (int)ECalcEfMethod.ceOil);
+            CalcEfMethodProperty.Items.Add(ECalcEfMethod.ceManual.ToLocalizedString(), (int)ECalcEfMethod.ceManual);
 
             CComboBoxProperty VaporPressureFormulaTypeProperty;
             VaporPressureFormulaTypeProperty = new CComboBoxProperty("VaporPressureFormulaType", this, "_VaporPressureFormulaType");
             VaporPressureFormulaTypeProperty.DisplayName = Properties.Resources.VaporPressureFormulaType;
             VaporPressureFormulaTypeProperty.Category = "01_Substance";
-            VaporPressureFormulaTypeProperty.Items.Add(EVaporPressureFormulaType.Antoine.ToLocalizedString(), (int)EVaporPressureFormulaType.Antoine);
-            VaporPressureFormulaTypeProperty.Items.Add(EVaporPressureFormulaType.Suchkov.ToLocalizedString(), (int)EVaporPressureFormulaType.Suchkov);
-            VaporPressureFormulaTypeProperty.Items.Add(EVaporPressureFormulaType.Custom.ToLocalizedString(), (int)EVaporPressureFormulaType.Custom);
+            VaporPressureFormulaTypeProperty.Items.Add(EVaporPressureFormulaType.vpAntione.ToLocalizedString(), (int)EVaporPressureFormulaType.vpAntione);
+            VaporPressureFormulaTypeProperty.Items.Add(EVaporPressureFormulaType.vpSuchkov.ToLocalizedString(), (int)EVaporPressureFormulaType.vpSuchkov);
+            VaporPressureFormulaTypeProperty.Items.Add(EVaporPressureFormulaType.vpUser.ToLocalizedString(), (int)EVaporPressureFormulaType.vpUser);
             // A change of formula type must re-run UpdatePropertiesCondition. Otherwise the
             // Antoine constants and the manual pressure field keep the visibility of the old
             // formula.
             VaporPressureFormulaTypeProperty.OnChange = (object _) => { UpdatePropertiesCondition(); };
-            VaporPressureFormulaTypeProperty.OnChangedByUser = (object _) => { telrara.Buses.MessageBus.sendMessage((int)zennoren.Buses.EMessage.ValueChangedByUser, this); };
+            VaporPressureFormulaTypeProperty.OnChangedByUser = (object _) => { telrara.Buses.MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectPropertyChanged, this); };
             addProperty(VaporPressureFormulaTypeProperty);
 
             CDoubleProperty dPn;
@@ -473,18 +474,18 @@ namespace zennoren.Objects
             double Ef;
             switch (CalcEfMethod)
             {
-                case ECalcEfMethod.MassBurningRate:
+                case ECalcEfMethod.ceGasoline:
                     // Tabulated intensity in kW/m2 against spill diameter d in metres,
                     // interpolated between the listed points. For example, d = 15 lies between 60
                     // and 47.
                     Ef = Utils.Interpolate(new double[] { 10, 20, 30, 40, 50 }, new double[] { 60, 47, 35, 28, 25 }, d);
                     AddTableEfToLog(log, d, Ef);
                     break;
-                case ECalcEfMethod.BakerStrej:
+                case ECalcEfMethod.ceDiesel:
                     Ef = Utils.Interpolate(new double[] { 10, 20, 30, 40, 50 }, new double[] { 40, 32, 25, 21, 18 }, d);
                     AddTableEfToLog(log, d, Ef);
                     break;
-                case ECalcEfMethod.ObjectVolume:
+                case ECalcEfMethod.ceLiquid:
                     {
                         // Intensity falls from 140 kW/m2 at d = 0 towards 20 kW/m2 for a large d.
                         // For example, d = 10 gives exp(−1.2) ≈ 0.301 and Ef ≈ 42.2 + 14.0 = 56.2
@@ -501,7 +502,7 @@ namespace zennoren.Objects
                         }
                     }
                     break;
-                case ECalcEfMethod.SHTURM_MassBurningRate:
+                case ECalcEfMethod.ceOil:
                     // H in MJ/kg is multiplied by 1000 to give kJ/kg, so with psi in kg/(m2·s) the
                     // result is in kW/m2. For example, psi = 0.05, H = 40, L = 10 and d = 10 give
                     // 800 / 5 = 160 kW/m2. Reading psi or H throws if they are not set.
@@ -517,7 +518,7 @@ namespace zennoren.Objects
                             + $" \\cdot 1000}}{{\\left( 1 + 4 \\cdot \\frac{{{strL}}}{{{strD}}} \\right)}} = {strEf}.");
                     }
                     break;
-                case ECalcEfMethod.Custom:
+                case ECalcEfMethod.ceManual:
                     // The user-entered Ef is used as is. CheckProperty throws if it was left
                     // unset.
                     UseProperty("Ef"); CheckProperty("Ef");
@@ -560,9 +561,9 @@ namespace zennoren.Objects
             var EVaporPressureFormulaType = (EVaporPressureFormulaType)_VaporPressureFormulaType.Value;
             switch (EVaporPressureFormulaType)
             {
-                case EVaporPressureFormulaType.Antoine:
+                case EVaporPressureFormulaType.vpAntione:
                     return _Pn = Pn_Antoine(t, log);
-                case EVaporPressureFormulaType.Suchkov:
+                case EVaporPressureFormulaType.vpSuchkov:
                     return _Pn = Pn_Suchkov(t, log);
                 // Any type other than Antoine or Suchkov, including Custom, returns the stored _Pn
                 // unchanged. Here t only appears in the report text.
@@ -581,7 +582,7 @@ namespace zennoren.Objects
         /// Defaults to the Antoine formula, so a new liquid needs A, B and Ca before its pressure
         /// can be computed.
         /// </summary>
-        protected KeyValuePair<string, int> _VaporPressureFormulaType = new KeyValuePair<string, int>(EVaporPressureFormulaType.Antoine.ToLocalizedString(), (int)EVaporPressureFormulaType.Antoine);
+        protected KeyValuePair<string, int> _VaporPressureFormulaType = new KeyValuePair<string, int>(EVaporPressureFormulaType.vpAntione.ToLocalizedString(), (int)EVaporPressureFormulaType.vpAntione);
 
         #endregion
         protected CLiquid() { }
@@ -591,10 +592,10 @@ namespace zennoren.Objects
         /// </summary>
         public override void UpdatePropertiesCondition(bool bWithChilds = false)
         {
-            getProperty("A").IsVisible    = VaporPressureFormulaType == EVaporPressureFormulaType.Antoine;
-            getProperty("B").IsVisible    = VaporPressureFormulaType == EVaporPressureFormulaType.Antoine;
-            getProperty("Ca").IsVisible   = VaporPressureFormulaType == EVaporPressureFormulaType.Antoine;
-            getProperty("Pn").IsVisible = VaporPressureFormulaType == EVaporPressureFormulaType.Custom;
+            getProperty("A").IsVisible    = VaporPressureFormulaType == EVaporPressureFormulaType.vpAntione;
+            getProperty("B").IsVisible    = VaporPressureFormulaType == EVaporPressureFormulaType.vpAntione;
+            getProperty("Ca").IsVisible   = VaporPressureFormulaType == EVaporPressureFormulaType.vpAntione;
+            getProperty("Pn").IsVisible = VaporPressureFormulaType == EVaporPressureFormulaType.vpUser;
 
             base.UpdatePropertiesCondition(bWithChilds);
         }

@@ -3,7 +3,6 @@ using telrara.Buses;
 using telrara.Objects;
 using zennoren.BaseClasses.Apparates;
 using zennoren.BaseClasses;
-using zennoren.BaseClasses.Technology;
 using zennoren.Properties;
 
 namespace zennoren.Objects

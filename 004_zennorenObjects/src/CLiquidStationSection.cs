@@ -1,8 +1,5 @@
 using zennoren.BaseClasses.Apparates;
 using zennoren.Properties;
-using zennoren.BaseClasses.Technology;
-using zennoren.BaseClasses.Table;
-using zennoren.BaseClasses.Table.Cell;
 
 namespace zennoren.Objects
 {

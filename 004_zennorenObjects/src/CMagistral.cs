@@ -24,7 +24,7 @@ using zennoren.Properties;
 using telrara.Objects.Properties;
 using LaTeX;
 using System.Drawing;
-using zennoren.Objects.DataBase;
+using zennoren.BaseClasses.LaTeX;
 
 namespace zennoren.Objects
 {
@@ -81,26 +81,25 @@ namespace zennoren.Objects
             addProperty(new CStringProperty("Description", this, nameof(_Description))
             {
                 DisplayName = zennoren.Properties.Resources.Description,
-                Category = GeneralCategories.Identification,
-                TextWrapping = TextWrapping.NoWrap,
+                Category = "00_Identification",
                 MinWidthEditField = 200,
                 AcceptsReturn = true
             });
             addProperty(new CDBFlammableSubstancesProperty("SubstanceName", this, nameof(_Substance))
             {
                 DisplayName = zennoren.Properties.Resources.FireLoading,
-                Category = GeneralCategories.Identification,
+                Category = "00_Identification",
                 OnChange = _ =>
                 {
                     if (IsChangeNotificationEnabled)
-                        MessageBus.sendMessage(telrara.Common.Messages.CMessage.OBJECT_UPDATED, this);
+                        MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectPropertyChanged, this);
                 },
                 OnChangedByUser = _ =>
                 {
                     // Changing the substance clears the events tree of child objects too, whereas
                     // the geometry fields below clear only this one's.
                     this.ClearEventsTreeWithChilds();
-                    MessageBus.sendMessage(Messages.SET_MAGISTRAL_MODIFIED_MARK, this);
+                    MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectPropertyChanged, this);
                 }
             });
             int displayOrder = 0;
@@ -108,7 +107,7 @@ namespace zennoren.Objects
             addProperty(new CBoolProperty("IsUsingStandardEventsTree", this, nameof(_IsUsingStandardEventsTree))
             {
                 DisplayName = zennoren.Properties.Resources.IsUsingStandardEventsTree,
-                Category = GeneralCategories.Calc,
+                Category = "20_Calc",
                 ToolTip = zennoren.Properties.Resources.IsUsingStandardEventsTreeToolTip,
                 isInReport = true,
                 Order = displayOrder++
@@ -116,7 +115,7 @@ namespace zennoren.Objects
             addProperty(new CDoubleProperty("P", this, nameof(_P))
             {
                 DisplayName = zennoren.Properties.Resources.Pressure,
-                Category = GeneralCategories.Calc,
+                Category = "20_Calc",
                 Format = "0.###",
                 MeasureUnit = telrara.Properties.Resources.muMPa,
                 MinValue = 0.24,
@@ -128,14 +127,14 @@ namespace zennoren.Objects
             addProperty(new CBoolProperty("T_by_atm", this, nameof(_T_by_atm))
             {
                 DisplayName = zennoren.Properties.Resources.T_by_atm,
-                Category = GeneralCategories.Calc,
+                Category = "20_Calc",
                 isAffectsTheResult = true,
                 Order = displayOrder++,
                 OnChange = _ => UpdatePropertiesCondition()
             });
             addProperty(new CDoubleProperty("t", this, nameof(_t))
             {
-                Category = GeneralCategories.Calc,
+                Category = "20_Calc",
                 isInReport = true,
                 Format = "0.#",
                 MeasureUnit = telrara.Properties.Resources.muDegree,
@@ -147,7 +146,7 @@ namespace zennoren.Objects
             addProperty(new CDoubleProperty("D", this, nameof(_D))
             {
                 DisplayName = zennoren.Properties.Resources.InnerDiameter,
-                Category = GeneralCategories.Calc,
+                Category = "20_Calc",
                 Format = "0.#",
                 MeasureUnit = telrara.Properties.Resources.muMM,
                 MinValue = 100,
@@ -158,19 +157,19 @@ namespace zennoren.Objects
                 {
                     OnGeometryChange();
                     if (IsChangeNotificationEnabled)
-                        MessageBus.sendMessage(telrara.Common.Messages.CMessage.OBJECT_UPDATED, this);
+                        MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectPropertyChanged, this);
                 },
                 OnChangedByUser = _ =>
                     {
-                        MessageBus.sendMessage(Messages.SET_PIPELINES_CREATE_MODE, null);
+                        MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ModelChanged, null);
                         this.ClearEventsTree();
-                        MessageBus.sendMessage(Messages.SET_MAGISTRAL_MODIFIED_MARK, this);
+                        MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectPropertyChanged, this);
                     }
             });
             addProperty(new CDoubleProperty("Delta", this, nameof(_Delta))
             {
                 DisplayName = zennoren.Properties.Resources.MagistralDelta,
-                Category = GeneralCategories.Calc,
+                Category = "20_Calc",
                 Format = "0.#",
                 MeasureUnit = telrara.Properties.Resources.muMM,
                 MinValue = 1,
@@ -180,13 +179,13 @@ namespace zennoren.Objects
                 OnChangedByUser = _ =>
                 {
                     this.ClearEventsTree();
-                    MessageBus.sendMessage(Messages.SET_MAGISTRAL_MODIFIED_MARK, this);
+                    MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectPropertyChanged, this);
                 }
             });
             addProperty(new CDoubleProperty("L", this, nameof(_L))
             {
                 DisplayName = zennoren.Properties.Resources.Length,
-                Category = GeneralCategories.Calc,
+                Category = "20_Calc",
                 Format = "0.#",
                 MeasureUnit = telrara.Properties.Resources.muMeter,
                 isAffectsTheResult = true,
@@ -196,7 +195,7 @@ namespace zennoren.Objects
                 OnChangedByUser = _ =>
                 {
                     // After a length edit, this asks for the pipelines whose Z is not vertical.
-                    var query = new CQuery(Messages.GET_MAGISTRALS_WITH_NOT_VERTICAL_Z);
+                    var query = new CQuery((int)zennoren.Info.ZennoRenQueryCode.CHANGE_POLYLINE_LENGTH);
                     query.setParameter("IsZ=0", true);
                     query.setParameter("Object", this);
                     MessageBus.sendQuery(query);
@@ -205,20 +204,20 @@ namespace zennoren.Objects
             addProperty(new CBoolProperty("IsUnderGround", this, nameof(_IsUnderGround))
             {
                 DisplayName = zennoren.Properties.Resources.IsUnderGround,
-                Category = GeneralCategories.Calc,
+                Category = "20_Calc",
                 isInReport = true,
                 Order = displayOrder++,
                 OnChangedByUser = _ =>
                 {
                     UpdatePropertiesCondition();
                     this.ClearEventsTree();
-                    MessageBus.sendMessage(Messages.SET_MAGISTRAL_MODIFIED_MARK, this);
+                    MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectPropertyChanged, this);
                 }
             });
             addProperty(new CDoubleProperty("Depth", this, nameof(_Depth))
             {
                 DisplayName = zennoren.Properties.Resources.MagistralDepth,
-                Category = GeneralCategories.Calc,
+                Category = "20_Calc",
                 Format = "0.##",
                 MeasureUnit = telrara.Properties.Resources.muMeter,
                 MinValue = 0,
@@ -228,27 +227,27 @@ namespace zennoren.Objects
                 OnChangedByUser = _ =>
                 {
                     this.ClearEventsTree();
-                    MessageBus.sendMessage(Messages.SET_MAGISTRAL_MODIFIED_MARK, this);
+                    MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectPropertyChanged, this);
                 }
             });
             addProperty(new CBoolProperty("IsIncline", this, nameof(_IsIncline))
             {
                 DisplayName = zennoren.Properties.Resources.MagistralIsIncline,
-                Category = GeneralCategories.Calc,
+                Category = "20_Calc",
                 isAffectsTheResult = true,
                 isInReport = true,
                 Order = displayOrder++,
                 OnChangedByUser = _ =>
                 {
                     this.ClearEventsTree();
-                    MessageBus.sendMessage(Messages.SET_MAGISTRAL_MODIFIED_MARK, this);
+                    MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectPropertyChanged, this);
                 }
             });
             addProperty(new CBoolProperty("IsTransition", this, nameof(_IsTransition))
             {
                 DisplayName = zennoren.Properties.Resources.MagistralIsTransition,
                 ToolTip = zennoren.Properties.Resources.MagistralIsTransitionToolTip,
-                Category = GeneralCategories.Calc,
+                Category = "20_Calc",
                 isAffectsTheResult = true,
                 isInReport = true,
                 Order = displayOrder++,
@@ -256,69 +255,69 @@ namespace zennoren.Objects
                 {
                     UpdatePropertiesCondition();
                     this.ClearEventsTree();
-                    MessageBus.sendMessage(Messages.SET_MAGISTRAL_MODIFIED_MARK, this);
+                    MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectPropertyChanged, this);
                 }
             });
             addProperty(new CBoolProperty("IsInCase", this, nameof(_IsInCase))
             {
                 DisplayName = zennoren.Properties.Resources.MagistralIsInCase,
                 ToolTip = zennoren.Properties.Resources.MagistralIsInCaseToolTip,
-                Category = GeneralCategories.Calc,
+                Category = "20_Calc",
                 isAffectsTheResult = true,
                 isInReport = true,
                 Order = displayOrder++,
                 OnChangedByUser = _ =>
                 {
                     this.ClearEventsTree();
-                    MessageBus.sendMessage(Messages.SET_MAGISTRAL_MODIFIED_MARK, this);
+                    MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectPropertyChanged, this);
                 }
             });
             addProperty(new CComboBoxProperty("WaterArea", this, nameof(_WaterArea))
             {
                 DisplayName = zennoren.Properties.Resources.WaterArea,
                 ToolTip = zennoren.Properties.Resources.WaterAreaToolTip,
-                Category = GeneralCategories.Calc,
+                Category = "20_Calc",
                 isAffectsTheResult = true,
                 Order = displayOrder++,
-                Items = { { EWaterArea.Юr.ToLocalizedString(), (int)EWaterArea.Юr }, { EWaterArea.Uзcкm.ToLocalizedString(), (int)EWaterArea.Uзcкm }, { EWaterArea.Пзk.ToLocalizedString(), (int)EWaterArea.Пзk } },
+                Items = { { EWaterArea.NoWater.ToLocalizedString(), (int)EWaterArea.NoWater }, { EWaterArea.WaterArea.ToLocalizedString(), (int)EWaterArea.WaterArea }, { EWaterArea.Swamp.ToLocalizedString(), (int)EWaterArea.Swamp } },
                 OnChangedByUser = _ =>
                 {
                     this.ClearEventsTree();
-                    MessageBus.sendMessage(Messages.SET_MAGISTRAL_MODIFIED_MARK, this);
+                    MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectPropertyChanged, this);
                 }
             });
             addProperty(new CBoolProperty("HasImprovedMaterial", this, nameof(_HasImprovedMaterial))
             {
                 DisplayName = zennoren.Properties.Resources.MagistralHasImprovedMaterial,
                 ToolTip = zennoren.Properties.Resources.MagistralHasImprovedMaterialToolTip,
-                Category = GeneralCategories.Calc,
+                Category = "20_Calc",
                 isAffectsTheResult = true,
                 isInReport = true,
                 Order = displayOrder++,
                 OnChangedByUser = _ =>
                 {
                     this.ClearEventsTree();
-                    MessageBus.sendMessage(Messages.SET_MAGISTRAL_MODIFIED_MARK, this);
+                    MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectPropertyChanged, this);
                 }
             });
             addProperty(new CBoolProperty("HasCorrosionProtection", this, nameof(_HasCorrosionProtection))
             {
                 DisplayName = zennoren.Properties.Resources.MagistralHasCorrosionProtection,
                 ToolTip = zennoren.Properties.Resources.MagistralHasCorrosionProtectionToolTip,
-                Category = GeneralCategories.Calc,
+                Category = "20_Calc",
                 isAffectsTheResult = true,
                 isInReport = true,
                 Order = displayOrder++,
                 OnChangedByUser = _ =>
                 {
                     this.ClearEventsTree();
-                    MessageBus.sendMessage(Messages.SET_MAGISTRAL_MODIFIED_MARK, this);
+                    MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectPropertyChanged, this);
                 }
             });
             addProperty(new CDoubleProperty("Q", this, nameof(_Q)) // не в eyeshot
             {
                 DisplayName = zennoren.Properties.Resources.sTransmissionCapacity,
-                Category = GeneralCategories.Rate,
+                Category = "20_Calc",
                 isInReport = true,
                 Format = "0.#",
                 MeasureUnit = telrara.Properties.Resources.muM3PerHour,
@@ -328,18 +327,18 @@ namespace zennoren.Objects
             addProperty(new CComboBoxProperty("SwitchOffMethod", this, nameof(_SwitchOffMethod))
             {
                 DisplayName = zennoren.Properties.Resources.SwitchOffMethod,
-                Category = GeneralCategories.Rate,
+                Category = "20_Calc",
                 isAffectsTheResult = true,
-                Items = { { ESwitchOffMethod.t_roll.ToLocalizedString(), (int)ESwitchOffMethod.t_roll },
-                      { ESwitchOffMethod.calculate_t_budget.ToLocalizedString(), (int)ESwitchOffMethod.calculate_t_budget },
-                      { ESwitchOffMethod.Manual_input.ToLocalizedString(), (int)ESwitchOffMethod.Manual_input },
-                      { ESwitchOffMethod.By_func_t_exp.ToLocalizedString(), (int)ESwitchOffMethod.By_func_t_exp } },
+                Items = { { ESwitchOffMethod.soAutomatic120.ToLocalizedString(), (int)ESwitchOffMethod.soAutomatic120 },
+                      { ESwitchOffMethod.soManual.ToLocalizedString(), (int)ESwitchOffMethod.soManual },
+                      { ESwitchOffMethod.soAutomaticX.ToLocalizedString(), (int)ESwitchOffMethod.soAutomaticX },
+                      { ESwitchOffMethod.soByExpense.ToLocalizedString(), (int)ESwitchOffMethod.soByExpense } },
                 OnChange = obj =>
                 {
                     var method = (ESwitchOffMethod)(int)((obj as CComboBoxProperty).getValue().Value);
                     // Only the fixed methods carry a preset time. Manual input and the t(Q) table
                     // keep whatever time is already stored.
-                    if ((method != ESwitchOffMethod.Manual_input) && (method != ESwitchOffMethod.By_func_t_exp))
+                    if ((method != ESwitchOffMethod.soAutomaticX) && (method != ESwitchOffMethod.soByExpense))
                         getProperty(nameof(SwitchOffTime)).setValue(method.SwitchOffTime());
                     UpdatePropertiesCondition();
                 }
@@ -348,7 +347,7 @@ namespace zennoren.Objects
             {
                 DisplayName = zennoren.Properties.Resources.SwitchOffTime,
                 IsReadOnly = true,
-                Category = GeneralCategories.Rate,
+                Category = "20_Calc",
                 Format = "0.#",
                 MeasureUnit = telrara.Properties.Resources.muSeconds,
                 MinValue = 0,
@@ -360,7 +359,7 @@ namespace zennoren.Objects
                 "Время отключения в зависимости от расхода", "Q, кг/с", "t, с", SwitchOffTimeDict)
             {
                 DisplayName = zennoren.Properties.Resources.SwitchOffTimeDict,
-                Category = GeneralCategories.Rate,
+                Category = "20_Calc",
                 MeasureUnit = telrara.Properties.Resources.muSeconds,
                 isAffectsTheResult = true,
                 IsVisible = false
@@ -374,10 +373,10 @@ namespace zennoren.Objects
             addProperty(new CColorProperty("Color", this, nameof(_Color))
             {
                 DisplayName = telrara.Properties.Resources.Color,
-                Category = GeneralCategories.Identification,
+                Category = "00_Identification",
                 OnChange = _ => OnGeometryChange()
             });
-            _Color = this.GetObjectColorARGB();
+            _Color = Utils.GetObjectColorARGB(this);
         }
 
         public override void afterSetParent()
@@ -706,12 +705,12 @@ namespace zennoren.Objects
             getProperty("Depth").IsVisible = IsUnderGround;
             getProperty("IsIncline").IsVisible = IsUnderGround;
             getProperty("IsInCase").IsVisible = IsTransition;
-            getProperty("SwitchOffTime").IsReadOnly = SwitchOffMethod != ESwitchOffMethod.Manual_input;
-            getProperty("SwitchOffTime").IsVisible = SwitchOffMethod != ESwitchOffMethod.By_func_t_exp;
-            getProperty("SwitchOffTimeDict").IsVisible = SwitchOffMethod == ESwitchOffMethod.By_func_t_exp;
+            getProperty("SwitchOffTime").IsReadOnly = SwitchOffMethod != ESwitchOffMethod.soAutomaticX;
+            getProperty("SwitchOffTime").IsVisible = SwitchOffMethod != ESwitchOffMethod.soByExpense;
+            getProperty("SwitchOffTimeDict").IsVisible = SwitchOffMethod == ESwitchOffMethod.soByExpense;
 
             if (IsChangeNotificationEnabled)
-                MessageBus.sendMessage(telrara.Common.Messages.CMessage.OBJECT_UPDATED, this);
+                MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectPropertyChanged, this);
         }
         public bool IsUsingStandardEventsTree
         {
@@ -858,7 +857,7 @@ namespace zennoren.Objects
         /// Any incline forces 1, so the water-area category then has no effect. Otherwise the
         /// categories map to 5, 2 or the default 1.
         /// </summary>
-        protected double Kпер2 { get { if (IsIncline) return 1; switch (WaterArea) { case EWaterArea.Uзcкm: return 5; case EWaterArea.Пзk: return 2; default: return 1; } } }
+        protected double Kпер2 { get { if (IsIncline) return 1; switch (WaterArea) { case EWaterArea.WaterArea: return 5; case EWaterArea.Swamp: return 2; default: return 1; } } }
         protected string Kпер2_ => Kпер2.ToString();
 
         /// <summary>
@@ -898,7 +897,7 @@ namespace zennoren.Objects
                 Subtitle = telrara.Properties.Resources.muPerYear,
                 ValueConverter = v => Math.Log10(v),
                 LegendRanges_key = "PotentialRiskLegendRanges",
-                LevelToStringConverter = level => ((int)level).ToPowerOfTenString(),
+                LevelToStringConverter = level => telrara.Common.CCommonFunctions.ToPowerOfTenString((int)level),
                 IsSmooth_key = "IsPotentialRiskLegendSmooth",
                 Visible = false
             };

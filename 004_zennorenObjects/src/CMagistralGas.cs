@@ -11,6 +11,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using zennoren.BaseClasses.LaTeX;
+using zennoren.BaseClasses;
 
 namespace zennoren.Objects
 {
@@ -23,7 +25,7 @@ namespace zennoren.Objects
         /// Starts as liquid. The stored key is the localized name and the value is the enum number,
         /// and the GasState getter casts only the value back.
         /// </summary>
-        protected KeyValuePair<string, int> _GasState = new KeyValuePair<string, int>(EGasState.Liquid.ToLocalizedString(), (int)EGasState.Liquid);
+        protected KeyValuePair<string, int> _GasState = new KeyValuePair<string, int>(EGasState.Liquified.ToLocalizedString(), (int)EGasState.Liquified);
 
         public override void initialize()
         {
@@ -42,7 +44,7 @@ namespace zennoren.Objects
                 // recalculated for this object.
                 tP.OnChangedByUser = (object _) =>
                 {
-                    MessageBus.sendQuery(new CQuery(Queries.CalculateFractions, "Object", this));
+                    MessageBus.sendQuery(new CQuery((int)zennoren.Info.ZennoRenQueryCode.CALCULATE_FRACTIONS, "Object", this));
                 };
             }
 
@@ -50,12 +52,12 @@ namespace zennoren.Objects
             CComboBoxProperty gasStateP = new CComboBoxProperty("GasState", this, "_GasState")
             {
                 DisplayName = Properties.Resources.GasState,
-                Category = PropertyCategories.Calc,
+                Category = "20_Calc",
                 isInReport = true,
                 Order = getProperty("IsUsingStandardEventsTree").Order
             };
-            gasStateP.Items.Add(EGasState.Liquid.ToLocalizedString(), (int)EGasState.Liquid);
-            gasStateP.Items.Add(EGasState.Gaseous.ToLocalizedString(), (int)EGasState.Gaseous);
+            gasStateP.Items.Add(EGasState.Liquified.ToLocalizedString(), (int)EGasState.Liquified);
+            gasStateP.Items.Add(EGasState.Compressed.ToLocalizedString(), (int)EGasState.Compressed);
             // Runs on every value change, including the change that the GasState setter makes.
             // Every descendant that has a GasState property receives this section's state, and
             // then the visibility of the properties is refreshed.
@@ -79,7 +81,7 @@ namespace zennoren.Objects
                                             // Очищаем дерево событий
                                             this.ClearEventsTree();
 
-                                            MessageBus.sendMessage(Messages.DangerousSubstanceChanged, null);
+                                            MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ModelChanged, null);
                                         };
 
             addProperty(gasStateP);
@@ -131,7 +133,7 @@ namespace zennoren.Objects
             CGas defaultSubstance = substanceManager.getChildsCast<CGas>().OrderBy(x => x.SubstanceName).FirstOrDefault();
             if (defaultSubstance == null)
             {
-                CQuery newDangerousSubstanceQ = new CQuery(Queries.CreateObject, "ClassName", "CSingleGas");
+                CQuery newDangerousSubstanceQ = new CQuery((int)telrara.Data.CQueryType.CREATE_OBJECT, "ClassName", "CSingleGas");
                 MessageBus.sendQuery(newDangerousSubstanceQ);
                 defaultSubstance = (newDangerousSubstanceQ.getParameter<IObject>("Object")) as CGas;
 
@@ -244,19 +246,19 @@ namespace zennoren.Objects
                 // Qrate must be set before the λ equation is written, because StrF reads the
                 // current value of the incident.
                 linear20.Qrate = GetQrate(f1_1, f2_1, f3_1, f4_1, f5_1, f6_1);
-                latexBuilder.AddEquation(@"\lambda_1 = " + lambdaStr + @" \cdot \sum_{i=1}^6 f_{i1} /100 = " + LatexExtentions.StrF(linear20, "Qrate") + @".");
+                latexBuilder.AddEquation(@"\lambda_1 = " + lambdaStr + @" \cdot \sum_{i=1}^6 f_{i1} /100 = " + CLatexExtentions.StrF(linear20, "Qrate") + @".");
 
                 // Q depends on the section length L. UpdateQ must run before Q is written into the
                 // text, or the paragraph would show a stale frequency.
                 linear20.PropertyOnWhichDepends = lengthProperty;
                 linear20.UpdateQ();
-                latexBuilder.AddParagraph("При длине участка $" + LatexExtentions.StrF(this, "L") + @"$ частота разгерметизаций составляет $" +
-                                          LatexExtentions.StrF(linear20, "Q") + "$.");
+                latexBuilder.AddParagraph("При длине участка $" + CLatexExtentions.StrF(this, "L") + @"$ частота разгерметизаций составляет $" +
+                                          CLatexExtentions.StrF(linear20, "Q") + "$.");
                 linear20.LatexGeneratedByParent = latexBuilder.ToString();
 
                 // The text is stored on the incident first and the query is sent afterwards, so
                 // the handler sees the finished write-up.
-                var query = new CQuery(Queries.UpdateLatex);
+                var query = new CQuery((int)zennoren.Info.ZennoRenQueryCode.ADDINCIDENTEVENTSTREE);
                 query.setParameter("Incident", linear20);
                 MessageBus.sendQuery(query);
             }
@@ -311,15 +313,15 @@ namespace zennoren.Objects
 
                 latexBuilder.AddParagraph("Удельная частота разгерметизаций составляет:");
                 linear01D.Qrate = GetQrate(f1_2, f2_2, f3_2, f4_2, f5_2, f6_2);
-                latexBuilder.AddEquation(@"\lambda_2 = " + lambdaStr + @" \cdot \sum_{i=1}^6 f_{i2} /100 = " + LatexExtentions.StrF(linear01D, "Qrate") + @".");
+                latexBuilder.AddEquation(@"\lambda_2 = " + lambdaStr + @" \cdot \sum_{i=1}^6 f_{i2} /100 = " + CLatexExtentions.StrF(linear01D, "Qrate") + @".");
 
                 linear01D.PropertyOnWhichDepends = lengthProperty;
                 linear01D.UpdateQ();
-                latexBuilder.AddParagraph("При длине участка $" + LatexExtentions.StrF(this, "L") + @"$ частота разгерметизаций составляет $" +
-                                          LatexExtentions.StrF(linear01D, "Q") + "$.");
+                latexBuilder.AddParagraph("При длине участка $" + CLatexExtentions.StrF(this, "L") + @"$ частота разгерметизаций составляет $" +
+                                          CLatexExtentions.StrF(linear01D, "Q") + "$.");
                 linear01D.LatexGeneratedByParent = latexBuilder.ToString();
 
-                var query = new CQuery(Queries.UpdateLatex);
+                var query = new CQuery((int)zennoren.Info.ZennoRenQueryCode.ADDINCIDENTEVENTSTREE);
                 query.setParameter("Incident", linear01D);
                 MessageBus.sendQuery(query);
             }
@@ -369,15 +371,15 @@ namespace zennoren.Objects
 
                 latexBuilder.AddParagraph("Удельная частота разгерметизаций составляет:");
                 linearDestruction.Qrate = GetQrate(f1_3, f2_3, f3_3, f4_3, f5_3, f6_3);
-                latexBuilder.AddEquation(@"\lambda_3 = " + lambdaStr + @" \cdot \sum_{i=1}^6 f_{i3} /100 = " + LatexExtentions.StrF(linearDestruction, "Qrate") + @".");
+                latexBuilder.AddEquation(@"\lambda_3 = " + lambdaStr + @" \cdot \sum_{i=1}^6 f_{i3} /100 = " + CLatexExtentions.StrF(linearDestruction, "Qrate") + @".");
                 
                 linearDestruction.PropertyOnWhichDepends = lengthProperty;
                 linearDestruction.UpdateQ();
-                latexBuilder.AddParagraph("При длине участка $" + LatexExtentions.StrF(this, "L") + @"$ частота разгерметизаций составляет $" +
-                                          LatexExtentions.StrF(linearDestruction, "Q") + @"$.");
+                latexBuilder.AddParagraph("При длине участка $" + CLatexExtentions.StrF(this, "L") + @"$ частота разгерметизаций составляет $" +
+                                          CLatexExtentions.StrF(linearDestruction, "Q") + @"$.");
                 linearDestruction.LatexGeneratedByParent = latexBuilder.ToString();
 
-                var query = new CQuery(Queries.UpdateLatex);
+                var query = new CQuery((int)zennoren.Info.ZennoRenQueryCode.ADDINCIDENTEVENTSTREE);
                 query.setParameter("Incident", linearDestruction);
                 MessageBus.sendQuery(query);
             }
@@ -407,7 +409,7 @@ namespace zennoren.Objects
                 // reported as modified.
                 var linear20 = incidents.FirstOrDefault(i => i.d == 20.0);
                 if (linear20 != null &&
-                    !linear20.Qrate.EqualsApproximately(GetQrate(f1, f2, f3, f4, f5, f6)))
+                    !telrara.Common.CCommonFunctions.EqualsApproximately(linear20.Qrate, GetQrate(f1, f2, f3, f4, f5, f6)))
                     return true;
 
                 // Частота линейной разгерметизации диаметром 0.1D
@@ -421,7 +423,7 @@ namespace zennoren.Objects
                 // incident and it is compared against the 20 mm and the 0.1D frequency in turn.
                 var linear01D = incidents.FirstOrDefault(i => i.d == 0.1 * D);
                 if (linear01D != null &&
-                    !linear01D.Qrate.EqualsApproximately(GetQrate(f1_2, f2_2, f3_2, f4_2, f5_2, f6_2)))
+                    !telrara.Common.CCommonFunctions.EqualsApproximately(linear01D.Qrate, GetQrate(f1_2, f2_2, f3_2, f4_2, f5_2, f6_2)))
                     return true;
                 
                 // Частота полного разрушения
@@ -435,7 +437,7 @@ namespace zennoren.Objects
                 // among the depressurization incidents that the two leak checks search.
                 var linearDestruction = getDirectChildCast<CDestructionIncident>();
                 if (linearDestruction != null &&
-                    !linearDestruction.Qrate.EqualsApproximately(GetQrate(f1_3, f2_3, f3_3, f4_3, f5_3, f6_3)))
+                    !telrara.Common.CCommonFunctions.EqualsApproximately(linearDestruction.Qrate, GetQrate(f1_3, f2_3, f3_3, f4_3, f5_3, f6_3)))
                     return true;
 
                 return false;

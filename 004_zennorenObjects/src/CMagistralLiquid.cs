@@ -10,6 +10,8 @@ using zennoren.Properties;
 using System;
 using System.Linq;
 using System.Text;
+using zennoren.BaseClasses.LaTeX;
+using telrara.Buses;
 
 namespace zennoren.Objects
 {
@@ -18,7 +20,7 @@ namespace zennoren.Objects
     /// sqrt(0.0072·D²), sqrt(0.0448·D²) and sqrt(0.179·D²) and a step-by-step formula report for
     /// each.
     /// </summary>
-    class CMagistralLiquid : CMagistral
+    class CMagistralLiquid : CMagistral, zennoren.BaseClasses.Apparates.IMagistralLiquid
     {
 		/// <summary>
 		/// Base shares in percent: row i is the cause (1..6), column j is scenario 1..3. Row 6 is
@@ -78,7 +80,7 @@ namespace zennoren.Objects
 				tliquidProperty.OnChangedByUser = _ =>
 				{
 					this.ClearEventsTreeWithChilds();
-					MessageBus.sendMessage(MessageBus.RiskCalculationCommands.RISKCALC_AFTER_CALC);
+					MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.CALCULATION_FINISHED);
 				};
 			}
 			var property = getProperty("t");
@@ -88,7 +90,7 @@ namespace zennoren.Objects
 				property.OnChangedByUser = _ =>
 				{
 					this.ClearEventsTreeWithChilds();
-					MessageBus.sendMessage(MessageBus.RiskCalculationCommands.RISKCALC_AFTER_CALC);
+					MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.CALCULATION_FINISHED);
 				};
 			}
 		}
@@ -103,7 +105,7 @@ namespace zennoren.Objects
 			CLiquid liquid = substanceManager.getChildsCast<CLiquid>().OrderBy(x => x.SubstanceName).FirstOrDefault();
 			if (liquid == null)
 			{
-				var q = new telrara.Executors.CQuery(CFactory.CommandsList.CREATE_OBJECT_BY_CLASSNAME, "ClassName", nameof(CMixtureLiquid));
+				var q = new telrara.Executors.CQuery((int)telrara.Data.CQueryType.CREATE_OBJECT, "ClassName", nameof(CMixtureLiquid));
 				MessageBus.sendQuery(q);
 				// The created object is assumed to be a CMixtureLiquid. If the query returns
 				// something else, the next line throws.
@@ -146,27 +148,27 @@ namespace zennoren.Objects
 
                     latexHTML.AddParagraph("Относительная доля разгерметизаций по причине внешнего воздействия:");
                     var f_1 = StandardF1(1);
-                    var f11 = f_1.ToStringExToLatex();
+                    var f11 = f_1.ToStringExToLatex("0.###");
                     latexHTML.AddEquation($@"f_{{11}} = f_{{11ср}} \cdot k_{{тс}} \cdot k_{{зт}} \cdot k_{{ннб}} \cdot k_{{пер1}} = {f[0, 0].ToString().ToLatexEquationString()} \cdot {Kтс_} \cdot {Kзт_} \cdot {Kннб_} \cdot {Kпер1_} = {f11}.");
 
                     latexHTML.AddParagraph("Относительная доля разгерметизаций по причине брака строительства и дефекта материалов:");
                     var f_2 = StandardF2(1);
-                    var f21 = f_2.ToStringExToLatex();
+                    var f21 = f_2.ToStringExToLatex("0.###");
                     latexHTML.AddEquation($@"f_{{21}} = f_{{21ср}} \cdot k_{{бд}} = {f[1, 0].ToString().ToLatexEquationString()} \cdot {Kбд_} = {f21}.");
 
                     latexHTML.AddParagraph("Относительная доля разгерметизаций по причине коррозии:");
                     var f_3 = StandardF3(1);
-                    var f31 = f_3.ToStringExToLatex();
+                    var f31 = f_3.ToStringExToLatex("0.###");
                     latexHTML.AddEquation($@"f_{{31}} = f_{{31ср}} \cdot k_{{ктс}} \cdot k_{{кпз}} = {f[2, 0].ToString().ToLatexEquationString()} \cdot {Kктс_} \cdot {Kкпз_} = {f31}.");
 
                     latexHTML.AddParagraph("Относительная доля разгерметизаций по причине движения грунта, вызванного природными явлениями:");
                     var f_4 = StandardF4(1);
-                    var f41 = f_4.ToStringExToLatex();
+                    var f41 = f_4.ToStringExToLatex("0.###");
                     latexHTML.AddEquation($@"f_{{41}} = f_{{41ср}} \cdot k_{{дгд}} \cdot k_{{пер2}} = {f[3, 0].ToString().ToLatexEquationString()} \cdot {Kдгд_} \cdot {Kпер2_} = {f41}.");
 
                     latexHTML.AddParagraph("Относительная доля разгерметизаций по причине ошибок оператора:");
                     var f_5 = StandardF5(1);
-                    var f51 = f_5.ToStringExToLatex();
+                    var f51 = f_5.ToStringExToLatex("0.###");
                     latexHTML.AddEquation($@"f_{{51}} = f_{{51ср}} \cdot k_{{оп}} = {f[4, 0].ToString().ToLatexEquationString()} \cdot {Kоп_} = {f51}.");
 
                     latexHTML.AddParagraph("Относительная доля разгерметизаций по причине ошибок оператора:");
@@ -191,7 +193,7 @@ namespace zennoren.Objects
                     // The incident's own report fields are filled only after
                     // LatexGeneratedByParent is set, because the query reads the incident as it is
                     // now.
-                    var query = new telrara.Executors.CQuery(LiquidHoleIncident.CommandsList.FILL_LATEX_FORM_FIELDS);
+                    var query = new telrara.Executors.CQuery((int)zennoren.Info.ZennoRenQueryCode.ADDINCIDENTEVENTSTREE);
                     query.setParameter("Incident", incident);
                     telrara.Buses.MessageBus.sendQuery(query);
                 }
@@ -212,27 +214,27 @@ namespace zennoren.Objects
 
                     latexHTML.AddParagraph("Относительная доля разгерметизаций по причине внешнего воздействия:");
                     var f_1 = StandardF1(2);
-                    var f11 = f_1.ToStringExToLatex();
+                    var f11 = f_1.ToStringExToLatex("0.###");
                     latexHTML.AddEquation($@"f_{{12}} = f_{{12ср}} \cdot k_{{тс}} \cdot k_{{зт}} \cdot k_{{ннб}} \cdot k_{{пер1}} = {(f[0, 1].ToString()).ToLatexEquationString()} \cdot {Kтс_} \cdot {Kзт_} \cdot {Kннб_} \cdot {Kпер1_} = {f11}.");
 
                     latexHTML.AddParagraph("Относительная доля разгерметизаций по причине брака строительства и дефекта материалов:");
                     var f_2 = StandardF2(2);
-                    var f21 = f_2.ToStringExToLatex();
+                    var f21 = f_2.ToStringExToLatex("0.###");
                     latexHTML.AddEquation($@"f_{{22}} = f_{{22ср}} \cdot k_{{бд}} = {f[1, 1].ToString().ToLatexEquationString()} \cdot {Kбд_} = {f21}.");
 
                     latexHTML.AddParagraph("Относительная доля разгерметизаций по причине коррозии:");
                     var f_3 = StandardF3(2);
-                    var f31 = f_3.ToStringExToLatex();
+                    var f31 = f_3.ToStringExToLatex("0.###");
                     latexHTML.AddEquation($@"f_{{32}} = f_{{32ср}} \cdot k_{{ктс}} \cdot k_{{кпз}} = {f[2, 1].ToString().ToLatexEquationString()} \cdot {Kктс_} \cdot {Kкпз_} = {f31}.");
 
                     latexHTML.AddParagraph("Относительная доля разгерметизаций по причине движения грунта, вызванного природными явлениями:");
                     var f_4 = StandardF4(2);
-                    var f41 = f_4.ToStringExToLatex();
+                    var f41 = f_4.ToStringExToLatex("0.###");
                     latexHTML.AddEquation($@"f_{{42}} = f_{{42ср}} \cdot k_{{дгд}} \cdot k_{{пер2}} = {f[3, 1].ToString().ToLatexEquationString()} \cdot {Kдгд_} \cdot {Kпер2_} = {f41}.");
 
                     latexHTML.AddParagraph("Относительная доля разгерметизаций по причине ошибок оператора:");
                     var f_5 = StandardF5(2);
-                    var f51 = f_5.ToStringExToLatex();
+                    var f51 = f_5.ToStringExToLatex("0.###");
                     latexHTML.AddEquation($@"f_{{52}} = f_{{52ср}} \cdot k_{{оп}} = {f[4, 1].ToString().ToLatexEquationString()} \cdot {Kоп_} = {f51}.");
 
                     latexHTML.AddParagraph("Относительная доля разгерметизаций по причине ошибок оператора:");
@@ -250,7 +252,7 @@ namespace zennoren.Objects
                     latexHTML.AddParagraph($@"При длине участка ${this.StrF(nameof(L))}$ частота разгерметизаций составляет ${incident.StrF(nameof(incident.Q))}$.");
                     incident.LatexGeneratedByParent = latexHTML.ToString();
 
-                    var query = new telrara.Executors.CQuery(LiquidHoleIncident.CommandsList.FILL_LATEX_FORM_FIELDS);
+                    var query = new telrara.Executors.CQuery((int)zennoren.Info.ZennoRenQueryCode.ADDINCIDENTEVENTSTREE);
                     query.setParameter("Incident", incident);
                     telrara.Buses.MessageBus.sendQuery(query);
                 }
@@ -271,27 +273,27 @@ namespace zennoren.Objects
 
                     latexHTML.AddParagraph("Относительная доля разгерметизаций по причине внешнего воздействия:");
                     var f_1 = StandardF1(3);
-                    var f11 = f_1.ToStringExToLatex();
+                    var f11 = f_1.ToStringExToLatex("0.###");
                     latexHTML.AddEquation($@"f_{{13}} = f_{{13ср}} \cdot k_{{тс}} \cdot k_{{зт}} \cdot k_{{ннб}} \cdot k_{{пер1}} = {f[0, 2].ToStringExToLatex("0.#")} \cdot {Kтс_} \cdot {Kзт_} \cdot {Kннб_} \cdot {Kпер1_} = {f11}.");
 
                     latexHTML.AddParagraph("Относительная доля разгерметизаций по причине брака строительства и дефекта материалов:");
                     var f_2 = StandardF2(3);
-                    var f21 = f_2.ToStringExToLatex();
+                    var f21 = f_2.ToStringExToLatex("0.###");
                     latexHTML.AddEquation($@"f_{{23}} = f_{{23ср}} \cdot k_{{бд}} = {f[1, 2].ToStringExToLatex("0.#")} \cdot {Kбд_} = {f21}.");
 
                     latexHTML.AddParagraph("Относительная доля разгерметизаций по причине коррозии:");
                     var f_3 = StandardF3(3);
-                    var f31 = f_3.ToStringExToLatex();
+                    var f31 = f_3.ToStringExToLatex("0.###");
                     latexHTML.AddEquation($@"f_{{33}} = f_{{33ср}} \cdot k_{{ктс}} \cdot k_{{кпз}} = {f[2, 2].ToStringExToLatex("0.#")} \cdot {Kктс_} \cdot {Kкпз_} = {f31}.");
 
                     latexHTML.AddParagraph("Относительная доля разгерметизаций по причине движения грунта, вызванного природными явлениями:");
                     var f_4 = StandardF4(3);
-                    var f41 = f_4.ToStringExToLatex();
+                    var f41 = f_4.ToStringExToLatex("0.###");
                     latexHTML.AddEquation($@"f_{{43}} = f_{{43ср}} \cdot k_{{дгд}} \cdot k_{{пер2}} = {f[3, 2].ToStringExToLatex("0.#")} \cdot {Kдгд_} \cdot {Kпер2_} = {f41}.");
 
                     latexHTML.AddParagraph("Относительная доля разгерметизаций по причине ошибок оператора:");
                     var f_5 = StandardF5(3);
-                    var f51 = f_5.ToStringExToLatex();
+                    var f51 = f_5.ToStringExToLatex("0.###");
                     latexHTML.AddEquation($@"f_{{53}} = f_{{53ср}} \cdot k_{{оп}} = {f[4, 2].ToStringExToLatex("0.#")} \cdot {Kоп_} = {f51}.");
 
                     latexHTML.AddParagraph("Относительная доля разгерметизаций по причине ошибок оператора:");
@@ -309,7 +311,7 @@ namespace zennoren.Objects
                     latexHTML.AddParagraph($@"При длине участка ${this.StrF(nameof(L))}$ частота разгерметизаций составляет ${incident.StrF(nameof(incident.Q))}$.");
                     incident.LatexGeneratedByParent = latexHTML.ToString();
 
-                    var query = new telrara.Executors.CQuery(LiquidHoleIncident.CommandsList.FILL_LATEX_FORM_FIELDS);
+                    var query = new telrara.Executors.CQuery((int)zennoren.Info.ZennoRenQueryCode.ADDINCIDENTEVENTSTREE);
                     query.setParameter("Incident", incident);
                     telrara.Buses.MessageBus.sendQuery(query);
                 }

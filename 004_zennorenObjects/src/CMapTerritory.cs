@@ -53,7 +53,7 @@ namespace zennoren.Objects
                         return;
                     ConfigBus.getParameter<bool>("MapVisible", true);
                     _picture_entity.Visible = _IsEnabled;
-                    telrara.Buses.MessageBus.sendMessage((int)zennoren.BaseClasses.MessageBus.MapsCommands.MAP_ORDER_CHANGED);
+                    telrara.Buses.MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.EYESHOTVIEWPORTLAYOUT_RECREATE_ALL_ENTITIES);
                 }
             };
             addProperty(property1);
@@ -75,7 +75,7 @@ namespace zennoren.Objects
             set
             {
                 setPropertyValue(nameof(IsEnabled), value);
-                telrara.Buses.MessageBus.sendMessage((int)CObject.CommandsList.OBJECT_CHANGED_SIGNAL, this);
+                telrara.Buses.MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectPropertyChanged, this);
             }
         }
 
@@ -101,7 +101,7 @@ namespace zennoren.Objects
                 {
                     _MapBitmap.Save(stream, ImageFormat.Png);
                     stream.Seek(0, SeekOrigin.Begin);
-                    obj.setPropertyValue(nameof(MapBitmap), new System.Drawing.Bitmap(stream));
+                    obj.setPropertyValue("MapBitmap", new System.Drawing.Bitmap(stream));
                 }
             }
             obj.IsChangeNotificationEnabled = true;

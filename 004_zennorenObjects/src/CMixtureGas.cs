@@ -20,7 +20,7 @@ namespace zennoren.Objects
         public override void initialize()
         {
             base.initialize();
-            _CalcEfMethod = new KeyValuePair<string, int>(ECalcEfMethod.MixtureGas.ToLocalizedString(), (int)ECalcEfMethod.MixtureGas);
+            _CalcEfMethod = new KeyValuePair<string, int>(ECalcEfMethod.ceSUG.ToLocalizedString(), (int)ECalcEfMethod.ceSUG);
             UpdatePropertiesCondition();
         }
 

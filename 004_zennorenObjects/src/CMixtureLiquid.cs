@@ -13,7 +13,7 @@ namespace zennoren.Objects
             base.initialize();
             // The mixture-gas method is only the starting value; SetDefaultSubstanceProperties and
             // SetOilProperties replace it with their own method.
-            _CalcEfMethod = new KeyValuePair<string, int>(ECalcEfMethod.MixtureGas.ToLocalizedString(), (int)ECalcEfMethod.MixtureGas);
+            _CalcEfMethod = new KeyValuePair<string, int>(ECalcEfMethod.ceSUG.ToLocalizedString(), (int)ECalcEfMethod.ceSUG);
 
             // Editor display order follows this sequence: general properties, then the
             // vapour-pressure formula coefficients, then explosion parameters; inserting a line
@@ -76,7 +76,7 @@ namespace zennoren.Objects
             _psi = 0.059;
             _SensitivityClass = (int)EDustSensitivityClass.ST3;
             _CorrectBeta = 1;
-            _CalcEfMethod = new KeyValuePair<string, int>(ECalcEfMethod.MixtureLiquid.ToLocalizedString(), (int)ECalcEfMethod.MixtureLiquid);
+            _CalcEfMethod = new KeyValuePair<string, int>(ECalcEfMethod.ceGasoline.ToLocalizedString(), (int)ECalcEfMethod.ceGasoline);
         }
 
         /// <summary>
@@ -97,8 +97,8 @@ namespace zennoren.Objects
             _psi = 0.04;
             _SensitivityClass = (int)EDustSensitivityClass.ST1;
             _CorrectBeta = 1;
-            _CalcEfMethod = new KeyValuePair<string, int>(ECalcEfMethod.Oil.ToLocalizedString(), (int)ECalcEfMethod.Oil);
-            _VaporPressureFormulaType = new KeyValuePair<string, int>(EVaporPressureFormulaType.JonesFormula.ToLocalizedString(), (int)EVaporPressureFormulaType.JonesFormula);
+            _CalcEfMethod = new KeyValuePair<string, int>(ECalcEfMethod.ceOil.ToLocalizedString(), (int)ECalcEfMethod.ceOil);
+            _VaporPressureFormulaType = new KeyValuePair<string, int>(EVaporPressureFormulaType.vpSuchkov.ToLocalizedString(), (int)EVaporPressureFormulaType.vpSuchkov);
             UpdatePropertiesCondition();
         }
 

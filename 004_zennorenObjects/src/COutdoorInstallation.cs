@@ -9,9 +9,7 @@ using devDept.Geometry;
 using devDept.Graphics;
 using zennoren.BaseClasses.Calculation;
 using zennoren.BaseClasses.Graphic;
-using zennoren.Common;
 using zennoren.Model3D;
-using zennoren.ObjectDialogs;
 using zennoren.Objects.Incidents;
 using zennoren.Objects.Properties;
 using System;
@@ -86,7 +84,6 @@ namespace zennoren.Objects
             var Description = new CStringProperty("Description", this, nameof(_Description));
             Description.DisplayName = zennoren.Properties.Resources.Description;
             Description.Category = "00_Identification";
-            Description.TextWrapping = TextWrapping.NoWrap;
             Description.MinWidthEditField = 200;
             Description.AcceptsReturn = true;
             addProperty(Description);
@@ -118,10 +115,10 @@ namespace zennoren.Objects
             Override3DModel.OnChangedByUser = (_) =>
             {
                 UpdateEntities();
-                MessageBus.sendMessage((int)ERunApplicationMessages.UpdateEntityList);
-                MessageBus.sendMessage((int)ERunApplicationMessages.ShowObjectInProperties, this);
-                MessageBus.sendMessage((int)ERunApplicationMessages.Update3DScene, this);
-                MessageBus.sendMessage((int)ERunApplicationMessages.UpdateMessages);
+                MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.EYESHOTVIEWPORTLAYOUT_RECREATE_ALL_ENTITIES);
+                MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectPropertyChanged, this);
+                MessageBus.sendMessage(telrara.Buses.MessageDefinitions.RedrawScene, this);
+                MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ModelChanged);
             };
             addProperty(Override3DModel);
             // Set after registration so a new installation starts with the type's default model
@@ -135,10 +132,10 @@ namespace zennoren.Objects
             Override3DModelColor.OnChangedByUser = (_) =>
             {
                 UpdateEntities();
-                MessageBus.sendMessage((int)ERunApplicationMessages.UpdateEntityList);
-                MessageBus.sendMessage((int)ERunApplicationMessages.ShowObjectInProperties, this);
-                MessageBus.sendMessage((int)ERunApplicationMessages.Update3DScene, this);
-                MessageBus.sendMessage((int)ERunApplicationMessages.UpdateMessages);
+                MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.EYESHOTVIEWPORTLAYOUT_RECREATE_ALL_ENTITIES);
+                MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectPropertyChanged, this);
+                MessageBus.sendMessage(telrara.Buses.MessageDefinitions.RedrawScene, this);
+                MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ModelChanged);
             };
             addProperty(Override3DModelColor);
 
@@ -152,7 +149,7 @@ namespace zennoren.Objects
             SubstanceName.OnChange = (_) =>
             {
                 if (IsChangeNotificationEnabled)
-                    MessageBus.sendMessage((int)ERunApplicationMessages.ShowObjectInProperties, this);
+                    MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectPropertyChanged, this);
             };
 
             // A substance picked by the user invalidates the existing events tree, so it is
@@ -160,7 +157,7 @@ namespace zennoren.Objects
             SubstanceName.OnChangedByUser = (_) =>
             {
                 this.ClearEventsTreeWithChilds();
-                MessageBus.sendMessage((int)ERunApplicationMessages.CreateNewTree, this);
+                MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectListChanged, this);
             };
 
             addProperty(SubstanceName);

@@ -57,7 +57,7 @@ namespace zennoren.Objects
             var substance = manager.getChildsCast<CDust>().OrderBy(x => x.SubstanceName).FirstOrDefault();
             if (substance == null)
             {
-                var query = new CQuery((int)EQueryType.getDefaultObject, "ClassName", "CDust");
+                var query = new CQuery((int)telrara.Data.CQueryType.CREATE_OBJECT, "ClassName", "CDust");
                 MessageBus.sendQuery(query);
                 substance = query.getParameter<IObject>("Object") as CDust;
                 substance.SetDefaultSubstanceProperties();

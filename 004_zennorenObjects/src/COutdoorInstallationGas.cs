@@ -10,8 +10,6 @@ using zennoren.Properties;
 using telrara.Buses;
 using zennoren.BaseClasses.Calculation;
 using telrara.Executors;
-using telrara.Mathematics;
-using zennoren.MathLibrary;
 namespace zennoren.Objects
 {
         /// <summary>
@@ -28,7 +26,7 @@ namespace zennoren.Objects
         /// Holds both the localized label and the enum value, because the combo box property stores
         /// the pair and the GasState getter reads only the int.
         /// </summary>
-        protected KeyValuePair<string, int> _GasState = new KeyValuePair<string, int>(EGasStateExtensions.ToLocalizedString(EGasState.AboveCriticalTemperature), (int)EGasState.AboveCriticalTemperature);
+        protected KeyValuePair<string, int> _GasState = new KeyValuePair<string, int>(EGasStateExtensions.ToLocalizedString(EGasState.Compressed), (int)EGasState.Compressed);
 
         public COutdoorInstallationGas()
             : base()
@@ -83,8 +81,8 @@ namespace zennoren.Objects
                     isInReport = true,
                     Order = order++,
                 };
-                prop.Items.Add(EGasStateExtensions.ToLocalizedString(EGasState.AboveCriticalTemperature), (int)EGasState.AboveCriticalTemperature);
-                prop.Items.Add(EGasStateExtensions.ToLocalizedString(EGasState.BelowCriticalTemperature), (int)EGasState.BelowCriticalTemperature);
+                prop.Items.Add(EGasStateExtensions.ToLocalizedString(EGasState.Compressed), (int)EGasState.Compressed);
+                prop.Items.Add(EGasStateExtensions.ToLocalizedString(EGasState.Liquified), (int)EGasState.Liquified);
                 // Runs on every change, including those made in code, so child objects with a
                 // GasState property follow this one and visibility is refreshed down the tree.
                 prop.OnChange = _ =>
@@ -106,12 +104,12 @@ namespace zennoren.Objects
                 // they depend on the state.
                 prop.OnChangedByUser = _ =>
                 {
-                    if (GasState == EGasState.AboveCriticalTemperature)
+                    if (GasState == EGasState.Compressed)
                     {
-                        MessageBus.sendQuery(new CQuery(QueryDictionary.CalcNORValue, "Object", this));
+                        MessageBus.sendQuery(new CQuery((int)zennoren.Info.ZennoRenQueryCode.CALC_NOR_VALUE, "Object", this));
                     }
                     IObjectWithSubstanceExtentions.ClearEventsTreeWithChilds(this);
-                    MessageBus.sendMessage(EMessage.CalculationChange);
+                    MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ModelChanged);
                 };
                 addProperty(prop);
             }
@@ -141,9 +139,9 @@ namespace zennoren.Objects
                     // the recalculation request is sent only then.
                     prop.OnChangedByUser = _ =>
                     {
-                        if (GasState == EGasState.AboveCriticalTemperature)
+                        if (GasState == EGasState.Compressed)
                         {
-                            MessageBus.sendQuery(new CQuery(QueryDictionary.CalcNORValue, "Object", this));
+                            MessageBus.sendQuery(new CQuery((int)zennoren.Info.ZennoRenQueryCode.CALC_NOR_VALUE, "Object", this));
                         }
                     };
                 }
@@ -165,7 +163,7 @@ namespace zennoren.Objects
             // default properties and registered under the manager before use.
             if (gas == null)
             {
-                var q = new CQuery(QueryDictionary.CreateObject, "ClassName", "CSingleGas");
+                var q = new CQuery((int)telrara.Data.CQueryType.CREATE_OBJECT, "ClassName", "CSingleGas");
                 MessageBus.sendQuery(q);
                 gas = q.getParameter<IObject>("Object") as CGas;
                 gas.SetDefaultSubstanceProperties();
@@ -224,7 +222,7 @@ namespace zennoren.Objects
                 if (prop != null)
                 {
                     // Fill rate and liquid height are shown only above the critical temperature.
-                    prop.IsVisible = GasState == EGasState.AboveCriticalTemperature;
+                    prop.IsVisible = GasState == EGasState.Compressed;
                     // A fill rate of 1 or more is left out of the report.
                     prop.isInReport = _FillRate < 1;
                 }
@@ -232,7 +230,7 @@ namespace zennoren.Objects
             {
                 var prop = getProperty("Hliquid");
                 if (prop !=null)
-                    prop.IsVisible = GasState == EGasState.AboveCriticalTemperature;
+                    prop.IsVisible = GasState == EGasState.Compressed;
             }
             {
                 var prop = getProperty("GasState");

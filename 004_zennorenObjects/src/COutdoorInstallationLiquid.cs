@@ -66,7 +66,7 @@ namespace zennoren.Objects
             var res = sm.getChildsCast<CLiquid>().OrderBy(x => x.SubstanceName).FirstOrDefault();
             if (res == null)
             {
-                var query = new CQuery((int)EObjectQueryType.GET_OBJECT_BY_CLASS_NAME, "ClassName", "CMixtureLiquid");
+                var query = new CQuery((int)telrara.Data.CQueryType.CREATE_OBJECT, "ClassName", "CMixtureLiquid");
                 MessageBus.sendQuery(query);
                 // The query result is cast to CLiquid and dereferenced directly, so the bus must
                 // answer with a liquid object for this call to succeed.

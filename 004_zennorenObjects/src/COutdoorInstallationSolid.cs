@@ -2,7 +2,6 @@ using telrara.Common;
 using telrara.Objects;
 using zennoren.BaseClasses;
 using zennoren.BaseClasses.Apparates;
-using zennoren.Objects.Graphics;
 using zennoren.Objects.Incidents;
 using zennoren.Objects.Substance;
 using System;
@@ -14,6 +13,7 @@ using zennoren.Objects.Properties;
 using telrara.Executors;
 using telrara.Buses;
 using Eyeshot = devDept.Eyeshot;
+using zennoren.Objects.TreeEvents;
 namespace zennoren.Objects
 {
     /// <summary>
@@ -73,15 +73,15 @@ namespace zennoren.Objects
             var storageHeight = new CDoubleProperty(nameof(StorageHeight), this, nameof(_StorageHeight)) { DisplayName = zennoren.Properties.Resources.StorageHeight, Category = "10_Calc", Format = "0.#", MeasureUnit = telrara.Properties.Resources.muMeter, isInReport = true, MinValue = 0.1, MaxValue = 20, OnChangedByUser = OnStorageHeightChangedByUser };
             addProperty(storageHeight);
 
-            var QLive = new CDoubleProperty(nameof(QLive), this, nameof(_QLive)) { DisplayName = zennoren.Properties.Resources.QLive, Category = "10_Calc", EditorType = "zennorenViews, zennoren.Controls.PropertyEditor.PIndustryValuePropertyEditor", isInReport = true, Format = "0.#####", MinValue = 0.0000001, isAffectsTheResult = true, OnChangedByUser = OnQLiveChangedByUser };
+            var QLive = new CDoubleProperty("QLive", this, nameof(_QLive)) { DisplayName = zennoren.Properties.Resources.QLive, Category = "10_Calc", EditorType = "zennorenViews, zennoren.Controls.PropertyEditor.PIndustryValuePropertyEditor", isInReport = true, Format = "0.#####", MinValue = 0.0000001, isAffectsTheResult = true, OnChangedByUser = OnQLiveChangedByUser };
             addProperty(QLive);
 
-            var hoursInDay = new CDoubleProperty(nameof(HoursInDay), this, nameof(_hoursInDay)) { Format = "0.#####", IsVisible = false};
+            var hoursInDay = new CDoubleProperty("HoursInDay", this, nameof(_hoursInDay)) { Format = "0.#####", IsVisible = false};
             addProperty(hoursInDay);
 
-            var daysInYear = new CDoubleProperty(nameof(DaysInYear), this, nameof(_daysInYear)) { IsVisible = false };
+            var daysInYear = new CDoubleProperty("DaysInYear", this, nameof(_daysInYear)) { IsVisible = false };
             addProperty(daysInYear);
-            var hoursInYear = new CDoubleProperty(nameof(HoursInYear), this, nameof(_hoursInYear)) { IsVisible = false };
+            var hoursInYear = new CDoubleProperty("HoursInYear", this, nameof(_hoursInYear)) { IsVisible = false };
             addProperty(hoursInYear);
 
             var location3DModel = new CPoint3DProperty(nameof(Location3DModel), this, nameof(_Location3DModel))
@@ -113,14 +113,14 @@ namespace zennoren.Objects
         /// Storage height only affects the drawing, so only the entities are rebuilt and the
         /// polygon is not.
         /// </summary>
-        void OnStorageHeightChangedByUser(object a) { UpdateEntities(); MessageBus.sendMessage((int)EMessageType.EditingModel, null); }
+        void OnStorageHeightChangedByUser(object a) { UpdateEntities(); MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ModelChanged, null); }
         void OnQLiveChangedByUser(object a) { OnQLiveChange(); }
         void OnLocation3DModelChange(object a) { OnGeometryChange(); }
         /// <summary>
         /// Orientation changes only report model editing while notifications are enabled, so
         /// programmatic updates stay silent.
         /// </summary>
-        void OnOrientation3DModelChange(object a) { OnGeometryChange(); if (IsChangeNotificationEnabled) MessageBus.sendMessage((int)EMessageType.EditingModel, null); }
+        void OnOrientation3DModelChange(object a) { OnGeometryChange(); if (IsChangeNotificationEnabled) MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ModelChanged, null); }
 
         public override void Destroy()
         {
@@ -165,7 +165,7 @@ namespace zennoren.Objects
             // used.
             if (substance == null)
             {
-                var query = new CQuery((int)EQueryType.getDefaultObject, "ClassName", "CSolid");
+                var query = new CQuery((int)telrara.Data.CQueryType.CREATE_OBJECT, "ClassName", "CSolid");
                 MessageBus.sendQuery(query);
                 substance = query.getParameter<IObject>("Object") as CSolid;
                 substance.SetDefaultSubstanceProperties();
@@ -179,7 +179,7 @@ namespace zennoren.Objects
             // A user-entered area is applied by scaling the contour. The vertex change then
             // recalculates Square from the scaled points.
             Vertices = Utils.ScalePointsToSquare(Vertices, Square);
-            MessageBus.sendMessage((int)EMessageType.EditingModel, null);
+            MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ModelChanged, null);
         }
 
         public override string getDefaultName()
@@ -387,7 +387,7 @@ namespace zennoren.Objects
                 var incident = getDirectChildCast<CSolidFireIncident>();
                 return
                     incident != null &&
-                    !incident.Qrate.EqualsApproximately(CSolidFireIncident.StandardQrate);
+                    !telrara.Common.CCommonFunctions.EqualsApproximately(incident.Qrate, CSolidFireIncident.StandardQrate);
             }
         }
 

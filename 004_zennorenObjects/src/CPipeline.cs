@@ -3,6 +3,7 @@ using telrara.Common;
 using telrara.Executors;
 using telrara.Helpers;
 using telrara.Objects;
+using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using zennoren.BaseClasses;
@@ -19,6 +20,7 @@ using System.Threading.Tasks;
 
 using Color = System.Drawing.Color;
 using System;
+using zennoren.Objects;
 
 namespace zennoren.Objects
 {
@@ -78,7 +80,7 @@ namespace zennoren.Objects
 
 		public Color Color
 		{
-			get { return _Color.ToColorSDC(); }
+			get { return telrara.Helpers.ColorHelper.ToColorSDC(_Color); }
 			set { setPropertyValue(nameof(Color), value.ToArgb()); }
 		}
 
@@ -92,7 +94,6 @@ namespace zennoren.Objects
 			CStringProperty description = new CStringProperty(nameof(Description), this, nameof(_Description)) {
 				DisplayName = zennoren.Properties.Resources.Description,
 				Category = "00_Identification",
-				TextWrapping = System.Windows.TextWrapping.NoWrap,
 				MinWidthEditField = 200,
 				AcceptsReturn = true
 			};
@@ -119,8 +120,8 @@ namespace zennoren.Objects
 				Category = "10_Calc",
 				Order = order += 10,
 				OnChangedByUser = delegate {
-					ClearEventsTree();
-					MessageBus.sendMessage(EMessageType.MT_RECALC_IN_ACTIVE_FACTORY, this);
+					this.ClearEventsTree();
+					MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectPropertyChanged, this);
 				}
 			};
 			addProperty(isUnderGround);
@@ -146,10 +147,10 @@ namespace zennoren.Objects
 					if (getChildCast<IPumper>() is var child && child != null) {
 						child.UpdatePropertiesCondition(false);
 					}
-					MessageBus.sendMessage(EMessageType.MT_RECALC_APPARATE, this);
-					MessageBus.sendMessage(EMessageType.MT_RECALC_STANDARD_INCIDENTS);
-					ClearEventsTree();
-					MessageBus.sendMessage(EMessageType.MT_RECALC_IN_ACTIVE_FACTORY, this);
+					MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectPropertyChanged, this);
+					MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ModelChanged);
+					this.ClearEventsTree();
+					MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectPropertyChanged, this);
 				}
 			};
 			addProperty(d);
@@ -163,7 +164,7 @@ namespace zennoren.Objects
 				MinValue = 0.1,
 				Order = order += 10,
 				OnChangedByUser = delegate {
-					MessageBus.sendQuery((int)EQuery.Q_REARRANGE_STANDARD_INCIDENTS, "Object", this);
+					MessageBus.sendQuery((int)zennoren.Info.ZennoRenQueryCode.REARRANGE_STANDARD_INCIDENTS, "Object", this);
 				}
 			};
 			addProperty(L);
@@ -199,18 +200,18 @@ namespace zennoren.Objects
 				Category = "20_Calc",
 				isAffectsTheResult = true
 			};
-			SwitchOffMethod.Items.Add(ESwitchOffMethod.Automatic.ToLocalizedString(), (int)ESwitchOffMethod.Automatic);
-			SwitchOffMethod.Items.Add(ESwitchOffMethod.Manual.ToLocalizedString(), (int)ESwitchOffMethod.Manual);
-			SwitchOffMethod.Items.Add(ESwitchOffMethod.Assessment.ToLocalizedString(), (int)ESwitchOffMethod.Assessment);
-			SwitchOffMethod.Items.Add(ESwitchOffMethod.Q_dependent.ToLocalizedString(), (int)ESwitchOffMethod.Q_dependent);
+			SwitchOffMethod.Items.Add(ESwitchOffMethod.soAutomatic120.ToLocalizedString(), (int)ESwitchOffMethod.soAutomatic120);
+			SwitchOffMethod.Items.Add(ESwitchOffMethod.soManual.ToLocalizedString(), (int)ESwitchOffMethod.soManual);
+			SwitchOffMethod.Items.Add(ESwitchOffMethod.soAutomaticX.ToLocalizedString(), (int)ESwitchOffMethod.soAutomaticX);
+			SwitchOffMethod.Items.Add(ESwitchOffMethod.soByExpense.ToLocalizedString(), (int)ESwitchOffMethod.soByExpense);
 			SwitchOffMethod.OnChange = delegate (object obj) {
 				var kvp = obj as CComboBoxProperty;
 				ESwitchOffMethod switchOffMethod = (ESwitchOffMethod)kvp.getValue().Value;
 				// For fixed methods the time comes from the method itself. The flow-dependent
 				// method uses the table instead, and for the length-dependent one the time is left
 				// as it is.
-				if (switchOffMethod != ESwitchOffMethod.Q_dependent &&
-					switchOffMethod != ESwitchOffMethod.DependsOnLength) {
+				if (switchOffMethod != ESwitchOffMethod.soByExpense &&
+					switchOffMethod != ESwitchOffMethod.soNotDefined) {
 					getProperty("SwitchOffTime").setValue(switchOffMethod.SwitchOffTime());
 				}
 
@@ -256,7 +257,7 @@ namespace zennoren.Objects
 				}
 			};
 			addProperty(color);
-			_Color = this.GetObjectColorARGB();
+			_Color = Utils.GetObjectColorARGB(this);
 		}
 
 		public override void afterLoad() {
@@ -501,12 +502,12 @@ namespace zennoren.Objects
 			base.UpdatePropertiesCondition(bWithChilds);
 			// The time can be edited only for the assessment method. It is hidden, and the table
 			// shown, for the flow-dependent method.
-			getProperty("SwitchOffTime").IsReadOnly = SwitchOffMethod != ESwitchOffMethod.Assessment;
-			getProperty("SwitchOffTime").IsVisible = SwitchOffMethod != ESwitchOffMethod.Q_dependent;
-			getProperty("SwitchOffTimeDict").IsVisible = SwitchOffMethod == ESwitchOffMethod.Q_dependent;
+			getProperty("SwitchOffTime").IsReadOnly = SwitchOffMethod != ESwitchOffMethod.soAutomaticX;
+			getProperty("SwitchOffTime").IsVisible = SwitchOffMethod != ESwitchOffMethod.soByExpense;
+			getProperty("SwitchOffTimeDict").IsVisible = SwitchOffMethod == ESwitchOffMethod.soByExpense;
 
 			if (IsChangeNotificationEnabled) {
-				MessageBus.sendMessage(EMessageType.MT_RECALC_APPARATE, this);
+				MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectPropertyChanged, this);
 			}
 		}
 
@@ -520,7 +521,7 @@ namespace zennoren.Objects
 		/// in millimetres, interpolated between tabulated diameters. The same shape holds for the
 		/// tables below; tables for larger holes start at larger diameters.
 		/// </summary>
-		double StandardQrateOfDepressurizationIncident_12_5 => new (double, double)[] {
+		double StandardQrateOfDepressurizationIncident_12_5 => Utils.Interpolate(new (double, double)[] {
 			(50, 0.0000057),
 			(100, 0.0000028),
 			(150, 0.0000019),
@@ -528,8 +529,8 @@ namespace zennoren.Objects
 			(600, 0.00000047),
 			(900, 0.00000031),
 			(1200, 0.00000024)
-		}.Interpolate(_d);
-		double StandardQrateOfDepressurizationIncident_25 => new (double, double)[] {
+		}, _d);
+		double StandardQrateOfDepressurizationIncident_25 => Utils.Interpolate(new (double, double)[] {
 			(50, 0.0000024),
 			(100, 0.0000012),
 			(150, 0.00000079),
@@ -537,23 +538,23 @@ namespace zennoren.Objects
 			(600, 0.0000002),
 			(900, 0.00000013),
 			(1200, 0.000000098)
-		}.Interpolate(_d);
-		double StandardQrateOfDepressurizationIncident_50 => new (double, double)[] {
+		}, _d);
+		double StandardQrateOfDepressurizationIncident_50 => Utils.Interpolate(new (double, double)[] {
 			(100, 0.00000047),
 			(150, 0.00000031),
 			(250, 0.00000019),
 			(600, 0.000000079),
 			(900, 0.000000052),
 			(1200, 0.000000039)
-		}.Interpolate(_d);
-		double StandardQrateOfDepressurizationIncident_100 => new (double, double)[] {
+		}, _d);
+		double StandardQrateOfDepressurizationIncident_100 => Utils.Interpolate(new (double, double)[] {
 			(150, 0.00000013),
 			(250, 0.000000078),
 			(600, 0.000000034),
 			(900, 0.000000022),
 			(1200, 0.000000017)
-		}.Interpolate(_d);
-		double StandardQrateOfDestructionIncident => new (double, double)[] {
+		}, _d);
+		double StandardQrateOfDestructionIncident => Utils.Interpolate(new (double, double)[] {
 			(50, 0.0000014),
 			(100, 0.00000024),
 			(150, 0.000000025),
@@ -561,12 +562,12 @@ namespace zennoren.Objects
 			(600, 0.0000000064),
 			(900, 0.0000000042),
 			(1200, 0.0000000032)
-		}.Interpolate(_d);
+		}, _d);
 
 		public virtual void SetStandardEventsTree() {
 			// The tree is cleared before the check, so turning the standard tree off also removes
 			// the old standard scenarios.
-			ClearEventsTree();
+			this.ClearEventsTree();
 			if (!IsUsingStandardEventsTree) {
 				return;
 			}
@@ -592,7 +593,7 @@ namespace zennoren.Objects
 					incedent1.PropertyOnWhichDepends = L;
 					incedent1.PropertyOnWhichDependsEx = QLive;
 					incedent1.UpdateQ();
-					var query = new CQuery((int)EQuery.Q_ADD_INCIDENT_FOR_APPARATE_IN_ACTIVE_FACTORY);
+					var query = new CQuery((int)zennoren.Info.ZennoRenQueryCode.ADDINCIDENTEVENTSTREE);
 					query.setParameter("Incident", incedent1);
 					MessageBus.sendQuery(query);
 				}
@@ -604,7 +605,7 @@ namespace zennoren.Objects
 						incedent2.PropertyOnWhichDepends = L;
 						incedent2.PropertyOnWhichDependsEx = QLive;
 						incedent2.UpdateQ();
-						var query = new CQuery((int)EQuery.Q_ADD_INCIDENT_FOR_APPARATE_IN_ACTIVE_FACTORY);
+						var query = new CQuery((int)zennoren.Info.ZennoRenQueryCode.ADDINCIDENTEVENTSTREE);
 						query.setParameter("Incident", incedent2);
 						MessageBus.sendQuery(query);
 					}
@@ -616,7 +617,7 @@ namespace zennoren.Objects
 							incedent3.PropertyOnWhichDepends = L;
 							incedent3.PropertyOnWhichDependsEx = QLive;
 							incedent3.UpdateQ();
-							var query = new CQuery((int)EQuery.Q_ADD_INCIDENT_FOR_APPARATE_IN_ACTIVE_FACTORY);
+							var query = new CQuery((int)zennoren.Info.ZennoRenQueryCode.ADDINCIDENTEVENTSTREE);
 							query.setParameter("Incident", incedent3);
 							MessageBus.sendQuery(query);
 						}
@@ -628,7 +629,7 @@ namespace zennoren.Objects
 								incedent4.PropertyOnWhichDepends = L;
 								incedent4.PropertyOnWhichDependsEx = QLive;
 								incedent4.UpdateQ();
-								var query = new CQuery((int)EQuery.Q_ADD_INCIDENT_FOR_APPARATE_IN_ACTIVE_FACTORY);
+								var query = new CQuery((int)zennoren.Info.ZennoRenQueryCode.ADDINCIDENTEVENTSTREE);
 								query.setParameter("Incident", incedent4);
 								MessageBus.sendQuery(query);
 							}
@@ -643,7 +644,7 @@ namespace zennoren.Objects
 				incedent.PropertyOnWhichDepends = L;
 				incedent.PropertyOnWhichDependsEx = QLive;
 				incedent.UpdateQ();
-				var query = new CQuery((int)EQuery.Q_ADD_INCIDENT_FOR_APPARATE_IN_ACTIVE_FACTORY);
+				var query = new CQuery((int)zennoren.Info.ZennoRenQueryCode.ADDINCIDENTEVENTSTREE);
 				query.setParameter("Incident", incedent);
 				MessageBus.sendQuery(query);
 			}
@@ -665,14 +666,14 @@ namespace zennoren.Objects
 				foreach ((double diameter, double Qrate) in checkList) {
 					if (incidents.FirstOrDefault(i => i.d == diameter) is var incident &&
 						incident != null &&
-						!incident.Qrate.EqualsApproximately(Qrate)) {
+						!telrara.Common.CCommonFunctions.EqualsApproximately(incident.Qrate, Qrate)) {
 						return true;
 					}
 				}
 				// The rupture incident is looked up among direct children only, while the leaks
 				// come from getChildsCast.
 				if (getDirectChildCast<CDestructionIncident>() is var destructionIncident &&
-					destructionIncident != null && !destructionIncident.Qrate.EqualsApproximately(StandardQrateOfDestructionIncident)) {
+					destructionIncident != null && !telrara.Common.CCommonFunctions.EqualsApproximately(destructionIncident.Qrate, StandardQrateOfDestructionIncident)) {
 					return true;
 				}
 				return false;
@@ -760,7 +761,7 @@ namespace zennoren.Objects
 				Subtitle = telrara.Properties.Resources.muPerYear,
 				ValueConverter = v => Math.Log10(v),
 				LegendRanges_key = "PotentialRiskLegendRanges",
-				LevelToStringConverter = v => ((int)v).ToPowerOfTenString(),
+				LevelToStringConverter = v => telrara.Common.CCommonFunctions.ToPowerOfTenString((int)v),
 				IsSmooth_key = "IsPotentialRiskLegendSmooth",
 				Visible = false
 			};

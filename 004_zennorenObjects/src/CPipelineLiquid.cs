@@ -27,9 +27,9 @@ namespace zennoren.Objects
                     isInReport = true,
                     Order = getProperty("V").Order + 10,
                 };
-                prop.Items.Add(ESupplyMethodExtensions.ToLocalizedString(ESupplyMethod.PumpFeed), (int)ESupplyMethod.PumpFeed);
-                prop.Items.Add(ESupplyMethodExtensions.ToLocalizedString(ESupplyMethod.Gravitational), (int)ESupplyMethod.Gravitational);
-                prop.Items.Add(ESupplyMethodExtensions.ToLocalizedString(ESupplyMethod.PressurizedStorage), (int)ESupplyMethod.PressurizedStorage);
+                prop.Items.Add(ESupplyMethodExtensions.ToLocalizedString(ESupplyMethod.ByPressure), (int)ESupplyMethod.ByPressure);
+                prop.Items.Add(ESupplyMethodExtensions.ToLocalizedString(ESupplyMethod.ByGravity), (int)ESupplyMethod.ByGravity);
+                prop.Items.Add(ESupplyMethodExtensions.ToLocalizedString(ESupplyMethod.ByVacuum), (int)ESupplyMethod.ByVacuum);
                 // Any change to the method, in code or by the user, toggles the overpressure
                 // field.
                 prop.OnChange = _ => { UpdatePropertiesCondition(); };
@@ -38,7 +38,7 @@ namespace zennoren.Objects
                     // Only this pipeline's events tree is cleared, not its children's, unlike the
                     // gas state change on equipment.
                     IObjectWithSubstanceExtentions.ClearEventsTree(this);
-                    MessageBus.sendMessage(EMessage.CalculationChange);
+                    MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ModelChanged);
                 };
                 addProperty(prop);
             }
@@ -78,7 +78,7 @@ namespace zennoren.Objects
             }
         }
 
-        protected KeyValuePair<string, int> _SupplyMethod = new KeyValuePair<string, int>(ESupplyMethodExtensions.ToLocalizedString(ESupplyMethod.PumpFeed), (int)ESupplyMethod.PumpFeed);
+        protected KeyValuePair<string, int> _SupplyMethod = new KeyValuePair<string, int>(ESupplyMethodExtensions.ToLocalizedString(ESupplyMethod.ByPressure), (int)ESupplyMethod.ByPressure);
 
         public ESupplyMethod SupplyMethod
         {
@@ -95,10 +95,10 @@ namespace zennoren.Objects
         {
             base.UpdatePropertiesCondition(bWithChilds);
             // Overpressure before the valve applies only to gravity feed.
-            getProperty("dP").IsVisible = SupplyMethod == ESupplyMethod.Gravitational;
+            getProperty("dP").IsVisible = SupplyMethod == ESupplyMethod.ByGravity;
             // Observers are told of the visibility change only while notifications are enabled.
             if (IsChangeNotificationEnabled)
-                MessageBus.sendMessage(EMessage.ObjectChange, this);
+                MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectPropertyChanged, this);
         }
 
 
@@ -108,7 +108,7 @@ namespace zennoren.Objects
             // No standard tree is built for pressurized storage, or for an underground pipe that
             // is not gravity fed; the old tree is cleared in every case, so the object is left
             // without one.
-            if (!IsUsingStandardEventsTree || SupplyMethod == ESupplyMethod.PressurizedStorage || (_IsUnderGround && SupplyMethod != ESupplyMethod.Gravitational))
+            if (!IsUsingStandardEventsTree || SupplyMethod == ESupplyMethod.ByVacuum || (_IsUnderGround && SupplyMethod != ESupplyMethod.ByGravity))
             {
                 return;
             }

@@ -17,7 +17,6 @@ using zennoren.BaseClasses;
 using zennoren.BaseClasses.Apparates;
 using zennoren.BaseClasses.Calculation;
 using zennoren.BaseClasses.Incidents;
-using zennoren.BaseClasses.Substances;
 
 using zennoren.Objects.Properties;
 using zennoren.Objects.Incidents;
@@ -113,16 +112,16 @@ namespace zennoren.Objects
 				Category = "20_Calc",
 				isAffectsTheResult= true
 			};
-			coSwitchOffMethod.Items.Add(ESwitchOffMethod.UpTo5.ToLocalizedString(), (int)ESwitchOffMethod.UpTo5);
-			coSwitchOffMethod.Items.Add(ESwitchOffMethod.Upon10minutes.ToLocalizedString(), (int)ESwitchOffMethod.Upon10minutes);
-			coSwitchOffMethod.Items.Add(ESwitchOffMethod.UserDefined.ToLocalizedString(), (int)ESwitchOffMethod.UserDefined);
-			coSwitchOffMethod.Items.Add(ESwitchOffMethod.ByDictionaryValue.ToLocalizedString(), (int)ESwitchOffMethod.ByDictionaryValue);
+			coSwitchOffMethod.Items.Add(ESwitchOffMethod.soManual.ToLocalizedString(), (int)ESwitchOffMethod.soManual);
+			coSwitchOffMethod.Items.Add(ESwitchOffMethod.soAutomatic120.ToLocalizedString(), (int)ESwitchOffMethod.soAutomatic120);
+			coSwitchOffMethod.Items.Add(ESwitchOffMethod.soAutomaticX.ToLocalizedString(), (int)ESwitchOffMethod.soAutomaticX);
+			coSwitchOffMethod.Items.Add(ESwitchOffMethod.soByExpense.ToLocalizedString(), (int)ESwitchOffMethod.soByExpense);
 			coSwitchOffMethod.OnChange = obj =>
 			{
 				var eSwitchOffMethod = (ESwitchOffMethod)(obj as CComboBoxProperty).getValue().Value;
 				// The dictionary-based methods take their times from the flow table, so the fixed
 				// time must not be overwritten for them.
-				if (eSwitchOffMethod != ESwitchOffMethod.ByDictionaryValue && eSwitchOffMethod != ESwitchOffMethod.OnLeaksByIndex69)
+				if (eSwitchOffMethod != ESwitchOffMethod.soByExpense && eSwitchOffMethod != ESwitchOffMethod.soNotDefined)
 				{
 					getProperty("SwitchOffTime")
 						.setValue(eSwitchOffMethod.SwitchOffTime());
@@ -241,11 +240,11 @@ namespace zennoren.Objects
 
 			// The time can be typed in only for the user-defined method; the other fixed methods
 			// fill it in on change.
-			getProperty("SwitchOffTime").IsReadOnly = !(SwitchOffMethod == ESwitchOffMethod.UserDefined);
-			getProperty("SwitchOffTime").IsVisible = !(SwitchOffMethod == ESwitchOffMethod.ByDictionaryValue);
-			getProperty("SwitchOffTimeDict").IsVisible = SwitchOffMethod == ESwitchOffMethod.ByDictionaryValue;
+			getProperty("SwitchOffTime").IsReadOnly = !(SwitchOffMethod == ESwitchOffMethod.soAutomaticX);
+			getProperty("SwitchOffTime").IsVisible = !(SwitchOffMethod == ESwitchOffMethod.soByExpense);
+			getProperty("SwitchOffTimeDict").IsVisible = SwitchOffMethod == ESwitchOffMethod.soByExpense;
 
-			if (IsChangeNotificationEnabled) MessageBus.sendMessage((int)EMessages.CHANGE_RISK_OBJECT, this);
+			if (IsChangeNotificationEnabled) MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectPropertyChanged, this);
 		}
 
 		#region ISelectedEntityObject
@@ -380,7 +379,7 @@ namespace zennoren.Objects
 					leakIncedent.UpdateQ();
 					// Each new incident is passed to the substance update so it receives the
 					// substances of this unit.
-					var queryUpdateIncidentWithSubstances = new CQuery((int)EQueries.UpdateIncidentWithSubstances);
+					var queryUpdateIncidentWithSubstances = new CQuery((int)zennoren.Info.ZennoRenQueryCode.ADDINCIDENTEVENTSTREE);
 					queryUpdateIncidentWithSubstances.setParameter("Incident", leakIncedent);
 					MessageBus.sendQuery(queryUpdateIncidentWithSubstances);
 				}
@@ -393,7 +392,7 @@ namespace zennoren.Objects
 				desIncedent.Qrate = StandardQrateDestruction;
 				desIncedent.PropertyOnWhichDepends = propOnWhichDepends;
 				desIncedent.UpdateQ();
-				var queryUpdateIncidentWithSubstances = new CQuery((int)EQueries.UpdateIncidentWithSubstances);
+				var queryUpdateIncidentWithSubstances = new CQuery((int)zennoren.Info.ZennoRenQueryCode.ADDINCIDENTEVENTSTREE);
 				queryUpdateIncidentWithSubstances.setParameter("Incident", desIncedent);
 				MessageBus.sendQuery(queryUpdateIncidentWithSubstances);
 			}
@@ -411,7 +410,7 @@ namespace zennoren.Objects
 			// The defaults describe year-round operation: 24 h over 365 days with QLive = 1 gives
 			// 8760 hours.
 			_hoursInDay = 24; _daysInYear = 365; _hoursInYear = _QLive * 8760;
-			_SwitchOffMethod = new KeyValuePair<string, int>(ESwitchOffMethod.UpTo5.ToLocalizedString(), (int)ESwitchOffMethod.UpTo5);
+			_SwitchOffMethod = new KeyValuePair<string, int>(ESwitchOffMethod.soManual.ToLocalizedString(), (int)ESwitchOffMethod.soManual);
 			_SwitchOffTime = 300;
 			// A single entry at zero flow makes the dictionary method give 300 s for every flow
 			// until more rows are added.

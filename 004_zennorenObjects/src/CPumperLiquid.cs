@@ -3,7 +3,6 @@ using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using zennoren.BaseClasses.Apparates;
 using zennoren.BaseClasses.Calculation;
-using zennoren.Common;
 using zennoren.Objects.Incidents;
 using zennoren.Objects.Properties;
 using System.Collections.Generic;
@@ -11,7 +10,7 @@ using System.Linq;
 using telrara.Buses;
 using telrara.Common;
 using telrara.Executors;
-using IConfig = telrara.Buses.IConfig;
+using zennoren.BaseClasses;
 
 namespace zennoren.Objects
 {
@@ -32,7 +31,7 @@ namespace zennoren.Objects
         /// 8760 = 24 × 365, the same as the two defaults above. OnQLiveChange recomputes all three.
         /// </summary>
         protected double _hoursInYear = 8760;
-        protected KeyValuePair<string, int> _SwitchOffMethod = new KeyValuePair<string, int> (ESwitchOffMethod.VALUE.ToLocalizedString (), (int)ESwitchOffMethod.VALUE);
+        protected KeyValuePair<string, int> _SwitchOffMethod = new KeyValuePair<string, int> (ESwitchOffMethod.soManual.ToLocalizedString (), (int)ESwitchOffMethod.soManual);
         /// <summary>
         /// The default is 300 s, the same as the dictionary's entry for zero flow.
         /// </summary>
@@ -152,21 +151,21 @@ namespace zennoren.Objects
                     // BY_DICT and UNDEF have no single fixed time, so SwitchOffTime is only
                     // overwritten for the other methods. It is set before
                     // UpdatePropertiesCondition so the refreshed state sees the new value.
-                    if (sel != ESwitchOffMethod.BY_DICT
-                        && sel != ESwitchOffMethod.UNDEF)
+                    if (sel != ESwitchOffMethod.soNotDefined
+                        && sel != ESwitchOffMethod.soByExpense)
                         getProperty(nameof(SwitchOffTime)).setValue(sel.SwitchOffTime());
                     UpdatePropertiesCondition();
                 }
             };
 
-            pSwitchOffMethod.Items.Add(ESwitchOffMethod.VALUE.ToLocalizedString(),
-                (int)ESwitchOffMethod.VALUE);
-            pSwitchOffMethod.Items.Add(ESwitchOffMethod.BY_VALVE.ToLocalizedString (),
-                (int)ESwitchOffMethod.BY_VALVE);
-            pSwitchOffMethod.Items.Add(ESwitchOffMethod.BY_VALVE_USER.ToLocalizedString (),
-                (int)ESwitchOffMethod.BY_VALVE_USER);
-            pSwitchOffMethod.Items.Add(ESwitchOffMethod.UNDEF.ToLocalizedString (),
-                (int)ESwitchOffMethod.UNDEF);
+            pSwitchOffMethod.Items.Add(ESwitchOffMethod.soManual.ToLocalizedString(),
+                (int)ESwitchOffMethod.soManual);
+            pSwitchOffMethod.Items.Add(ESwitchOffMethod.soAutomatic120.ToLocalizedString (),
+                (int)ESwitchOffMethod.soAutomatic120);
+            pSwitchOffMethod.Items.Add(ESwitchOffMethod.soAutomaticX.ToLocalizedString (),
+                (int)ESwitchOffMethod.soAutomaticX);
+            pSwitchOffMethod.Items.Add(ESwitchOffMethod.soByExpense.ToLocalizedString (),
+                (int)ESwitchOffMethod.soByExpense);
             addProperty(pSwitchOffMethod);
 
             // This starts read-only. UpdatePropertiesCondition unlocks it only for BY_VALVE_USER.
@@ -318,11 +317,11 @@ namespace zennoren.Objects
             // SwitchOffTime can be edited only for BY_VALVE_USER. With UNDEF it is hidden and the
             // flow-to-time dictionary is shown in its place.
             getProperty(nameof(SwitchOffTime)).IsReadOnly =
-                !(SwitchOffMethod == ESwitchOffMethod.BY_VALVE_USER);
+                !(SwitchOffMethod == ESwitchOffMethod.soAutomaticX);
             getProperty(nameof(SwitchOffTime)).IsVisible =
-                !(SwitchOffMethod == ESwitchOffMethod.UNDEF);
+                !(SwitchOffMethod == ESwitchOffMethod.soByExpense);
             getProperty(nameof(SwitchOffTimeDict)).IsVisible =
-                SwitchOffMethod == ESwitchOffMethod.UNDEF;
+                SwitchOffMethod == ESwitchOffMethod.soByExpense;
 
             // The message is sent only while change notifications are enabled.
             if (IsChangeNotificationEnabled)

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using telrara.Buses;
 using telrara.Common;
-using telrara.Diagramm;
 using telrara.Helpers;
 using telrara.Objects;
 using devDept.Eyeshot.Entities;
@@ -62,7 +61,6 @@ namespace zennoren.Objects
             {
                 DisplayName = zennoren.Properties.Resources.Description,
                 Category = sCategory_defaults,
-                TextWrapping = TextWrapping.NoWrap,
                 MinWidthEditField = 200,
                 AcceptsReturn = true,
             };
@@ -88,7 +86,7 @@ namespace zennoren.Objects
                 isInReport = true,
                 isAffectsTheResult = true,
                 OnChange = _ => OnGeometryChange(),
-                OnChangedByUser = _ => MessageBus.sendMessage((int)telrara.Messages.Commands.RefreshResults) 
+                OnChangedByUser = _ => MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ModelChanged) 
             };
             addProperty(aHeight);
 
@@ -140,7 +138,7 @@ namespace zennoren.Objects
         /// </summary>
         public System.Drawing.Color Color
         {
-            get { return _Color.ToColorSDC(); }
+            get { return telrara.Helpers.ColorHelper.ToColorSDC(_Color); }
             set { setPropertyValue("Color", value.ToArgb()); }
         }
         /// <summary>
@@ -375,9 +373,9 @@ namespace zennoren.Objects
                 // Points are taken along the wall polyline and on open offset outlines at
                 // distances 1 and 2. The set stores each mesh index returned by AddPoint only
                 // once, even if several samples map to the same index.
-                Utils.GetPolylinePoints(_Vertices.ToList<Point2D>(), 1).ForEach(p => PointsForEntity.Add(calcMesh.AddPoint(p)));
-                Utils.GetOffsetPolygonPoints(_Vertices.ToArray<Point2D>(), false, 1, boost: 2).ToList().ForEach(p => PointsForEntity.Add(calcMesh.AddPoint(p)));
-                Utils.GetOffsetPolygonPoints(_Vertices.ToArray<Point2D>(), false, 2, boost: 2).ToList().ForEach(p => PointsForEntity.Add(calcMesh.AddPoint(p)));
+                Utils.GetPolylinePoints(_Vertices.ToList<Point2D>(), 1, false).ForEach(p => PointsForEntity.Add(calcMesh.AddPoint(p)));
+                Utils.GetOffsetPolygonPoints(_Vertices.ToArray<Point2D>(), false, 1, maxDist: 2).ToList().ForEach(p => PointsForEntity.Add(calcMesh.AddPoint(p)));
+                Utils.GetOffsetPolygonPoints(_Vertices.ToArray<Point2D>(), false, 2, maxDist: 2).ToList().ForEach(p => PointsForEntity.Add(calcMesh.AddPoint(p)));
             }
         }
 

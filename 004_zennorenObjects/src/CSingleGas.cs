@@ -24,7 +24,7 @@ namespace zennoren.Objects
             base.initialize();
             // Single gases default to the bMass method for Ef, with psi at 0.1;
             // UpdatePropertiesCondition then updates the property state to match these values.
-            _CalcEfMethod = new KeyValuePair<string, int>(ECalcEfMethodExtensoins.ToLocalizedString(ECalcEfMethod.bMass), (int)ECalcEfMethod.bMass);
+            _CalcEfMethod = new KeyValuePair<string, int>(ECalcEfMethodExtensoins.ToLocalizedString(ECalcEfMethod.ceSUG), (int)ECalcEfMethod.ceSUG);
             _psi = 0.1;
             UpdatePropertiesCondition();
         }

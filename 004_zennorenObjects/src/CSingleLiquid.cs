@@ -20,7 +20,7 @@ namespace zennoren.Objects
             // name were missing.
             base.initialize();
             // Single liquids default to the PPR365_with_Antoine method for Ef.
-            _CalcEfMethod = new KeyValuePair<string, int>(ECalcEfMethodExtensoins.ToLocalizedString(ECalcEfMethod.PPR365_with_Antoine), (int)ECalcEfMethod.PPR365_with_Antoine);
+            _CalcEfMethod = new KeyValuePair<string, int>(ECalcEfMethodExtensoins.ToLocalizedString(ECalcEfMethod.ceLiquid), (int)ECalcEfMethod.ceLiquid);
             // Sequential order values fix the display order of the properties, starting at 0 for
             // H; adding a property in the middle shifts every later one.
             int order = 0;
@@ -45,6 +45,24 @@ namespace zennoren.Objects
             this.getProperty("CorrectBeta").Order = order++;
             // Updates the property state once the method and order are set.
             UpdatePropertiesCondition();
+        }
+
+        /// <summary>
+        /// Default is n-hexane (Antoine coefficients for kPa and °C).
+        /// </summary>
+        public override void SetDefaultSubstanceProperties()
+        {
+            _name = _SubstanceName = "н-Гексан";
+            _Description = "С6Н14";
+            _M = 86.18;
+            _H = 45.1;
+            _Ro_liquid = 655;
+            _Tvsp = -23;
+            _Tkip = 68.7;
+            _Clow = 1.24;
+            _A = 5.99517;
+            _B = 1166.274;
+            _Ca = 223.661;
         }
 
         public override string getDefaultName()

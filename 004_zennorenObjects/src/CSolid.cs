@@ -47,11 +47,11 @@ namespace zennoren.Objects
             // The item list is rebuilt here so a solid offers only the fixed 40 kW/m² option and
             // manual entry.
             ef_prop.Items.Clear();
-            ef_prop.Items.Add(ECalcEfMethod.Values_of_40_kWatt_per_m2.ToLocalizedString(), (int)ECalcEfMethod.Values_of_40_kWatt_per_m2);
-            ef_prop.Items.Add(ECalcEfMethod.Manually.ToLocalizedString(), (int)ECalcEfMethod.Manually);
+            ef_prop.Items.Add(ECalcEfMethod.ceSolid.ToLocalizedString(), (int)ECalcEfMethod.ceSolid);
+            ef_prop.Items.Add(ECalcEfMethod.ceManual.ToLocalizedString(), (int)ECalcEfMethod.ceManual);
             // The selection is set to the fixed option so that it matches one of the two items
             // just added.
-            _CalcEfMethod = new System.Collections.Generic.KeyValuePair<string, int>(ECalcEfMethod.Values_of_40_kWatt_per_m2.ToLocalizedString(), (int)ECalcEfMethod.Values_of_40_kWatt_per_m2);
+            _CalcEfMethod = new System.Collections.Generic.KeyValuePair<string, int>(ECalcEfMethod.ceSolid.ToLocalizedString(), (int)ECalcEfMethod.ceSolid);
             // Runs after the item list and the default selection exist, so visibility is worked
             // out from the final method.
             UpdatePropertiesCondition(false);
@@ -77,7 +77,7 @@ namespace zennoren.Objects
             double res;
             switch (CalcEfMethod)
             {
-                case ECalcEfMethod.Values_of_40_kWatt_per_m2:
+                case ECalcEfMethod.ceSolid:
                     {
                         // The fixed branch ignores _Ef and always returns 40, even if the stored
                         // manual value differs.
@@ -86,11 +86,11 @@ namespace zennoren.Objects
                         log?.AddParagraph($"Среднеповерхностная интенсивность теплового излучения пламени принимается равной {s}.");
                         break;
                     }
-                case ECalcEfMethod.Manually:
+                case ECalcEfMethod.ceManual:
                     {
                         // Marks Ef as used, so the manually entered value appears in the report.
                         // The fixed branch leaves its flag unchanged.
-                        UseProperty(nameof(Ef));
+                        UseProperty("Ef");
                         res = _Ef;
                         break;
                     }

@@ -6,8 +6,6 @@ namespace zennoren.Objects
     using BaseClasses;
     using BaseClasses.Apparates;
     using BaseClasses.Calculation;
-    using Controls.EditorField;
-    using Controls.PropertyEditor;
     using devDept.Eyeshot.Entities;
     using devDept.Geometry;
     using Properties;
@@ -51,7 +49,6 @@ namespace zennoren.Objects
             {
                 DisplayName = zennoren.Properties.Resources.Description,
                 Category = "00_Identification",
-                TextWrapping = System.Windows.TextWrapping.NoWrap,
                 MinWidthEditField = 350,
                 AcceptsReturn = true,
                 isInReport = true

@@ -4,17 +4,13 @@ using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using telrara.Objects;
 using telrara.Common;
-using telrara.Diagramm;
 using zennoren.BaseClasses;
 using zennoren.BaseClasses.Calculation;
 using zennoren.BaseClasses.Results;
-using zennoren.ParamsDictionaries;
 using zennoren.Properties;
 using zennoren.Objects.Incidents;
 using zennoren.Objects.Properties;
 using zennoren.Objects.Results;
-using zennoren.ParamsDictionaries.Results;
-using zennoren.Calc;
 using telrara.Buses;
 using zennoren.BaseClasses.Apparates;
 using telrara.Executors;
@@ -49,7 +45,7 @@ namespace zennoren.Objects
                 OnChangedByUser = _ =>
                 {
                     OnGeometryChange();
-                    MessageBus.sendMessage((int)Messages.Commands.RefreshResults);
+                    MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ModelChanged);
                 },
             };
             addProperty(aD);
@@ -65,7 +61,7 @@ namespace zennoren.Objects
                 OnChangedByUser = _ =>
                 {
                     OnGeometryChange();
-                    MessageBus.sendMessage((int)Messages.Commands.RefreshResults);
+                    MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ModelChanged);
                 }
             };
             addProperty(aH);
@@ -131,7 +127,7 @@ namespace zennoren.Objects
             // Geometry-changed notifications are sent only while change notification is enabled,
             // so batch updates do not flood the bus.
             if (IsChangeNotificationEnabled)
-                MessageBus.sendMessage((int) Messages.Commands.DoApparateGeomertyChanged, this);
+                MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectPropertyChanged, this);
         }
 
         #endregion //Методы, реализующие интерфейсы
@@ -185,14 +181,14 @@ namespace zennoren.Objects
                     // SetStandardEventsTree get d from the same literals.
                     CDepressurizationIncident depressuristion = childsDI.FirstOrDefault(i => i.d == diameter);
                     if (depressuristion != null
-                        && !depressuristion.Qrate.EqualsApproximately(qrate))
+                        && !telrara.Common.CCommonFunctions.EqualsApproximately(depressuristion.Qrate, qrate))
                         return true;
                 }
 
                 // Only a direct child destruction scenario is checked against its reference
                 // frequency.
                 CDestructionIncident destruction = getDirectChildCast<CDestructionIncident>();
-                if (destruction != null && !destruction.Qrate.EqualsApproximately(StandardQrateOfDestructionIncident))
+                if (destruction != null && !telrara.Common.CCommonFunctions.EqualsApproximately(destruction.Qrate, StandardQrateOfDestructionIncident))
                     return true;
 
                 return false;
@@ -348,7 +344,7 @@ namespace zennoren.Objects
                 incident5.Q = StandardQrateOfDepressurizationIncident_5;
                 // Each new scenario is announced through a DoObjectChanged query so that listeners
                 // pick up its diameter and frequency.
-                var query = new CQuery((int)Messages.Commands.DoObjectChanged);
+                var query = new CQuery((int)zennoren.Info.ZennoRenQueryCode.ADDINCIDENTEVENTSTREE);
                 query.setParameter("Incident", incident5);
                 MessageBus.sendQuery(query);
             }
@@ -358,7 +354,7 @@ namespace zennoren.Objects
                 incident12_5.d =12.5;
                 incident12_5.SetCorrespondingName();
                 incident12_5.Q = StandardQrateOfDepressurizationIncident_12_5;
-                var query = new CQuery((int)Messages.Commands.DoObjectChanged);
+                var query = new CQuery((int)zennoren.Info.ZennoRenQueryCode.ADDINCIDENTEVENTSTREE);
                 query.setParameter("Incident", incident12_5);
                 MessageBus.sendQuery(query);
             }
@@ -367,7 +363,7 @@ namespace zennoren.Objects
                 incident25.d = 25;
                 incident25.SetCorrespondingName();
                 incident25.Q = StandardQrateOfDepressurizationIncident_25;
-                var query = new CQuery((int)Messages.Commands.DoObjectChanged);
+                var query = new CQuery((int)zennoren.Info.ZennoRenQueryCode.ADDINCIDENTEVENTSTREE);
                 query.setParameter("Incident", incident25);
                 MessageBus.sendQuery(query);
             }
@@ -376,7 +372,7 @@ namespace zennoren.Objects
                 incident50.d = 50;
                 incident50.SetCorrespondingName();
                 incident50.Q = StandardQrateOfDepressurizationIncident_50;
-                var query = new CQuery((int)Messages.Commands.DoObjectChanged);
+                var query = new CQuery((int)zennoren.Info.ZennoRenQueryCode.ADDINCIDENTEVENTSTREE);
                 query.setParameter("Incident", incident50);
                 MessageBus.sendQuery(query);
             }
@@ -385,7 +381,7 @@ namespace zennoren.Objects
                 incident100.d = 100;
                 incident100.SetCorrespondingName();
                 incident100.Q = StandardQrateOfDepressurizationIncident_100;
-                var query = new CQuery((int)Messages.Commands.DoObjectChanged);
+                var query = new CQuery((int)zennoren.Info.ZennoRenQueryCode.ADDINCIDENTEVENTSTREE);
                 query.setParameter("Incident", incident100);
                 MessageBus.sendQuery(query);
             }
@@ -395,7 +391,7 @@ namespace zennoren.Objects
             if (Utils.CreateObject("CDestructionIncident", this) is CDestructionIncident destructionIncident)
             {
                 destructionIncident.Q = StandardQrateOfDestructionIncident;
-                var query = new CQuery((int)Messages.Commands.DoObjectChanged);
+                var query = new CQuery((int)zennoren.Info.ZennoRenQueryCode.ADDINCIDENTEVENTSTREE);
                 query.setParameter("Incident", destructionIncident);
                 MessageBus.sendQuery(query);
             }

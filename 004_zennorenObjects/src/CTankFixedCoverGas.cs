@@ -45,7 +45,7 @@ namespace zennoren.Objects
                     OnChangedByUser = _ =>
                     {
                         OnGeometryChange();
-                        MessageBus.sendMessage(EMessage.GeometryChanged);
+                        MessageBus.sendMessage(telrara.Buses.MessageDefinitions.RedrawScene);
                     }
                 };
                 addProperty(prop);

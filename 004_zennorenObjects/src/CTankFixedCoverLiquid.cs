@@ -6,14 +6,11 @@ using devDept.Eyeshot.Translators;
 using devDept.Geometry;
 using zennoren.BaseClasses.Apparates;
 using zennoren.BaseClasses.Calculation;
-using zennoren.BaseClasses.Calculation.Effects;
-using zennoren.Controls;
-using zennoren.Objects.Effects;
-using zennoren.Objects.Effects.DebrisProjectionEffects;
-using zennoren.Objects.Effects.FireEffects;
 using zennoren.Objects.Incidents;
-using zennoren.Objects.Material;
-using zennoren.Objects.Normal;
+using zennoren.Objects.TreeEvents;
+using telrara.Executors;
+using telrara.Buses;
+using zennoren.BaseClasses;
 
 namespace zennoren.Objects
 {
@@ -65,7 +62,7 @@ namespace zennoren.Objects
                 "H", this, "_H")
             {
                 DisplayName = Properties.Resources.Height, //"Высота",
-                Category = CategoryCalc,
+                Category = "20_Calc",
                 isInReport = true,
                 // формат числа
                 Format = "0.##",
@@ -80,7 +77,7 @@ namespace zennoren.Objects
                 {
                     // The geometry is rebuilt before the firm-wide recalculation is requested.
                     OnGeometryChange();
-                    MessageBus.sendMessage(MessageBusMessages.smFirmRiskRecalculation);
+                    MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ModelChanged);
 
                     // Wall height caps the liquid level, so shrinking the wall below the current
                     // level pulls the level down with it. Only this case sends smTankDataChange;
@@ -88,7 +85,7 @@ namespace zennoren.Objects
                     if (_H < _Hliquid)
                     {
                         Hliquid = _H;
-                        MessageBus.sendMessage(MessageBusMessages.smTankDataChange, this);
+                        MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectPropertyChanged, this);
                     }
                 }
             };
@@ -240,7 +237,7 @@ namespace zennoren.Objects
                 d25.PropertyOnWhichDepends = mode;
                 // UpdateQ runs last, once both Qrate and the dependent property are assigned.
                 d25.UpdateQ();
-                CQuery query = new CQuery(MessageBusMessages.qSetDefaultClassInCommentsComboBox);
+                CQuery query = new CQuery((int)zennoren.Info.ZennoRenQueryCode.ADDINCIDENTEVENTSTREE);
                 query.setParameter("Incident", d25);
                 MessageBus.sendQuery(query);
             }
@@ -253,7 +250,7 @@ namespace zennoren.Objects
                 d100.Qrate = StandardQrateOfDepressurizationIncident_100;
                 d100.PropertyOnWhichDepends = mode;
                 d100.UpdateQ();
-                CQuery query = new CQuery(MessageBusMessages.qSetDefaultClassInCommentsComboBox);
+                CQuery query = new CQuery((int)zennoren.Info.ZennoRenQueryCode.ADDINCIDENTEVENTSTREE);
                 query.setParameter("Incident", d100);
                 MessageBus.sendQuery(query);
             }
@@ -264,7 +261,7 @@ namespace zennoren.Objects
                 destr.Qrate = StandardQrateOfDestructionIncident;
                 destr.PropertyOnWhichDepends = mode;
                 destr.UpdateQ();
-                CQuery query = new CQuery(MessageBusMessages.qSetDefaultClassInCommentsComboBox);
+                CQuery query = new CQuery((int)zennoren.Info.ZennoRenQueryCode.ADDINCIDENTEVENTSTREE);
                 query.setParameter("Incident", destr);
                 MessageBus.sendQuery(query);
             }
@@ -306,20 +303,20 @@ namespace zennoren.Objects
                 {
                     // If several incidents share a diameter, only the first one is compared.
                     var depr = (depressurizationIncidents.FirstOrDefault(i => i.d == diameter));
-                    if (depr != null && !depr.Qrate.EqualsApproximately(qrate))
+                    if (depr != null && !telrara.Common.CCommonFunctions.EqualsApproximately(depr.Qrate, qrate))
                         return true;
                 }
 
                 var destr = getDirectChildCast<Incidents.CDestructionIncident>();
-                if (destr != null && !destr.Qrate.EqualsApproximately(StandardQrateOfDestructionIncident))
+                if (destr != null && !telrara.Common.CCommonFunctions.EqualsApproximately(destr.Qrate, StandardQrateOfDestructionIncident))
                     return true;
 
                 var fire = getDirectChildCast<Incidents.CArmatureFireIncident>();
-                if (fire != null && !fire.Qrate.EqualsApproximately(StandardQrateOfArmatureFireIncident))
+                if (fire != null && !telrara.Common.CCommonFunctions.EqualsApproximately(fire.Qrate, StandardQrateOfArmatureFireIncident))
                     return true;
 
                 var allSquare = getDirectChildCast<Incidents.CAllSquareFireIncident>();
-                if (allSquare != null && !allSquare.Qrate.EqualsApproximately(StandardQrateOfAllSquareFireIncident))
+                if (allSquare != null && !telrara.Common.CCommonFunctions.EqualsApproximately(allSquare.Qrate, StandardQrateOfAllSquareFireIncident))
                     return true;
 
                 // Rates are compared to the current volume-based defaults, so changing V across

@@ -55,7 +55,7 @@ namespace zennoren.Objects
 			h.OnChangedByUser = _ =>
 			{
 				OnGeometryChange();
-				MessageBus.sendMessage(CMessage.objectGeometryChange);
+				MessageBus.sendMessage(telrara.Buses.MessageDefinitions.RedrawScene);
 
 				// Keeps the liquid level from rising above a tank height that has just been
 				// lowered.
@@ -63,7 +63,7 @@ namespace zennoren.Objects
 				{
 					Hliquid = _H;
 
-					MessageBus.sendMessage(CPZennorenMessage.modifObjPropertiesForGraphObj, this);
+					MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectPropertyChanged, this);
 				}
 			};
 			addProperty(h);
@@ -198,7 +198,7 @@ namespace zennoren.Objects
 				i25.PropertyOnWhichDepends = propOnWhichDepend;
 				i25.UpdateQ();
 
-				var q25 = new CQuery(CPZennorenQuery.updateAllChildForms);
+				var q25 = new CQuery((int)zennoren.Info.ZennoRenQueryCode.ADDINCIDENTEVENTSTREE);
 				q25.setParameter("Incident", i25);
 				MessageBus.sendQuery(q25);
 			}
@@ -212,7 +212,7 @@ namespace zennoren.Objects
 				i100.PropertyOnWhichDepends = propOnWhichDepend;
 				i100.UpdateQ();
 
-				var q100 = new CQuery(CPZennorenQuery.updateAllChildForms);
+				var q100 = new CQuery((int)zennoren.Info.ZennoRenQueryCode.ADDINCIDENTEVENTSTREE);
 				q100.setParameter("Incident", i100);
 				MessageBus.sendQuery(q100);
 			}
@@ -224,7 +224,7 @@ namespace zennoren.Objects
 				ii.PropertyOnWhichDepends = propOnWhichDepend;
 				ii.UpdateQ();
 
-				var qi = new CQuery(CPZennorenQuery.updateAllChildForms);
+				var qi = new CQuery((int)zennoren.Info.ZennoRenQueryCode.ADDINCIDENTEVENTSTREE);
 				qi.setParameter("Incident", ii);
 				MessageBus.sendQuery(qi);
 			}

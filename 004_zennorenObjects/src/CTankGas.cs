@@ -8,7 +8,6 @@ using devDept.Geometry;
 using zennoren.BaseClasses;
 using zennoren.BaseClasses.Apparates;
 using zennoren.BaseClasses.Incidents;
-using zennoren.BaseClasses.Relations;
 using zennoren.Objects.Incidents;
 using zennoren.Objects.Properties;
 using System;
@@ -63,7 +62,7 @@ namespace zennoren.Objects
 			d.OnChangedByUser = _ =>
 			{
 				OnGeometryChange();
-				MessageBus.sendMessage(CMessage.objectGeometryChange);
+				MessageBus.sendMessage(telrara.Buses.MessageDefinitions.RedrawScene);
 			};
 			addProperty(d);
 
@@ -142,7 +141,7 @@ namespace zennoren.Objects
 			base.UpdatePropertiesCondition(bWithChilds);
 			if(IsChangeNotificationEnabled)
 			{
-				MessageBus.sendMessage(CPZennorenMessage.modifObjPropertiesForGraphObj, this);
+				MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectPropertyChanged, this);
 			}
 		}
 
@@ -323,7 +322,7 @@ namespace zennoren.Objects
 				i5.PropertyOnWhichDepends = propOnWhichDepend;
 				i5.UpdateQ();						
 
-				var q5 = new CQuery(CPZennorenQuery.updateAllChildForms);
+				var q5 = new CQuery((int)zennoren.Info.ZennoRenQueryCode.ADDINCIDENTEVENTSTREE);
 				q5.setParameter("Incident", i5);
 				MessageBus.sendQuery(q5);
 			}
@@ -337,7 +336,7 @@ namespace zennoren.Objects
 				i12_5.PropertyOnWhichDepends = propOnWhichDepend;
 				i12_5.UpdateQ();	
 
-				var q12_5 = new CQuery(CPZennorenQuery.updateAllChildForms);
+				var q12_5 = new CQuery((int)zennoren.Info.ZennoRenQueryCode.ADDINCIDENTEVENTSTREE);
 				q12_5.setParameter("Incident", i12_5);
 				MessageBus.sendQuery(q12_5);
 			}
@@ -351,7 +350,7 @@ namespace zennoren.Objects
 				i25.PropertyOnWhichDepends = propOnWhichDepend;
 				i25.UpdateQ();	
 
-				var q25 = new CQuery(CPZennorenQuery.updateAllChildForms);
+				var q25 = new CQuery((int)zennoren.Info.ZennoRenQueryCode.ADDINCIDENTEVENTSTREE);
 				q25.setParameter("Incident", i25);
 				MessageBus.sendQuery(q25);
 			}
@@ -365,7 +364,7 @@ namespace zennoren.Objects
 				i50.PropertyOnWhichDepends = propOnWhichDepend;
 				i50.UpdateQ();	
 
-				var q50 = new CQuery(CPZennorenQuery.updateAllChildForms);
+				var q50 = new CQuery((int)zennoren.Info.ZennoRenQueryCode.ADDINCIDENTEVENTSTREE);
 				q50.setParameter("Incident", i50);
 				MessageBus.sendQuery(q50);
 			}
@@ -379,7 +378,7 @@ namespace zennoren.Objects
 				i100.PropertyOnWhichDepends = propOnWhichDepend;
 				i100.UpdateQ();	
 
-				var q100 = new CQuery(CPZennorenQuery.updateAllChildForms);
+				var q100 = new CQuery((int)zennoren.Info.ZennoRenQueryCode.ADDINCIDENTEVENTSTREE);
 				q100.setParameter("Incident", i100);
 				MessageBus.sendQuery(q100);
 			}
@@ -391,7 +390,7 @@ namespace zennoren.Objects
 				ii.PropertyOnWhichDepends = propOnWhichDepend;
 				ii.UpdateQ();	
 
-				var qi = new CQuery(CPZennorenQuery.updateAllChildForms);
+				var qi = new CQuery((int)zennoren.Info.ZennoRenQueryCode.ADDINCIDENTEVENTSTREE);
 				qi.setParameter("Incident", ii);
 				MessageBus.sendQuery(qi);
 			}
@@ -400,20 +399,20 @@ namespace zennoren.Objects
 
 			// An external incident is added only for liquefied gas, only when the tank is not an
 			// underground cistern, and only when the factory rule is not none.
-			if(GasState == EGasState.liquid)
+			if(GasState == EGasState.Liquified)
 			{
 				var cistern = this as ICistern;
 
 				if(cistern == null || !cistern.IsUnderGround)
 				{
 					var rule = getObjectCast<IFactory>().ExternalIncidentCalcRule;
-					if (rule != ExternalIncidentCalcRule.none)
+					if (rule != ExternalIncidentCalcRule.NoExternalIncident)
 					{
 						if (Utils.CreateObject("CExternalIncident", this) is CExternalIncident i)
 						{
 							i.PropertyOnWhichDepends = propOnWhichDepend;
 
-							MessageBus.sendQuery(CPZennorenQuery.updateAllChildForms, "Incident", i);
+							MessageBus.sendQuery((int)zennoren.Info.ZennoRenQueryCode.ADDINCIDENTEVENTSTREE, "Incident", i);
 						}
 					}
 				}

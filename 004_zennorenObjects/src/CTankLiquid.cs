@@ -5,19 +5,14 @@ namespace zennoren.Objects
     using System.Linq;
     using telrara;
     using telrara.Buses;
-    using telrara.Controls.EditorField;
     using telrara.Objects;
     using BaseClasses;
     using BaseClasses.Apparates;
     using BaseClasses.Calculation;
-    using Controls.EditorField;
-    using Controls.PropertyEditor;
     using devDept.Eyeshot.Entities;
     using devDept.Geometry;
     using Properties;
     using static devDept.Geometry.Utility;
-    using AssemblyModel;
-    using telrara.Projects;
 
     /// <summary>
     /// Емкость.
@@ -54,7 +49,7 @@ namespace zennoren.Objects
                 OnChangedByUser = o =>
                 {
                     OnGeometryChange();
-                    MessageBus.sendMessage((int)EMessageKind.ClearAndUpdateAllEntity);
+                    MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.EYESHOTVIEWPORTLAYOUT_RECREATE_ALL_ENTITIES);
                 }
             };
             addProperty(d_prop);
@@ -108,7 +103,7 @@ namespace zennoren.Objects
             if (fileprop != null)
             {
                 fileprop.SpecificFilter =
-                    file_name => Utils.GetCylinderType(file_name) == ECylinderType.Tank;
+                    file_name => Utils.GetCylinderType(file_name) == 1;
             }
         }
 
@@ -349,7 +344,7 @@ namespace zennoren.Objects
             // broadcasts during setup.
             if (IsChangeNotificationEnabled)
             {
-                MessageBus.sendMessage((int)EMessageKind.PropertyAffectsTheResultChange, this);
+                MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectPropertyChanged, this);
             }
         }
 

@@ -1,11 +1,9 @@
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using telrara.Buses;
-using telrara.Messages;
 using telrara.Objects;
 using zennoren.BaseClasses;
 using zennoren.BaseClasses.Zones;
-using zennoren.Messages;
 using BView = zennoren.Properties.Resources;
 
 namespace zennoren.Instruments
@@ -43,7 +41,7 @@ namespace zennoren.Instruments
 
 			if (control is ButtonBase linkedButton)
 			{
-				_linkedButton.ToolTipOpening += OnLinkedButtonToolTipOpening;
+				((System.Windows.Controls.Primitives.ButtonBase)_linkedButton).ToolTipOpening += OnLinkedButtonToolTipOpening;
 			}
 		}
 
@@ -71,7 +69,7 @@ namespace zennoren.Instruments
 			
 			// The result is assigned back to the button, so the text shown is whatever was built
 			// on this opening.
-			_linkedButton.ToolTip = szToolTip;
+			((System.Windows.Controls.Primitives.ButtonBase)_linkedButton).ToolTip = szToolTip;
 		}
 		#endregion
 		#region переопределение методов базового класса

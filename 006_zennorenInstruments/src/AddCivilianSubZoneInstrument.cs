@@ -1,12 +1,8 @@
 using telrara.Buses;
-using telrara.Commands;
 using telrara.Instruments;
 using telrara.Model;
 using telrara.Objects;
 using zennoren.BaseClasses.Zones;
-using zennoren.Commands;
-using zennoren.Controllers;
-using zennoren.Deserializers;
 using zennoren.Objects;
 using zennoren.BaseClasses.People;
 using devDept.Geometry;

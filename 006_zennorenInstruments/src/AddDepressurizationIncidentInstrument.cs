@@ -1,9 +1,7 @@
-using telrara.BaseClasses;
 using telrara.Instruments;
 using telrara.Model;
 using telrara.Objects;
 using zennoren.BaseClasses.Zones;
-using zennoren.Commands;
 using zennoren.Objects;
 
 namespace zennoren.Instruments

@@ -1,12 +1,9 @@
-using telrara.BaseClasses;
 using telrara.Instruments;
 using telrara.Model;
 using telrara.Objects;
 using zennoren.BaseClasses;
 using zennoren.BaseClasses.Zones;
-using zennoren.Commands;
 using zennoren.Objects;
-using zennoren.Deserializers;
 
 namespace zennoren.Instruments
 {

@@ -1,6 +1,5 @@
 using zennoren.BaseClasses;
 using zennoren.BaseClasses.Zones;
-using zennoren.EventArgs;
 using System.Linq;
 
 namespace zennoren.Instruments

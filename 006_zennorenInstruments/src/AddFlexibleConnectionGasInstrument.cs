@@ -3,7 +3,6 @@
 using telrara.Objects;
 using zennoren.BaseClasses;
 using zennoren.BaseClasses.Apparates;
-using zennoren.Messages;
 
 #endregion
 

@@ -1,9 +1,7 @@
 using zennoren.BaseClasses;
 using zennoren.BaseClasses.Apparates;
 using zennoren.BaseClasses.Zones;
-using zennoren.EventArgs;
 using telrara.Buses;
-using zennoren.Buses;
 using telrara.Objects;
 
 namespace zennoren.Instruments

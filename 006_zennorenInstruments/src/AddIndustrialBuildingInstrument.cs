@@ -1,6 +1,5 @@
 using zennoren.BaseClasses;
 using zennoren.BaseClasses.Zones;
-using zennoren.EventArgs;
 using System.Windows.Controls;
 using telrara.Properties;
 
@@ -26,7 +25,7 @@ namespace zennoren.Instruments
         {
             base.linkWithControl(control);
             if (control is System.Windows.Controls.Primitives.ButtonBase)
-                _linkedButton.ToolTipOpening += OnLinkedButtonToolTipOpening;
+                ((System.Windows.Controls.Primitives.ButtonBase)_linkedButton).ToolTipOpening += OnLinkedButtonToolTipOpening;
         }
 
         private void OnLinkedButtonToolTipOpening(object sender, ToolTipEventArgs e)
@@ -45,7 +44,7 @@ namespace zennoren.Instruments
                 myTooltip += "\nСначала необходимо указать границу объекта";
             }
 
-            _linkedButton.ToolTip = myTooltip;
+            ((System.Windows.Controls.Primitives.ButtonBase)_linkedButton).ToolTip = myTooltip;
         }
 
         protected override void afterObjectCreate(telrara.Objects.IObject obj)

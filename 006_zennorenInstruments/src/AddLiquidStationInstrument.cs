@@ -1,6 +1,5 @@
 using zennoren.BaseClasses;
 using zennoren.BaseClasses.Apparates;
-using zennoren.EventArgs;
 
 namespace zennoren.Instruments
 {

@@ -4,7 +4,6 @@ using devDept.Geometry;
 using zennoren.BaseClasses;
 using zennoren.BaseClasses.Apparates;
 using zennoren.BaseClasses.Zones;
-using zennoren.EventArgs;
 using zennoren.Instruments;
 using zennoren.Model;
 using zennoren.Objects;
@@ -103,7 +102,7 @@ namespace zennoren.Instruments
 							Deactivate();
 						}
 
-						MessageBus.sendMessage(BusMessages.CalculationFinished);
+						MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.CALCULATION_FINISHED);
 						return;
 					}
 			}
@@ -126,7 +125,7 @@ namespace zennoren.Instruments
 						lConn.UpdateEntities();
 						cur_obj.IsChangeNotificationEnabled = true;
 						Deactivate();
-						MessageBus.sendMessage(BusMessages.CalculationFinished);
+						MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.CALCULATION_FINISHED);
 						return;
 					}
 				}
@@ -148,7 +147,7 @@ namespace zennoren.Instruments
 						fConn.UpdateEntities();
 						cur_obj.IsChangeNotificationEnabled = true;
 						Deactivate();
-						MessageBus.sendMessage(BusMessages.CalculationFinished);
+						MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.CALCULATION_FINISHED);
 						return;
 					}
 				}
@@ -196,7 +195,7 @@ namespace zennoren.Instruments
 
 					cur_obj.IsChangeNotificationEnabled = true;
 					Deactivate();
-					MessageBus.sendMessage(BusMessages.CalculationFinished);
+					MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.CALCULATION_FINISHED);
 					return;
 				}
 
@@ -222,7 +221,7 @@ namespace zennoren.Instruments
 				}
 			}
 
-			MessageBus.sendMessage(BusMessages.CalculationFinished);
+			MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.CALCULATION_FINISHED);
 		}
 
 		protected void MoveTo(telrara.Objects.IObject obj, Point3D point3D)
@@ -284,7 +283,7 @@ namespace zennoren.Instruments
 			if (_created_objects != null)
 			{
 				CheckNewObjectCorrect(_created_objects);
-				(_model as ITransactionModel)?.SetMemento(_created_objects);
+				(_model as telrara.Model.ITransactionModel)?.SetMemento(_created_objects);
 				_created_objects.Clear();
 			}
 

@@ -1,15 +1,13 @@
 using System.Collections.Generic;
 using System.Linq;
 using telrara.Instruments;
-using telrara.Messages;
+using telrara.Buses;
 using telrara.Model;
 using telrara.Objects;
 using devDept.Eyeshot;
 using devDept.Geometry;
 using zennoren.BaseClasses;
 using zennoren.BaseClasses.Apparates;
-using zennoren.BaseClasses.Core;
-using zennoren.Messages;
 
 namespace zennoren.Instruments
 {

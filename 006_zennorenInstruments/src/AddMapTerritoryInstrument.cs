@@ -1,10 +1,8 @@
 using telrara.Model;
 using telrara.Objects;
 using zennoren.BaseClasses;
-using telrara.Messages;
 using telrara.Instruments;
 using telrara.Buses;
-using zennoren.Messages;
 
 namespace zennoren.Instruments
 {

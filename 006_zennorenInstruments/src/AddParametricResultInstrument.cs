@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using telrara.Buses;
-using telrara.Messages;
 using telrara.Model;
 using telrara.Objects;
 using zennoren.BaseClasses;

@@ -1,14 +1,10 @@
-using telrara.BaseClasses;
 using telrara.Buses;
-using telrara.Commands;
 using telrara.Instruments;
 using telrara.Model;
 using telrara.Objects;
 using zennoren.BaseClasses;
 using zennoren.BaseClasses.People;
 using zennoren.BaseClasses.Zones;
-using zennoren.Commands;
-using zennoren.Deserializers;
 using zennoren.Objects;
 
 namespace zennoren.Instruments
@@ -51,7 +47,7 @@ namespace zennoren.Instruments
                 {
                     var list = CreateObjects();
                     t.SetMemento(list);
-                    MessageBus.sendQuery((int)EQuery.GetPeopleObjects);
+                    MessageBus.sendQuery((int)telrara.Data.CQueryType.UPDATE_LAYERS);
                 }
             }
         }

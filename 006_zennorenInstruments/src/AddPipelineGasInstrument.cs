@@ -14,8 +14,6 @@ using devDept.Eyeshot.Entities;
 using devDept.Graphics;
 using zennoren.BaseClasses;
 using zennoren.BaseClasses.Apparates;
-using zennoren.Controllers;
-using zennoren.Deserializers;
 using zennoren.Objects;
 using zennoren.Properties;
 using Properties = zennoren.Properties;
@@ -47,7 +45,7 @@ namespace zennoren.Instruments
             base.linkWithControl(control);
             if (control is ButtonBase)
             {
-                _linkedButton.ToolTipOpening += OnLinkedButtonToolTipOpening;
+                ((System.Windows.Controls.Primitives.ButtonBase)_linkedButton).ToolTipOpening += OnLinkedButtonToolTipOpening;
             }
         }
 
@@ -66,7 +64,7 @@ namespace zennoren.Instruments
                 sb += "\n―――";
                 sb += "\nСначала необходимо выбрать емкость или трубопровод, от которого будет отходить создаваемый трубопровод";
             }
-            _linkedButton.ToolTip = sb;
+            ((System.Windows.Controls.Primitives.ButtonBase)_linkedButton).ToolTip = sb;
         }
 
         public override Boolean isCreatable()
@@ -252,7 +250,7 @@ namespace zennoren.Instruments
                         IsRepeatInstrument = true;
                         Deactivate();
 
-                        MessageBus.sendMessage((int) EMessage.RegenerateAllEntities, null);
+                        MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.EYESHOTVIEWPORTLAYOUT_RECREATE_ALL_ENTITIES, null);
                         return;
                     }
 
@@ -274,7 +272,7 @@ namespace zennoren.Instruments
                         IsRepeatInstrument = true;
                         Deactivate();
 
-                        MessageBus.sendMessage((int) EMessage.RegenerateAllEntities, null);
+                        MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.EYESHOTVIEWPORTLAYOUT_RECREATE_ALL_ENTITIES, null);
                         return;
                     }
                 }
@@ -303,7 +301,7 @@ namespace zennoren.Instruments
                 IsRepeatInstrument = false;
                 Deactivate();
 
-                MessageBus.sendMessage((int)EMessage.RegenerateAllEntities, null);
+                MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.EYESHOTVIEWPORTLAYOUT_RECREATE_ALL_ENTITIES, null);
             }
         }
 

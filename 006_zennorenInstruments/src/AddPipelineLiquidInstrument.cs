@@ -15,7 +15,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using telrara.Objects;
-using zennoren.Drawables;
 using System.Windows.Input;
 using telrara.Model;
 using telrara.Properties;
@@ -45,7 +44,7 @@ namespace zennoren.Instruments
             // Задание кнопкам всплывающей подсказки
             if (control is ButtonBase)
             {
-                _linkedButton.ToolTipOpening += OnLinkedButtonToolTipOpening;
+                ((System.Windows.Controls.Primitives.ButtonBase)_linkedButton).ToolTipOpening += OnLinkedButtonToolTipOpening;
             }
         }
 
@@ -66,7 +65,7 @@ namespace zennoren.Instruments
                 toolTip += "\nСначала необходимо выбрать емкость или трубопровод, от которого будет отходить создаваемый трубопровод";
             }
 
-            _linkedButton.ToolTip = toolTip;
+            ((System.Windows.Controls.Primitives.ButtonBase)_linkedButton).ToolTip = toolTip;
         }
 
         public override bool isCreatable()

@@ -1,5 +1,4 @@
 using telrara.Buses;
-using telrara.Commands;
 using telrara.Instruments;
 using telrara.Model;
 using telrara.Objects;
@@ -15,7 +14,6 @@ using devDept.Graphics;
 using devDept.Geometry;
 using zennoren.BaseClasses;
 using zennoren.BaseClasses.Results;
-using zennoren.Deserializers;
 using zennoren.Objects;
 
 namespace zennoren.Instruments
@@ -122,7 +120,7 @@ namespace zennoren.Instruments
                     {
                        MoveTo(obj, mouseLocation);
                     }
-                    MessageBus.sendMessage((int)EMessage.RegenerateAllEntities, null);
+                    MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.EYESHOTVIEWPORTLAYOUT_RECREATE_ALL_ENTITIES, null);
                     IsRepeatInstrument = true;
                 }
                 else

@@ -7,7 +7,6 @@ using zennoren.BaseClasses.Results;
 using zennoren.BaseClasses.Zones;
 using zennoren.BaseClasses;
 using telrara.Objects;
-using zennoren.Messages;
 using System.Windows.Input;
 using telrara.Model;
 

@@ -2,15 +2,12 @@ using System.Collections.Generic;
 using System.Linq;
 using telrara.Buses;
 using telrara.Instruments;
-using telrara.Messages;
 using telrara.Model;
 using telrara.Objects;
-using telrara.Resources;
 using devDept.Eyeshot;
 using devDept.Geometry;
 using zennoren.BaseClasses;
 using zennoren.BaseClasses.Zones;
-using zennoren.Messages;
 
 namespace zennoren.Instruments
 {

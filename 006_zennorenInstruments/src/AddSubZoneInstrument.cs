@@ -37,7 +37,7 @@ namespace zennoren.Instruments
             // Задание кнопкам всплывающей подсказки
             if (control is ButtonBase)
             {
-                _linkedButton.ToolTipOpening += OnLinkedButtonToolTipOpening;
+                ((System.Windows.Controls.Primitives.ButtonBase)_linkedButton).ToolTipOpening += OnLinkedButtonToolTipOpening;
             }
         }
 
@@ -58,7 +58,7 @@ namespace zennoren.Instruments
                 toolTip += "\nСначала необходимо указать границу объекта";
             }
 
-            _linkedButton.ToolTip = toolTip;
+            ((System.Windows.Controls.Primitives.ButtonBase)_linkedButton).ToolTip = toolTip;
         }
 
         // Действия после создания объекта

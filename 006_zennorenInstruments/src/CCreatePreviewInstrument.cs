@@ -1,9 +1,6 @@
 using zennoren.Properties;
 using telrara.Executors;
 using telrara.Instruments;
-using telrara.Plots;
-using telrara.Window;
-using telrara.Exceptions;
 using telrara.Buses;
 using telrara.Data;
 
@@ -35,7 +32,7 @@ namespace zennoren.Instruments
         {
             // The checkbox state is kept under the "GeneratePreview" parameter; this only asks for
             // the preview to be redrawn.
-            MessageBus.sendMessage((int)CQueryType.UPDATE_PREVIEW);
+            MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ModelChanged);
         }
     }
 }

@@ -1,17 +1,7 @@
 using telrara.Executors;
-using telrara.Messages;
 using telrara.Objects;
-using telrara.Settings.Checkers;
-using telrara.Window;
-using telrara.Window.Buses;
-using telrara.Window.Dependencies;
 using devDept.Eyeshot.Entities;
-using zennoren.Functions;
-using zennoren.Maps;
-using zennoren.Maps.Layers;
-using zennoren.Objects.Layers;
 using zennoren.Properties;
-using zennoren.Settings;
 using System;
 using System.Text;
 using System.Windows.Controls;
@@ -19,7 +9,6 @@ using devDept.Eyeshot;
 using System.Windows.Threading;
 using telrara.Data;
 using telrara.Instruments;
-using telrara.Exceptions;
 using telrara.Buses;
 
 namespace zennoren.Instruments

@@ -6,13 +6,10 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
 using telrara.Buses;
-using telrara.Elements;
 using telrara.Executors;
 using telrara.Instruments;
 using telrara.Model;
 using telrara.Objects;
-using telrara.Patterns;
-using telrara.UI.WPF.Elements;
 using devDept.Geometry;
 using devDept.Graphics;
 using zennoren.BaseClasses;
@@ -131,7 +128,7 @@ namespace zennoren.Instruments
             }
 
             OnSelectInstrument.Invoke(this, false);
-			MessageBus.sendMessage((int)EZennoRenMessageType.InstrumentDeactivated, (object)null);
+			MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.INSTRUMENT_DEACTIVATED, (object)null);
         }
         /// <summary>
         /// With no toggle button this always deactivates. Otherwise it deactivates only while the

@@ -4,7 +4,6 @@ using System.Linq;
 using devDept.Eyeshot.Entities;
 using devDept.Graphics;
 using telrara.Objects;
-using telrara.Settings;
 using devDept.Geometry;
 using zennoren.BaseClasses.Graphic;
 using System.Windows.Input;
@@ -15,13 +14,8 @@ using telrara.Data;
 using System.Drawing;
 using System.Windows;
 using telrara.Executors;
-using telrara.Exceptions;
 using zennoren.BaseClasses;
-using telrara.Window;
-using telrara.Window.Dependencies;
-using telrara.Functions;
 using devDept.Eyeshot;
-using telrara.Settings.Checkers;
 
 namespace zennoren.Instruments
 {

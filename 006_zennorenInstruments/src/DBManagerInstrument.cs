@@ -1,13 +1,8 @@
-using telrara.Windows;
 using telrara.Objects;
-using telrara.Settings.Checkers;
 using devDept.Eyeshot.Entities;
-using zennoren.BaseClasses.Settings;
 using zennoren.Objects;
-using zennoren.Settings;
 using telrara.Buses;
 using zennoren.Controls.Single.Dialogs;
-using zennoren.Databases;
 using telrara.Data;
 
 namespace zennoren.Instruments

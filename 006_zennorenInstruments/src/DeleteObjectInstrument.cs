@@ -1,9 +1,7 @@
-using telrara.Exceptions;
 using zennoren.BaseClasses;
 using zennoren.BaseClasses.Apparates;
 using zennoren.BaseClasses.Zones;
 using zennoren.Objects;
-using telrara.Window;
 using System;
 using telrara.Buses;
 using telrara.Objects;
@@ -142,7 +140,7 @@ namespace zennoren.Instruments
                 _model.getFirstObject<IFactory>().Clear();
             }
 
-            MessageBus.sendMessage((int)telrara.Data.CMessageType.UPDATE_RESULT_PANEL);
+            MessageBus.sendMessage(MessageDefinitions.ModelChanged);
 
             MessageBus.sendMessage((int)telrara.Data.CQueryType.SHOW_MAP);
         }

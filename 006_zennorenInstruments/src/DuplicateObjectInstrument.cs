@@ -1,21 +1,8 @@
-using telrara.Functions;
-using telrara.Messages;
 using telrara.Objects;
-using telrara.Settings;
-using telrara.Window;
-using telrara.Window.Buses;
-using telrara.Window.Dependencies;
 using devDept.Eyeshot.Entities;
 using zennoren.BaseClasses;
-using zennoren.BaseClasses.ImportExport.Exporters.OpenFOAM;
-using zennoren.BaseClasses.Incidents.Traps;
 using zennoren.BaseClasses.People;
 using zennoren.BaseClasses.Zones;
-using zennoren.Commands;
-using zennoren.Databases;
-using zennoren.Functions;
-using zennoren.Maps;
-using zennoren.Maps.Layers;
 using zennoren.Objects;
 using System;
 using System.Collections.Generic;
@@ -26,7 +13,6 @@ using System.Windows.Input;
 using telrara.Executors;
 using telrara.Instruments;
 using telrara.Data;
-using telrara.Exceptions;
 using telrara.Buses;
 using devDept.Geometry;
 
@@ -286,7 +272,7 @@ namespace zennoren.Instruments
                             IPipeline pipeline = obj_ as IPipeline;
                             if (pipeline != null)
                             {
-                                MessageBus.sendQuery((int)zennoren.Data.CQueryType.PIPELINE_UPDATE, "Object", pipeline);
+                                MessageBus.sendQuery((int)zennoren.Info.ZennoRenQueryCode.CORRECT_PIPELINES, "Object", pipeline);
                             }
                         }
                     }
@@ -304,7 +290,7 @@ namespace zennoren.Instruments
                             {
                                 MessageBus.sendQuery((int)telrara.Data.CQueryType.UPDATE_LAYERS);
                             }));
-                            MessageBus.sendMessage((int)telrara.Data.CMessageType.ADD_MEMENTO, caretaker);
+                            MessageBus.sendMessage(MessageDefinitions.RegisterMemento, caretaker);
                             break;
                         }
                     }
@@ -324,7 +310,7 @@ namespace zennoren.Instruments
                         MessageBus.sendQuery((int)telrara.Data.CQueryType.SWITCH_MAP_TO_SINGLE_MAP, "Object", objects3[0]);
                     }
 
-                    MessageBus.sendMessage((int)telrara.Data.CMessageType.PROPERTIES_PANEL_UPDATE);
+                    MessageBus.sendMessage(MessageDefinitions.ObjectPropertyReloaded);
                     if (updatePeopleManager)
                     {
                         MessageBus.sendQuery((int)telrara.Data.CQueryType.UPDATE_LAYERS);
@@ -337,7 +323,7 @@ namespace zennoren.Instruments
 
                     if(updatePeopleManager)
                     {
-                        MessageBus.sendMessage((int)telrara.Data.CMessageType.OBJECTS_CREATED, this);
+                        MessageBus.sendMessage(MessageDefinitions.ObjectListChanged, this);
                     }
                 }
             }

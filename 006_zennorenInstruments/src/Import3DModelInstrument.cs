@@ -1,8 +1,6 @@
 using telrara.Buses;
-using telrara.Commands;
 using telrara.Controls;
 using telrara.Instruments;
-using zennoren.Import3DModel;
 using System.Windows;
 
 namespace zennoren.Instruments

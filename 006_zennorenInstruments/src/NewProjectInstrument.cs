@@ -1,6 +1,4 @@
 using zennoren.BaseClasses;
-using zennoren.Plots;
-using zennoren.Settings;
 using telrara.Buses;
 
 namespace zennoren.Instruments
@@ -19,7 +17,7 @@ namespace zennoren.Instruments
             setToolTip("New");
             setHotKeyToolTip("Ctrl+N");
 
-            MessageBus.subscribeToMessage((int)telrara.Data.CMessageType.PROJECT_SAVED_FINISHED, onProjectSaveFinished);
+            MessageBus.subscribeToMessage(MessageDefinitions.ProjectSaved, onProjectSaveFinished);
         }
         
         /// <summary>
@@ -67,7 +65,7 @@ namespace zennoren.Instruments
 
             MessageBus.sendMessage((int)telrara.Data.CQueryType.SHOW_MAP);
 
-            MessageBus.sendMessage((int)telrara.Data.CMessageType.UPDATE_RESULT_PANEL);
+            MessageBus.sendMessage(MessageDefinitions.ModelChanged);
         }
 
         private void onProjectSaveFinished(object arg)

@@ -33,7 +33,7 @@ namespace zennoren.Instruments
 
         public override void select()
         {
-            MessageBus.sendQuery(new CQuery((int)ECommonQueryType.Redo));
+            MessageBus.sendQuery(new CQuery((int)telrara.Data.CQueryType.REDO));
             UpdateState();
         }
         /// <summary>
@@ -59,7 +59,7 @@ namespace zennoren.Instruments
         private bool GetIsEnabled()
         {
             bool isEnabled = true;
-            CQuery query = new CQuery((int)ECommonQueryType.GetRedoCommandNames);
+            CQuery query = new CQuery((int)telrara.Data.CQueryType.GET_REDO_COMMAND_NAMES);
             MessageBus.sendQuery(query);
             var tmp = query.getParameter("List", new List<string>());
             if (tmp.Count == 0)

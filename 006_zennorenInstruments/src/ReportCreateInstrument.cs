@@ -53,8 +53,8 @@ namespace zennoren.Instruments
 			}
 
 			// Object descriptions are hidden before the report query is sent.
-			MessageBus.sendMessage((int)ECommonMessageType.HideAllObjectsDescriptions);
-			telrara.Buses.MessageBus.sendQuery(new CQuery((int)EZennoRenQueryType.ReportGenerationReport));
+			MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.HIDE_ALL_OBJECTS_DESCRIPTIONS);
+			telrara.Buses.MessageBus.sendQuery(new CQuery((int)zennoren.Info.ZennoRenQueryCode.SHOW_REPORT_SETTINGS_DIALOG));
 		}
 
 	}

@@ -3,7 +3,6 @@ using telrara.Instruments;
 using telrara.Objects;
 using System.Linq;
 using telrara.Controls;
-using telrara.Patterns;
 using zennoren.BaseClasses;
 using zennoren.BaseClasses.Calculation;
 using zennoren.BaseClasses.Graphic;

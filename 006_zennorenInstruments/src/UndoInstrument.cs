@@ -33,7 +33,7 @@ namespace zennoren.Instruments
 
         public override void select()
         {
-            MessageBus.sendQuery(new CQuery((int)ECommonQueryType.Undo));
+            MessageBus.sendQuery(new CQuery((int)telrara.Data.CQueryType.UNDO));
 			UpdateState();
 		}
         /// <summary>
@@ -53,7 +53,7 @@ namespace zennoren.Instruments
         private bool GetIsEnabled()
         {
             bool isEnabled = true;
-            CQuery query = new CQuery((int)ECommonQueryType.GetUndoCommandNames);
+            CQuery query = new CQuery((int)telrara.Data.CQueryType.GET_UNDO_COMMAND_NAMES);
             MessageBus.sendQuery(query);
             var list = query.getParameter("List", new List<string>());
             if (list.Count == 0)

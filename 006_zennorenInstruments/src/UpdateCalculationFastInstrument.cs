@@ -2,17 +2,13 @@ using System;
 using System.Linq;
 using System.Windows;
 using telrara.Buses;
-using telrara.Elements;
 using telrara.Executors;
 using telrara.Instruments;
 using telrara.Model;
-using telrara.Patterns;
 using telrara.Properties;
-using telrara.UI.WPF.Elements;
 using zennoren.BaseClasses;
 using zennoren.Controls;
 using zennoren.Objects;
-using zennoren.Repository;
 using zennoren.Controls.Dialogs;
 
 namespace zennoren.Instruments

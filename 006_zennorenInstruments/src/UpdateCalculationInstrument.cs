@@ -2,18 +2,14 @@ using telrara.Buses;
 using telrara.Instruments;
 using telrara.Model;
 using telrara.Executors;
-using telrara.Patterns;
 using zennoren.BaseClasses;
-using zennoren.Repository;
 using System.Windows;
 using zennoren.Controls;
 using zennoren.Objects;
 using System.Linq;
 using System;
 using zennoren.Controls.Dialogs;
-using telrara.Elements;
 using telrara.Properties;
-using telrara.UI.WPF.Elements;
 
 namespace zennoren.Instruments
 {

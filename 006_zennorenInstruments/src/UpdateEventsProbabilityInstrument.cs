@@ -26,9 +26,9 @@ namespace zennoren.Instruments
         public override void select()
         {
             base.select();
-            MessageBus.sendMessage((int)ECommonMessageType.ObjectUpdated, getCurrentObject());
+            MessageBus.sendMessage(MessageDefinitions.ObjectPropertyChanged, getCurrentObject());
 
-			CQuery query = new CQuery((int)EZennoRenQueryType.RefreshFaultTree);
+			CQuery query = new CQuery((int)zennoren.Info.ZennoRenQueryCode.UPDATE_EVENTSTREE_STATE);
 			query.setParameter("CurrentObject", getCurrentObject());
 			MessageBus.sendQuery(query);
 		}

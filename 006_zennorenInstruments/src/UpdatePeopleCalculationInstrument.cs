@@ -1,10 +1,8 @@
 using telrara.Buses;
-using telrara.Elements;
 using telrara.Executors;
 using telrara.Instruments;
 using telrara.Model;
 using telrara.Objects;
-using telrara.Patterns;
 using telrara.Properties;
 using zennoren.BaseClasses;
 using zennoren.Controls;
@@ -45,17 +43,17 @@ namespace zennoren.Instruments
         {
             base.select();
 
-            MessageBus.sendMessage((int)ECommonMessageType.HideAllObjectsDescriptions);
-            CQuery query = new CQuery((int)EZennoRenQueryType.IsPeopleDistributionsCorrect);
+            MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.HIDE_ALL_OBJECTS_DESCRIPTIONS);
+            CQuery query = new CQuery((int)zennoren.Info.ZennoRenQueryCode.CHECK_IS_PEOPLE_DISTRIBUTIONS_CORRECT);
             MessageBus.sendQuery(query);
 
             // Stops unless the people distributions are reported correct.
             if (!query.getParameter("IsPeopleDistributionsCorrect", false))
                 return;
 
-            using (CLockCursor.Lock(_model.Cursor))
+            using (telrara.Helpers.CLockCursor.Lock(_model.Cursor))
             {
-                MessageBus.sendQuery((int)EZennoRenQueryType.RefreshPeopleCalculation);
+                MessageBus.sendQuery((int)zennoren.Info.ZennoRenQueryCode.UPDATE_PEOPLE_CALCULATION_ONLY);
             }
         }
     }

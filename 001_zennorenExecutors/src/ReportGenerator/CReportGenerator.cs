@@ -4,9 +4,7 @@ using telrara.Controls.Dialogs;
 using telrara.Controls;
 using telrara.Model;
 using telrara.Objects;
-using GeometryXY;
 using LaTeX;
-using PDF;
 using zennoren.BaseClasses;
 using zennoren.BaseClasses.Apparates;
 using zennoren.BaseClasses.Calculation;
@@ -15,7 +13,6 @@ using zennoren.BaseClasses.People;
 using zennoren.BaseClasses.Results;
 using zennoren.BaseClasses.TreeEvents;
 using zennoren.BaseClasses.Zones;
-using zennoren.BaseClasses.Zones.Sources;
 using zennoren.Calculation;
 using zennoren.Controls.Dialogs;
 using zennoren.Executors.Properties;
@@ -27,7 +24,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Windows.Media.TextFormatting;
-using static LaTeX.CLatexExtentions;
+using static zennoren.BaseClasses.LaTeX.CLatexExtentions;
 using PromApparates = zennoren.BaseClasses.Apparates;
 
 namespace zennoren.Executors.ReportGenerator
@@ -129,7 +126,7 @@ namespace zennoren.Executors.ReportGenerator
                         ViewportLayoutHelper.SetView_Trimetric();
 
                     ConfigBus.setParameter("Is2DView", isScreenShot2D);
-                    MessageBus.sendMessage(MessageCodes.RecalcFactoryScale, null);
+                    MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.EYESHOTVIEWPORTLAYOUT_UPDATE_2D3D_VIEW, null);
 
 
                     // The doubled braces in the format string produce literal LaTeX braces. The
@@ -290,13 +287,13 @@ namespace zennoren.Executors.ReportGenerator
                         // generation with ArgumentException.
                         switch (factory.ReasonForCalculation)
                         {
-                            case ReasonForCalculation.MandatoryKind:
+                            case ReasonForCalculation.StandardViolation:
                                 LatexDocument.AddParagraph("Расчет по оценке пожарного риска проводится с целью подтверждения условия соответствия объекта защиты требованиям пожарной безопасности при отступлении от требований нормативных документов по пожарной безопасности, а именно:");
                                 LatexDocument.AddParagraph("1) ...;");
                                 LatexDocument.AddParagraph("2) ...;");
                                 LatexDocument.AddParagraph("3) ...;");
                                 break;
-                            case ReasonForCalculation.DataMissingKind:
+                            case ReasonForCalculation.StandardAbsence:
                                 LatexDocument.AddParagraph(@"Расчет по оценке пожарного риска на объекте защиты проводится в связи с отсутствием требований пожарной безопасности, установленных нормативными правовыми актами Российской Федерации и нормативными документами по пожарной безопасности, в части ...");
                                 break;
                             default:
@@ -667,7 +664,7 @@ namespace zennoren.Executors.ReportGenerator
                                                                 double deadCount = liquidFire.CiviliansDeadCountByWind[windDirection];
                                                                 if (conditionalProb > 0 && deadCount >= 10)
                                                                 {
-                                                                    string windDirectionName = windDirection == EWindState.NoWind
+                                                                    string windDirectionName = windDirection == EWindState.WINDLESSNESS
                                                                         ? "Пожар (Штиль)" : $"Пожар (ветер - {windDirection.ToLocalizedShort()})";
                                                                     // A wind row's frequency is the scenario frequency
                                                                     // times the wind's conditional probability. For
@@ -709,7 +706,7 @@ namespace zennoren.Executors.ReportGenerator
                                 // entry at index 1 is positive.
                                 if (peopleManager.FN != null && peopleManager.FN[1] > 0)
                                 {
-                                    MessageBus.sendMessage(MessageCodes.RecalculateChart, peopleManager);
+                                    MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.SAVE_CHART, peopleManager);
                                     // The chart file name is resolved through TempFilesBus, and
                                     // the RecalculateChart message is sent just before.
                                     LatexDocument.AddFigure(peopleManager.ChartCaption, TempFilesBus.GetTempFileName(peopleManager.GetChartFileName()));
@@ -836,7 +833,7 @@ namespace zennoren.Executors.ReportGenerator
                                             string galleryImageName = TempFilesBus.GetTempFileName();
                                             ViewportLayoutImageSaver.CreateScreenshot(result, ImageFormat.Jpeg, galleryImageName);
                                             LatexDocument.AddFigure("Расположение измерителя", galleryImageName);
-                                            MessageBus.sendMessage(MessageCodes.RecalculateChart, result);
+                                            MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.SAVE_CHART, result);
                                             LatexDocument.AddFigure(result.ChartCaption, TempFilesBus.GetTempFileName(result.GetChartFileName()));
                                         }
                                     }
@@ -1004,7 +1001,7 @@ namespace zennoren.Executors.ReportGenerator
                     // views of the same object.
                     int oldChartIndex = multiChartEvent.ActiveChart;
                     multiChartEvent.ActiveChart = 0;
-                    MessageBus.sendMessage(MessageCodes.RecalculateChart, multiChartEvent);
+                    MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.SAVE_CHART, multiChartEvent);
                     LatexDocument.AddFigure(multiChartEvent.ChartCaption, TempFilesBus.GetTempFileName(multiChartEvent.GetChartFileName()));
                     multiChartEvent.ActiveChart = oldChartIndex;
                 }
@@ -1030,7 +1027,7 @@ namespace zennoren.Executors.ReportGenerator
             LatexDocument.AppendLine(task.LatexCode);
             if (_configBusBuffer.Report.IsIncludeCalcTaskCharts)
             {
-                MessageBus.sendMessage(MessageCodes.RecalculateChart, task);
+                MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.SAVE_CHART, task);
                 LatexDocument.AddFigure(task.ChartCaption, TempFilesBus.GetTempFileName(task.GetChartFileName()));
             }
 
@@ -1054,7 +1051,7 @@ namespace zennoren.Executors.ReportGenerator
                     int oldChartIndex = multiChartEvent.ActiveChart;
                     // Index 1 selects the conditional-probability chart.
                     multiChartEvent.ActiveChart = 1;
-                    MessageBus.sendMessage(MessageCodes.RecalculateChart, multiChartEvent);
+                    MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.SAVE_CHART, multiChartEvent);
                     LatexDocument.AddFigure(multiChartEvent.ChartCaption, TempFilesBus.GetTempFileName(multiChartEvent.GetChartFileName()));
                     multiChartEvent.ActiveChart = oldChartIndex;
                 }
@@ -1077,7 +1074,7 @@ namespace zennoren.Executors.ReportGenerator
             LatexDocument.AppendLine(danger.LatexCode);
             if (_configBusBuffer.Report.IsIncludeDangerCharts)
             {
-                MessageBus.sendMessage(MessageCodes.RecalculateChart, danger);
+                MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.SAVE_CHART, danger);
                 LatexDocument.AddFigure(danger.ChartCaption, TempFilesBus.GetTempFileName(danger.GetChartFileName()));
             }
 
@@ -1126,7 +1123,7 @@ namespace zennoren.Executors.ReportGenerator
                                             {
                                                 var gasState = apparate.getObjectCast<ITechApparateGas>()?.GasState ??
                                                 (apparate.getObjectCast<IMagistralGas>()?.GasState ?? throw new InvalidOperationException());
-                                                mayInsertScreenshot = gasState == EGasState.NaturalGas;
+                                                mayInsertScreenshot = gasState == EGasState.Compressed;
                                             }
                                             if (mayInsertScreenshot && !string.IsNullOrEmpty(incident.ScreenshotCaption))
                                             {
@@ -1449,7 +1446,7 @@ namespace zennoren.Executors.ReportGenerator
                                             string shreenshotPath = TempFilesBus.GetTempFileName($"{incident.getId()}-diagram.png");
                                             LatexDocument.AddFigure($"Дерево сценариев при возникновении инициирующего события «{incident.getName()}»", shreenshotPath);
 
-                                            MessageBus.sendMessage(MessageCodes.CreateTreeEventsDiagram, incident);
+                                            MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.SAVE_DIAGRAM, incident);
                                         }
                                     }
 
@@ -1593,7 +1590,7 @@ namespace zennoren.Executors.ReportGenerator
                                             string shreenshotPath = TempFilesBus.GetTempFileName($"{incident.getId()}-diagram.png");
                                             LatexDocument.AddFigure($"Дерево сценариев при возникновении инициирующего события «{incident.getName()}»", shreenshotPath);
 
-                                            MessageBus.sendMessage(MessageCodes.CreateTreeEventsDiagram, incident);
+                                            MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.SAVE_DIAGRAM, incident);
                                         }
                                     }
 
@@ -1657,7 +1654,7 @@ namespace zennoren.Executors.ReportGenerator
                                                 {
                                                     var gasState = apparate.getObjectCast<ITechApparateGas>()?.GasState ??
                                                     (apparate.getObjectCast<IMagistralGas>()?.GasState ?? throw new InvalidOperationException());
-                                                    mayInsertScreenshot = gasState == EGasState.NaturalGas;
+                                                    mayInsertScreenshot = gasState == EGasState.Compressed;
                                                 }
                                                 if (mayInsertScreenshot && !string.IsNullOrEmpty(incident.ScreenshotCaption))
                                                 {

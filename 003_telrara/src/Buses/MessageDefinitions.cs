@@ -29,5 +29,7 @@ namespace telrara.Buses
         public const int EndProgress = 19;
         /// <summary> A property's value changed; the argument is the property (IProperty). </summary>
         public const int PropertyValueChanged = 20;
+        /// <summary> The project is about to be saved: views put what they keep into the model. </summary>
+        public const int ProjectSaving = 21;
     }
 }

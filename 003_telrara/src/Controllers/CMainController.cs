@@ -30,6 +30,8 @@ namespace telrara.Controllers
 
         public IModel Model => _model;
 
+        public CInstrumentController InstrumentController => _instrumentController;
+
         protected virtual void initialize(Window mainWindow)
         {
             ThreadHelper.initialize();

@@ -49,5 +49,13 @@ namespace telrara.Data
             var index = FindIndex(r => value <= r.MaxLevel);
             return index < 0 ? Count : index;
         }
+
+        /// <summary>
+        /// The bands' captions, "a – b" from the previous band's level (0 for the first), and one
+        /// more, "> a", for the values above every band (the index getRangeIndex gives them).
+        /// </summary>
+        public Lazy<string[]> RangeCaptions => new Lazy<string[]>(() =>
+            this.Select((r, i) => $"{(i == 0 ? 0 : this[i - 1].MaxLevel):0.###} – {r.MaxLevel:0.###}")
+                .Concat(new[] { $"> {(Count == 0 ? 0 : this[Count - 1].MaxLevel):0.###}" }).ToArray());
     }
 }

@@ -25,7 +25,7 @@ namespace telrara.Helpers
             return System.Windows.Media.Color.FromArgb(color.A, color.R, color.G, color.B);
         }
 
-        public static int ToArgb(System.Windows.Media.Color color)
+        public static int ToArgb(this System.Windows.Media.Color color)
         {
             return (color.A << 24) | (color.R << 16) | (color.G << 8) | color.B;
         }

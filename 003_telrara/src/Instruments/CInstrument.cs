@@ -81,6 +81,13 @@ namespace telrara.Instruments
             return _model?.Cursor.Object;
         }
 
+        /// <summary> Makes obj the model's current object. </summary>
+        protected void setCurrentObject(IObject obj)
+        {
+            if (_model != null)
+                _model.Cursor.Object = obj;
+        }
+
         /// <summary> The object this instrument works on for the given current object; null disables it. </summary>
         protected virtual IObject castToParent(IObject obj)
         {

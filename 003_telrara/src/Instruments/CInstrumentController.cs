@@ -12,6 +12,8 @@ namespace telrara.Instruments
     {
         protected readonly List<IInstrument> _instruments = new List<IInstrument>();
 
+        public IReadOnlyList<IInstrument> Instruments => _instruments;
+
         public void addInstrument(IInstrument instrument)
         {
             _instruments.Add(instrument);

@@ -15,6 +15,7 @@ namespace telrara.Model
         /// <summary> Writes every object of the model to the file (CProjectFile); the project then is that file and unchanged. </summary>
         public virtual void saveProject(string fileName)
         {
+            MessageBus.sendMessage(MessageDefinitions.ProjectSaving, fileName);
             CProjectFile.save(getAllObjects(), fileName);
             ParameterBus.setParameter("ProjectFileName", fileName);
             ParameterBus.setParameter("IsModelChanged", false);

@@ -395,6 +395,9 @@ namespace telrara.Properties
         public static string muPerYearMeter =>
             ResourceManager.GetString("muPerYearMeter", resourceCulture);
 
+        public static string muPerYearPerMeterSquare =>
+            ResourceManager.GetString("muPerYearPerMeterSquare", resourceCulture);
+
         public static string muPercent =>
             ResourceManager.GetString("muPercent", resourceCulture);
 

@@ -17,8 +17,8 @@ using zennoren.Objects.Incidents;
 using System;
 using System.Drawing;
 using System.Text;
+using zennoren.BaseClasses.LaTeX;
 
-using telrara_Building = telrara.Objects.Building;
 
 namespace zennoren.Objects.Calculation
 {
@@ -147,10 +147,10 @@ namespace zennoren.Objects.Calculation
                     ITechApparateGas techApparate = oow.getObject<ITechApparateGas>();
                     // A gas-state technological apparatus, or a gas-state main pipeline, takes K =
                     // 12.5. Everything else takes 15.
-                    if (techApparate != null && techApparate.GasState == EGasState.Gas)
+                    if (techApparate != null && techApparate.GasState == EGasState.Compressed)
                         isMagPipe = true;
                     else
-                        isMagPipe = oow is IMagistralGas magistral && magistral.GasState == EGasState.Gas;
+                        isMagPipe = oow is IMagistralGas magistral && magistral.GasState == EGasState.Compressed;
                 }
                 if (isMagPipe)
                     _K = 12.5;
@@ -198,7 +198,7 @@ namespace zennoren.Objects.Calculation
 
             lineSeries.UseXValues = true;
 
-            ChartPoints.ForEach(p => lineSeries.AddDataPoint(new NDataPoint(p.x, p.Q)));
+            ChartPoints.ForEach(p => lineSeries.AddDataPoint(new NDataPoint(p.x, p.y)));
             // Turn off data labels.
             lineSeries.DataLabelStyle.Visible = false;
             lineSeries.BorderStyle.Color = Color.Red;

@@ -1,14 +1,11 @@
 using telrara.Objects;
 using telrara.Project;
-using telrara.ProjectAccess;
-using telrara.UnitOfMeasures;
 using LaTeX;
 using Nevron.Chart;
 using Nevron.Chart.Wpf;
 using Nevron.Dom;
 using Nevron.GraphicsCore;
 using zennoren.BaseClasses.Calculation;
-using zennoren.BaseClasses.Enums;
 using zennoren.BaseClasses.Graphic;
 using zennoren.BaseClasses.Results;
 using zennoren.BaseClasses.TreeEvents;
@@ -25,7 +22,7 @@ using System.Threading.Tasks;
 using CObject = telrara.Objects.CObject;
 using Math = System.Math;
 using Legend = zennoren.BaseClasses.Graphic.ZennoRenLegend;
-using zennoren.BaseClasses.Substance;
+using zennoren.BaseClasses.LaTeX;
 
 namespace zennoren.Objects.Calculation
 {
@@ -76,7 +73,7 @@ namespace zennoren.Objects.Calculation
 					var pr = -12.8 + 2.56 * Math.Log(t * Math.Pow(q, 1.333333));
 					// A non-positive probit is plotted at CHART_DANGER_MINIMUM rather than zero,
 					// because the Y axis is logarithmic and cannot show zero.
-					return new ValueTuple<double, double>(p.Item1, pr <= 0 ? CHART_DANGER_MINIMUM : pr.Qd());
+					return new ValueTuple<double, double>(p.Item1, pr <= 0 ? CHART_DANGER_MINIMUM : Utils.Qd(pr));
 				});
 			}
 			else if (burner is CHorizontalBurnerCalcTask hburner)
@@ -95,7 +92,7 @@ namespace zennoren.Objects.Calculation
                     double distance = hburner.Lf * 1.5 - r;
                     double t = Math.Min(5 + distance / 5, switchOffTime);
                     double pr = -12.8 + 2.56 * Math.Log(t * Math.Pow(q, 1.333333));
-                    ChartPoints.Add(pr <= 0 ? new ValueTuple<double, double>(r, CHART_DANGER_MINIMUM) : new ValueTuple<double, double>(r, pr.Qd()));
+                    ChartPoints.Add(pr <= 0 ? new ValueTuple<double, double>(r, CHART_DANGER_MINIMUM) : new ValueTuple<double, double>(r, Utils.Qd(pr)));
 				}
 				// The horizontal flame is treated as harmless beyond 1.5·Lf, so the curve ends
 				// there at the chart minimum.
@@ -125,7 +122,7 @@ namespace zennoren.Objects.Calculation
                                     var pr = -12.8 + 2.56 * Math.Log(t * Math.Pow(q, 1.333333));
                                     // Unlike the chart, a non-positive probit is not clamped here;
                                     // the value relies on Qd() for that range.
-                                    return (pr.Qd()) * burnerDangerRate; 
+                                    return (Utils.Qd(pr)) * burnerDangerRate; 
                                 }).Average(Qd => Qd) 
             ).ToList();
             GenerateReport();
@@ -184,7 +181,7 @@ namespace zennoren.Objects.Calculation
             var distance = (rSafeRadiation4 - r);
             var t = Math.Min(5 + distance / 5, switchOffTime);
             var pr = -12.8 + 2.56 * Math.Log(t * Math.Pow(q, 1.333333));
-            var qd = pr.Qd() * burnerDangerRate;
+            var qd = Utils.Qd(pr) * burnerDangerRate;
             if (report != null)
             {
                 var sr = r.ToStringExToLatex("0.#");

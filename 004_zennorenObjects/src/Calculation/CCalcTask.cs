@@ -1,6 +1,4 @@
-using telrara.MVCE.DesignPatterns.Repository;
 using telrara.Buses;
-using telrara.MVCE.UtilsExModule;
 using telrara.Executors;
 using telrara.Objects;
 using telrara.Project;
@@ -21,10 +19,6 @@ using System.Text;
 using LaTeX;
 using zennoren.BaseClasses.Zones;
 using zennoren.BaseClasses.Results;
-using zennoren.Domino.SZR;
-using zennoren.Domino.SZR.Interactions;
-using zennoren.Domino.SZR.Overpressures;
-using telrara.Disposers;
 
 namespace zennoren.Objects.Calculation
 {

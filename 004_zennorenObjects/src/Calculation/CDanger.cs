@@ -1,6 +1,4 @@
-using telrara.MVCE.UtilsExModule;
 using telrara.Buses;
-using telrara.MVCE.DesignPatterns.Repository;
 using telrara.Objects;
 using telrara.Project;
 using devDept.Eyeshot.Entities;
@@ -9,7 +7,6 @@ using zennoren.BaseClasses;
 using zennoren.BaseClasses.Calculation;
 using zennoren.BaseClasses.Graphic;
 using zennoren.BaseClasses.People;
-using zennoren.BaseClasses.Targets;
 using zennoren.BaseClasses.Zones;
 using zennoren.Properties;
 using Nevron.Chart.Wpf;
@@ -21,9 +18,6 @@ using System.Threading.Tasks;
 using System.Text;
 using LaTeX;
 using zennoren.BaseClasses.Results;
-using zennoren.Domino.SZR;
-using zennoren.Domino.SZR.Fires;
-using telrara.Disposers;
 
 namespace zennoren.Objects.Calculation
 {

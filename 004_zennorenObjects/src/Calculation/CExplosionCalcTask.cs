@@ -27,6 +27,7 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Media;
+using zennoren.BaseClasses.LaTeX;
 
 namespace zennoren.Objects.Calculation
 {

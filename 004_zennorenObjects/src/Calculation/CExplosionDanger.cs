@@ -24,6 +24,7 @@ using Nevron.GraphicsCore;
 using StandardAxis = Nevron.Chart.StandardAxis;
 using System.Threading.Tasks;
 using System.Threading;
+using zennoren.BaseClasses.LaTeX;
 
 namespace zennoren.Objects.Calculation
 {

@@ -14,7 +14,6 @@ using zennoren.BaseClasses.Results;
 using zennoren.BaseClasses.TreeEvents;
 using zennoren.BaseClasses.Zones;
 using zennoren.Calculation;
-using zennoren.Objects.Builings;
 using zennoren.Objects.Incidents;
 using System;
 using System.Collections.Generic;
@@ -23,8 +22,9 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using zennoren.BaseClasses.LaTeX;
+using devDept.Geometry;
 
-using telrara_Building = telrara.Objects.Building;
 
 namespace zennoren.Objects.Calculation
 {
@@ -279,9 +279,9 @@ namespace zennoren.Objects.Calculation
             double Ef;
             // Ef is 450 kW/m² for hydrogen, 330 for the constant-Ef method and 350 otherwise.
             IBurnableSubstance sub = getObjectCast<IObjectWithSubstance>().Substance;
-            if (sub.CalcEfMethod == ECalcEfMethod.Hydrogen)
+            if (sub.CalcEfMethod == ECalcEfMethod.ceHydrogen)
                 Ef = 450;
-            else if (sub.CalcEfMethod == ECalcEfMethod.ConstantEf)
+            else if (sub.CalcEfMethod == ECalcEfMethod.ceSPG)
                 Ef = 330;
             else
                 Ef = 350;
@@ -392,7 +392,7 @@ namespace zennoren.Objects.Calculation
 
             lineSeries.UseXValues = true;
 
-            ChartPoints.ForEach(p => lineSeries.AddDataPoint(new NDataPoint(p.x, p.Q)));
+            ChartPoints.ForEach(p => lineSeries.AddDataPoint(new NDataPoint(p.x, p.y)));
             // Turn off data labels.
             lineSeries.DataLabelStyle.Visible = false;
             lineSeries.BorderStyle.Color = Color.Red;

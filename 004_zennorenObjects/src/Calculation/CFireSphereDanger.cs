@@ -1,6 +1,4 @@
 using telrara.Buses;
-using telrara.MVCE.UtilsExModule;
-using telrara.MVCE.DesignPatterns.Repository;
 using telrara.Objects;
 using telrara.Project;
 using devDept.Eyeshot.Entities;
@@ -11,11 +9,9 @@ using zennoren.BaseClasses.Calculation;
 using zennoren.BaseClasses.Graphic;
 using zennoren.BaseClasses.People;
 using zennoren.BaseClasses.Results;
-using zennoren.BaseClasses.Targets;
 using zennoren.BaseClasses.TreeEvents;
 using zennoren.BaseClasses.Zones;
 using zennoren.Properties;
-using zennoren.Objects.Data.Materials;
 using Nevron.Chart;
 using Nevron.Chart.Wpf;
 using Nevron.Dom;
@@ -25,10 +21,7 @@ using System.Drawing;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using zennoren.Domino.SZR.Fires;
-using telrara.Disposers;
-using zennoren.BaseClasses.Events;
-using zennoren.Domino.SZR;
+using zennoren.BaseClasses.LaTeX;
 
 namespace zennoren.Objects.Calculation
 {

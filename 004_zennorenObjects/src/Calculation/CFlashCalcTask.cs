@@ -23,7 +23,7 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using УЭ;
+using zennoren.BaseClasses.LaTeX;
 
 namespace zennoren.Objects.Calculation
 {
@@ -166,11 +166,11 @@ namespace zennoren.Objects.Calculation
 				// R = 7.8·(m/(ρ·C))^0.33; e.g. m = 100 kg, ρ = 4 kg/m³, C = 0.05 gives X = 500,
 				// X^0.33 ≈ 7.8, so R ≈ 61 m.
 				this._R = 7.8 * Math.Pow(incident.m_vapor / rhoVapor / liquid.Clow, 0.33);
-                _latex.AddParagraph($"Плотность паров ЛВЖ при расчетной температуре ${LaTeX.CLatexExtentions.StrF(factory, "T")}$ составляет $\\rho_{{п}} = {rhoVaporStrLong}$.");
+                _latex.AddParagraph($"Плотность паров ЛВЖ при расчетной температуре ${CLatexExtentions.StrF(factory, "T")}$ составляет $\\rho_{{п}} = {rhoVaporStrLong}$.");
                 _latex.AddParagraph("Радиус зоны, ограничивающей область концентраций, превышающих нижний концентрационный предел распространения пламени (далее - НКПР), составляет:");
                 _latex.AddEquation($@"R_{{НКПР}} = 7{{,}}8 \cdot {{\left( \frac{{m_{{п}}}}{{\rho_{{п}} \cdot C_{{НКПР}}}} \right)}}^{{0{{,}}33}} 
-                    = 7{{,}}8 \cdot {{\left( \frac{{{LaTeX.CLatexExtentions.Str(incident, nameof(incident.m_vapor))}}}{{{rhoVaporStr} \cdot {LaTeX.CLatexExtentions.Str(liquid, nameof(liquid.Clow))}}} \right)}}^{{0{{,}}33}} 
-                    = {LaTeX.CLatexExtentions.StrF(this, nameof(R))}.");
+                    = 7{{,}}8 \cdot {{\left( \frac{{{CLatexExtentions.Str(incident, nameof(incident.m_vapor))}}}{{{rhoVaporStr} \cdot {CLatexExtentions.Str(liquid, nameof(liquid.Clow))}}} \right)}}^{{0{{,}}33}} 
+                    = {CLatexExtentions.StrF(this, nameof(R))}.");
 
                 //Если зона меньше пролива, принимаем ее радиус равным радиусу пролива
                 double spilSize = Math.Sqrt(incident.FlowingSquare / Math.PI /*S*/);
@@ -180,7 +180,7 @@ namespace zennoren.Objects.Calculation
 				if (this._R < spilSize)
 				{
                     this._R = spilSize;
-                    _latex.AddParagraph($"В случае, когда $R_{{НКПР}}$ меньше габаритных размеров пролива, – он принимается равным габаритному размеру (эффективному радиусу) пролива: $R_{{НКПР}} = {LaTeX.CLatexExtentions.StrF(this, nameof(R))}$.");
+                    _latex.AddParagraph($"В случае, когда $R_{{НКПР}}$ меньше габаритных размеров пролива, – он принимается равным габаритному размеру (эффективному радиусу) пролива: $R_{{НКПР}} = {CLatexExtentions.StrF(this, nameof(R))}$.");
                 }
 
                 _latex.AddParagraph($"Высота зоны:");
@@ -189,8 +189,8 @@ namespace zennoren.Objects.Calculation
 				// 0.26·X^0.33, Z = R·0.26/7.8 = R/30; e.g. R = 15 m gives Z = 0.5 m.
 				this._Z = _R / 7.8 * 0.26;
                 _latex.AddEquation($@"Z_{{НКПР}} = 0{{,}}26 \cdot {{\left( \frac{{m_{{п}}}}{{\rho_{{п}} \cdot C_{{НКПР}}}} \right)}}^{{0{{,}}33}} 
-                    = 0{{,}}26 \cdot {{\left( \frac{{{LaTeX.CLatexExtentions.Str(incident, nameof(incident.m_vapor))}}}{{{rhoVaporStr} \cdot {LaTeX.CLatexExtentions.Str(liquid, nameof(liquid.Clow))}}} \right)}}^{{0{{,}}33}} 
-                    = {LaTeX.CLatexExtentions.StrF(this, nameof(Z))}.");
+                    = 0{{,}}26 \cdot {{\left( \frac{{{CLatexExtentions.Str(incident, nameof(incident.m_vapor))}}}{{{rhoVaporStr} \cdot {CLatexExtentions.Str(liquid, nameof(liquid.Clow))}}} \right)}}^{{0{{,}}33}} 
+                    = {CLatexExtentions.StrF(this, nameof(Z))}.");
             }
             else if (vapor is IGas gas)
 			{
@@ -202,23 +202,23 @@ namespace zennoren.Objects.Calculation
 
                     // K is 12.5 for a jet gas state and 15 otherwise; e.g. Qmass = 10 kg/s with a
                     // jet gives 12.5·10^0.4 ≈ 31.4 m.
-                    double K = os.getObjectCast<ITechApparateGas>().GasState == EGasState.jet ? 12.5 : 15;
+                    double K = os.getObjectCast<ITechApparateGas>().GasState == EGasState.Liquified ? 12.5 : 15;
                     string KStr = K.ToStringExToLatex("0.#");
 
                     this._R = K * Math.Pow(incident.Qmass, 0.4);
-                    LaTeX.CLatexExtentions.StrF(this, nameof(R), out string strAll, out string strVal);
-                    if (os.getObjectCast<ITechApparateGas>().GasState == EGasState.jet)
+                    CLatexExtentions.StrF(this, nameof(R), out string strAll, out string strVal);
+                    if (os.getObjectCast<ITechApparateGas>().GasState == EGasState.Liquified)
                     {
                         _latex.AddParagraph($"Длина факела при струйном горении: " +
-                            $"$L_F = K \\cdot G^{{0{{,}}4}} = {KStr} \\cdot \\left( {LaTeX.CLatexExtentions.Str(incident, nameof(incident.Qmass))} \\right) ^{{0{{,}}4}} = {strVal}$.");
+                            $"$L_F = K \\cdot G^{{0{{,}}4}} = {KStr} \\cdot \\left( {CLatexExtentions.Str(incident, nameof(incident.Qmass))} \\right) ^{{0{{,}}4}} = {strVal}$.");
                     }
                     else
-                        _latex.AddParagraph($"Длина факела при струйном горении: $L_F = K \\cdot G^{{0{{,}}4}} = {KStr} \\cdot {LaTeX.CLatexExtentions.Str(incident, nameof(incident.Qmass))}^{{0{{,}}4}} = {strVal}$.");
+                        _latex.AddParagraph($"Длина факела при струйном горении: $L_F = K \\cdot G^{{0{{,}}4}} = {KStr} \\cdot {CLatexExtentions.Str(incident, nameof(incident.Qmass))}^{{0{{,}}4}} = {strVal}$.");
 
                     // For a burner, Z holds the flame diameter 0.15·L_F instead of the LFL zone
                     // height, and the chart and field values use it the same way.
                     this._Z = 0.15 * this._R;
-                    _latex.AddParagraph($"Диаметр факела: $D_F = 0{{,}}15 \\cdot L_F = 0{{,}}15 \\cdot {strAll} = {LaTeX.CLatexExtentions.StrF(this, nameof(Z))}$.");
+                    _latex.AddParagraph($"Диаметр факела: $D_F = 0{{,}}15 \\cdot L_F = 0{{,}}15 \\cdot {strAll} = {CLatexExtentions.StrF(this, nameof(Z))}$.");
                 }
                 else
                 {
@@ -240,15 +240,15 @@ namespace zennoren.Objects.Calculation
                     this._R = 7.8 * Math.Pow(incident.m_vapor / rhoGas / gas.Clow, 0.33);
                     _latex.AddParagraph("Радиус зоны, ограничивающей область концентраций, превышающих нижний концентрационный предел распространения пламени (далее - НКПР), составляет:");
                     _latex.AddEquation($@"R_{{НКПР}} = 7{{,}}8 \cdot {{\left( \frac{{m_{{г}}}}{{\rho_{{г}} \cdot C_{{НКПР}}}} \right)}}^{{0{{,}}33}} 
-                        = 7{{,}}8 \cdot {{\left( \frac{{{LaTeX.CLatexExtentions.Str(incident, nameof(incident.m_vapor))}}}{{{temperatureStr} \cdot {LaTeX.CLatexExtentions.Str(gas, nameof(gas.Clow))}}} \right)}}^{{0{{,}}33}} 
-                        = {LaTeX.CLatexExtentions.StrF(this, nameof(R))}.");
+                        = 7{{,}}8 \cdot {{\left( \frac{{{CLatexExtentions.Str(incident, nameof(incident.m_vapor))}}}{{{temperatureStr} \cdot {CLatexExtentions.Str(gas, nameof(gas.Clow))}}} \right)}}^{{0{{,}}33}} 
+                        = {CLatexExtentions.StrF(this, nameof(R))}.");
 
                     //Если зона меньше пролива, принимаем ее радиус равным радиусу пролива
                     double spilSize = Math.Sqrt(incident.FlowingSquare / Math.PI /*S*/);
                     if (_R < spilSize)
                     {
                         _R = spilSize;
-                        _latex.AddParagraph($"В случае, когда $R_{{НКПР}}$ меньше габаритных размеров пролива, – он принимается равным габаритному размеру (эффективному радиусу) пролива: $R_{{НКПР}} = {LaTeX.CLatexExtentions.StrF(this, nameof(R))}$.");
+                        _latex.AddParagraph($"В случае, когда $R_{{НКПР}}$ меньше габаритных размеров пролива, – он принимается равным габаритному размеру (эффективному радиусу) пролива: $R_{{НКПР}} = {CLatexExtentions.StrF(this, nameof(R))}$.");
                     }
 
                     _latex.AddParagraph($"Высота зоны:");
@@ -256,8 +256,8 @@ namespace zennoren.Objects.Calculation
                     // floor; e.g. R = 12 m gives Z = 0.4 m.
                     this._Z = _R / 7.8 * 0.26;
                     _latex.AddEquation($@"Z_{{НКПР}} = 0{{,}}26 \cdot {{\left( \frac{{m_{{г}}}}{{\rho_{{г}} \cdot C_{{НКПР}}}} \right)}}^{{0{{,}}33}} 
-                        = 0{{,}}26 \cdot {{\left( \frac{{{LaTeX.CLatexExtentions.Str(incident, nameof(incident.m_vapor))}}}{{{temperatureStr} \cdot {LaTeX.CLatexExtentions.Str(gas, nameof(gas.Clow))}}} \right)}}^{{0{{,}}33}} 
-                        = {LaTeX.CLatexExtentions.StrF(this, nameof(Z))}.");
+                        = 0{{,}}26 \cdot {{\left( \frac{{{CLatexExtentions.Str(incident, nameof(incident.m_vapor))}}}{{{temperatureStr} \cdot {CLatexExtentions.Str(gas, nameof(gas.Clow))}}} \right)}}^{{0{{,}}33}} 
+                        = {CLatexExtentions.StrF(this, nameof(Z))}.");
                 }
 			}
         }

@@ -25,6 +25,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using StandardAxis = Nevron.Chart.StandardAxis;
+using zennoren.BaseClasses.LaTeX;
 
 namespace zennoren.Objects.Calculation
 {
@@ -184,7 +185,7 @@ namespace zennoren.Objects.Calculation
                 _DangerRadius = flash.R * 1.2;
                 _latex.AddParagraph("Для пожара-вспышки принимается, что условная вероятность поражения человека, попавшего в зону воздействия высокотемпературными продуктами сгорания газопаровоздушного облака, равна~1, за пределами этой зоны условная вероятность поражения человека принимается равной~0.");
                 _latex.AddParagraph("Радиус воздействия высокотемпературных продуктов сгорания газопаровоздушного облака при пожаре-вспышке составляет:");
-                _latex.AddEquation(@"R_F = 1{,}2 \cdot R_{НКПР} = 1{,}2 \cdot " + this.StrF(flash, "R") + " = " + this.StrF("DangerRadius") + ".");
+                _latex.AddEquation(@"R_F = 1{,}2 \cdot R_{НКПР} = 1{,}2 \cdot " + flash.StrF("R") + " = " + this.StrF("DangerRadius") + ".");
             }
 
             // Sixteen evenly spaced entries, all at full danger. Entry 15 sits exactly at the

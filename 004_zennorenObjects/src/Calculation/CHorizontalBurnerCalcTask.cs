@@ -2,7 +2,6 @@ using zennoren.BaseClasses;
 using zennoren.BaseClasses.Apparates;
 using zennoren.BaseClasses.Calculation;
 using zennoren.BaseClasses.Graphic;
-using zennoren.BaseClasses.Graphic.TextVisual;
 using zennoren.BaseClasses.Incidents;
 using zennoren.BaseClasses.Results;
 using zennoren.BaseClasses.TreeEvents;
@@ -10,7 +9,6 @@ using devDept.Geometry;
 using zennoren.Properties;
 
 using telrara.Buses;
-using telrara.enums;
 using telrara.Objects;
 using telrara.Project;
 
@@ -22,7 +20,6 @@ using System.Text;
 using System.Threading.Tasks;
 using zennoren.Objects.Incidents;
 using LaTeX;
-using zennoren.Objects.Apparates;
 using static zennoren.Utils;
 
 namespace zennoren.Objects.Calculation

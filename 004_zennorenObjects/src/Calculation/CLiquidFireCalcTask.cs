@@ -1,9 +1,7 @@
 using telrara.Buses;
 using telrara.Data;
-using telrara.Enums;
 using telrara.Objects;
 using telrara.Project;
-using telrara.Usings.System.Collections.Generic.Linq;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using LaTeX;
@@ -23,6 +21,7 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using zennoren.BaseClasses.LaTeX;
 
 namespace zennoren.Objects.Calculation
 {
@@ -46,7 +45,7 @@ namespace zennoren.Objects.Calculation
         public Dictionary<double, HashSet<int>> PointsForEntityByWind { get; protected set; } = new Dictionary<double, HashSet<int>>();
         public List<Dictionary<EWindDirection, double>> CalcPointsByWindMatching { get; protected set; } = new List<Dictionary<EWindDirection, double>>();
         private const int PointsCount = 16;
-        protected KeyValuePair<string, int> _ActiveWindState = new KeyValuePair<string, int>(EWindState.None.ToLocalizedString(), (int)EWindState.None);
+        protected KeyValuePair<string, int> _ActiveWindState = new KeyValuePair<string, int>(EWindState.WINDLESSNESS.ToLocalizedString(), (int)EWindState.WINDLESSNESS);
         public Dictionary<EWindState, CFieldPoints> FieldPointsByWind { get; protected set; } = new Dictionary<EWindState, CFieldPoints>();
         public bool IsConsideringWindless = true;
 
@@ -81,9 +80,9 @@ namespace zennoren.Objects.Calculation
                 {
                     _ConditionalProbabilityByWind = this.ConditionalProbabilitiesByWind[ActiveWindState];
 
-                    MessageBus.sendMessage(EMessageText.mtDataChanged, this);
-                    MessageBus.sendMessage(EMessageText.mtRepresentationsChanged, this);
-                    MessageBus.sendMessage(EMessageText.mtChartsRepresentationsChanged, this);
+                    MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectPropertyChanged, this);
+                    MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectPropertyChanged, this);
+                    MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectPropertyChanged, this);
 
                 },
                 OnChangedByUser = _ =>
@@ -130,7 +129,7 @@ namespace zennoren.Objects.Calculation
             CalculateIsolines();
 
             //Если сокращенный расчет по админу, используем точки всей карты (для возможности быстрого перехода между вариантами)
-            if (ParameterBus.getParameter<bool>(EKeys.CalculationFast, false))
+            if (ParameterBus.getParameter<bool>("CalculationFast", false))
             {
                 // In fast mode the set of all zone points is stored under both the windless key
                 // and the wind key. Both keys hold the same set instance, so adding to one adds to
@@ -156,7 +155,7 @@ namespace zennoren.Objects.Calculation
                 // AddPoint returns a mesh index. The HashSet drops indices shared by several
                 // offset lines and by the polygon outline.
                 PointsForEntityByWind[0] = new HashSet<int>(distances
-                    .SelectMany(dist => riskPolygon.GetOffsetPolygonPoints(dist))
+                    .SelectMany(dist => Utils.GetOffsetPolygonPoints(riskPolygon, dist))
                     .Concat(Utils.GetPolylinePoints(riskPolygon.Points, 1, true))
                     .Select(p => calcMesh.AddPoint(p)));
 
@@ -173,7 +172,7 @@ namespace zennoren.Objects.Calculation
                 var doublePr = HeatFluxValuesByWind[calcFactory.WindVelocity].Select(item => item.X).Where(dist => dist > minDistance).ToList();
                 if (doublePr.Any())
                     doublePr[doublePr.Count - 1] -= 0.7;
-                foreach (var dist in doublePr.SelectMany(dist => riskPolygon.GetOffsetPolygonPoints(dist)))
+                foreach (var dist in doublePr.SelectMany(dist => Utils.GetOffsetPolygonPoints(riskPolygon, dist)))
                 {
                     var i = calcMesh.AddPoint(dist);
                     PointsForEntityByWind[calcFactory.WindVelocity].Add(i);
@@ -208,10 +207,10 @@ namespace zennoren.Objects.Calculation
             for (var i = 0; i < calcMesh.Count; i++)
                 //Флаг, не равный null, говорит о том, что для учета ветра уже были расчитаны соотношения - можем пропустить данную точку (или штиль - тогда всегда матчинг 360 - см. else)
                 if (CalcPointsByWindMatching[i] == null)
-                    if (fire.DistancesFromRiskPolygon.Min(distances => distances.Value[i].Distance) == 0)
+                    if (fire.DistancesFromRiskPolygon.Min(distances => distances.Value[i].Item1) == 0)
                         CalcPointsByWindMatching[i] = Enum.GetValues(typeof(EWindDirection)).Cast<EWindDirection>().ToDictionary(wd => wd, m => 1.0);
                     else
-                        CalcPointsByWindMatching[i] = fire.RiskPolygon.PointByWindMatching(calcMesh[i]);
+                        CalcPointsByWindMatching[i] = Utils.PointByWindMatching(fire.RiskPolygon, calcMesh[i]);
 
             //Перебираем все расчеты для ветров и штиля, рассчитываем плотности тепловых потоков для всех точек (ОФП)
             //Матчинг учитывается не здесь, чтобы в графиках показывать безветренный тепловой поток
@@ -219,7 +218,7 @@ namespace zennoren.Objects.Calculation
             {
                 // The windless state reads the table under key 0. Every other state reads the
                 // single factory wind velocity table.
-                var windVelocity = windState == EWindState.None ? 0 : factory.WindVelocity;
+                var windVelocity = windState == EWindState.WINDLESSNESS ? 0 : factory.WindVelocity;
                 var distFromBorderMax = HeatFluxValuesByWind[windVelocity].Last().X;
                 // Add throws if this runs twice without Clear.
                 OFPValuesInPointsByWind.Add(windState, new Dictionary<Point2D, List<double>>());
@@ -238,7 +237,7 @@ namespace zennoren.Objects.Calculation
                             // A direction with matching 0 uses the windless table even in a wind
                             // state. The partial matching blend is applied only when field points
                             // are built, so charts keep the unblended flux.
-                            var Q = windState == EWindState.None || CalcPointsByWindMatching[i][(EWindDirection)windState] == 0 ? Utils.Interpolate(HeatFluxValuesByWind[0], dist) : Utils.Interpolate(HeatFluxValuesByWind[windVelocity], dist);
+                            var Q = windState == EWindState.WINDLESSNESS || CalcPointsByWindMatching[i][(EWindDirection)windState] == 0 ? Utils.Interpolate(HeatFluxValuesByWind[0], dist) : Utils.Interpolate(HeatFluxValuesByWind[windVelocity], dist);
                             var path = new Segment2D(shortestPath, calcMesh[i]);
                             // Only the strongest single shield counts, and an empty shield list
                             // gives 0. For example, a rate of 0.6 leaves 40% of Q. This relies on
@@ -271,7 +270,7 @@ namespace zennoren.Objects.Calculation
             {
                 // The nearest initial point decides whether a shield point falls inside either
                 // boundary.
-                var minDistToRiskPolygon = fire.DistancesFromRiskPolygon.Min(dist => dist.Value[i].Distance);
+                var minDistToRiskPolygon = fire.DistancesFromRiskPolygon.Min(dist => dist.Value[i].Item1);
                 if (minDistToRiskPolygon <= distFromBorderMaxVarWind)
                     windTreaten.Add(i);
                 if (minDistToRiskPolygon <= distFromBorderMaxZeroWind)
@@ -296,17 +295,17 @@ namespace zennoren.Objects.Calculation
                 FieldPointsByWind[windState] = new CFieldPoints();
             // Only points inside the reach of the windless or wind set are drawn. Other mesh
             // points get no field value.
-            foreach (var i in windState == EWindState.None ? PointsForEntityByWind[0] : PointsForEntityByWind[factory.WindVelocity])
+            foreach (var i in windState == EWindState.WINDLESSNESS ? PointsForEntityByWind[0] : PointsForEntityByWind[factory.WindVelocity])
             {
                 var p = calcMesh[i];
                 // The worst case over all initial points is shown.
                 var Q = OFPValuesInPointsByWind[windState].Max(item => item.Value[i]);
-                if (windState != EWindState.None)
+                if (windState != EWindState.WINDLESSNESS)
                 {
                     var m = CalcPointsByWindMatching[i][(EWindDirection)windState];
                     if (m < 1)
                     {
-                        var QMaxNoWind = OFPValuesInPointsByWind[EWindState.None].Max(item => item.Value[i]);
+                        var QMaxNoWind = OFPValuesInPointsByWind[EWindState.WINDLESSNESS].Max(item => item.Value[i]);
                         // Partial matching blends the wind and windless maxima linearly. For
                         // example, m = 0.25, Q = 40 and QMaxNoWind = 20 give 0.25·40 + 0.75·20 =
                         // 25. With m = 1 the wind value is kept unchanged.
@@ -459,7 +458,7 @@ namespace zennoren.Objects.Calculation
 
             // A substance that is none of liquid, gas or solid yields Ef = NaN, so Q becomes NaN.
             var Ef = substance is ILiquid ls ? ls.GetEf(fireDiameter, FireLength[windVelocity]) :
-                     substance is IGas gs ? gs.GetEf(fireDiameter) :
+                     substance is IGas gs ? gs.GetEf(fireDiameter, EGasState.Liquified) :
                      substance is ISolid ss ? ss.GetEf() : double.NaN;
 
             Fq = Math.Sqrt(Fv * Fv + Fh * Fh);
@@ -604,7 +603,7 @@ namespace zennoren.Objects.Calculation
             // The Ef overloads here also write their own derivation into the report, so its order
             // in the text follows this call.
             var Ef = substance is ILiquid ls ? ls.GetEf(fireRadius, FireLength[windVelocity], report) :
-                     substance is IGas gs ? gs.GetEf(fireRadius, EGasState.пожар, report) :
+                     substance is IGas gs ? gs.GetEf(fireRadius, EGasState.Liquified, report) :
                      substance is ISolid ss ? ss.GetEf(report) : double.NaN;
 
             report.AddParagraph($@"Интенсивность теплового излучения: $q = E_f \cdot F_q \cdot \tau = {Ef:0.#} \cdot {Fq0} \cdot {tau0} = {Q0}~\text{{{telrara.Properties.Resources.mukVattPerM2}}}$.");
@@ -682,7 +681,7 @@ namespace zennoren.Objects.Calculation
             foreach (var ewsfp in FieldPointsByWind)
                 ewsfp.Value.Visible = false;
 
-            if (selected && ConfigBus.getParameter(EKeys.IsRiskVisible, true))
+            if (selected && ConfigBus.getParameter("IsRiskVisible", true))
             {
                 // Field points are built on first display of each wind state and kept until Clear.
                 if (!FieldPointsByWind.ContainsKey(ActiveWindState))
@@ -703,7 +702,7 @@ namespace zennoren.Objects.Calculation
             NChart chart = nChartControl.Charts[0];
             // This is the ChartPointsByWind key for the active state: 0 for calm, otherwise the
             // factory wind velocity.
-            double noWindSpeed = ActiveWindState == EWindState.None ? 0 : _model.getFirstObject<IFactory>().WindVelocity;
+            double noWindSpeed = ActiveWindState == EWindState.WINDLESSNESS ? 0 : _model.getFirstObject<IFactory>().WindVelocity;
             NLineSeries windlessSeries = (NLineSeries)chart.Series.Add(SeriesType.Line);
             windlessSeries.Name = Resources.SeriesNoWindName;
             windlessSeries.UseXValues = true;
@@ -714,7 +713,7 @@ namespace zennoren.Objects.Calculation
             windlessSeries.BorderStyle.Pattern = Nevron.GraphicsCore.LinePattern.Dash;
             windlessSeries.BorderStyle.Width = new Nevron.GraphicsCore.NLength(3, Nevron.GraphicsCore.NGraphicsUnit.Point);
 
-            if (ActiveWindState != EWindState.None)
+            if (ActiveWindState != EWindState.WINDLESSNESS)
             {
                 NLineSeries windSeries = (NLineSeries)chart.Series.Add(SeriesType.Line);
                 windSeries.Name = Resources.SeriesByWindName;
@@ -725,7 +724,7 @@ namespace zennoren.Objects.Calculation
                 windSeries.BorderStyle.Width = new Nevron.GraphicsCore.NLength(2, Nevron.GraphicsCore.NGraphicsUnit.Point);
             }
 
-            nChartControl.Legends[0].Visible = ActiveWindState != EWindState.None;
+            nChartControl.Legends[0].Visible = ActiveWindState != EWindState.WINDLESSNESS;
 
             NLinearScaleConfigurator configurator1 = new NLinearScaleConfigurator();
             configurator1.Title.Text = Resources.DistanceFromBorderAxisTitle;
@@ -738,7 +737,7 @@ namespace zennoren.Objects.Calculation
             nChartControl.Charts[0].PaintCallback = new ZennorenNevronPaintCallback(nChartControl, telrara.Properties.Resources.mukVattPerM2)
             {
                 DrawingValues = Utils.GetValuesPointsOnSeries(ChartPointsByWind[noWindSpeed],
-                ConfigBus.getParameter(EKeys.FireLegendRanges, LegendDefaultSettings.FireLegendRanges).ConvertAll<double>(range => range.MaxLevel))
+                ConfigBus.getParameter("FireLegendRanges", LegendDefaultSettings.FireLegendRanges).ConvertAll<double>(range => range.MaxLevel))
             };
         }
 

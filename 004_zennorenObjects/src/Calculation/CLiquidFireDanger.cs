@@ -32,6 +32,7 @@ using Nevron.GraphicsCore;
 using Nevron.Dom;
 
 using LaTeX;
+using zennoren.BaseClasses.LaTeX;
 
 
 namespace zennoren.Objects.Calculation
@@ -43,7 +44,7 @@ namespace zennoren.Objects.Calculation
         public Dictionary<EWindState, List<double>> DangerValuesInPointsByWind { get; protected set; } = new Dictionary<EWindState, List<double>>();
         public Dictionary<double, List<(double x, double y)>> ChartPointsByWind { get; protected set; } = new Dictionary<double, List<(double x, double y)>>();
         public Dictionary<double, HashSet<int>> PointsForEntityByWind { get; protected set; } = new Dictionary<double, HashSet<int>>();
-        protected KeyValuePair<string, int> _ActiveWindState = new KeyValuePair<string, int>(EWindState.WindlessCondition.ToLocalizedString(), (int)EWindState.WindlessCondition);
+        protected KeyValuePair<string, int> _ActiveWindState = new KeyValuePair<string, int>(EWindState.WINDLESSNESS.ToLocalizedString(), (int)EWindState.WINDLESSNESS);
         public EWindState ActiveWindState
         {
             get => (EWindState)_ActiveWindState.Value;
@@ -72,9 +73,9 @@ namespace zennoren.Objects.Calculation
                     // The dictionary holds every wind state from initialize on, so this lookup
                     // finds the selected state.
                     _CiviliansDeadCountByWind = CiviliansDeadCountByWind[ActiveWindState];
-                    MessageBus.sendMessage(MSG.SELECTION_CHANGED, this);
-                    MessageBus.sendMessage(MSG.RESULTS_CHANGED, this);
-                    MessageBus.sendMessage(MSG.CHANGING_OBJECT_PROPERTY, this);
+                    MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectPropertyChanged, this);
+                    MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectPropertyChanged, this);
+                    MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectPropertyChanged, this);
                 },
                 OnChangedByUser = _ =>
                 {
@@ -138,14 +139,14 @@ namespace zennoren.Objects.Calculation
                 var (x, y) = p;
                 double Q = liquidFire.GetQ(x, new object[] { item.Key });
                 // r' неизвестен!
-                double r0 = liquidFire.HeatFluxValuesByWind[item.Key].Last().x - x;
+                double r0 = liquidFire.HeatFluxValuesByWind[item.Key].Last().X - x;
               
                 double t = 5 + r0 / 5d;                     // s - условное время экспозиции теплового излучения
                 // Первая формула в перечислении 14 не подходит, так как после подстановки пределов друг на друга получаем отрицательно дробное, у которого не существует вещественного корня
                 double pr = -12.8 + 2.56 * Math.Log(t * Math.Pow(Q, 4.0 / 3.0));
                 // A non-positive probit is drawn at the chart minimum instead of a computed value.
                 // This keeps the logarithmic Y axis defined.
-                return !(pr <= 0) ? (p.x, Utils.Qd(pr)) : (p.x, CHART_DANGER_MINIMUM); // вычета из полученной вероятности и нормирования на единицу нет, т.к. этот пересчёт (пересчёт на время экспозиции) производится несколько ниже (при расчёте условной вероятности пр положении в центре 100 % от рассматриваемого участка). Моё мнение, что величина Q всегда положительная
+                return !(pr <= 0) ? (p.X, Utils.Qd(pr)) : (p.X, CHART_DANGER_MINIMUM); // вычета из полученной вероятности и нормирования на единицу нет, т.к. этот пересчёт (пересчёт на время экспозиции) производится несколько ниже (при расчёте условной вероятности пр положении в центре 100 % от рассматриваемого участка). Моё мнение, что величина Q всегда положительная
             }));
 
             var windStates = Enum.GetValues(typeof(EWindState)).Cast<EWindState>();
@@ -158,7 +159,7 @@ namespace zennoren.Objects.Calculation
             foreach (var windState in windStates)
             {
                 // Every windy state uses the one factory velocity as its heat-flux key.
-                double ws = windState == EWindState.WindlessCondition ? 0 : windVelocity;
+                double ws = windState == EWindState.WINDLESSNESS ? 0 : windVelocity;
 
                 var heatFlux = liquidFire.HeatFluxValuesByWind[ws];
                 int length = heatFlux.Length;
@@ -219,21 +220,21 @@ namespace zennoren.Objects.Calculation
             // Wind states other than windless all share the one key equal to the factory wind
             // velocity. That velocity must be the same value used when the task filled
             // PointsForEntityByWind.
-            var pointsForEntity = windState == EWindState.WindlessCondition ? PointsForEntityByWind[0.0] : PointsForEntityByWind[factory.WindVelocity];
+            var pointsForEntity = windState == EWindState.WINDLESSNESS ? PointsForEntityByWind[0.0] : PointsForEntityByWind[factory.WindVelocity];
             foreach (int ip in pointsForEntity)
             {
                 var p = points[ip];
                 
                 double danger = DangerValuesInPointsByWind[windState][ip];
-                if (windState != EWindState.WindlessCondition)
+                if (windState != EWindState.WINDLESSNESS)
                 {
                     // The coefficient says how far this point belongs to the windy field. Below 1,
                     // the windy and windless probabilities are mixed linearly. For example, coef
                     // 0.25, windy 0.4 and windless 0.8 give 0.25·0.4 + 0.75·0.8 = 0.7.
-                    double matchingCoefWindless = liquidFire.CalcPointsByWindMatching[ip][windState];
+                    double matchingCoefWindless = liquidFire.CalcPointsByWindMatching[ip][(EWindDirection)windState];
                     if (matchingCoefWindless < 1)
                     {
-                        double dangerWindless = DangerValuesInPointsByWind[EWindState.WindlessCondition][ip];
+                        double dangerWindless = DangerValuesInPointsByWind[EWindState.WINDLESSNESS][ip];
                         danger = matchingCoefWindless * danger + (1 - matchingCoefWindless) * dangerWindless;
                     }
                 }
@@ -422,7 +423,7 @@ namespace zennoren.Objects.Calculation
             var nChart = nChartControl.Charts[0];
 
             // Picks the key of the windy curve. The windless curve always uses key 0.0.
-            double windVelocity = ActiveWindState == EWindState.WindlessCondition ? 0 : _model.getFirstObject<IFactory>().WindVelocity;
+            double windVelocity = ActiveWindState == EWindState.WINDLESSNESS ? 0 : _model.getFirstObject<IFactory>().WindVelocity;
             var windlessSeries = (NLineSeries)nChart.Series.Add(SeriesType.Line);
             windlessSeries.Name = Properties.Resources.SeriesNoWindName;
             windlessSeries.UseXValues = true;
@@ -433,7 +434,7 @@ namespace zennoren.Objects.Calculation
 
             windlessSeries.BorderStyle.Width = new NLength(3, NGraphicsUnit.Point);
 
-            if (ActiveWindState != EWindState.WindlessCondition)
+            if (ActiveWindState != EWindState.WINDLESSNESS)
             {
                 var windSeries = (NLineSeries)nChart.Series.Add(SeriesType.Line);
                 windSeries.Name = Properties.Resources.SeriesByWindName;
@@ -445,7 +446,7 @@ namespace zennoren.Objects.Calculation
             }
 
             // The legend only matters when two series are drawn.
-            nChartControl.Legends[0].Visible = ActiveWindState != EWindState.WindlessCondition;
+            nChartControl.Legends[0].Visible = ActiveWindState != EWindState.WINDLESSNESS;
 
             var xAxisConfigurator = new NLinearScaleConfigurator();
             xAxisConfigurator.Title.Text = Properties.Resources.DistanceFromBorderAxisTitle;

@@ -22,6 +22,7 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using zennoren.Properties;
+using zennoren.BaseClasses.LaTeX;
 
 namespace zennoren.Objects.Calculation
 {

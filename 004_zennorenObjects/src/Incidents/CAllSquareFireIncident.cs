@@ -7,13 +7,11 @@ using devDept.Geometry;
 using zennoren.BaseClasses;
 using zennoren.BaseClasses.Apparates;
 using zennoren.BaseClasses.Incidents;
-using zennoren.Objects.Apparates;
 using zennoren.Properties;
-using zennoren.BaseClasses.SubstanceMixtures;
-using zennoren.BaseClasses.Substances;
 using LaTeX;
 using telrara.Buses;
 using telrara.Objects;
+using zennoren.BaseClasses.LaTeX;
 
 namespace zennoren.Objects.Incidents
 {
@@ -54,7 +52,7 @@ namespace zennoren.Objects.Incidents
             CalcRiskPolygon();
 
             _latex.AddParagraph("Площадь пожара принимается равной площади резервуара и составляет " +
-                "$" + LaTeX.CLatexExtentions.StrF(this, "FlowingSquare") + "$.");
+                "$" + CLatexExtentions.StrF(this, "FlowingSquare") + "$.");
         }
 
         public override void Destroy()

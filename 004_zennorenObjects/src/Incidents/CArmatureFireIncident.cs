@@ -6,12 +6,12 @@ using devDept.Eyeshot.Entities;
 using zennoren.BaseClasses;
 using zennoren.BaseClasses.Apparates;
 using zennoren.BaseClasses.Incidents;
-using zennoren.Objects.Apparates;
 using zennoren.Properties;
 using System.Drawing;
 using LaTeX;
 using telrara.Buses;
 using telrara.Objects;
+using zennoren.BaseClasses.LaTeX;
 
 namespace zennoren.Objects.Incidents
 {
@@ -52,13 +52,13 @@ namespace zennoren.Objects.Incidents
                     3.141592653589793 * tankFixedCover.D * tankFixedCover.D / 4);
             }
 
-            RiskPolygon = (InitPoint as Point2D).GetCirclePolygon(Math.Sqrt(_FlowingSquare / Math.PI));
+            RiskPolygon = Utils.GetCirclePolygon(InitPoint as Point2D, Math.Sqrt(_FlowingSquare / Math.PI));
             RiskPolygon.UpdateBoundingRect();
             this.UpdateEntities();
 
             _latex.AddParagraph("Площадь пожара на дыхательной арматуре " +
                 "принимается равной " +
-                "$" + LaTeX.CLatexExtentions.StrF(this, "FlowingSquare") + "$.");
+                "$" + CLatexExtentions.StrF(this, "FlowingSquare") + "$.");
         }
 
         public override void CalculateInitPoints()
@@ -73,13 +73,13 @@ namespace zennoren.Objects.Incidents
 
         protected override void CalcRiskPolygon()
         {
-            RiskPolygon = (InitPoint as Point2D).GetCirclePolygon(Math.Sqrt(_FlowingSquare / Math.PI));
+            RiskPolygon = Utils.GetCirclePolygon(InitPoint as Point2D, Math.Sqrt(_FlowingSquare / Math.PI));
             RiskPolygon.UpdateBoundingRect();
             this.UpdateEntities();
 
             _latex.AddParagraph("Площадь пожара на дыхательной арматуре " +
                 "принимается равной " +
-                "$" + LaTeX.CLatexExtentions.StrF(this, "FlowingSquare") + "$.");
+                "$" + CLatexExtentions.StrF(this, "FlowingSquare") + "$.");
         }
 
         public override string ScreenshotCaption

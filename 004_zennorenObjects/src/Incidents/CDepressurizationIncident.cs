@@ -3,16 +3,12 @@ using System.Linq;
 using LaTeX;
 using devDept.Eyeshot;
 using devDept.Geometry;
-using IDS.Units;
-using IDS;
-using zennoren.CalcObjects;
 using zennoren.BaseClasses;
-using zennoren.Objects.Apparates;
 using zennoren.BaseClasses.Apparates;
-using zennoren.BaseClasses.Calc;
 using zennoren.BaseClasses.Incidents;
 using zennoren.BaseClasses.Zones;
 using telrara.Objects;
+using zennoren.BaseClasses.LaTeX;
 
 namespace zennoren.Objects.Incidents
 {
@@ -70,7 +66,7 @@ namespace zennoren.Objects.Incidents
                 /* Время отключения */
                 double t_switchOff = GetSwitchOffTime(pumperGas, _Qmass);
                 string t_switchOff_Str = t_switchOff.ToString();
-                if (pumperGas.SwitchOffMethod == ESwitchOffMethod.ByFactCondition)
+                if (pumperGas.SwitchOffMethod == ESwitchOffMethod.soByExpense)
                     _latex.AddParagraph("Время отключения: $" + t_switchOff + "$ с.");
                 /* Объем сжиженного газа */
                 double volume = _Qvol * t_switchOff;
@@ -101,7 +97,7 @@ namespace zennoren.Objects.Incidents
 
                 /* Масса вышедшего сжиженного газа */
                 double mass = volume * gas.Ro_liquid;
-                string massS = mass.ToStringExToLatex();
+                string massS = mass.ToStringExToLatex("0.###");
                 _latex.AddParagraph("Масса вышедшего сжиженного газа: $m_\\text{ж} = V_\\text{ж} \\cdot \\rho_ж " +
                     "= " + volumeS + " \\cdot " + gas.Str("SUG_Ro_liquid") + " = " + massS + "~\\text{" + telrara.Properties.Resources.muKg + "}$.");
 
@@ -187,11 +183,11 @@ namespace zennoren.Objects.Incidents
                     _latex.AddEquation("W = \\frac{\\left( \\lambda_s \\cdot C_s \\cdot \\rho_s \\right) ^{0{,}5} \\cdot \\left( T_0 - T_b \\right)}{L_g \\cdot \\left( \\pi \\cdot t_и \\right) ^{0{,}5}}.");
 
                     double lambda = IndustrialZone.PanLambda;
-                    string lambdaS = lambda.ToStringExToLatex();
+                    string lambdaS = lambda.ToStringExToLatex("0.###");
                     double Cs = IndustrialZone.PanC;
-                    string CsS = Cs.ToStringExToLatex();
+                    string CsS = Cs.ToStringExToLatex("0.###");
                     double p = IndustrialZone.PanRo;
-                    string pS = p.ToStringExToLatex();
+                    string pS = p.ToStringExToLatex("0.###");
                     // The ground temperature is fixed at 20, not taken from the vessel, and T_b is
                     // subtracted from it directly. This only works if Tkip is on the same scale,
                     // which the parenthesised negative T_b in the report suggests.
@@ -227,7 +223,7 @@ namespace zennoren.Objects.Incidents
                     // The flashed term covers only the flow during the switch-off time, not the
                     // liquid held in the pipeline.
                     _m_vapor = delta * _Qmass * t_switchOff + m_vapor_p;
-                    string m_vapor_pS = m_vapor_p.ToStringExToLatex();
+                    string m_vapor_pS = m_vapor_p.ToStringExToLatex("0.###");
                     _latex.AddParagraph("Общая масса паров составит:");
                     _latex.AddEquation("m_п = \\delta \\cdot G_ж \\cdot t_\\text{откл} + m_\\text{п.пр} = " + deltaS + " \\cdot " + this.Str("Qmass") + " \\cdot " + t_switchOff_Str + " + " + m_vapor_pS + " = " + this.StrF("m_vapor") + ".");
                 }
@@ -285,7 +281,7 @@ namespace zennoren.Objects.Incidents
                 /* Время отключения */
                 double t_switchOff = GetSwitchOffTime(pumperGas, _Qmass);
                 string t_switchOff_Str = t_switchOff.ToString();
-                if (pumperGas.SwitchOffMethod == ESwitchOffMethod.ByFactCondition)
+                if (pumperGas.SwitchOffMethod == ESwitchOffMethod.soByExpense)
                     _latex.AddParagraph("Время отключения: $" + t_switchOff + "$ с.");
                 /* Масса вышедшего газа */
                 _m_vapor = _Qmass * t_switchOff;
@@ -299,10 +295,10 @@ namespace zennoren.Objects.Incidents
                     double massInPipeline = pipelinesVolume * Ro_g;
                     _m_vapor += massInPipeline;
                     _latex.AddParagraph("Масса газа в трубопроводе: $m_{Г.т.} = V_{т.} \\cdot \\rho_V = " + pipelinesVolume.ToStringExToLatex("0.###") + " \\cdot " + TempStr
-                        + " = " + massInPipeline.ToStringExToLatex() + "~кг$.");
+                        + " = " + massInPipeline.ToStringExToLatex("0.###") + "~кг$.");
 
                     _latex.AddParagraph("Масса газа, вышедшего за время отключения:");
-                    _latex.AddEquation("m_Г = G \\cdot " + t_switchOff_Str +" + m_{Г.т.} = " + this.Str("Qmass") + " \\cdot " + t_switchOff_Str + " + " + massInPipeline.ToStringExToLatex() + " = " + this.StrF("m_vapor") + ".");
+                    _latex.AddEquation("m_Г = G \\cdot " + t_switchOff_Str +" + m_{Г.т.} = " + this.Str("Qmass") + " \\cdot " + t_switchOff_Str + " + " + massInPipeline.ToStringExToLatex("0.###") + " = " + this.StrF("m_vapor") + ".");
                 }
                 else
                 {
@@ -329,7 +325,7 @@ namespace zennoren.Objects.Incidents
             double Tw = pumperLiquid.t;         // Температура стенки емкости, К
             double dP = pumperLiquid.dP;        // Перепад давлений, кПа
             string dPs = dP.ToString("0.#");
-            string ds = d.ToStringExToLatex();
+            string ds = d.ToStringExToLatex("0.###");
 
             /* Объемный расход */
             _Qvol = 0.7 * (Math.PI * d * d * 1E-6 / 4) *   // Площадь отверстия
@@ -355,7 +351,7 @@ namespace zennoren.Objects.Incidents
 
             /* Время отключения */
             double t_switchOff = GetSwitchOffTime(pumperLiquid, _Qmass);
-            if (pumperLiquid.SwitchOffMethod == ESwitchOffMethod.ByFactCondition)
+            if (pumperLiquid.SwitchOffMethod == ESwitchOffMethod.soByExpense)
                 _latex.AddParagraph("Время отключения: $" + t_switchOff + "$ с.");
             /* Объем отводящего трубопровода */
             var pipelinesVolume = pumperLiquid.getChildsCast<IPipeline>().Select((p) => p.GetVolumeOfAllLine()).DefaultIfEmpty(0).Max();
@@ -448,7 +444,7 @@ namespace zennoren.Objects.Incidents
 
             /* Максимальная масса */
             double maxVolume = ((ITechApparateVapor)techApparateGas).V * ((ITechApparateVapor)techApparateGas).FillRate;
-            string maxVolumeS = maxVolume.ToStringExToLatex();
+            string maxVolumeS = maxVolume.ToStringExToLatex("0.###");
             string maxVolumeAndUnitS = maxVolumeS + "~\\text{" + telrara.Properties.Resources.muM3 + "}";
             string apFillRateStr = techApparateGas.Str("FillRate");
             _latex.AddParagraph("Объем жидкости в аппарате: $V_\\text{ж.а} = V_а \\cdot " + apFillRateStr +
@@ -466,7 +462,7 @@ namespace zennoren.Objects.Incidents
 
             /* Масса жидкости в аппарате */
             double maxMass = maxVolume * gas.Ro_liquid;
-            string maxMassAndUnit = maxMass.ToStringExToLatex() + "~\\text{" + telrara.Properties.Resources.muKg + "}";
+            string maxMassAndUnit = maxMass.ToStringExToLatex("0.###") + "~\\text{" + telrara.Properties.Resources.muKg + "}";
             _latex.AddParagraph("Масса жидкости в аппарате: $m_{ж.а} = V_{ж.а} \\cdot " +
                 "\\rho_ж = " + maxVolumeS + " \\cdot " + gas.Str("SUG_Ro_liquid") + " = " + maxMassAndUnit + "$.");
 
@@ -538,11 +534,11 @@ namespace zennoren.Objects.Incidents
                 _latex.AddEquation("W = \\frac{\\left( \\lambda_s \\cdot C_s \\cdot \\rho_s \\right) ^{0{,}5} \\cdot \\left( T_0 - T_b \\right)}{L_g \\cdot \\left( \\pi \\cdot t_и \\right) ^{0{,}5}}.");
 
                 double lambda = IndustrialZone.PanLambda;
-                string lambdaS = lambda.ToStringExToLatex();
+                string lambdaS = lambda.ToStringExToLatex("0.###");
                 double Cs = IndustrialZone.PanC;
-                string CsS = Cs.ToStringExToLatex();
+                string CsS = Cs.ToStringExToLatex("0.###");
                 double p = IndustrialZone.PanRo;
-                string pS = p.ToStringExToLatex();
+                string pS = p.ToStringExToLatex("0.###");
                 double T_0temp = 20;
                 string T_0tempS = "20";
                 double Qtemp = Math.Pow(lambda * Cs * p, 0.5) * (T_0temp - T_b) / L_g / Math.Pow(Math.PI, 0.5);
@@ -571,7 +567,7 @@ namespace zennoren.Objects.Incidents
                     _latex.AddParagraph("Масса паров, образовавшихся с поверхности пролива, не может превышать массу жидкости в проливе, таким образом, масса паров составит $" + this.StrF("m_vapor") + "$.");
                 }
                 _m_vapor = delta * _Qmass * _TimeOfVaporing + m_vapor_p;
-                string m_vapor_pS = m_vapor_p.ToStringExToLatex();
+                string m_vapor_pS = m_vapor_p.ToStringExToLatex("0.###");
                 _latex.AddParagraph("Общая масса паров составит:");
                 _latex.AddEquation("m_п = \\delta \\cdot G_ж \\cdot t_и + m_\\text{п.пр} = " + deltaS + " \\cdot " + this.Str("Qmass") + " \\cdot " + itemp + " + " + m_vapor_pS + " = " + this.StrF("m_vapor") + ".");
             }
@@ -625,7 +621,7 @@ namespace zennoren.Objects.Incidents
             // roughly 100 kPa, minus the volume that stays inside. Example: P = 500, V = 10 gives
             // 50 − 10 = 40 m³.
             double V_gmax = 0.01 * P * apVolume - apVolume;
-            string V_gmaxStr = V_gmax.ToStringExToLatex();
+            string V_gmaxStr = V_gmax.ToStringExToLatex("0.###");
             _latex.AddEquation("V_Г^{max} = 0{,}01 \\cdot P_V \\cdot V_а - V_а = 0{,}01 \\cdot " +
                 P_PaStr + " \\cdot " + apVStr + " - " + apVStr + " = " + V_gmaxStr + "~\\text{" +
                 telrara.Properties.Resources.muM3 + "}.");
@@ -639,7 +635,7 @@ namespace zennoren.Objects.Incidents
 
             _latex.AddParagraph("Максимальная масса:");
             double m_gmax = V_gmax * ro;
-            string m_gmaxS = m_gmax.ToStringExToLatex();
+            string m_gmaxS = m_gmax.ToStringExToLatex("0.###");
             _latex.AddEquation("m_Г^{max} = V_Г^{max} \\cdot \\rho_Г = " + V_gmaxStr + " \\cdot " + TempStr + " = " + m_gmaxS + "~\\text{" +
                 telrara.Properties.Resources.muKg + "}.");
 

@@ -10,6 +10,7 @@ using devDept.Geometry;
 using LaTeX;
 using TelraraResources = telrara.Properties.Resources;
 using Resources = zennoren.Properties.Resources;
+using zennoren.BaseClasses.LaTeX;
 
 namespace zennoren.Objects.Incidents {
     /// <summary>
@@ -100,7 +101,7 @@ namespace zennoren.Objects.Incidents {
                 throw new NotImplementedException();
             }
 
-            if (gasState == EGasState.liquified) {
+            if (gasState == EGasState.Liquified) {
                 _Qvol = gasStationSection.Station.Q * 0.001 / 60.0;
                 this.StrF("Qvol", out var strQVol, out var strQVolAndUnit);
                 _latex.AddParagraph("Объемный расход истечения жидкой фазы:");
@@ -114,7 +115,7 @@ namespace zennoren.Objects.Incidents {
                 var strSwitchOff = CLatexExtentions.ToStringExToLatex(tSwitchOff, "0.#");
                 // The switch-off time is printed only for MinimalTime. With other methods,
                 // GetSwitchOffTime presumably writes its own explanation.
-                if (((ISwitchable)gasStationSection.Station).SwitchOffMethod == ESwitchOffMethod.MinimalTime) {
+                if (((ISwitchable)gasStationSection.Station).SwitchOffMethod == ESwitchOffMethod.soByExpense) {
                     _latex.AddParagraph($"Время отключения: ${tSwitchOff}$ с.");
                 }
 
@@ -302,7 +303,7 @@ namespace zennoren.Objects.Incidents {
                 }
                 double tSwitchOff = GetSwitchOffTime(gasStationSection, _Qmass);
                 string strSwitchOff = tSwitchOff.ToString();
-                if (((ISwitchable)gasStationSection.Station).SwitchOffMethod == ESwitchOffMethod.MinimalTime) {
+                if (((ISwitchable)gasStationSection.Station).SwitchOffMethod == ESwitchOffMethod.soByExpense) {
                     _latex.AddParagraph($"Время отключения: ${tSwitchOff}$ с.");
                 }
                 _latex.AddParagraph("Масса газа, вышедшего за время отключения:");
@@ -364,7 +365,7 @@ namespace zennoren.Objects.Incidents {
             _latex.AddEquation("G_\\text{ж} = Q_\\text{ж} \\cdot \\rho_\\text{ж} = " + this.Str("Qvol") + " \\cdot " + liquid.Str("Ro_liquid") + " = " + this.StrF("Qmass") + ".");
 
             double tSwitchOff = GetSwitchOffTime(pumperLiquid, _Qmass);
-            if (pumperLiquid.SwitchOffMethod == ESwitchOffMethod.MinimalTime) {
+            if (pumperLiquid.SwitchOffMethod == ESwitchOffMethod.soByExpense) {
                 _latex.AddParagraph($"Время отключения: ${tSwitchOff}$ с.");
             }
             // Adds the largest full-line volume among the child pipelines. With no pipelines this
@@ -424,7 +425,7 @@ namespace zennoren.Objects.Incidents {
             EGasState gasState = pumperGas.GasState;
             double t = pumperGas.t;
 
-            if (gasState == EGasState.liquified) {
+            if (gasState == EGasState.Liquified) {
                 // The liquid-phase volume flow equals the pump capacity per hour, converted to
                 // seconds.
                 _Qvol = pumperGas.Q / 3600.0;
@@ -437,7 +438,7 @@ namespace zennoren.Objects.Incidents {
 
                 double tSwitchOff = GetSwitchOffTime(pumperGas, _Qmass);
                 string strSwitchOff = tSwitchOff.ToString();
-                if (pumperGas.SwitchOffMethod == ESwitchOffMethod.MinimalTime) {
+                if (pumperGas.SwitchOffMethod == ESwitchOffMethod.soByExpense) {
                     _latex.AddParagraph($"Время отключения: ${tSwitchOff}$ с.");
                 }
                 double flowedOutVolume = _Qvol * tSwitchOff;
@@ -569,7 +570,7 @@ namespace zennoren.Objects.Incidents {
 
                 double tSwitchOff = GetSwitchOffTime(pumperGas, _Qmass);
                 string strSwitchOff = tSwitchOff.ToString();
-                if (pumperGas.SwitchOffMethod == ESwitchOffMethod.MinimalTime) {
+                if (pumperGas.SwitchOffMethod == ESwitchOffMethod.soByExpense) {
                     _latex.AddParagraph($"Время отключения: ${tSwitchOff}$ с.");
                 }
                 _m_vapor = _Qmass * tSwitchOff;
@@ -687,7 +688,7 @@ namespace zennoren.Objects.Incidents {
         }
 
         private void Calc_TechApparateGasDestruction(ITechApparateGas techApparateGas) {
-            if (techApparateGas.GasState == EGasState.liquified) {
+            if (techApparateGas.GasState == EGasState.Liquified) {
                 CalcApparateGasLiquified(techApparateGas);
             } else { // (techApparateGas.GasState == EGasState.compressed)
                 CalcApparateGasCompressed(techApparateGas);

@@ -4,12 +4,11 @@ using System.Text;
 using zennoren.BaseClasses;
 using zennoren.BaseClasses.Apparates;
 using zennoren.BaseClasses.Incidents;
-using zennoren.Objects.Apparates;
-using zennoren.Objects.Substances;
 using zennoren.Properties;
 using LaTeX;
 using telrara.Buses;
 using telrara.Objects;
+using zennoren.BaseClasses.LaTeX;
 
 namespace zennoren.Objects.Incidents
 {
@@ -24,7 +23,7 @@ namespace zennoren.Objects.Incidents
             var lc = techApparateLiquid.Liquid;
 
             _FlowedOutVolume = techApparateLiquid.V;
-            var strVSd = LaTeX.CLatexExtentions.Str(this, "FlowedOutVolume");
+            var strVSd = CLatexExtentions.Str(this, "FlowedOutVolume");
 
             _latex.AddParagraph("Объем жидкости принимается равным объему емкости: " +
                 "$V_\\text{ж} = " + strVSd + "~\\text{" + telrara.Properties.Resources.muM3 + "}$.");
@@ -32,12 +31,12 @@ namespace zennoren.Objects.Incidents
             _FlowedOutMass = _FlowedOutVolume * lc.Ro_liquid;
 
             _latex.AddParagraph("Масса жидкости: $m_\\text{ж} = V_\\text{ж} \\cdot \\rho_\\text{ж} = " + strVSd +
-                " \\cdot " + LaTeX.CLatexExtentions.Str(lc, "Ro_liquid") + " = " + LaTeX.CLatexExtentions.StrF(this, "FlowedOutMass") + "$.");
+                " \\cdot " + CLatexExtentions.Str(lc, "Ro_liquid") + " = " + CLatexExtentions.StrF(this, "FlowedOutMass") + "$.");
 
             _latex.AddParagraph("Принимается, что вся масса выходящей при аварии перегретой жидкости переходит в облако аэрозоля.");
             _m_vaporInstantly = _FlowedOutMass;
             _m_vapor = _m_vaporInstantly;
-            _latex.AddParagraph("Масса мгновенно испарившейся жидкости: $m_\\text{п.мгн.} = " + LaTeX.CLatexExtentions.StrF(this, "m_vaporInstantly") + "$.");
+            _latex.AddParagraph("Масса мгновенно испарившейся жидкости: $m_\\text{п.мгн.} = " + CLatexExtentions.StrF(this, "m_vaporInstantly") + "$.");
         }
 
         private void Calc_TechApparateGasExternalDestruction(ITechApparateGas techApparateGas)
@@ -47,22 +46,22 @@ namespace zennoren.Objects.Incidents
             var strV = V.ToStringExToLatex("0.##");
             var strVWithUnits = strV + "~\\text{" + telrara.Properties.Resources.muM3 + "}";
 
-            var strFillRate = LaTeX.CLatexExtentions.Str(techApparateGas, "FillRate");
+            var strFillRate = CLatexExtentions.Str(techApparateGas, "FillRate");
             _latex.AddParagraph("Объем сжиженного газа в аппарате: " + "$" +
-                 "V_\\text{ж} = V_а \\cdot " + strFillRate + " = " + LaTeX.CLatexExtentions.Str(techApparateGas, "V") +
+                 "V_\\text{ж} = V_а \\cdot " + strFillRate + " = " + CLatexExtentions.Str(techApparateGas, "V") +
                  " \\cdot " + strFillRate + " = " + strVWithUnits + "$.");
 
             var lc = techApparateGas.Gas;
             var m = V * lc.Ro_liquid;
             string strM = m.ToStringExToLatex("0.#") + "~\\text{" + telrara.Properties.Resources.muKg + "}";
             _latex.AddParagraph("Масса сжиженного газа: $m_ж = V_ж \\cdot \\rho_ж = " + strV + " \\cdot " +
-                LaTeX.CLatexExtentions.Str(lc, "SUG_Ro_liquid") + " = " + strM + "$.");
+                CLatexExtentions.Str(lc, "SUG_Ro_liquid") + " = " + strM + "$.");
 
             _m_vaporInstantly = m;
             _m_vapor = m;
             _FlowedOutMass = _FlowedOutVolume = 0;
             _latex.AddParagraph("Принимается, что вся масса сжиженного газа, находящаяся в оборудовании, переходит в облако аэрозоля: " +
-                "$m_\\text{п.мгн.} = " + LaTeX.CLatexExtentions.StrF(this, "m_vaporInstantly") + "$.");
+                "$m_\\text{п.мгн.} = " + CLatexExtentions.StrF(this, "m_vaporInstantly") + "$.");
         }
 
         public override void initialize()
@@ -123,7 +122,7 @@ namespace zennoren.Objects.Incidents
             var factory = _model.getFirstObject<CFactory>();
             switch (factory.ExternalIncidentCalcRule)
             {
-                case ExternalIncidentCalcRule.StandardValue:
+                case ExternalIncidentCalcRule.StandardQ:
                     _Qrate = 2.5e-05;
                     this.UpdateQ();
                     if (PropertyOnWhichDepends == null || PropertyOnWhichDepends.Value == 1)
@@ -139,7 +138,7 @@ namespace zennoren.Objects.Incidents
                     }
                     break;
 
-                case ExternalIncidentCalcRule.FactoryFireIncidents:
+                case ExternalIncidentCalcRule.QBySumFires:
                     _Qrate = factory.GetExternalDangerEventsQ(this.getObjectCast<IObjectWithSubstance>());
 
                     this.StrF("Qrate", out var str_QrateShort, out var str_Qrate);

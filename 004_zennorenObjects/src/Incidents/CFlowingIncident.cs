@@ -4,23 +4,19 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 
-using telrara.Forms;
 using telrara.Objects;
 using zennoren.BaseClasses;
 using zennoren.BaseClasses.Apparates;
 using zennoren.BaseClasses.Calculation;
 using zennoren.BaseClasses.Incidents;
-using zennoren.BaseClasses.Reports;
 using zennoren.BaseClasses.TreeEvents;
-using zennoren.EventArgs;
-using zennoren.Forms.NavigatorTree;
-using zennoren.SaverLoaders;
 using telrara.Buses;
 using telrara.Executors;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using LaTeX;
+using zennoren.BaseClasses.LaTeX;
 
 namespace zennoren.Objects.Incidents
 {
@@ -117,7 +113,7 @@ namespace zennoren.Objects.Incidents
                     _latex.AddEquation(String.Format(@"Q_\text{{ж}} = \mu \cdot \pi d^2 /4 \cdot \sqrt{{2gH_\text{{ж}}}} 
                             = {0} \cdot \pi \cdot {1}^2 \cdot 10^{{-6}} /4 \cdot \sqrt{{2 \cdot 9{{,}}81 \cdot {2}}} = {3}.", 0.7, dstr, flexibleConnectionLiquid.Str("Hliquid"), this.StrF("Qvol")));
                     break;
-                case ESupplyMethod.ByCompressor:
+                case ESupplyMethod.ByPressure:
                     _Qvol = 0.7 * (Math.PI * d * d * 1E-6 / 4) * Math.Sqrt(2 * flexibleConnectionLiquid.dP * 1000 / flexibleConnectionLiquid.Liquid.Ro_liquid);
                     _latex.AddEquation(String.Format(@"Q_\text{{ж}} = \mu \cdot \pi d^2 /4 \cdot \sqrt{{2 \cdot \Delta P / \rho_\text{{ж}}}} 
                         = {0} \cdot \pi \cdot {1}^2 \cdot 10^{{-6}} /4 \cdot \sqrt{{2 \cdot {2} \cdot 10^{{3}} / {3}}} = {4}.",
@@ -140,7 +136,7 @@ namespace zennoren.Objects.Incidents
                 + flexibleConnectionLiquid.Liquid.Str("Ro_liquid") + " = " + this.StrF("Qmass") + ".");
 
             double tswitchoff = GetSwitchOffTime(flexibleConnectionLiquid, _Qmass);
-            if (flexibleConnectionLiquid.SwitchOffMethod == ESwitchOffMethod.ByExpense)
+            if (flexibleConnectionLiquid.SwitchOffMethod == ESwitchOffMethod.soByExpense)
                 _latex.AddParagraph(string.Format("Время отключения: ${0}$ с.", tswitchoff));
 
             _latex.AddParagraph("Объем вылившейся жидкости:");
@@ -191,7 +187,7 @@ namespace zennoren.Objects.Incidents
             double T = magistral.t;
             string t = magistral.Str("t");
 
-            if (gasLiquefied == EGasState.Liquefied)
+            if (gasLiquefied == EGasState.Liquified)
             {
                 CalcQmassLiquifiedGasByPressure(gas, p, d, T);
 
@@ -217,7 +213,7 @@ namespace zennoren.Objects.Incidents
 
                 double tswitchoff = GetSwitchOffTime(magistral, _Qmass);
                 string tswitchoff_ = tswitchoff.ToStringExToLatex("0.#");
-                if (magistral.SwitchOffMethod == ESwitchOffMethod.ByExpense)
+                if (magistral.SwitchOffMethod == ESwitchOffMethod.soByExpense)
                     _latex.AddParagraph(string.Format("Время отключения: ${0}$ с.", tswitchoff));
 
                 double _V_tech = magistral.GetVolumeOfAllLine();
@@ -412,7 +408,7 @@ namespace zennoren.Objects.Incidents
 
                 double tswitchoff = GetSwitchOffTime(magistral, _Qmass);
                 string tswitchoff_ = tswitchoff.ToString();
-                if (magistral.SwitchOffMethod == ESwitchOffMethod.ByExpense)
+                if (magistral.SwitchOffMethod == ESwitchOffMethod.soByExpense)
                     _latex.AddParagraph(string.Format("Время отключения: ${0}$ с.", tswitchoff));
 
                 _latex.AddParagraph("Масса газа, вышедшего за время отключения:");
@@ -453,7 +449,7 @@ namespace zennoren.Objects.Incidents
             else if (objectWithSubstance is zennoren.BaseClasses.Apparates.IMagistral)
             {
                 var magistral = objectWithSubstance as zennoren.BaseClasses.Apparates.IMagistral;
-                supplyMethod = ESupplyMethod.ByCompressor;
+                supplyMethod = ESupplyMethod.ByPressure;
                 // The magistral pressure in kPa is converted to Pa and treated as the pump head
                 // dP. The ByCompressor formula below multiplies dP by 1000 again.
                 dP = magistral.P * 1000;
@@ -481,7 +477,7 @@ namespace zennoren.Objects.Incidents
                     else
                         throw new ZennoRenNotSupportedException("pipelineLiquid.Inlet.Hliquid not defined", objectWithSubstance);
                     break;
-                case ESupplyMethod.ByCompressor:
+                case ESupplyMethod.ByPressure:
                     _Qvol = 0.7 * (Math.PI * d * d * 1E-6 / 4) * Math.Sqrt(2 * dP * 1000 / substance_.Ro_liquid);
                     _latex.AddParagraph("Объемный расход истечения жидкости:");
                     _latex.AddEquation(String.Format(@"Q_\text{{ж}} = \mu \cdot \pi d^2 /4 \cdot \sqrt{{2 \cdot \Delta P / \rho_\text{{ж}}}} 
@@ -507,7 +503,7 @@ namespace zennoren.Objects.Incidents
                         }
                     }
                     break;
-                case ESupplyMethod.BySuction:
+                case ESupplyMethod.ByVacuum:
                     {
                         var childs = getChildsCast<IObject>();
                         if (childs.Any())
@@ -548,7 +544,7 @@ namespace zennoren.Objects.Incidents
                 throw new NotImplementedException();
             }
             var tswitchoff = GetSwitchOffTime(objectWithSubstance, _Qmass);
-            if (switched.SwitchOffMethod == ESwitchOffMethod.ByExpense)
+            if (switched.SwitchOffMethod == ESwitchOffMethod.soByExpense)
                 _latex.AddParagraph(string.Format("Время отключения: ${0}$ с.", tswitchoff));
 
             string vol_ = iVolume.ToStringExToLatex("0.###");
@@ -632,7 +628,7 @@ namespace zennoren.Objects.Incidents
             double T = pipeandzu.t;
             string t = pipeandzu.Str("t");
 
-            if (gasLiquefied == EGasState.Liquefied)
+            if (gasLiquefied == EGasState.Liquified)
             {
                 CalcQmassLiquifiedGasByPressure(gas, p, d, T);
 
@@ -665,7 +661,7 @@ namespace zennoren.Objects.Incidents
 
                 double tswitchoff = GetSwitchOffTime(pipeline, _Qmass);
                 string tswitchoff_ = tswitchoff.ToStringExToLatex("0.#");
-                if (pipeline.SwitchOffMethod == ESwitchOffMethod.ByExpense)
+                if (pipeline.SwitchOffMethod == ESwitchOffMethod.soByExpense)
                     _latex.AddParagraph(string.Format("Время отключения: ${0}$ с.", tswitchoff));
 
                 double _V_tech = pipeline.GetVolumeOfAllLine();
@@ -888,7 +884,7 @@ namespace zennoren.Objects.Incidents
                 // Время отключения
                 double tswitchoff = GetSwitchOffTime(pipeline, _Qmass);
                 string tswitchoff_ = tswitchoff.ToString();
-                if (pipeline.SwitchOffMethod == ESwitchOffMethod.ByExpense)
+                if (pipeline.SwitchOffMethod == ESwitchOffMethod.soByExpense)
                     _latex.AddParagraph(string.Format("Время отключения: ${0}$ с.", tswitchoff));
 
                 // Масса газа в трубопроводе
@@ -952,7 +948,7 @@ namespace zennoren.Objects.Incidents
             double T = flexibleConnectionGas.t;
             string t = flexibleConnectionGas.Str("t");
 
-            if (gasLiquefied == EGasState.Liquefied)
+            if (gasLiquefied == EGasState.Liquified)
             {
                 CalcQmassLiquifiedGasByPressure(gas, p, d, T);
 
@@ -978,7 +974,7 @@ namespace zennoren.Objects.Incidents
 
                 // Время отключения
                 double tswitchoff = GetSwitchOffTime(flexibleConnectionGas, _Qmass);
-                if (flexibleConnectionGas.SwitchOffMethod == ESwitchOffMethod.ByExpense)
+                if (flexibleConnectionGas.SwitchOffMethod == ESwitchOffMethod.soByExpense)
                     _latex.AddParagraph(string.Format("Время отключения: ${0}$ с.", tswitchoff));
 
                 // Объем вышедшего сжиженного газа
@@ -1190,7 +1186,7 @@ namespace zennoren.Objects.Incidents
 
                 double tswitchoff = GetSwitchOffTime(flexibleConnectionGas, _Qmass);
                 string tswitchoff_ = tswitchoff.ToString();
-                if (flexibleConnectionGas.SwitchOffMethod == ESwitchOffMethod.ByExpense)
+                if (flexibleConnectionGas.SwitchOffMethod == ESwitchOffMethod.soByExpense)
                     _latex.AddParagraph(string.Format("Время отключения: ${0}$ с.", tswitchoff));
 
                 _latex.AddParagraph("Масса газа, вышедшего за время отключения:");
@@ -1287,7 +1283,7 @@ namespace zennoren.Objects.Incidents
 
             if (swithced != null)
             {
-                if (swithced.SwitchOffMethod == ESwitchOffMethod.ByExpense)
+                if (swithced.SwitchOffMethod == ESwitchOffMethod.soByExpense)
                 {
                     var by = swithced as zennoren.BaseClasses.Apparates.ISwitchableByExpence;
                     if (by != null)
@@ -1322,7 +1318,7 @@ namespace zennoren.Objects.Incidents
         {
             if (RiskPolygon != null)
             {
-                _flowingEntity = RiskPolygon.Points.RegionFromPoints();
+                _flowingEntity = Utils.RegionFromPoints(RiskPolygon.Points);
                 if (_flowingEntity != null)
                 {
                     _flowingEntity.Selectable = false;

@@ -6,15 +6,12 @@ using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using zennoren.BaseClasses;
 using zennoren.BaseClasses.Apparates;
-using zennoren.BaseClasses.Equipments;
 using zennoren.BaseClasses.Incidents;
-using zennoren.Common;
-using zennoren.Objects.Apparates;
-using zennoren.Objects.Equipments;
 using zennoren.Properties;
 using System.Drawing;
 using telrara.Common;
 using LaTeX;
+using zennoren.BaseClasses.LaTeX;
 
 namespace zennoren.Objects.Incidents
 {

@@ -5,11 +5,7 @@ using telrara.Buses;
 using telrara.Objects;
 using devDept.Geometry;
 using zennoren.BaseClasses;
-using zennoren.BaseClasses.Equipments;
 using zennoren.BaseClasses.Incidents;
-using zennoren.Common;
-using zennoren.Objects.Apparates;
-using zennoren.Objects.Equipments;
 using zennoren.Properties;
 using telrara.Common;
 using LaTeX;
@@ -17,6 +13,7 @@ using zennoren.BaseClasses.Apparates;
 using zennoren.BaseClasses.Calculation;
 using System.Threading;
 using System.Threading.Tasks;
+using zennoren.BaseClasses.LaTeX;
 
 namespace zennoren.Objects.Incidents
 {

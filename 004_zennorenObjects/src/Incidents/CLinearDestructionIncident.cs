@@ -9,14 +9,12 @@ using telrara.Objects;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using zennoren.BaseClasses;
-using zennoren.Objects.Apparates;
 using zennoren.BaseClasses.Incidents;
-using zennoren.BaseClasses.Substances;
 using zennoren.Objects.Calculation;
-using zennoren.Objects.Substances;
 using zennoren.Properties;
 using LaTeX;
 using zennoren.BaseClasses.Calculation;
+using zennoren.BaseClasses.LaTeX;
 
 namespace zennoren.Objects.Incidents
 {
@@ -59,7 +57,7 @@ namespace zennoren.Objects.Incidents
 
             var lP = getObjectCast<IPolylineObject>();
 
-            InitPoints.AddRange(lP.Vertices.GetLinearPathEvenlyPoints(minDist)
+            InitPoints.AddRange(Utils.GetLinearPathEvenlyPoints(lP.Vertices, minDist)
                                            .ConvertAll(p => new Point3D(p.X, p.Y, 0)));
         }
 
@@ -103,8 +101,8 @@ namespace zennoren.Objects.Incidents
                                                    .QuickOffset(radius, cornerType.Round, 0.1)))
                 {
                     RiskPolygon = new Polygon2D(randomRegion.ContourList
+                                                  .Cast<LinearPath>()
                                                   .First()
-                                                  .As<LinearPath>()
                                                   .Vertices);
                 }
             }

@@ -4,13 +4,11 @@ using telrara.Objects;
 using zennoren.BaseClasses;
 using zennoren.BaseClasses.Apparates;
 using zennoren.BaseClasses.Incidents;
-using zennoren.Objects.Apparates;
-using zennoren.Objects.SubstanceMixtures;
-using zennoren.Objects.Substances;
 using zennoren.Properties;
 using LaTeX;
 using devDept.Geometry;
 using devDept.Eyeshot.Entities;
+using zennoren.BaseClasses.LaTeX;
 
 namespace zennoren.Objects.Incidents
 {

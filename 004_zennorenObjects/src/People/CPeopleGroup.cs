@@ -17,6 +17,7 @@ using System.Windows;
 using zennoren.Properties;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
+using zennoren.BaseClasses.LaTeX;
 
 namespace zennoren.Objects.People
 {
@@ -48,7 +49,7 @@ namespace zennoren.Objects.People
                 // Turning a group on or off clears the whole people manager's results, and then
                 // the scenario is asked to refresh.
                 getObjectCast<IPeopleManager>()?.Clear();
-                MessageBus.sendMessage((int)EMessageTypes.MsgUpdateScenario, this);
+                MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectPropertyChanged, this);
             }
         }
         /// <summary>
@@ -69,7 +70,7 @@ namespace zennoren.Objects.People
             CStringProperty description = new CStringProperty("Description", this, () => _Description, v => _Description = v)
             {
                 DisplayName = Resources.Description, Category = "00_Identification",
-                TextWrapping = TextWrapping.NoWrap, MinWidthEditField = 200, AcceptsReturn = true
+                MinWidthEditField = 200, AcceptsReturn = true
             };
             addProperty(description);
 
@@ -84,15 +85,15 @@ namespace zennoren.Objects.People
                     if (IsChangeNotificationEnabled)
                     {
                         UpdatePropertiesCondition();
-                        MessageBus.sendQuery((int) EMessageTypeQuery.IsIDFUsed);
-                        MessageBus.sendMessage((int) EMessageTypes.MsgUpdateScenario, this);
+                        MessageBus.sendQuery((int)zennoren.Info.ZennoRenQueryCode.IS_IDF_USED);
+                        MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectPropertyChanged, this);
                     }
                 }, OnChangedByUser = _ =>
                 {
                     // Only a change made by the user drops the computed results of the people
                     // manager.
                     getObjectCast<IPeopleManager>()?.Clear();
-                    MessageBus.sendMessage((int) EMessageTypes.MsgUpdateScenario, this);
+                    MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectPropertyChanged, this);
                 }};
             peopleCategory.Items.Add(EPeopleCategory.Staff.ToLocalizedString(), (int) EPeopleCategory.Staff);
             peopleCategory.Items.Add(EPeopleCategory.Visitors.ToLocalizedString(),  (int) EPeopleCategory.Visitors);
@@ -106,8 +107,8 @@ namespace zennoren.Objects.People
                     // The head count also affects the factories, so they are notified as well as
                     // the scenario.
                     getObjectCast<IPeopleManager>()?.Clear();
-                    MessageBus.sendMessage((int) EMessageTypes.MsgUpdateScenario, this);
-                    MessageBus.sendMessage((int) EMessageTypes.MsgUpdateFactories, this);
+                    MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectPropertyChanged, this);
+                    MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectPropertyChanged, this);
                 }};
             addProperty(peopleCount);
 
@@ -403,7 +404,7 @@ namespace zennoren.Objects.People
 
         public void SetSelectedEntity(bool selected)
         {
-            bool isVisible = selected && ConfigBus.getParameter(EConfigParams.IsRiskVisible.ToString(), true);
+            bool isVisible = selected && ConfigBus.getParameter("IsRiskVisible", true);
             // The field entities are built lazily, on the first selection after a calculation.
             // Clear() empties FieldPoints, so they are built again next time. Nothing is built
             // when there are no computed points.

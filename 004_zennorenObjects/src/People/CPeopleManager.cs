@@ -15,6 +15,8 @@ using zennoren.BaseClasses;
 using zennoren.BaseClasses.Calculation;
 using zennoren.BaseClasses.People;
 using zennoren.Properties;
+using zennoren.BaseClasses.LaTeX;
+using zennoren.BaseClasses.TreeEvents;
 
 namespace zennoren.Objects.People
 {

@@ -10,23 +10,15 @@ using Point = System.Drawing.Point;
 
 using telrara.Objects;
 using telrara.Buses;
-using telrara.Objects.Cloning;
-using telrara.Objects.Factories;
 using telrara.Common;
-using telrara.Environment;
-using telrara.Services;
 
 using zennoren.BaseClasses.People;
 using zennoren.BaseClasses;
 using zennoren.BaseClasses.Graphic;
 using zennoren.BaseClasses.Calculation;
 using zennoren.BaseClasses.Zones;
-using zennoren.BaseClasses.Cloning;
-using zennoren.BaseClasses.IslandsOfSecurity;
 using zennoren.Objects.Zones;
-using zennoren.Locators;
 using zennoren.Properties;
-using zennoren.Messages;
 
 namespace zennoren.Objects.People {
 	internal class CPeopleZoneDistribution: CObject, IPeopleZoneDistribution {

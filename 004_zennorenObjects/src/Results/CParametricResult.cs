@@ -6,9 +6,7 @@ using System.Collections.Concurrent;
 using System.Threading;
 using System.Threading.Tasks;
 
-using telrara.Graphics;
 using telrara.Objects;
-using telrara.Objects.ObjectsLogic;
 using telrara.Buses;
 
 using devDept.Geometry;
@@ -22,12 +20,9 @@ using zennoren.BaseClasses.TreeEvents;
 using zennoren.BaseClasses.Results;
 using zennoren.BaseClasses.Calculation;
 using zennoren.BaseClasses.Apparates;
-using zennoren.Tasks;
 using zennoren.Objects.TreeEvents;
 
 using LaTeX;
-using zennoren.IO;
-using zennoren.Controls;
 using telrara.Helpers;
 using System.Drawing;
 using Nevron.Chart.Wpf;
@@ -152,8 +147,8 @@ namespace zennoren.Objects.Results
 				// the table; all other equipment is skipped.
 				foreach (var item in apparatesManager.EnabledApparatesDangerEvents)
 				{
-					IObjectWithSubstance apparate = item.apparate;
-					var inits = item.inits;
+					IObjectWithSubstance apparate = item.Item1;
+					var inits = item.Item2;
 					if (ApparatesToGenerateReports.ContainsKey(apparate.getId()))
 					{
 						// The equipment name spans all four columns as a header row.
@@ -162,8 +157,8 @@ namespace zennoren.Objects.Results
 
 						foreach (var init in inits)
 						{
-							IIncident incident = init.incident;
-							var events = init.dangerEvents;
+							IIncident incident = init.Item1;
+							var events = init.Item2;
 							// The incident name spans all of its scenario rows, so only the first
 							// row carries the multirow cell and the rest pass an empty cell.
 							string multirow = CLatexTable.Multirow(events.Count, incident.Name.ToLatexValidString());

@@ -25,7 +25,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using devDept.Eyeshot;
 using System.Windows.Media;
-using telrara.Reporter.LaTeX;
+using zennoren.BaseClasses.LaTeX;
 
 namespace zennoren.Objects.Results
 {
@@ -236,7 +236,7 @@ namespace zennoren.Objects.Results
                     var explosionsSumQ = 0d;
                     if (explosionCts.Any())
                     {
-                        var explosionLegend = ConfigBus.getParameter<LegendRangesList>($"{nameof(ExplosionLegend)}Ranges", LegendDefaultSettings.ExplosionLegendRanges);
+                        var explosionLegend = ConfigBus.getParameter<LegendRangesList>("ExplosionLegendRanges", LegendDefaultSettings.ExplosionLegendRanges);
                         var rangeCaptions = explosionLegend.RangeCaptions.Value;
 
                         var valuesSeriesList =
@@ -325,7 +325,7 @@ namespace zennoren.Objects.Results
 
                     if (fireCts.Any())
                     {
-                        var fireLegend = ConfigBus.getParameter<LegendRangesList>($"{nameof(FireLegend)}Ranges", LegendDefaultSettings.FireLegendRanges);
+                        var fireLegend = ConfigBus.getParameter<LegendRangesList>("FireLegendRanges", LegendDefaultSettings.FireLegendRanges);
                         var rangeCaptions = fireLegend.RangeCaptions.Value;
 
                         var factory = _model.getFirstObject<IFactory>();
@@ -345,10 +345,10 @@ namespace zennoren.Objects.Results
                                         // WindlessPercent / 100. Any other direction uses (100 -
                                         // WindlessPercent) * WindPercent[w] / 10000. Example: 20 %
                                         // windless and 25 % for w give 0.8 * 0.25 = 0.2.
-                                        var windRate = w == EWindState.Windless ? factory.WindlessPercent * 0.01 : (100 - factory.WindlessPercent) * factory.WindPercent[w] * 0.0001;
+                                        var windRate = w == EWindState.WINDLESSNESS ? factory.WindlessPercent * 0.01 : (100 - factory.WindlessPercent) * factory.WindPercent[(EWindDirection)w] * 0.0001;
                                         // This matching factor is computed but does not enter
                                         // rangeFrequency below.
-                                        var mathchingOnWindRate = w == EWindState.Windless ? 1.0 : liquidFireCalcTask.CalcPointsByWindMatching[CalcPoint][w];
+                                        var mathchingOnWindRate = w == EWindState.WINDLESSNESS ? 1.0 : liquidFireCalcTask.CalcPointsByWindMatching[CalcPoint][(EWindDirection)w];
                                         int initPointsCount = ofpValuesWithWind.Value.Keys.Count;
 
                                         return ofpValuesWithWind.Value.Select(item =>

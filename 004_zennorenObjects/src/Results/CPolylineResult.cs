@@ -3,14 +3,12 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using telrara.Buses;
-using telrara.Graphics;
 using telrara.Objects;
 using devDept.Eyeshot;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using zennoren.BaseClasses.Calculation;
 using zennoren.BaseClasses.Results;
-using zennoren.IO;
 using zennoren.Objects.Properties;
 using zennoren.Properties;
 using zennoren.Objects.Zones;
@@ -20,8 +18,8 @@ using Nevron.Chart.Wpf;
 using System.Drawing;
 using Nevron.GraphicsCore;
 using Nevron.Dom;
-using zennoren.Controls;
 using telrara.Helpers;
+using zennoren.BaseClasses;
 
 namespace zennoren.Objects.Results
 {
@@ -54,7 +52,7 @@ namespace zennoren.Objects.Results
 				Category = "00_Identification",
 				OnChange = parent => UpdateEntities()
 			}.AddTo(this);
-			_Color = this.GetObjectColorARGB();
+			_Color = Utils.GetObjectColorARGB(this);
 
 			new CPoints3DProperty(nameof(Vertices), this, nameof(_Vertices))
 			{
@@ -107,7 +105,7 @@ namespace zennoren.Objects.Results
 		/// <summary>Цвет.</summary>
 		public System.Drawing.Color Color
 		{
-			get => _Color.ToColorSDC();
+			get => telrara.Helpers.ColorHelper.ToColorSDC(_Color);
 			set => this.setPropertyValue(nameof(Color), value.ToArgb());
 		}
 
@@ -123,7 +121,7 @@ namespace zennoren.Objects.Results
 		{
 			// The path is sampled evenly with argument 1. Each sample is registered in the shared
 			// mesh, and its index is kept so the risk can be read back later.
-			CalcPoints = _Vertices.GetLinearPathEvenlyPoints(1).Select(p => calcMesh.AddPoint(p)).ToList();
+			CalcPoints = Utils.GetLinearPathEvenlyPoints(_Vertices, 1).Select(p => calcMesh.AddPoint(p)).ToList();
 		}
 
 		/// <summary>Расчет потенциального риска в точках.</summary>

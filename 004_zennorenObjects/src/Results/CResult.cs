@@ -28,7 +28,6 @@ namespace zennoren.Objects.Results {
             CStringProperty prop = new CStringProperty("Description", this, "_Description");
             prop.DisplayName = Properties.Resources.Description;
             prop.Category = "00_Identification";
-            prop.TextWrapping = System.Windows.TextWrapping.NoWrap;
             prop.MinWidthEditField = 200;
             // Multi-line descriptions are allowed, but the edit field does not wrap, so long lines
             // scroll.

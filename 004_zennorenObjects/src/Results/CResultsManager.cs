@@ -43,7 +43,7 @@ namespace zennoren.Objects.Results
         }
 
         public void Clear() {
-            this.ClearChilds();
+            this.ClearChilds(this);
         }
 
         /// <summary>
@@ -51,12 +51,12 @@ namespace zennoren.Objects.Results
         /// </summary>
         public async Task PrepareCalculationPoints(CalculationMesh calcMesh, CancellationToken cancellationToken)
         {
-            await this.PrepareCalculationPointsOfChilds(calcMesh, cancellationToken);
+            await this.PrepareCalculationPointsOfChilds(this, calcMesh, cancellationToken);
         }
 
         public async Task Calculate(CancellationToken cancellationToken)
         {
-            await this.CalculateChilds(cancellationToken);
+            await this.CalculateChilds(this, cancellationToken);
         }
        
         /// <summary>

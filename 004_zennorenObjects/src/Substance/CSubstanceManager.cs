@@ -1,5 +1,3 @@
-using zennoren.Buses;
-using zennoren.Objects.Factories;
 using zennoren.Properties;
 namespace zennoren.Objects.Substance
 {

@@ -12,6 +12,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using zennoren.BaseClasses.Calculation;
 using System.Threading;
+using zennoren.BaseClasses;
 
 namespace zennoren.Objects.TreeEvents
 {
@@ -93,7 +94,7 @@ namespace zennoren.Objects.TreeEvents
             IsChangeNotificationEnabled = false;
             if (getChildCount() > 0)
             {
-                CQuery q = new CQuery((int)CTableQueryMode.eDeleting);
+                CQuery q = new CQuery((int)telrara.Data.CQueryType.DELETE_OBJECT);
                 q.setParameter("IsShowQueryDialog", false);
                 q.setParameter("IsChangeCursorAfterDeleting", false);
                 q.setParameter("Objects", getChildsCast<IObject>());

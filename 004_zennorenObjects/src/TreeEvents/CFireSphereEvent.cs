@@ -33,7 +33,7 @@ namespace zennoren.Objects.TreeEvents
             {
                 // Old tasks are deleted silently, with no dialog, no cursor change and no undo
                 // record, before the fresh task is created.
-                CQuery q = new CQuery((int)CTableQueryMode.eDeleting);
+                CQuery q = new CQuery((int)telrara.Data.CQueryType.DELETE_OBJECT);
                 q.setParameter("IsShowQueryDialog", false);
                 q.setParameter("IsChangeCursorAfterDeleting", false);
                 q.setParameter("Objects", getChildsCast<IObject>());

@@ -34,7 +34,7 @@ namespace zennoren.Objects.TreeEvents
             {
                 // Existing children are deleted without a dialog and without undo, so no duplicate
                 // task remains.
-                CQuery q = new CQuery((int)CTableQueryMode.eDeleting);
+                CQuery q = new CQuery((int)telrara.Data.CQueryType.DELETE_OBJECT);
                 q.setParameter("IsShowQueryDialog", false);
                 q.setParameter("IsChangeCursorAfterDeleting", false);
                 q.setParameter("Objects", getChildsCast<IObject>());

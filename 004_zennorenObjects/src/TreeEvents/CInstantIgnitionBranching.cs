@@ -1,11 +1,8 @@
 using telrara.Common;
-using telrara.Executors.Commands;
-using telrara.Executors.Queries;
 using telrara.Objects;
 using zennoren.BaseClasses;
 using zennoren.BaseClasses.Incidents;
 using zennoren.BaseClasses.Calculation;
-using zennoren.Liquid.Services.Seli.Objects;
 using zennoren.Properties;
 
 namespace zennoren.Objects.TreeEvents

@@ -2,7 +2,6 @@ using telrara.Buses;
 using telrara.Common;
 using telrara.Data;
 using telrara.Executors;
-using telrara.Executors.Queries;
 using telrara.Objects;
 using Nevron.Chart;
 using Nevron.Chart.Wpf;
@@ -11,7 +10,6 @@ using Nevron.GraphicsCore;
 using zennoren.BaseClasses;
 using zennoren.BaseClasses.Calculation;
 using zennoren.BaseClasses.Incidents;
-using zennoren.BaseClasses.Incidents.Data;
 using zennoren.BaseClasses.TreeEvents;
 using zennoren.Objects.Calculation;
 using zennoren.Properties;
@@ -37,7 +35,7 @@ namespace zennoren.Objects.TreeEvents
         /// <summary>
         /// Выбранный график
         /// </summary>
-        protected KeyValuePair<string, int> _ActiveChart = new KeyValuePair<string, int>(EWindGeneralChartType.HeatFluxDensity.ToLocalizedString(), (int)EWindGeneralChartType.HeatFluxDensity);
+        protected KeyValuePair<string, int> _ActiveChart = new KeyValuePair<string, int>(EWindGeneralChartType.OFP.ToLocalizedString(), (int)EWindGeneralChartType.OFP);
 
         /// <summary>
         /// The combo box writes _ActiveChart directly. The ObjectModified message is what makes
@@ -54,9 +52,9 @@ namespace zennoren.Objects.TreeEvents
                 // Сделано, чтобы помешать Eyeshot раскрыть свойство с комбобоксом
                 WidthEditField = 150
             };
-            currentChart.Items.Add(EWindGeneralChartType.HeatFluxDensity.ToLocalizedString(), (int)EWindGeneralChartType.HeatFluxDensity);
-            currentChart.Items.Add(EWindGeneralChartType.ConditionalFlowDamageProbability.ToLocalizedString(), (int)EWindGeneralChartType.ConditionalFlowDamageProbability);
-            currentChart.setOnChange(obj => MessageBus.sendMessage((int)EMessages.ObjectModified, this));
+            currentChart.Items.Add(EWindGeneralChartType.OFP.ToLocalizedString(), (int)EWindGeneralChartType.OFP);
+            currentChart.Items.Add(EWindGeneralChartType.Danger.ToLocalizedString(), (int)EWindGeneralChartType.Danger);
+            currentChart.setOnChange(obj => MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectPropertyChanged, this));
 
             addProperty(currentChart);
         }
@@ -89,7 +87,7 @@ namespace zennoren.Objects.TreeEvents
             if (getChildCount() > 0)
             {
                 //удалим ОФП из дерева
-                CQuery pForm = new CQuery((int)EQueries.DeleteObject);
+                CQuery pForm = new CQuery((int)telrara.Data.CQueryType.DELETE_OBJECT);
                 pForm.setParameter("IsShowQueryDialog", false);
                 pForm.setParameter("IsChangeCursorAfterDeleting", false);
                 pForm.setParameter("Objects", getChildsCast<IObject>());
@@ -137,7 +135,7 @@ namespace zennoren.Objects.TreeEvents
         /// </summary>
         public void AddSeries(NChartControl nChartControl)
         {
-            if (ActiveChart == (int)EWindGeneralChartType.HeatFluxDensity)
+            if (ActiveChart == (int)EWindGeneralChartType.OFP)
             {
                 AddCalcTasksSeries(nChartControl);
             }
@@ -296,7 +294,7 @@ namespace zennoren.Objects.TreeEvents
         /// <summary>
         /// The report caption follows the selected chart type.
         /// </summary>
-        public string ChartCaption => ActiveChart == (int)EWindGeneralChartType.HeatFluxDensity ?
+        public string ChartCaption => ActiveChart == (int)EWindGeneralChartType.OFP ?
             "Значения теплового потока при штиле и при ветре" :
             "Значения условной вероятности поражения при штиле и при ветре";
     }

@@ -1,10 +1,8 @@
 using telrara.Common;
-using telrara.Executors.Queries;
 using telrara.Objects;
 using zennoren.BaseClasses.Calculation;
 using zennoren.BaseClasses.Incidents;
 using zennoren.BaseClasses.TreeEvents;
-using zennoren.Liquid.Services.Seli.Objects;
 using zennoren.Properties;
 
 namespace zennoren.Objects.TreeEvents

@@ -1,5 +1,4 @@
 using telrara.Buses;
-using telrara.Executors.Queries;
 using telrara.Objects;
 using devDept.Eyeshot.Entities;
 using zennoren.BaseClasses;

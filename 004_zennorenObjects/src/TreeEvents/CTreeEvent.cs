@@ -9,13 +9,13 @@ using telrara.Buses;
 using telrara.Objects;
 
 using zennoren.Properties;
-using zennoren.Tasks;
 using zennoren.BaseClasses;
 using zennoren.BaseClasses.TreeEvents;
 using zennoren.BaseClasses.Calculation;
 using zennoren.Objects.Calculation;
 
 using LaTeX;
+using zennoren.BaseClasses.LaTeX;
 
 namespace zennoren.Objects.TreeEvents
 {

@@ -1,18 +1,13 @@
 using telrara.Buses;
 using telrara.Common;
 using telrara.Objects;
-using telrara.Objects.Units;
-using icons;
-using zennoren.BaseClasses.IncidentData;
 using zennoren.BaseClasses.TreeEvents;
-using zennoren.Ext;
 using zennoren.Properties;
-using zennoren.Utils;
 using System;
-using static zennoren.Utils.GeometryUtils;
 using zennoren.Model3D;
 using zennoren.BaseClasses.Calculation;
 using zennoren.BaseClasses.Graphic;
+using static zennoren.Utils;
 
 namespace zennoren.Objects.TreeEvents
 {

@@ -8,9 +8,6 @@ using devDept.Geometry;
 using zennoren.BaseClasses;
 using zennoren.BaseClasses.Calculation;
 using zennoren.BaseClasses.Zones;
-using zennoren.Buses;
-using zennoren.Managers;
-using zennoren.Objects.Komplex;
 using zennoren.Properties;
 using Telrara_properties = telrara.Properties.Resources;
 using Point3D = devDept.Geometry.Point3D;
@@ -44,7 +41,7 @@ namespace zennoren.Objects.Zones
             H.MaxValue = 10;
             H.isAffectsTheResult = true;
             H.OnChange = (_ => OnGeometryChange());
-            H.OnChangedByUser = (_) => telrara.Buses.MessageBus.sendMessage((int) MessagesIndustrialSafety.RISK_RESULTS_CHANGED);
+            H.OnChangedByUser = (_) => telrara.Buses.MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ModelChanged);
             addProperty(H);
 
             CBoolProperty IsOverflowExcluded = new CBoolProperty("IsOverflowExcluded", this, "_IsOverflowExcluded");

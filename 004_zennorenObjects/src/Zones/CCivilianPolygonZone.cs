@@ -1,8 +1,6 @@
 using zennoren.BaseClasses;
 using zennoren.BaseClasses.Calculation;
 using zennoren.BaseClasses.Zones;
-using zennoren.Buses;
-using zennoren.Managers;
 using zennoren.Properties;
 using System;
 using System.Collections.Concurrent;
@@ -19,7 +17,7 @@ namespace zennoren.Objects.Zones
     /// <summary>
     /// Описывает гражданскую зона в виде полигона.
     /// </summary>   
-    public abstract class CCivilianPolygonZone : CCivilianPolylineZone, IPolygonZone
+    public abstract class CCivilianPolygonZone : CCivilianPolylineZone, IPolygonZone, ICivilianPolygonZone
     {
         protected double _Square;
         protected List<Entity> _subEntities;
@@ -51,8 +49,8 @@ namespace zennoren.Objects.Zones
         {
             // Scales the vertices so the enclosed area equals the new Square. The outline keeps
             // its shape but changes its size.
-            Vertices = Vertices.ScalePointsToSquare(Square);
-            telrara.Buses.MessageBus.sendMessage((int) telrara.Buses.MessagesCommon.PROPERTY_VIEW_CHANGE);
+            Vertices = Utils.ScalePointsToSquare(Vertices, Square);
+            telrara.Buses.MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectPropertyReloaded);
         }
 
         public override bool IsVertexLoop => true;

@@ -5,14 +5,12 @@ using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using telrara.Buses;
 using telrara.Executors;
-using telrara.Framework.Eyeshot;
 using telrara.Objects;
-using telrara.Objects.Data;
-using telrara.Objects.Serialization;
 using zennoren.BaseClasses.Calculation;
 using zennoren.BaseClasses.Zones;
 using zennoren.Properties;
-using zennoren.Utils;
+using static zennoren.Utils;
+using devDept.Eyeshot;
 
 namespace zennoren.Objects.Zones
 {
@@ -43,10 +41,10 @@ namespace zennoren.Objects.Zones
             if (!ParameterBus.getParameter("CalculationFast", false))
             {
                 // массив точек контура отступающего внутрь застройки
-                var OInners = Polygon.GetOffsetPolygonPoints(-1.0, 2.0).ToList();
+                var OInners = Utils.GetOffsetPolygonPoints(Polygon, -1.0, 2.0).ToList();
                 OInners.ForEach(p => PointsForEntity.Add(calcMesh.AddPoint(p)));
 
-                var OOuters = Polygon.GetOffsetPolygonPoints(1.0, 3.0);
+                var OOuters = Utils.GetOffsetPolygonPoints(Polygon, 1.0, 3.0);
                 OuterLoop = new System.Collections.Generic.HashSet<int>(OOuters.Select(p => calcMesh.AddPoint(p)));
                 PointsForEntity.UnionWith(OuterLoop);
             }

@@ -3,11 +3,9 @@ using System.Threading;
 using System.Threading.Tasks;
 using telrara.Buses;
 using telrara.Objects;
-using telrara.Objects.Serialization;
 using zennoren.BaseClasses.Calculation;
-using zennoren.BaseClasses.Calculation.Helpers;
 using zennoren.BaseClasses.Zones;
-using zennoren.Utils;
+using static zennoren.Utils;
 
 namespace zennoren.Objects.Zones
 {
@@ -69,10 +67,10 @@ namespace zennoren.Objects.Zones
             if (!ParameterBus.getParameter("CalculationFast", false))
             {
                 // массив точек контура отступающего внутрь застройки
-                var OInners = Polygon.GetOffsetPolygonPoints(-1.0, 2.0).ToList();
+                var OInners = Utils.GetOffsetPolygonPoints(Polygon, -1.0, 2.0).ToList();
                 OInners.ForEach(p => PointsForEntity.Add(calcMesh.AddPoint(p)));
 
-                var OOuters = Polygon.GetOffsetPolygonPoints(1.0, 3.0);
+                var OOuters = Utils.GetOffsetPolygonPoints(Polygon, 1.0, 3.0);
                 OuterLoop = new System.Collections.Generic.HashSet<int>(OOuters.Select(p => calcMesh.AddPoint(p)));
                 PointsForEntity.UnionWith(OuterLoop);
             }

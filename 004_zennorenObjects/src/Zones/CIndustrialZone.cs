@@ -4,11 +4,8 @@ using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using telrara.Buses;
 using telrara.Objects;
-using telrara.Objects.Data;
-using telrara.Objects.Serialization;
 using zennoren.BaseClasses;
 using zennoren.BaseClasses.Calculation;
-using zennoren.BaseClasses.GroundMassifs;
 using zennoren.BaseClasses.Zones;
 using zennoren.Properties;
 
@@ -79,7 +76,7 @@ namespace zennoren.Objects.Zones
                     // so they see the current set of visible properties.
                     UpdatePropertiesCondition();
                     if (IsChangeNotificationEnabled)
-                        MessageBus.sendMessage((int)Message.zone_values_changed, this);
+                        MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectPropertyChanged, this);
                 }
             };
 

@@ -5,13 +5,9 @@ using devDept.Geometry;
 using telrara.Buses;
 using telrara.Executors;
 using telrara.Objects;
-using telrara.Objects.Data;
-using telrara.Objects.Serialization;
 using zennoren.BaseClasses;
-using zennoren.BaseClasses.Calculation.Helpers;
 using zennoren.BaseClasses.Zones;
 using zennoren.Properties;
-using zennoren.Utils;
 
 namespace zennoren.Objects.Zones
 {
@@ -60,7 +56,7 @@ namespace zennoren.Objects.Zones
                 MinValue = 1,
                 MaxValue = 30,
                 OnChange = _ => OnGeometryChange(),
-                OnChangedByUser = _ => MessageBus.sendMessage((int)MessageBase.calc_end, null),
+                OnChangedByUser = _ => MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.CALCULATION_FINISHED, null),
             };
             addProperty(width);
 
@@ -73,7 +69,7 @@ namespace zennoren.Objects.Zones
                 prop.MinValue = 1;
                 // Length is inherited as read-only; here it becomes editable with a minimum of 1,
                 // and a user edit sends an object_changed query.
-                prop.OnChangedByUser = _ => MessageBus.sendQuery(new CQuery((int)QueryXml.object_changed, "Object", this));
+                prop.OnChangedByUser = _ => MessageBus.sendQuery(new CQuery((int)zennoren.Info.ZennoRenQueryCode.OBJECT_CHANGED, "Object", this));
             }
         }
 
@@ -99,7 +95,7 @@ namespace zennoren.Objects.Zones
         {
             if (_Vertices == null) return;
 
-            var path = _Vertices.ToArray().GetLineRegion(0.1);
+            var path = Utils.GetLineRegion(_Vertices.ToArray(), 0.1);
             // The drawn region is the centre line offset by half the width, so a 6 m road extends
             // 3 m on each side.
             _entity = new Region(path.QuickOffset(_Width / 2.0, cornerType.Round, 0.1));

@@ -5,18 +5,15 @@ using devDept.Eyeshot;
 using zennoren.BaseClasses.Graphic;
 using zennoren.BaseClasses.Zones;
 using zennoren.BaseClasses;
-using zennoren.Ext;
 using zennoren.Properties;
-using zennoren.Utils;
 using System.Collections.Generic;
 using telrara.Buses;
 using System;
-using telrara.Objects.Units;
 using zennoren.BaseClasses.Calculation;
 using System.Threading.Tasks;
 using System.Threading;
 using System.Linq;
-using static zennoren.Utils.GeometryUtils;
+using static zennoren.Utils;
 
 namespace zennoren.Objects.Zones
 {

@@ -2,7 +2,6 @@ using telrara.Buses;
 using telrara.Common;
 using telrara.Helpers;
 using telrara.Objects;
-using telrara.Objects.Units;
 using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Translators;
 using devDept.Geometry;
@@ -11,11 +10,8 @@ using zennoren.BaseClasses;
 using zennoren.BaseClasses.Calculation;
 using zennoren.BaseClasses.Graphic;
 using zennoren.BaseClasses.Zones;
-using zennoren.Ext;
 using zennoren.Model3D;
 using zennoren.Properties;
-using zennoren.TreeEvents;
-using zennoren.Utils;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -23,7 +19,8 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using static zennoren.Utils.GeometryUtils;
+using static zennoren.Utils;
+using zennoren.Objects.People;
 
 namespace zennoren.Objects.Zones
 {
@@ -80,7 +77,7 @@ namespace zennoren.Objects.Zones
 		{
 			get
 			{
-				return _Color.ToColorSDC();
+				return telrara.Helpers.ColorHelper.ToColorSDC(_Color);
 			}
 			set
 			{
@@ -137,8 +134,8 @@ namespace zennoren.Objects.Zones
 			{
 				if (IsChangeNotificationEnabled)
 				{
-					MessageBus.sendQuery((int)EMessagesID.evDocumentChangeRequest);
-					MessageBus.sendMessage((int)EMessagesID.evObjectChanged, this);
+					MessageBus.sendQuery((int)zennoren.Info.ZennoRenQueryCode.DOCUMENT_CHANGE_REQUEST);
+					MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectPropertyChanged, this);
 				}
 			});
 
@@ -146,7 +143,6 @@ namespace zennoren.Objects.Zones
 			{
 				DisplayName = Resources.Description,
 				Category = "00_Identification",
-				TextWrapping = System.Windows.TextWrapping.NoWrap,
 				MinWidthEditField = 200,
 				AcceptsReturn = true
 			};
@@ -163,7 +159,7 @@ namespace zennoren.Objects.Zones
 
 			// The default colour is read after the colour property is registered, so the field
 			// behind it is filled in.
-			_Color = this.GetObjectColorARGB();
+			_Color = Utils.GetObjectColorARGB(this);
 
 			CIntProperty prop_order = new CIntProperty(nameof(Order), this, nameof(_order))
 			{

@@ -1,11 +1,6 @@
 using telrara.Common;
 using telrara.Helpers;
 using telrara.Objects;
-using telrara.Objects.Units;
-using telrara.Resources.LocalDbQueries;
-using telrara.Server.Audit;
-using telrara.Server.Permission;
-using telrara.Server.Settings;
 using devDept.Eyeshot.Entities;
 using devDept.Eyeshot.Translators;
 using devDept.Geometry;
@@ -13,18 +8,16 @@ using devDept.Graphics;
 using zennoren.BaseClasses;
 using zennoren.BaseClasses.Calculation;
 using zennoren.BaseClasses.Graphic;
-using zennoren.BaseClasses.GraphicFunctions;
 using zennoren.BaseClasses.Zones;
-using zennoren.Ext;
 using zennoren.Properties;
-using zennoren.Utils;
 using System;
 using System.Collections.Generic;
 using System.IO.Compression;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using static zennoren.Utils.GeometryUtils;
+using static zennoren.Utils;
+using telrara.Buses;
 
 namespace zennoren.Objects.Zones
 {

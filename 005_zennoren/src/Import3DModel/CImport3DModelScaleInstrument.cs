@@ -7,7 +7,6 @@ using devDept.Graphics;
 using devDept.Geometry;
 using System.Drawing;
 
-using telrara.Logs;
 using telrara.Buses;
 using telrara.Controllers;
 using telrara.Model;

@@ -1,4 +1,4 @@
-using Categories;
+using DB_SQLITE.DBCols;
 using System;
 using System.Collections.Generic;
 using System.Data.SQLite;
@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Runtime.ExceptionServices;
 using System.Text;
+using telrara.Common;
 
 #region mots new
 namespace zennoren
@@ -14,7 +15,7 @@ namespace zennoren
     /// Wraps a single SQLite connection to the substance database. Most queries act on
     /// CurrentTable, which must be set first.
     /// </summary>
-    public class DBManager
+    public class DBManager : IDisposable
     {
         public string Path
         {
@@ -83,7 +84,8 @@ namespace zennoren
                     if (!fi.Exists && CreateDBIfNotExist)
                     {
                         NLogRiskLogger.Logger.Info("Try create new file DB: " + Path);
-                        Categories.DB_SQLITE.CZennoRenDBSQLITE dbgenerator = new Categories.DB_SQLITE.CZennoRenDBSQLITE();
+                        Directory.CreateDirectory(System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(Path))); // SQLite makes no folders
+                        global::DB_SQLITE.CZennoRenDBSQLITE dbgenerator = new global::DB_SQLITE.CZennoRenDBSQLITE();
                         dbgenerator.create_db(this.Path);
                         if(File.Exists(Path))
                             NLogRiskLogger.Logger.Info("File DB created success: " + Path);
@@ -126,7 +128,9 @@ namespace zennoren
         /// </summary>
         private void check_and_convert_db(string path)
         {
-            using (SQLiteConnection conn = new SQLiteConnection("Data Source=" + path + ";Version=3;UseUTF16Encoding=True;"))
+            // Only column names are read here, so no UTF-16 (with it, reading a pragma's row twice
+            // fails in the Linux build of SQLite.Interop).
+            using (SQLiteConnection conn = new SQLiteConnection("Data Source=" + path + ";Version=3;"))
             {
                 conn.Open();
                 // The column list comes from the filtered lookup, but the columns checked here are
@@ -248,8 +252,18 @@ namespace zennoren
                         cmd.ExecuteNonQuery();
                     }
                 }
+                // Any other column that DBSubstancesCols lists for a table and the file lacks (e.g. Alias).
+                foreach (var tableName in new[] { "CSingleLiquid", "CMixtureLiquid", "CSingleGas", "CMixtureGas", "CSolid", "CDust" })
+                {
+                    names = getAllCols_InTable_ByColName(conn, tableName, "name");
+                    foreach (DBCol col in DBSubstancesCols.db_cols.Where(c => c.isContain(tableName) && !names.Contains(c.Name)))
+                        using (SQLiteCommand cmd = new SQLiteCommand("ALTER TABLE " + tableName + " ADD COLUMN " + col.Name + " " + col.ColType + ";", conn))
+                            cmd.ExecuteNonQuery();
+                }
             }
         }
+
+        public void Dispose() => close();
 
         /// <summary>
         /// Освобождает все ресурсы, закрывает соединения
@@ -263,6 +277,19 @@ namespace zennoren
                 _dbConnection.Dispose();
                 _dbConnection = null;
                 NLogRiskLogger.Logger.Info("DB closed");
+            }
+        }
+
+        public bool IsTableExist(string tableName)
+        {
+            if (_dbConnection == null)
+                throw new Exception("Data base is closed.");
+
+            string sql = "SELECT count(*) FROM sqlite_master WHERE type='table' AND name=@name";
+            using (SQLiteCommand cmd = new SQLiteCommand(sql, _dbConnection))
+            {
+                cmd.Parameters.AddWithValue("@name", tableName);
+                return (long)cmd.ExecuteScalar() != 0;
             }
         }
 
@@ -438,6 +465,47 @@ namespace zennoren
             }
 
             return listObjData;
+        }
+
+        public void getAllData(out List<string> colNames, out List<List<string>> data)
+        {
+            colNames = null;
+            data = null;
+            getAllData(ref colNames, ref data, null);
+        }
+
+        /// <summary>
+        /// The columns that DBSubstancesCols lists for CurrentTable, every value read as text via CAST;
+        /// values of double columns are reparsed and written in the current culture. Column order in
+        /// each row matches colNames. With a name, only the rows of that substance.
+        /// </summary>
+        public void getAllData(ref List<string> colNames, ref List<List<string>> data, string substanceName)
+        {
+            List<DBCol> searchCols = DBSubstancesCols.db_cols.Where(x => x.isContain(CurrentTable)).ToList();
+
+            colNames = searchCols.Select(x => x.Name).ToList();
+            string sql = "select " + string.Join(", ", colNames.Select(x => "CAST(" + x + " AS VARCHAR)")) + " from " + CurrentTable;
+            if (substanceName != null)
+                sql += " where Name=@name";
+            data = new List<List<string>>();
+            using (SQLiteCommand cmd = new SQLiteCommand(sql, _dbConnection))
+            {
+                if (substanceName != null)
+                    cmd.Parameters.AddWithValue("@name", substanceName);
+                using (SQLiteDataReader reader = cmd.ExecuteReader())
+                {
+                    while (reader.Read())
+                    {
+                        List<string> row = new List<string>();
+                        for (int i = 0; i < reader.FieldCount; i++)
+                        {
+                            string str = reader[i].ToString();
+                            row.Add(searchCols[i] is DBColDouble && CCommonFunctions.TryStrToDouble(str, out double dbl) ? dbl.ToString() : str);
+                        }
+                        data.Add(row);
+                    }
+                }
+            }
         }
 
         /// <summary>

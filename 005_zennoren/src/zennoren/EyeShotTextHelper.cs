@@ -11,7 +11,7 @@ namespace zennoren
         /// Draws each segment's length, two decimals, at its screen-space midpoint; fewer than two
         /// vertices draws nothing.
         /// </summary>
-        public static void MarkLines(Model model, List<Point3D> vertices)
+        public static void MarkLines(devDept.Eyeshot.Model model, List<Point3D> vertices)
         {
             // A new font is created on every call and not disposed here.
             Font font = new Font(SystemFonts.CaptionFont.Name, 16, FontStyle.Regular);

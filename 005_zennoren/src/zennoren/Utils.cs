@@ -844,8 +844,8 @@ namespace zennoren {
 			if (objColors != null)
 				color = objColors.Find(x => x.ColorName == ot.Name);
 			if (color != null)
-				return ColorHelper.ToArgb(color.Color);
-			return ColorHelper.ToArgb(System.Windows.Media.Colors.Black);
+				return color.Argb;
+			return System.Drawing.Color.Black.ToArgb();
 		}
 
 		public static List<Point3D> ScalePointsToSquare(List<Point3D> points, double square)

@@ -6,13 +6,13 @@ namespace zennoren
 {
     public static class ViewportLayoutHelper
     {
-        private static Model _viewportLayout;
+        private static devDept.Eyeshot.Model _viewportLayout;
 
         /// <summary>
         /// Looks the viewport up in the registered main window and caches it; throws if either is
         /// not found.
         /// </summary>
-        private static Model FindViewportLayout()
+        private static devDept.Eyeshot.Model FindViewportLayout()
         {
             var mainWindow = getParameter<System.Windows.Window>("MainWindow") ?? throw new NotImplementedException("mainWindow not found");
 
@@ -21,7 +21,7 @@ namespace zennoren
             if (!mainWindow.Dispatcher.CheckAccess())
                 return mainWindow.Dispatcher.Invoke(() => FindViewportLayout());
 
-            _viewportLayout = mainWindow.FindName("viewportLayout1") as Model ?? throw new NotImplementedException("viewportLayout1 not found");
+            _viewportLayout = mainWindow.FindName("viewportLayout1") as devDept.Eyeshot.Model ?? throw new NotImplementedException("viewportLayout1 not found");
             return _viewportLayout;
         }
 
@@ -29,7 +29,7 @@ namespace zennoren
         /// After the first successful lookup the cached viewport is returned without touching the
         /// window again.
         /// </summary>
-        public static Model ViewportLayout => _viewportLayout ?? FindViewportLayout();
+        public static devDept.Eyeshot.Model ViewportLayout => _viewportLayout ?? FindViewportLayout();
 
         public static void SetView_Top() => SetView(viewType.Top);
         public static void SetView_Trimetric() => SetView(viewType.Trimetric);

@@ -9,6 +9,7 @@ using devDept.Graphics;
 using zennoren.BaseClasses;
 using zennoren.BaseClasses.Apparates;
 using zennoren.BaseClasses.Calculation;
+using ConfigBusBuffers = zennoren.BaseClasses.ConfigBusBuffers;
 using zennoren.BaseClasses.Results;
 using zennoren.Objects;
 using System.Drawing;

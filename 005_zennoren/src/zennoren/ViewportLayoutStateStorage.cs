@@ -14,7 +14,7 @@ namespace zennoren
         private Camera _old_camera;
         private projectionType _projectionMode;
         private bool _isRotateEnabled;
-        private readonly Model _viewportLayout = null;
+        private readonly devDept.Eyeshot.Model _viewportLayout = null;
 
         public ViewportLayoutStateStorage()
         {

@@ -1,5 +1,4 @@
 using telrara.Common;
-using telrara.Logs;
 using Nevron.Dom;
 using System;
 using System.Globalization;

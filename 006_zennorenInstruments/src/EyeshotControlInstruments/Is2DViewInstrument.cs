@@ -1,13 +1,7 @@
 using telrara.Buses;
-using telrara.Commands;
-using telrara.Components;
 using telrara.Instruments;
 using telrara.Model;
 using telrara.Objects;
-using zennoren.BaseClasses.Risks;
-using zennoren.Commands.Risks;
-using zennoren.GeneralView.EyeshotViev;
-using zennoren.BaseClasses.Hierarchy;
 using zennoren.BaseClasses.Apparates;
 using telrara.Helpers;
 using System.Windows.Forms;

@@ -1,20 +1,13 @@
 using telrara.Buses;
-using telrara.Commands;
-using telrara.Components;
 using telrara.Instruments;
 using telrara.Model;
 using telrara.Objects;
 using devDept.Eyeshot;
 using devDept.Geometry;
 using devDept.Graphics;
-using zennoren.BaseClasses.Risks;
-using zennoren.Commands.Risks;
 using System.Windows.Forms;
-using zennoren.GeneralView.EyeshotViev;
-using zennoren.BaseClasses.Hierarchy;
 using zennoren.BaseClasses.Apparates;
 using telrara.Helpers;
-using telrara.Language;
 
 namespace zennoren.Instruments.EyeshotControlInstruments
 {

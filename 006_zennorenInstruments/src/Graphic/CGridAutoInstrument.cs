@@ -1,12 +1,7 @@
 using telrara.Buses;
-using telrara.Components;
 using telrara.Controls;
 using telrara.Instruments;
-using zennoren.BaseClasses.Risks;
-using zennoren.Aliases.BaseClasses;
-using zennoren.Commands.Risks;
 using System.Windows.Forms;
-using telrara.Language;
 using telrara.Objects;
 using devDept.Geometry;
 

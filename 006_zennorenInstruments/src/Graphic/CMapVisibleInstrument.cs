@@ -1,10 +1,6 @@
 using telrara.Buses;
-using telrara.Components;
 using telrara.Controls;
 using telrara.Instruments;
-using telrara.Language;
-using zennoren.BaseClasses.Risks;
-using zennoren.Commands.Risks;
 
 namespace zennoren.Instruments.Graphic
 {

@@ -1,10 +1,6 @@
 using telrara.Buses;
 using telrara.Instruments;
 using telrara.Objects;
-using zennoren.Aliases.BaseClasses;
-using zennoren.Commands.Risks;
-using zennoren.GeneralView.EyeshotViev;
-using zennoren.GeneralView.ViewModel;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
@@ -12,8 +8,6 @@ using devDept.Geometry;
 using System.Windows.Input;
 using devDept.Eyeshot.Entities;
 using devDept.Eyeshot;
-using telrara.Instruments.Graphics;
-using telrara.Components;
 using telrara.Model;
 
 namespace zennoren.Instruments.Graphic

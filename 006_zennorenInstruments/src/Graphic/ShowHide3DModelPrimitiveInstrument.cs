@@ -1,6 +1,5 @@
 using telrara.Instruments;
 using telrara.Buses;
-using zennoren.Commands.Risks;
 
 namespace zennoren.Instruments.Graphic
 {

@@ -13,17 +13,32 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
+#if !NO_WPF
 using System.Windows.Controls;
 using System.Windows.Input;
+#endif
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using devDept.Graphics;
 
 namespace devDept.Eyeshot
 {
+#if NO_WPF
+    /// <summary>
+    /// Base of the viewport in the build of this stand-in for the tests under Mono, which has no
+    /// WPF: the viewport's size members without the WPF control.
+    /// </summary>
+    public abstract class EnvironmentBase
+    {
+        public double ActualWidth => 0;
+        public double ActualHeight => 0;
+        public double Width { get; set; } = double.NaN;
+        public double Height { get; set; } = double.NaN;
+#else
     /// <summary>Base of the viewport: the render context.</summary>
     public abstract class EnvironmentBase : Control
     {
+#endif
         public RenderContextBase renderContext { get; } = new RenderContextBase();
         public actionType ActionMode { get; set; }
     }
@@ -76,7 +91,9 @@ namespace devDept.Eyeshot
         public BackgroundSettings GetBackground() => _background;
         public ViewCubeIcon GetViewCubeIcon() => _viewCube;
         public Grid GetGrid() => _grid;
+#if !NO_WPF
         public System.Windows.Input.Cursor GetDefaultCursor() => Cursors.Arrow;
+#endif
 
         public void Invalidate() { }
         /// <summary>Runs the overlay pass (DrawOverlay) with the do-nothing render context.</summary>
@@ -120,7 +137,9 @@ namespace devDept.Eyeshot
             return true;
         }
 
+#if !NO_WPF
         public System.Windows.Point GetMousePosition(MouseEventArgs e) => e.GetPosition(this);
+#endif
 
         /// <summary>Centres the view on the given (or all) entities and scales them into the viewport.</summary>
         public void ZoomFit() => ZoomFit(SceneEntities, false, 0);
@@ -216,15 +235,25 @@ namespace devDept.Eyeshot
         public System.Windows.Forms.Keys RotateDown { get; set; }
     }
 
+#if NO_WPF
+    public class BackgroundSettings { }
+#else
     public class BackgroundSettings { public System.Windows.Media.Color TopColor { get; set; } }
+#endif
     public class ViewCubeIcon { public bool Visible { get; set; } = true; }
 
     /// <summary>
     /// A button of the viewport's toolbar. It is a FrameworkElement so that it can carry an
     /// x:Name in the window's XAML (inside Model.ToolBarButtons) and be found with FindName.
     /// </summary>
+#if NO_WPF
+    public class ToolBarButton
+    {
+        public string Name { get; set; }
+#else
     public class ToolBarButton : System.Windows.FrameworkElement
     {
+#endif
         public delegate void ClickEventHandler(object sender, EventArgs e);
         public event ClickEventHandler Click;
 

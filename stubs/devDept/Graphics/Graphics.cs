@@ -59,8 +59,10 @@ namespace devDept.Graphics
 
     public static class RenderContextUtility
     {
+#if !NO_WPF
         public static System.Drawing.Point ConvertPoint(this System.Windows.Point p) => new System.Drawing.Point((int)Math.Round(p.X), (int)Math.Round(p.Y));
         public static System.Windows.Media.Color ConvertColor(Color c) => System.Windows.Media.Color.FromArgb(c.A, c.R, c.G, c.B);
+#endif
     }
 
     /// <summary>Named by a using alias only.</summary>

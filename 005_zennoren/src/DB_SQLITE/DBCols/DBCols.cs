@@ -134,10 +134,10 @@ namespace DB_SQLITE.DBCols
                             "CSingleGas", "CMixtureGas"),
 
             new DBColInt("SensitivityClass", "SensitivityClass",
-                            "CSingleLiquid", "CMixtureLiquid", "CSingleGas", "CMixtureGas"),
+                            "CSingleLiquid", "CMixtureLiquid", "CSingleGas", "CMixtureGas", "CDust"),
 
             new DBColDouble("CorrectBeta", "CorrectBeta",
-                            "CSingleLiquid", "CMixtureLiquid", "CSingleGas", "CMixtureGas"),
+                            "CSingleLiquid", "CMixtureLiquid", "CSingleGas", "CMixtureGas", "CDust"),
 
             new DBColDouble("CriticalTemperature_K", "Tc",
                             "CSingleGas", "CMixtureGas"),
@@ -147,6 +147,9 @@ namespace DB_SQLITE.DBCols
 
             new DBColDouble("HeatCapacityOfLiquid_J_per_kgK", "Cp_liquid",
                             "CSingleGas", "CMixtureGas"),
+
+            new DBColDouble("DustRo_g_per_m3", "DustRo",
+                            "CDust"),
 
             new DBColText("AboutSubstance","",
                             "CSingleLiquid", "CMixtureLiquid", "CSingleGas", "CMixtureGas", "CSolid", "CDust","Wiki"),

@@ -1,13 +1,10 @@
 using telrara;
 using telrara.Common;
 using telrara.Controls.PropertyEditors;
-using telrara.MVVM.Commands;
 using telrara.Objects;
 using zennoren.BaseClasses;
 using zennoren.Controls.Single.Dialogs;
-using zennoren.Messages;
 using zennoren.Objects;
-using zennoren.Objects.Burnable;
 using zennoren.Objects.Properties;
 using System;
 using System.Collections.Generic;

@@ -6,8 +6,6 @@ using telrara.Helpers;
 using telrara.Objects;
 using zennoren.BaseClasses;
 using zennoren.Controls.PropertyEditor;
-using zennoren.Controls.RendererPropertyEditor;
-using zennoren.Controls.Settings;
 using zennoren.Maps;
 using System;
 using System.Collections.Generic;
@@ -34,6 +32,17 @@ namespace zennoren.Controls
 
 
 		private readonly ConfigBusBuffer ConfigBusBuffer;
+        /// <summary> The controls of the type in the element's logical tree (the element too); the tree is there before the window is shown. </summary>
+        private static List<T> GetControlsByType<T>(DependencyObject element) where T : DependencyObject
+        {
+            var found = new List<T>();
+            if (element is T control)
+                found.Add(control);
+            foreach (var child in LogicalTreeHelper.GetChildren(element).OfType<DependencyObject>())
+                found.AddRange(GetControlsByType<T>(child));
+            return found;
+        }
+
         public SettingsDialog()
         {
             InitializeComponent();
@@ -105,13 +114,13 @@ namespace zennoren.Controls
 			DialogResult = true;
 			Close();
 
-			MessageBus.sendMessage((long)MessageType.ResetSettings);
+			MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.GLOBAL_APP_OPTIONS_UPDATED);
 
 			// Object colours are re-sent only when a legend sub-dialog reported a change, because
 			// ResetSettings alone does not push them.
 			if (IsLegendSettingsChanged)
 			{
-				var q = new CQuery((int)MessageType.UpdateObjectColors, "ObjectColors", ConfigBusBuffer.ObjectColors);
+				var q = new CQuery((int)zennoren.Info.ZennoRenQueryCode.APPLY_OBJECT_COLORS_TO_ALL_OBJECTS, "ObjectColors", ConfigBusBuffer.ObjectColors);
 				MessageBus.sendQuery(q);
 			}
 		}
@@ -212,7 +221,7 @@ namespace zennoren.Controls
 
         private void btnApplyAllObjectColors(object sender, RoutedEventArgs e)
         {
-            CQuery q = new CQuery((int)MessageType.UpdateObjectColors, "ObjectColors", ConfigBusBuffer.ObjectColors);
+            CQuery q = new CQuery((int)zennoren.Info.ZennoRenQueryCode.APPLY_OBJECT_COLORS_TO_ALL_OBJECTS, "ObjectColors", ConfigBusBuffer.ObjectColors);
             MessageBus.sendQuery(q);
         }
 
@@ -265,13 +274,13 @@ namespace zennoren.Controls
                     models.Add(name, value);
                 }
             }
-            var q = new CQuery((int)MessageType.UpdateObject3DModels, "3DModels", models);
+            var q = new CQuery((int)zennoren.Info.ZennoRenQueryCode.APPLY_3DMODELS_TO_ALL_OBJECTS, "3DModels", models);
             MessageBus.sendQuery(q);
         }
 
         private void btnImport3DModelInstrument_Click(object sender, RoutedEventArgs e)
         {
-            MessageBus.sendMessage((long)MessageType.Edit3DLibrary, "Import3DModelInstrument");
+            MessageBus.sendMessage(MessageDefinitions.RunInstrument, "Import3DModelInstrument");
             // The library lists are rebuilt after the import message returns, and each list
             // property is raised so the combos pick up new files.
             ConfigBusBuffer.UpdateLibrary3DModelsFiles();

@@ -34,9 +34,9 @@ namespace zennoren.DB_SQLITE
 
         string GetFullPathDB(string db_path)
         {
-            // The parts are joined with a backslash, so db_path is expected without a trailing
-            // separator. For example, "C:\data" gives "C:\data\Climate.db".
-            return db_path + "\\" + DBFileName;
+            // The parts are joined with this system's separator (a backslash on Windows), so db_path
+            // is expected without a trailing separator. For example, "C:\data" gives "C:\data\Climate.db".
+            return System.IO.Path.Combine(db_path, DBFileName);
         }
 
         /// <summary>

@@ -36,5 +36,25 @@ namespace zennoren.Info
 		TEMP_ENTITY_DELETED,
 		/// <summary> the program's options stored in the config were changed </summary>
 		GLOBAL_APP_OPTIONS_UPDATED,
+		/// <summary> draw the chart of the argument for the report and save its image (CReportGenerator -> CObjectReportView) </summary>
+		SAVE_CHART,
+		/// <summary> draw the event-tree diagram of the argument incident for the report and save its image </summary>
+		SAVE_DIAGRAM,
+		/// <summary> deselect the graphic instrument whose type name is the argument </summary>
+		INSTRUMENT_DESELECT,
+		/// <summary> a graphic instrument was deactivated </summary>
+		INSTRUMENT_DEACTIVATED,
+		/// <summary> a calculation or a placement that changes the results ended (AddLoadingInstrument) </summary>
+		CALCULATION_FINISHED,
+		/// <summary> a property editor could not take the typed value and asks for the focus on its property (argument: the property) </summary>
+		PROPERTY_EDITOR_NEEDS_FOCUS,
+		/// <summary> the argument list gets the tree node to select when the deleted cursor object goes (DeleteObjectExecutor) </summary>
+		GET_NEXT_BROWSE_TREE_CURSOR_OBJECT_WHEN_CURSOR_IS_DELETED,
+		/// <summary> hide the description labels of all objects (before a calculation or a report) </summary>
+		HIDE_ALL_OBJECTS_DESCRIPTIONS,
+		/// <summary> check that the project's substances are in the substance databases and offer to copy the missing ones (CopySubstanceToDBExecutor; to be sent after a project is opened) </summary>
+		CHECK_EXISTANCE_OF_SUBSTANCE_IN_PROJECT_AND_DB,
+		/// <summary> cancel the running long operation (ReportCreateExecutor stops the report) </summary>
+		CANCEL_CURRENT_OPERATION,
 	}
 }

@@ -44,6 +44,24 @@ namespace zennoren.Info
 		CHANGE_POLYLINE_LENGTH,
 		/// <summary> re-query the risk area of influence of "Object" after it changed (undo/redo) </summary>
 		GET_RISK_AREA_OF_INFLUENCE,
+		/// <summary> refill the substance grid before substances are deleted (DeleteObjectExecutor; no handler yet) </summary>
+		FILL_SUBSTANCE_GRID,
+		/// <summary> rename the children of "Object" after its geometry was edited (CEditVertexInstrument) </summary>
+		RENAME_CHILDREN,
+		/// <summary> re-create the standard incidents of the pipeline "Object" (no handler yet) </summary>
+		REARRANGE_STANDARD_INCIDENTS,
+		/// <summary> compute the fractions of the gas main line "Object" (no handler yet) </summary>
+		CALCULATE_FRACTIONS,
+		/// <summary> compute the standard (NOR) value of the gas apparatus "Object" (no handler yet) </summary>
+		CALC_NOR_VALUE,
+		/// <summary> ask whether the people group's IDF is in use (no handler yet) </summary>
+		IS_IDF_USED,
+		/// <summary> the document is about to change (no handler yet) </summary>
+		DOCUMENT_CHANGE_REQUEST,
+		/// <summary> "Object" changed by the user (no handler yet) </summary>
+		OBJECT_CHANGED,
+		/// <summary> create the parameters dock panel of the scenario manager (no handler yet) </summary>
+		CREATE_PARAMETERS_DOCK_PANEL,
     /// <summary>
     /// End marker. Keep it last so ranges can be checked against First and Last.
     /// </summary>

@@ -8,41 +8,10 @@ using telrara.Executors;
 using System.Linq;
 using System.Collections.Generic;
 using zennoren.Objects;
-using telrara.Answers;
 using telrara.Helpers;
 using zennoren.Objects.Properties;
 using System.Windows;
-using zennoren.Objects.Вrigades;
-using zennoren.Objects.Flows;
-using zennoren.BaseClasses.Sensors;
-using zennoren.BaseClasses.Flows;
-using zennoren.BaseClasses.Flows.Liquids;
-using zennoren.BaseClasses.Рisks.ProtectiveActions;
-using zennoren.BaseClasses.Zones.Village;
-using zennoren.BaseClasses.Fluids;
-using zennoren.BaseClasses.Pipes;
-using zennoren.BaseClasses.Chains;
-using zennoren.BaseClasses.Weather;
-using zennoren.BaseClasses.SceneryObjects;
-using zennoren.Objects.Infection;
-using zennoren.BaseClasses.Vessels;
-using zennoren.BaseClasses.Exploration;
-using zennoren.BaseClasses.Мобильная_группа_пожаротушения;
-using zennoren.BaseClasses.Зона_поражения;
-using zennoren.BaseClasses.Evacuation_zone;
-using zennoren.BaseClasses.Знаки_безопасности.Plan_evakuatsii;
-using zennoren.BaseClasses.Personnel;
-using zennoren.BaseClasses.Brigades;
-using zennoren.Objects.RiskCell;
-using zennoren.BaseClasses.Car;
-using zennoren.BaseClasses.Токсическое_поражение;
-using zennoren.BaseClasses.Pollution;
-using zennoren.BaseClasses.Известь;
-using zennoren.BaseClasses.VirtualScenery_objects;
-using zennoren.Backup;
 using System;
-using zennoren.BaseClasses.Transportation;
-using zennoren.BaseClasses.Thermal_defeat;
 using zennoren.BaseClasses.Graphic;
 using devDept.Geometry;
 using devDept.Eyeshot.Entities;
@@ -89,7 +58,7 @@ namespace zennoren.Instruments
             if(tbutton != null) tbutton.IsChecked = true;
             // Risk display is hidden and drawn risks removed while creating objects.
             ConfigBus.setParameter("IsRiskVisible", false);
-            MessageBus.sendMessage(MsgDef.RESP_DeleteRisk, null);
+            MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.EYESHOTVIEWPORTLAYOUT_UPDATE_SELECTED_ENTITY, null);
         }
 
         protected virtual void Deactivate()
@@ -114,7 +83,7 @@ namespace zennoren.Instruments
             {
                 Cancel();
                 e.Handled = true;
-                MessageBus.sendMessage(telrara.Buses.MsgDef.REQ_Idle);
+                MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.EYESHOTVIEWPORTLAYOUT_INVALIDATE);
             }
         }
 
@@ -170,7 +139,7 @@ namespace zennoren.Instruments
             _is_draw_overlay = true;
             // Overlay color comes from configuration, defaulting to orange.
             _wireframeColor =
-                Color.FromArgb(ConfigBus.getParameter<int>(ParamDef.EditVertexWireframeColor,
+                Color.FromArgb(ConfigBus.getParameter<int>("EditVertexWireframeColor",
                     Color.Orange.ToArgb()));
         }
 
@@ -191,9 +160,9 @@ namespace zennoren.Instruments
                         var objects = CreateObjects();
                         var zone = objects.Find(obj => obj is zennoren.BaseClasses.Zones.IZone) as zennoren.BaseClasses.Zones.IZone;
                         if (zone != null)
-                            MessageBus.sendQuery(MsgDef.REQ_DeleteTempEntity);
+                            MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.DELETE_TEMP_ENTITY);
                         else if (objects.Count > 0)
-                            MessageBus.sendMessage(MsgDef.REQ_Idle);
+                            MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.EYESHOTVIEWPORTLAYOUT_INVALIDATE);
 
                         // Must run before vertices are cleared, since it reads them.
                         Move3DModelToCenter(objects);
@@ -225,7 +194,7 @@ namespace zennoren.Instruments
             var currentCenter3D = new Point3D((minX + maxX) / 2, (minY + maxY) / 2, 0);
             foreach (var obj in objects)
             {
-                if (obj.getProperty(Names.Location3DModel) is zennoren.Objects.Properties.CPoint3DProperty property)
+                if (obj.getProperty("Location3DModel") is zennoren.Objects.Properties.CPoint3DProperty property)
                 {
                     property.setValue(currentCenter3D);
                 }
@@ -345,13 +314,13 @@ namespace zennoren.Instruments
         protected void DeleteObject(IObject obj)
         {
             // Deletion runs without a confirmation dialog and outside undo history.
-            CQuery query = new CQuery(MsgDef.REQ_DeleteObject, Names.messageObject, obj);
-            query.setParameter(Names.IsShowQueryDialog, false);
-            query.setParameter(Names.IsChangeCursorAfterDeleting, true);
-            query.setParameter(Names.IsLockUndo, true);
+            CQuery query = new CQuery((int)telrara.Data.CQueryType.DELETE_OBJECT, "Object", obj);
+            query.setParameter("IsShowQueryDialog", false);
+            query.setParameter("IsChangeCursorAfterDeleting", true);
+            query.setParameter("IsLockUndo", true);
             MessageBus.sendQuery(query);
 
-            MessageBus.sendMessage(MsgDef.REQ_Idle);
+            MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.EYESHOTVIEWPORTLAYOUT_INVALIDATE);
         }
         /// <summary>
         /// Добавляем объектам вещество по умолчанию
@@ -519,18 +488,18 @@ namespace zennoren.Instruments
         {
             // When Escape disables instruments and repeat was requested, the instrument is
             // deselected by type name instead of staying active.
-            if (ConfigBus.getParameter(ParamDef.IsDisabledIntrumentByEscape, false) && IsRepeatInstrument)
+            if (ConfigBus.getParameter("IsDisabledIntrumentByEscape", false) && IsRepeatInstrument)
             {
                 IsRepeatInstrument = false;
-                if (_linkedButton != null && _linkedButton.IsEnabled)
+                if (_linkedButton is System.Windows.UIElement button && button.IsEnabled)
                 {
                     var instrumentName = GetType().Name;
-                    MessageBus.sendMessage(MsgDef.REQ_Instrument_Deselect,instrumentName);
+                    MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.INSTRUMENT_DESELECT,instrumentName);
                 }
             }
             else
             {
-                MessageBus.sendMessage(MsgDef.RESP_DeleteTempEntity);
+                MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.TEMP_ENTITY_DELETED);
             }
         }
 
@@ -540,8 +509,8 @@ namespace zennoren.Instruments
             // Only the first new object is checked, and only when repeating.
             if (IsRepeatInstrument && objects.Count >0)
             {
-                CQuery query = new CQuery(MsgDef.REQ_CheckNewObjectCorrect);
-                query.setParameter(Names.messageObject,objects[0]);
+                CQuery query = new CQuery((int)zennoren.Info.ZennoRenQueryCode.CHECK_IS_NEW_OBJECT_CORRECT);
+                query.setParameter("Object",objects[0]);
                 query.setParameter("MainObject", GetMainObjectCheckCorrect());
                     
                 MessageBus.sendQuery(query);

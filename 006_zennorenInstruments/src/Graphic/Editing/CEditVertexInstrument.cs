@@ -1,5 +1,4 @@
 using telrara;
-using telrara.Attributes;
 using telrara.Buses;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
@@ -333,7 +332,7 @@ namespace zennoren.Instruments.Graphic.Editing
 								_object.Vertices[index] = mouseLocation;
 							}
 
-							MessageBus.sendQuery((ushort)query_codes.renameChildrens, "Object", _object);
+							MessageBus.sendQuery((int)zennoren.Info.ZennoRenQueryCode.RENAME_CHILDREN, "Object", _object);
 
 							if (_object != null)
 							{
@@ -377,7 +376,7 @@ namespace zennoren.Instruments.Graphic.Editing
 			}
 
 			_edit_vertex_index = -1;
-			MessageBus.sendMessage((ushort)app_command_codes.refresh);
+			MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.EYESHOTVIEWPORTLAYOUT_INVALIDATE);
 		}
 
 		public override void OnDoubleClick(MouseButton button, Point3D a)

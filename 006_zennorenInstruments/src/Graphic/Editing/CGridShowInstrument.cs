@@ -24,7 +24,7 @@ namespace zennoren.Instruments.Graphic.Editing
 
 		public override void select()
 		{
-			MessageBus.sendMessage((ushort)app_command_codes.updateGrid);
+			MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.EYESHOTVIEWPORTLAYOUT_GRID_CHANGE);
 		}
 	}
 }

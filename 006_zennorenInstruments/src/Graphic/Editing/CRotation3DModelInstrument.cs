@@ -9,10 +9,8 @@ using devDept.Geometry;
 using devDept.Graphics;
 using zennoren.BaseClasses.Apparates;
 using zennoren.BaseClasses.Zones;
-using zennoren.Commands.Risks;
 using System;
 using System.Windows.Input;
-using telrara.Language;
 
 namespace zennoren.Instruments.Graphic.Editing
 {

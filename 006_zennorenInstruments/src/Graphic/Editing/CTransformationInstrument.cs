@@ -13,7 +13,6 @@ using zennoren.BaseClasses.Apparates;
 using zennoren.BaseClasses.Calculation;
 using zennoren.BaseClasses.Graphic;
 using zennoren.BaseClasses.Zones;
-using zennoren.Instruments.Query;
 using System;
 using System.Collections.Generic;
 using System.Linq;

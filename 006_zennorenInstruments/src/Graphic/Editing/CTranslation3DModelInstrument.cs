@@ -1,13 +1,11 @@
 using telrara.Buses;
 using telrara.Helpers;
 using telrara.Instruments;
-using telrara.Language;
 using telrara.Objects;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using zennoren.BaseClasses.Apparates;
 using zennoren.BaseClasses.Zones;
-using zennoren.Commands.Risks;
 using System;
 using System.Windows.Input;
 using telrara.Model;

@@ -26,7 +26,7 @@ namespace zennoren.BaseClasses.Calculation
 
     public interface IDanger : IRiskObject, ICalculatingObject, telrara.Objects.IObject, ICloneable, IGraphicObject, ISelectedEntityObject, IImagedObject, IReportingObject, ILineChartObject, IChartObject
     {
-        (double Value, double R)[] DangerValues { get; }
+        (double Distance, double heatFlux)[] DangerValues { get; }
         Dictionary<BaseClasses.Results.IParametricResult, string> TableContentForParametricResults { get; }
 
         double CiviliansDeadCount { get; }
@@ -39,7 +39,7 @@ namespace zennoren.BaseClasses.Calculation
         /// <summary>
         /// Heat flux pairs of value and distance, keyed by a double for each wind case.
         /// </summary>
-        Dictionary<double, (double Value, double R)[]> HeatFluxValuesByWind { get; }
+        Dictionary<double, (double X, double Q)[]> HeatFluxValuesByWind { get; }
 
         /// <summary>
         /// Wind state whose field is currently shown; the values match the keys of

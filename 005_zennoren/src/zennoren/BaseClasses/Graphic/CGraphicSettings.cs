@@ -55,8 +55,11 @@ namespace zennoren.BaseClasses.Graphic
             // A smooth legend uses one colour per range; otherwise the table is expanded by the
             // helper so that it shows discrete steps.
             return IsSmooth ?
-                    LegendRanges.Select(r => r.Color).ToArray() :
+                    LegendRanges.Select(color).ToArray() :
                     Utils.GetColorTable(LegendRanges).ToArray();
+            // A named function, not a lambda: the class's shared lambda holder then keeps no WPF
+            // type, so the legend loads where WPF does not (the calculations under Mono).
+            System.Windows.Media.Color color(LegendRange r) => r.Color;
         }
 
         /// <summary>

@@ -3,10 +3,20 @@ using zennoren.Properties;
 
 namespace zennoren.BaseClasses.People
 {
+    /// <summary>
+    /// Explicit values keep Staff at 0 and Civilian at 1, so saved data and numeric comparisons stay
+    /// stable if members are reordered.
+    /// </summary>
     public enum EPeopleCategory
     {
         Staff = 0,
-        Civilian = 1
+        Civilian = 1,
+        // Other names the code uses for the same two categories (the group's editor offers only these two).
+        Worker = Staff,
+        SpecialTeamStuff = Civilian, // the report shows its head count, which only civilian groups have
+        Visitors = Civilian,
+        Civilians = Civilian,
+        Static = Civilian
     }
 
     /// <summary>

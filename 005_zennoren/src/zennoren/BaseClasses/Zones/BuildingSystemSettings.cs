@@ -54,7 +54,13 @@ namespace zennoren.BaseClasses.Zones
         /// <summary>
         /// Принимать последнюю стадию полного разрушения всех зданий
         /// </summary>
-        IndependentProcessing
+        IndependentProcessing,
+
+        // The ways the building's systems are joined (CIndustrialBuilding's D formula for each).
+        Serial,
+        SmokeParallel,
+        FireSensorParallel,
+        SupressParallel
     }
 
     /// <summary>
@@ -75,10 +81,16 @@ namespace zennoren.BaseClasses.Zones
         }
     }
 
+    /// <summary>
+    /// Selects which evacuation formula is used: Formula6 or Formula78.
+    /// </summary>
     public enum EvacFormula
     {
         Formula6,
-        Formula78
+        Formula78,
+        // The names the building's option uses: simple is formula 6, complex formulas 7 and 8.
+        Simple = Formula6,
+        Complex = Formula78
     }
 
     public static class EvacFormulaExt

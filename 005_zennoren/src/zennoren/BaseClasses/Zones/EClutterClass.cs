@@ -5,6 +5,7 @@ namespace zennoren.BaseClasses.Zones
 {
     /// <summary>
     /// Класс загроможденности
+    /// Explicit values from 1 to 4 let the class number be used directly; there is no member for 0.
     /// </summary>
     public enum EClutterClass
     {
@@ -15,15 +16,20 @@ namespace zennoren.BaseClasses.Zones
         /// <summary>
         /// Класс пространства 2
         /// </summary>
-        cc2,
+        cc2 = 2,
         /// <summary>
         /// Класс пространства 3
         /// </summary>
-        cc3,
+        cc3 = 3,
         /// <summary>
         /// Класс пространства 4
         /// </summary>
-        cc4
+        cc4 = 4,
+        // Names the industrial zone's editor uses for the four classes.
+        Open = cc1,
+        LowGrowingandScientificPlants = cc2,
+        ClutterClassesForest = cc3,
+        DenseForest = cc4
     }
 
     public static class EClutterClassExtensions

@@ -5,25 +5,28 @@ namespace zennoren.BaseClasses.Zones
 {
     /// <summary>
     /// Тип грунта
+    /// UserDefined (3) means the ground properties are entered by hand rather than taken from a
+    /// preset type.
     /// </summary>
     public enum EGroundType
     {
         /// <summary>
         /// Грунт неподготовленный
         /// </summary>
-        RawGround,
+        RawGround = 0,      // оголенный грунт
         /// <summary>
         /// Грунт подготовленный
         /// </summary>
-        ClearGround,
+        ClearGround = 1,    // чистая грунтовая поверхность (обработанная грунтовая поверхность)
         /// <summary>
         /// Бетон
         /// </summary>
-        Concrete,
+        Concrete = 2,       // бетонное покрытие
         /// <summary>
         /// Вычисленный коэффициент
         /// </summary>
-        UserDefined
+        UserDefined = 3,
+        UserDefinedGroundType = UserDefined // the name the industrial zone uses
     }
 
     public static class EGroundTypeExtensions

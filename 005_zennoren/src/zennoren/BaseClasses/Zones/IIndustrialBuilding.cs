@@ -19,5 +19,7 @@ namespace zennoren.BaseClasses.Zones
 		/// Before this is true, PotentialRiskInBuilding should not be read as a valid result.
 		/// </summary>
 		bool IsPotentialRiskCalculated {get;}
+		/// <summary> LaTeX of the building's potential risk calculation (report appendix). </summary>
+		string LatexCode {get;}
   }
  }

@@ -3,7 +3,7 @@ namespace zennoren.BaseClasses.Zones
     /// <summary>
     /// A polygon zone of the industrial site (boundary, building) with its Polygon and Square.
     /// </summary>
-    public interface IIndustrialPolygonZone : IPolygonObject
+    public interface IIndustrialPolygonZone : IPolygonZone
     {
     }
 }

@@ -1,5 +1,4 @@
 using telrara.Objects;
-using telrara.Projects;
 using System.CodeDom;
 
 namespace zennoren.Controls.Dialogs

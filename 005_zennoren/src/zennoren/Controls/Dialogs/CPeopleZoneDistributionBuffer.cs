@@ -3,7 +3,6 @@ using zennoren.BaseClasses.Zones;
 using zennoren.Properties;
 using System;
 using System.Windows.Controls;
-using zennoren.BaseClasses.Events;
 
 namespace zennoren.Controls.Dialogs
 {

@@ -226,7 +226,7 @@ namespace zennoren.Controls.Dialogs
 
                 // лат/лон - об координаты - чтобы не отображалась кнопка, если объект на плоскости, что невозможно определить город
                 bool flagPlane = false;
-                CQuery query = new CQuery((int)EQueryKey.TOPOLOGY_INFO);
+                CQuery query = new CQuery((int)zennoren.Info.ZennoRenQueryCode.GET_MAP_COORDINATES);
                 MessageBus.sendQuery(query);
                 if (query.ResultCode == telrara.Info.ResultCode.QUERY_RESULT)
                 {
@@ -359,7 +359,7 @@ namespace zennoren.Controls.Dialogs
         private void ButtonAutoCity_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             //1) Получение через инфо запрос лат, лон
-            CQuery query = new CQuery((int)EQueryKey.TOPOLOGY_INFO);
+            CQuery query = new CQuery((int)zennoren.Info.ZennoRenQueryCode.GET_MAP_COORDINATES);
             MessageBus.sendQuery(query);
             if (query.ResultCode == telrara.Info.ResultCode.QUERY_RESULT)
             {

@@ -5,10 +5,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using zennoren.DemoD01;
-using zennoren.DemoD01.Calculation;
-using zennoren.projects.DemoD01;
-using zennoren.projects.DemoD01.BaseClasses;
 using System.Data.SQLite;
 
 namespace zennoren.Controls.Dialogs
@@ -28,6 +24,43 @@ namespace zennoren.Controls.Dialogs
             Result = null;
             refresh();
 		}
+
+        /// <summary>
+        /// Fills the grid with the rows of the table that the selected tab names (its x:Name), read
+        /// from the host window's DBFilePath, else from the substance base; each column goes to the
+        /// Customer property of its name. A missing file or table leaves the grid empty.
+        /// </summary>
+        public void refresh()
+        {
+            var tab = tabControl?.SelectedItem as TabItem;
+            var rows = new System.Collections.Generic.List<Customer>();
+            var path = (OwnerWindow as DBFlammableSubstancesDialogWindow)?.DBFilePath;
+            if (string.IsNullOrEmpty(path))
+                path = telrara.Common.CCommonFunctions.getFullFileNameFromCommonApp(@"db\ZennoRen.db");
+            if (tab != null && System.IO.File.Exists(path))
+            {
+                try
+                {
+                    using (var connection = new SQLiteConnection("Data Source=" + path + ";Read Only=True"))
+                    {
+                        connection.Open();
+                        using (var command = new SQLiteCommand("select * from [" + tab.Name + "]", connection))
+                        using (var reader = command.ExecuteReader())
+                            while (reader.Read())
+                            {
+                                var row = new Customer();
+                                for (int i = 0; i < reader.FieldCount; i++)
+                                    typeof(Customer).GetProperty(reader.GetName(i))?.SetValue(row, Convert.ToString(reader.GetValue(i), System.Globalization.CultureInfo.InvariantCulture));
+                                rows.Add(row);
+                            }
+                    }
+                }
+                catch (SQLiteException)
+                {
+                }
+            }
+            dataGrid.ItemsSource = rows;
+        }
 
 		DataGridColumn getColumnByName(DataGrid dataGrid, string name)
 		{
@@ -51,7 +84,7 @@ namespace zennoren.Controls.Dialogs
 		IObject createObjectByClassName(string className)
 		{
 			var query01 = new telrara.Executors.CQuery(
-				(int)eLocalQueries.eCreateObjectByClassName);
+				(int)telrara.Data.CQueryType.CREATE_OBJECT);
 			query01.setParameter("ClassName", className);
 			telrara.Buses.MessageBus.sendQuery(query01);
 			var obj = query01.getParameter<IObject>("Object", null);

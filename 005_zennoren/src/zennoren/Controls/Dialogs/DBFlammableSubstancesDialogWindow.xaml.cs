@@ -31,7 +31,7 @@ namespace zennoren.Controls.Dialogs
             // because both close through it.
             dlgDB.OwnerWindow = this;
             dlgDB.refresh();
-            telrara.Buses.MessageBus.sendQuery((int)eGlobalQueries.eSetWindowToMenuOnTop, "Window", this);
+            telrara.Buses.MessageBus.sendQuery((int)telrara.Data.CQueryType.SET_WINDOW_TO_MENU_ON_TOP, "Window", this);
         }
 
 		private void Button_Click(object sender, RoutedEventArgs e)

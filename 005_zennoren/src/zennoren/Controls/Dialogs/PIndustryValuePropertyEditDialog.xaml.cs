@@ -191,10 +191,10 @@ namespace zennoren.Controls.Dialogs
                         if (model != null)
                             model.getFirstObject<IFactory>()?.getDirectChildCast<IPeopleManager>()?.Clear();
 
-                        MessageBus.sendMessage((int)ZennoRenPresentationMessages.UpdateOwnerObjectView, this);
+                        MessageBus.sendMessage(MessageDefinitions.ModelChanged, this);
                         // актуализируем информацию об объекте, выбранном в результате деревьев
                         // выкидываем выделение, чтобы обновить информацию в таблице свойств
-                        MessageBus.sendMessage((int)EventMessages.ObjectSelected, this);
+                        MessageBus.sendMessage(MessageDefinitions.CursorChanged, this);
                     }
                 }
                 else

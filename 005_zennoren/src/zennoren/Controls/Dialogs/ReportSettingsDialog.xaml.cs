@@ -80,7 +80,7 @@ namespace zennoren.Controls.Dialogs
                     DialogResult = true;
                     Close();
                     // и вызываем создание отчета
-                    MessageBus.sendQuery((int)EventMessages.GenerateDOCX, "FileName", saveFileDialog.FileName);
+                    MessageBus.sendQuery((int)zennoren.Info.ZennoRenQueryCode.CREATE_REPORT, "FileName", saveFileDialog.FileName);
                     return;
                 }
                 else
@@ -119,7 +119,7 @@ namespace zennoren.Controls.Dialogs
                     DialogResult = true;
                     Close();
                     // и вызываем создание отчета
-                    MessageBus.sendQuery((int)EventMessages.GenerateTitlePageDOCX, "FileName", saveFileDialog.FileName);
+                    MessageBus.sendQuery((int)zennoren.Info.ZennoRenQueryCode.CREATE_REPORT_TITLEPAGE, "FileName", saveFileDialog.FileName);
                     return;
                 }
                 else

@@ -48,7 +48,7 @@ namespace zennoren.Controls.Dialogs
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            telrara.Buses.MessageBus.sendQuery((int)telrara.eGlobalQueries.eSetWindowToMenuOnTop, "Window", this);
+            telrara.Buses.MessageBus.sendQuery((int)telrara.Data.CQueryType.SET_WINDOW_TO_MENU_ON_TOP, "Window", this);
         }
 
         private void Window_PreviewKeyDown(object sender, KeyEventArgs e)

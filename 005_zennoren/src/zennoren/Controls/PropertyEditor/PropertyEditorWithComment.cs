@@ -124,7 +124,7 @@ namespace zennoren.Controls.PropertyEditor {
                             _linkedProperty.onValueChangedByUser();
                             SetValue(TextProperty, Value);
                         } else {
-                            MessageBus.sendMessage(MessageType.MT_PROPERTYEDITORCONTROLNEEDSFOCUS, _linkedProperty);
+                            MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.PROPERTY_EDITOR_NEEDS_FOCUS, _linkedProperty);
                         }
                     }
                 }

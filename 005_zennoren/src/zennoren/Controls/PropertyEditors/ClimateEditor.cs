@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using zennoren.Objects;
 
 namespace zennoren.Controls.PropertyEditors
 {

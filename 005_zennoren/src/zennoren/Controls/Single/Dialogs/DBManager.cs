@@ -97,7 +97,9 @@ namespace zennoren.Controls.Single.Dialogs
         /// </summary>
         private void check_and_convert_db() 
         {
-            using (SQLiteConnection dbConnection = new SQLiteConnection("Data Source=" + Path + ";Version=3;UseUTF16Encoding=True;"))
+            // Only column names are read here, so no UTF-16 (with it, reading a pragma's rows fails in the
+            // Linux build of SQLite.Interop).
+            using (SQLiteConnection dbConnection = new SQLiteConnection("Data Source=" + Path + ";Version=3;"))
             {
                 dbConnection.Open();
 

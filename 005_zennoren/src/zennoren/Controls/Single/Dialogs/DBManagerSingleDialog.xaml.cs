@@ -15,8 +15,6 @@ using telrara.Model;
 using telrara.Executors;
 using telrara.Objects;
 using zennoren.Objects;
-using telrara.Drawing;
-using telrara.Dialogs;
 
 namespace zennoren.Controls.Single.Dialogs
 {
@@ -36,7 +34,7 @@ namespace zennoren.Controls.Single.Dialogs
                 _dbpath = value;
                 if (_db_manager == null)
                 {
-                    _db_manager = new DBManager() { IsUserDB = false };
+                    _db_manager = new zennoren.DBManager() { IsUserDB = false };
                 }
                 _db_manager.close();
                 _db_manager.Path = _dbpath;
@@ -52,7 +50,7 @@ namespace zennoren.Controls.Single.Dialogs
                 _db_user_path = value;
                 if (_db_user_manager == null)
                 {
-                    _db_user_manager = new DBManager() { IsUserDB = true };
+                    _db_user_manager = new zennoren.DBManager() { IsUserDB = true };
                 }
                 _db_user_manager.close();
                 _db_user_manager.Path = _db_user_path;
@@ -60,8 +58,8 @@ namespace zennoren.Controls.Single.Dialogs
             }
         }
 
-        private DBManager _db_manager = null;
-        private DBManager _db_user_manager = null;
+        private zennoren.DBManager _db_manager = null;
+        private zennoren.DBManager _db_user_manager = null;
         public DBManagerSingleDialog()
         {
             InitializeComponent();
@@ -80,7 +78,7 @@ namespace zennoren.Controls.Single.Dialogs
         /// </summary>
         private void Create_Button_Click(object sender, RoutedEventArgs e)
         {
-            DBManager db_user_manager = _db_user_manager;
+            zennoren.DBManager db_user_manager = _db_user_manager;
             string tableName = CurrentTable;
             db_user_manager.CurrentTable = tableName;
             List<KeyValuePair<string, string>> kvp_list = new List<KeyValuePair<string, string>>();
@@ -102,7 +100,7 @@ namespace zennoren.Controls.Single.Dialogs
                 // The list is rebuilt by updateNames, so the new record is found again by
                 // database, table and ID together. The same ID can appear in the built-in database
                 // and in several tables.
-                foreach (DBName item in list_box.Items)
+                foreach (zennoren.Controls.Dialogs.DBName item in list_box.Items)
                 {
                     if (item.IsUser == true && item.TableName == tableName && item.getByName("ID") == new_id)
                     {
@@ -176,7 +174,7 @@ namespace zennoren.Controls.Single.Dialogs
         private string getCurrentValueByName(string name)
         {
             string val = string.Empty;
-            DBName dbn = list_box.SelectedItem as DBName;
+            zennoren.Controls.Dialogs.DBName dbn = list_box.SelectedItem as zennoren.Controls.Dialogs.DBName;
 
             if (dbn != null)
                 val = dbn.getByName(name);
@@ -190,13 +188,13 @@ namespace zennoren.Controls.Single.Dialogs
         /// </summary>
         private void Copy_Button_Click(object sender, RoutedEventArgs e)
         {
-            DBName dbn = list_box.SelectedItem as DBName;
+            zennoren.Controls.Dialogs.DBName dbn = list_box.SelectedItem as zennoren.Controls.Dialogs.DBName;
 
             if (dbn != null)
             {
                 if (!string.IsNullOrEmpty(dbn.TableName))
                 {
-                    DBManager db_user_manager = _db_user_manager;
+                    zennoren.DBManager db_user_manager = _db_user_manager;
                     string tableName = dbn.TableName;
                     db_user_manager.CurrentTable = tableName;
 
@@ -217,7 +215,7 @@ namespace zennoren.Controls.Single.Dialogs
                     db_user_manager.add(kvp_list_target);
                     string new_id = db_user_manager.getLastID();
                     updateNames();
-                    foreach (DBName item in list_box.Items)
+                    foreach (zennoren.Controls.Dialogs.DBName item in list_box.Items)
                     {
                         if (item.IsUser == true && item.TableName == tableName && item.getByName("ID") == new_id)
                         {
@@ -241,7 +239,7 @@ namespace zennoren.Controls.Single.Dialogs
         /// </summary>
         private void DeleteCurrentRecordFromDBUser()
         {
-            DBName dbn = list_box.SelectedItem as DBName;
+            zennoren.Controls.Dialogs.DBName dbn = list_box.SelectedItem as zennoren.Controls.Dialogs.DBName;
 
             if (dbn != null)
             {
@@ -265,7 +263,7 @@ namespace zennoren.Controls.Single.Dialogs
                     // index 3 is selected. On an emptied list the index drops to -1, which clears
                     // the selection.
                     int curInd = list_box.SelectedIndex;
-                    DBManager db_user_manager = _db_user_manager;
+                    zennoren.DBManager db_user_manager = _db_user_manager;
                     db_user_manager.CurrentTable = dbn.TableName;
                     db_user_manager.deleteByID(getCurrentValueByName("ID"));
                     updateNames();
@@ -285,16 +283,16 @@ namespace zennoren.Controls.Single.Dialogs
         /// </summary>
         private void Apply_Button_Click(object sender, RoutedEventArgs e)
         {
-            DBName dbn = list_box.SelectedItem as DBName;
+            zennoren.Controls.Dialogs.DBName dbn = list_box.SelectedItem as zennoren.Controls.Dialogs.DBName;
 
             if (dbn != null)
             {
                 if (dbn.IsUser == true)
                 {
-                    DBManager db_user_manager = _db_user_manager;
+                    zennoren.DBManager db_user_manager = _db_user_manager;
                     db_user_manager.CurrentTable = dbn.TableName;
                     List<KeyValuePair<string, string>> kvp_list = new List<KeyValuePair<string, string>>();
-                    foreach (DBProperty item in properties.Items)
+                    foreach (zennoren.Controls.Dialogs.DBProperty item in properties.Items)
                     {
                         if (item.Key == "Type") continue;
                         if (item.Key == "Subtype") continue;
@@ -307,7 +305,7 @@ namespace zennoren.Controls.Single.Dialogs
 
                     // The selection is lost when updateNames rebuilds the list, so the record is
                     // found again by table and ID.
-                    foreach (DBName item in list_box.Items)
+                    foreach (zennoren.Controls.Dialogs.DBName item in list_box.Items)
                     {
                         if (item.IsUser == true && item.TableName == dbn.TableName && item.getByName("ID") == id)
                         {
@@ -350,10 +348,10 @@ namespace zennoren.Controls.Single.Dialogs
 
             // Column names are registered per table by load_table, so they are reset before
             // reloading.
-            DBName.clearColsNames();
+            zennoren.Controls.Dialogs.DBName.clearColsNames();
 
-            DBNamesItemsSource dbns = new DBNamesItemsSource();
-            DBNamesItemsSource dbns_user = new DBNamesItemsSource();
+            zennoren.Controls.Dialogs.DBNamesItemsSource dbns = new zennoren.Controls.Dialogs.DBNamesItemsSource();
+            zennoren.Controls.Dialogs.DBNamesItemsSource dbns_user = new zennoren.Controls.Dialogs.DBNamesItemsSource();
             foreach (var tableName in CurrentTables)
             {
                 if (!string.IsNullOrEmpty(tableName))
@@ -363,7 +361,7 @@ namespace zennoren.Controls.Single.Dialogs
                 }
             }
 
-            DBNamesItemsSource dbns_all = list_box.ItemsSource as DBNamesItemsSource;
+            zennoren.Controls.Dialogs.DBNamesItemsSource dbns_all = list_box.ItemsSource as zennoren.Controls.Dialogs.DBNamesItemsSource;
             dbns_all.Clear();
 
             // Built-in records come first and user records after them, each group sorted by name.
@@ -381,7 +379,7 @@ namespace zennoren.Controls.Single.Dialogs
         /// Skips a database whose path was never set. The manager's CurrentTable is changed as a
         /// side effect.
         /// </summary>
-        private void load_table(DBNamesItemsSource item_source, DBManager db_manager, string table_name)
+        private void load_table(zennoren.Controls.Dialogs.DBNamesItemsSource item_source, zennoren.DBManager db_manager, string table_name)
         {
             if (db_manager == null) return;
 
@@ -389,11 +387,11 @@ namespace zennoren.Controls.Single.Dialogs
             List<string> cols = db_manager.getAllColsNames();
             List<List<string>> list = db_manager.getAllData();
 
-            DBName.addColsNames(table_name, cols);
+            zennoren.Controls.Dialogs.DBName.addColsNames(cols);
 
             foreach (List<string> item in list)
             {
-                DBName dbn = new DBName(table_name, item) { IsUser = db_manager.IsUserDB };
+                zennoren.Controls.Dialogs.DBName dbn = new zennoren.Controls.Dialogs.DBName(table_name, item) { IsUser = db_manager.IsUserDB };
                 item_source.Add(dbn);
             }
         }
@@ -401,23 +399,23 @@ namespace zennoren.Controls.Single.Dialogs
 
         private void applyFilter(string filterName)
         {
-            DBNamesItemsSource src = list_box.ItemsSource as DBNamesItemsSource;
-            src.applyFilter(filterName);
+            zennoren.Controls.Dialogs.DBNamesItemsSource src = list_box.ItemsSource as zennoren.Controls.Dialogs.DBNamesItemsSource;
+            src.applyFilter(filterName, "", "");
             selectCurrentSubstance();
         }
 
         private void list_box_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            DBName dbn = null;
+            zennoren.Controls.Dialogs.DBName dbn = null;
 
             // The editor panel changes only when exactly one item is added. Built-in records are
             // read-only here.
             if (e.AddedItems.Count == 1)
             {
-                dbn = (DBName)e.AddedItems[0];
+                dbn = (zennoren.Controls.Dialogs.DBName)e.AddedItems[0];
 
                 bool editble = false;
-                DBName dbne = e.AddedItems[0] as DBName;
+                zennoren.Controls.Dialogs.DBName dbne = e.AddedItems[0] as zennoren.Controls.Dialogs.DBName;
                 if (dbne != null)
                 {
                     editble = dbne.IsUser;
@@ -426,7 +424,7 @@ namespace zennoren.Controls.Single.Dialogs
                 pnlEditor.IsEnabled = editble;
             }
 
-            DBPropertyItemsSource src = properties.ItemsSource as DBPropertyItemsSource;
+            zennoren.Controls.Dialogs.DBPropertyItemsSource src = properties.ItemsSource as zennoren.Controls.Dialogs.DBPropertyItemsSource;
             src.Clear();
 
             if (dbn != null)
@@ -445,14 +443,14 @@ namespace zennoren.Controls.Single.Dialogs
                     if (isStartInsert)
                     {
                         if (!string.IsNullOrEmpty(type))
-                            src.Add(new DBProperty("Type", type, editble));
+                            src.Add(new zennoren.Controls.Dialogs.DBProperty("Type", type, editble));
                         if (!string.IsNullOrEmpty(subtype))
-                            src.Add(new DBProperty("Subtype", subtype, editble));
+                            src.Add(new zennoren.Controls.Dialogs.DBProperty("Subtype", subtype, editble));
                         isStartInsert = false;
                     }
 
                     if (item.Key != "ID")
-                        src.Add(new DBProperty(item.Key, item.Value, editble));
+                        src.Add(new zennoren.Controls.Dialogs.DBProperty(item.Key, item.Value, editble));
 
                     if (item.Key == "Description")
                         isStartInsert = true;
@@ -560,7 +558,7 @@ namespace zennoren.Controls.Single.Dialogs
 
             if (! string.IsNullOrEmpty(CurrentSubstance))
             {
-                foreach (DBName item in list_box.Items)
+                foreach (zennoren.Controls.Dialogs.DBName item in list_box.Items)
                 {
                     if (item.getByName("Name") == CurrentSubstance)
                     {
@@ -589,8 +587,8 @@ namespace zennoren.Controls.Single.Dialogs
         public List<KeyValuePair<string, string>> getSelected()
         {
             List<KeyValuePair<string, string>> kld = new List<KeyValuePair<string, string>>();
-            DBPropertyItemsSource src = properties.ItemsSource as DBPropertyItemsSource;
-            foreach (DBProperty item in src)
+            zennoren.Controls.Dialogs.DBPropertyItemsSource src = properties.ItemsSource as zennoren.Controls.Dialogs.DBPropertyItemsSource;
+            foreach (zennoren.Controls.Dialogs.DBProperty item in src)
             {
                 kld.Add(new KeyValuePair<string, string>(item.Key, item.Value));
             }
@@ -611,7 +609,7 @@ namespace zennoren.Controls.Single.Dialogs
         {
             string tablename = string.Empty;
 
-            DBName dbn = list_box.SelectedItem as DBName;
+            zennoren.Controls.Dialogs.DBName dbn = list_box.SelectedItem as zennoren.Controls.Dialogs.DBName;
             if (dbn != null)
             {
                 tablename = dbn.TableName;

@@ -1,0 +1,9 @@
+namespace zennoren.BaseClasses
+{
+    /// <summary>
+    /// A map image (substrate) placed on the site plan.
+    /// </summary>
+    public interface IMapTerritory : telrara.Objects.IObject
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace zennoren.BaseClasses.Incidents
+{
+    /// <summary>
+    /// A fire at the fittings of a tank.
+    /// </summary>
+    public interface IArmatureFireIncident : IFlowingIncident
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace zennoren.BaseClasses.Incidents
+{
+    /// <summary>
+    /// A fire at a gap (leak) of an apparatus.
+    /// </summary>
+    public interface IGapFireIncident : IFlowingIncident
+    {
+    }
+}

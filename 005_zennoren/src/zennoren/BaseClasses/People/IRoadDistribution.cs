@@ -1,0 +1,9 @@
+namespace zennoren.BaseClasses.People
+{
+    /// <summary>
+    /// People distributed along a road.
+    /// </summary>
+    public interface IRoadDistribution : IPeopleZoneDistribution
+    {
+    }
+}
