@@ -430,10 +430,10 @@ namespace zennoren.Executors
                 // The main database is expected to return at most one row per substance name, and
                 // only rows[0] is used. The user database may return several rows, and each one
                 // gives a candidate value.
-                dbm.getAllData(ref colNames, ref rows, substance.SubstanceName);
+                dbm.getAllData(out colNames, out rows, substance.SubstanceName);
 
                 dbmUser.CurrentTable = table;
-                dbmUser.getAllData(ref userColNames, ref rowsUserDB, substance.SubstanceName);
+                dbmUser.getAllData(out userColNames, out rowsUserDB, substance.SubstanceName);
 
                 var differences = new List<(string propDisplayName, DBCol col, double valueInProject, double valueInDB, List<double> valuesInUserDB)>();
                 for (int i = 0; i < colNames.Count; i++)

@@ -467,19 +467,12 @@ namespace zennoren
             return listObjData;
         }
 
-        public void getAllData(out List<string> colNames, out List<List<string>> data)
-        {
-            colNames = null;
-            data = null;
-            getAllData(ref colNames, ref data, null);
-        }
-
         /// <summary>
         /// The columns that DBSubstancesCols lists for CurrentTable, every value read as text via CAST;
         /// values of double columns are reparsed and written in the current culture. Column order in
         /// each row matches colNames. With a name, only the rows of that substance.
         /// </summary>
-        public void getAllData(ref List<string> colNames, ref List<List<string>> data, string substanceName)
+        public void getAllData(out List<string> colNames, out List<List<string>> data, string substanceName = null)
         {
             List<DBCol> searchCols = DBSubstancesCols.db_cols.Where(x => x.isContain(CurrentTable)).ToList();
 
@@ -605,20 +598,16 @@ namespace zennoren
         /// <returns>id</returns>
         public string getLastID()
         {
-            string id = string.Empty;
-            // Returns the largest ID, not necessarily the last row inserted. An empty table
-            // returns an empty string.
-            string query = "select ID from " + CurrentTable + " order by ID desc limit 1";
-            using (SQLiteCommand cmd = new SQLiteCommand(query, _dbConnection))
+            string resStr = string.Empty;
+            // The largest ID, not necessarily the last row inserted; an empty table gives "0".
+            string sql = "select COALESCE(MAX(ID), 0) AS ID from " + CurrentTable;
+            using (SQLiteCommand cmd = new SQLiteCommand(sql, _dbConnection))
+            using (SQLiteDataReader reader = cmd.ExecuteReader())
             {
-                using (SQLiteDataReader dr = cmd.ExecuteReader())
-                {
-                    if (dr.Read())
-                        id = dr["ID"].ToString();
-                }
+                if (reader.Read())
+                    resStr = reader["ID"].ToString();
             }
-
-            return id;
+            return resStr;
         }
     }
 }

@@ -1,16 +1,20 @@
 using System.Linq;
+using telrara.Buses;
 using telrara.Controllers;
 using telrara.Data;
 using telrara.Model;
 using telrara.Objects;
+using zennoren.BaseClasses;
+using zennoren.BaseClasses.Apparates;
+using zennoren.Objects;
+using zennoren.Tests.Executors;
 using Xunit;
 
 namespace zennoren.Tests.Objects
 {
     /// <summary>
     /// Model objects of 004 created as the program creates them: by class name through the
-    /// CREATE_OBJECT query to the registered executor. (Most of 004 cannot load under Mono: their
-    /// initialize sets WPF-typed members; these tests take the objects that can.)
+    /// CREATE_OBJECT query to the registered executor.
     /// </summary>
     public class ObjectsTests
     {
@@ -19,6 +23,21 @@ namespace zennoren.Tests.Objects
         public ObjectsTests()
         {
             CComponentRegistry.register(new[] { typeof(zennoren.Model.CZennoRenTransactionModel).Assembly, typeof(CTransactionModel).Assembly }, _model, null, null);
+        }
+
+        [Fact]
+        public void ATankCreatedThroughTheFactoryGetsItsPropertiesAndALiquidOfTheSubstanceManager()
+        {
+            ParameterBus.setParameter("Library3DModelsFolder", System.IO.Path.GetTempPath());
+            var m = new ExecutorsModel();
+            var tank = m.add<IObjectWithSetSubstance>("CTankFixedCoverLiquid", m.manager<IApparatesManager>());
+
+            tank.CreateDefaultSubstance();
+
+            var liquid = Assert.IsAssignableFrom<ILiquid>(tank.Substance);
+            Assert.Same(m.manager<ISubstanceManager>(), ((IObject)liquid).getParent());
+            Assert.NotNull(tank.getProperty("Hliquid"));
+            Assert.False(tank.getProperty("V").setValue(-1.0));
         }
 
         [Fact]

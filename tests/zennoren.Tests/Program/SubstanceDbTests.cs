@@ -30,7 +30,7 @@ namespace zennoren.Tests.Program
 
                 List<string> cols = null;
                 List<List<string>> rows = null;
-                db.getAllData(ref cols, ref rows, "Бензин");
+                db.getAllData(out cols, out rows, "Бензин");
 
                 var row = Assert.Single(rows);
                 Assert.Equal(db.getLastID(), row[cols.IndexOf("ID")]);
@@ -40,7 +40,7 @@ namespace zennoren.Tests.Program
                 Assert.Equal(string.Empty, row[cols.IndexOf("BoilingPoint_C")]);
                 Assert.Equal(new[] { "Бензин" }, db.getSubstanceNamesInCurrentTable());
 
-                db.getAllData(ref cols, ref rows, "Керосин");
+                db.getAllData(out cols, out rows, "Керосин");
                 Assert.Empty(rows);
             }
         }

@@ -23,7 +23,7 @@ namespace zennoren.Tests.Views
         [Fact]
         public void AUserRecordIsAddedEditedAndDeletedByItsId()
         {
-            using (var db = new zennoren.Controls.Single.Dialogs.DBManager { Path = Path.Combine(_dir, "ZennoRenUser.db"), IsUserDB = true })
+            using (var db = new zennoren.DBManager { Path = Path.Combine(_dir, "ZennoRenUser.db"), IsUserDB = true })
             {
                 Assert.Equal(string.Empty, db.open());
                 db.CurrentTable = "CSingleLiquid";
