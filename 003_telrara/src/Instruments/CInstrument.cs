@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
+using telrara.Controllers;
 using telrara.Model;
 using telrara.Objects;
 
@@ -12,11 +13,9 @@ namespace telrara.Instruments
     /// select() when one is clicked and, with setCheckCursor(true), is enabled only while
     /// castToParent(current object) gives an object.
     /// </summary>
-    public abstract class CInstrument : IInstrument
+    public abstract class CInstrument : CComponent, IInstrument
     {
-        private readonly List<string> _componentNames = new List<string>();
         private readonly List<object> _controls = new List<object>();
-        protected IModel _model;
         protected object _linkedButton;
         protected object _linkedMenuItem;
         protected string _toolTipText;
@@ -24,33 +23,8 @@ namespace telrara.Instruments
         protected bool _isEnabled = true;
         protected bool _isCheckCursor;
 
-        public IModel Model
-        {
-            get => _model;
-            set => _model = value;
-        }
-
-        public virtual bool isCreatable()
-        {
-            return false;
-        }
-
-        public virtual void initialize()
-        {
-        }
-
         public virtual void select()
         {
-        }
-
-        protected void addComponentName(string name)
-        {
-            _componentNames.Add(name);
-        }
-
-        public List<string> getComponentNames()
-        {
-            return _componentNames;
         }
 
         protected void setToolTip(string resourceKey)
@@ -76,25 +50,13 @@ namespace telrara.Instruments
             return string.IsNullOrWhiteSpace(_hotKeyToolTip) ? text : text + " (" + _hotKeyToolTip + ")";
         }
 
-        public virtual IObject getCurrentObject()
-        {
-            return _model?.Cursor.Object;
-        }
-
-        /// <summary> Makes obj the model's current object. </summary>
-        protected void setCurrentObject(IObject obj)
-        {
-            if (_model != null)
-                _model.Cursor.Object = obj;
-        }
-
         /// <summary> The object this instrument works on for the given current object; null disables it. </summary>
         protected virtual IObject castToParent(IObject obj)
         {
             return obj;
         }
 
-        public virtual void linkWithControl(object control)
+        public override void linkWithControl(object control)
         {
             _controls.Add(control);
             if (control is MenuItem menuItem)
@@ -138,7 +100,7 @@ namespace telrara.Instruments
                 setEnabled(castToParent(getCurrentObject()) != null);
         }
 
-        public virtual void onCursorChanged()
+        public override void onCursorChanged()
         {
             UpdateState();
         }
