@@ -97,7 +97,7 @@ namespace zennoren.Views
             if (oldRecoloringAll == false)
             {
                 ConfigBus.setParameter("SparseArrayTransparency", v);
-                MessageBus.sendMessage(4102, null);
+                MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.EYESHOTVIEWPORTLAYOUT_REGEN_FIELDPOINTS, null);
             }
         }
 

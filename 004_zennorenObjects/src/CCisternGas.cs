@@ -45,7 +45,7 @@ namespace zennoren.Objects
                     OnChangedByUser = (_) =>
                     {
                         OnGeometryChange();
-                        telrara.Buses.MessageBus.sendMessage(4099, null);
+                        telrara.Buses.MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.EYESHOTVIEWPORTLAYOUT_INVALIDATE, null);
                     }
                 }
             );
@@ -54,7 +54,7 @@ namespace zennoren.Objects
             if (prop != null)
                 prop.setOnChangedByUser((_) =>
                 {
-                    OnGeometryChange(); telrara.Buses.MessageBus.sendMessage(4099, null); if (_D < _Hliquid) { Hliquid = _D; telrara.Buses.MessageBus.sendMessage(12, this); }
+                    OnGeometryChange(); telrara.Buses.MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.EYESHOTVIEWPORTLAYOUT_INVALIDATE, null); if (_D < _Hliquid) { Hliquid = _D; telrara.Buses.MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectPropertyChanged, this); }
                 });
 
             addProperty(
@@ -69,7 +69,7 @@ namespace zennoren.Objects
                     },
                     OnChangedByUser = (_) =>
                     {
-                        telrara.Buses.MessageBus.sendMessage(4099, null);
+                        telrara.Buses.MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.EYESHOTVIEWPORTLAYOUT_INVALIDATE, null);
                         // Changing the buried state clears the event tree, so the hazard scenarios
                         // have to be rebuilt after this edit.
                         this.ClearEventsTree();
@@ -135,7 +135,7 @@ namespace zennoren.Objects
                 prop_IsUnderGround.isInReport = _IsUnderGround;
 
             if (IsChangeNotificationEnabled)
-                telrara.Buses.MessageBus.sendMessage(12, this);
+                telrara.Buses.MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectPropertyChanged, this);
         }
 
         protected override void CreatePolygon()

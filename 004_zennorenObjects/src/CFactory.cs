@@ -469,7 +469,7 @@ namespace zennoren.Objects
             // second map.
             if (IsMapExist())
             {
-                var query = new telrara.Executors.CQuery(1, "ClassName", "CMapTerritory");
+                var query = new telrara.Executors.CQuery((int)telrara.Data.CQueryType.CREATE_OBJECT, "ClassName", "CMapTerritory");
                 MessageBus.sendQuery(query);
                 zennoren.BaseClasses.IMapTerritory mapTerritory = query.getParameter<zennoren.BaseClasses.IMapTerritory>("Object", null);
                 if (mapTerritory != null)
@@ -835,7 +835,7 @@ namespace zennoren.Objects
             }
         }
 
-        public CalculationMesh CalcMesh { get; private set; }
+        public CalculationMesh CalcMesh { get; private set; } = new CalculationMesh();
         #endregion ICalculatingObject member
     }
 }

@@ -354,7 +354,7 @@ namespace zennoren.Objects
 
                 // Query 4113 is sent with the new incident after it is fully configured; each
                 // incident sends its own query.
-                var query = new telrara.Executors.CQuery(4113);
+                var query = new telrara.Executors.CQuery((int)zennoren.Info.ZennoRenQueryCode.ADDINCIDENTEVENTSTREE);
                 query.setParameter("Incident", di5);
                 telrara.Buses.MessageBus.sendQuery(query);
             }
@@ -368,7 +368,7 @@ namespace zennoren.Objects
                 di15.PropertyOnWhichDepends = operationsPerYear;
                 di15.UpdateQ();
 
-                var query = new telrara.Executors.CQuery(4113);
+                var query = new telrara.Executors.CQuery((int)zennoren.Info.ZennoRenQueryCode.ADDINCIDENTEVENTSTREE);
                 query.setParameter("Incident", di15);
                 telrara.Buses.MessageBus.sendQuery(query);
             }
@@ -380,7 +380,7 @@ namespace zennoren.Objects
                 destr.PropertyOnWhichDepends = operationsPerYear;
                 destr.UpdateQ();
 
-                var query = new telrara.Executors.CQuery(4113);
+                var query = new telrara.Executors.CQuery((int)zennoren.Info.ZennoRenQueryCode.ADDINCIDENTEVENTSTREE);
                 query.setParameter("Incident", destr);
                 telrara.Buses.MessageBus.sendQuery(query);
             }

@@ -325,7 +325,7 @@ namespace zennoren.Objects
 
             // The message is sent only while change notifications are enabled.
             if (IsChangeNotificationEnabled)
-                telrara.Buses.MessageBus.sendMessage(12, this);
+                telrara.Buses.MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectPropertyChanged, this);
         }
 
         /// <summary>
@@ -477,7 +477,7 @@ namespace zennoren.Objects
                     incident.Qrate = pair.Value;
                     incident.PropertyOnWhichDepends = pPropObject_QLive;
                     incident.UpdateQ();
-                    CQuery query = new CQuery(4113);
+                    CQuery query = new CQuery((int)zennoren.Info.ZennoRenQueryCode.ADDINCIDENTEVENTSTREE);
                     query.setParameter("Incident", incident);
                     MessageBus.sendQuery(query);
                 }
@@ -491,7 +491,7 @@ namespace zennoren.Objects
                 destructionIncident.Qrate = StandardQrate_D;
                 destructionIncident.PropertyOnWhichDepends = pPropObject_QLive;
                 destructionIncident.UpdateQ();
-                CQuery query = new CQuery(4113);
+                CQuery query = new CQuery((int)zennoren.Info.ZennoRenQueryCode.ADDINCIDENTEVENTSTREE);
                 query.setParameter("Incident", destructionIncident);
                 MessageBus.sendQuery(query);
             }

@@ -34,7 +34,7 @@ namespace zennoren.Objects
                 {
                     // After a diameter edit the liquid level is clamped so it never exceeds the
                     // new diameter, e.g. D 8 with Hliquid 10 sets Hliquid to 8.
-                    OnGeometryChange(); telrara.Buses.MessageBus.sendMessage(4099, null); if (_D < _Hliquid) { Hliquid = _D; telrara.Buses.MessageBus.sendMessage(12, this); }
+                    OnGeometryChange(); telrara.Buses.MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.EYESHOTVIEWPORTLAYOUT_INVALIDATE, null); if (_D < _Hliquid) { Hliquid = _D; telrara.Buses.MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectPropertyChanged, this); }
                 });
 
             // Clearing the filter lets any model file be chosen as the 3D override for a sphere,

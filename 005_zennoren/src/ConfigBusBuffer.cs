@@ -259,7 +259,7 @@ using zennoren.BaseClasses.ConfigBusBuffers; namespace zennoren.BaseClasses
             if (model != null)
                 UpdateAutoSaveTimer();
 
-            MessageBus.sendMessage(4122, null);
+            MessageBus.sendMessage((int)zennoren.Info.ZennoRenQueryCode.UPDATE_SELECTED_COLOR_OBJECT, null);
         }
 
         private void UpdateAutoSaveTimer()
@@ -502,7 +502,7 @@ using zennoren.BaseClasses.ConfigBusBuffers; namespace zennoren.BaseClasses
 
                 // Unlike most options, the grid step is written to the store at once, not on Save.
                 ConfigBus.setParameter("GridStep", dValue);
-                MessageBus.sendMessage(4100, null);
+                MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.EYESHOTVIEWPORTLAYOUT_GRID_CHANGE, null);
             }
         }
 

@@ -137,7 +137,7 @@ namespace zennoren.Instruments
 				// vertices ends the tool.
 				IsRepeatInstrument = _vertices.Count > 0;
 				Deactivate();
-				MessageBus.sendMessage(3, null);
+				MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectListChanged, null);
 			}
 		}
 		#endregion

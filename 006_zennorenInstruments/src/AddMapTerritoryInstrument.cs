@@ -49,7 +49,7 @@ namespace zennoren.Instruments
 				var lstObjs = CreateObjects();
 				transModel.SetMemento(lstObjs);
 				// Синхронизируем карты
-				MessageBus.sendQuery(4101);
+				MessageBus.sendQuery((int)zennoren.Info.ZennoRenQueryCode.VALIDATE_PEOPLE_DISTRIBUTION_OBJECTS);
 			}
 		}
 	}

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using telrara.Buses;
+using telrara.Instruments;
 using telrara.Model;
 using telrara.Objects;
 using zennoren.BaseClasses;
@@ -77,7 +78,7 @@ namespace zennoren.Instruments
 							pe.BtnOpenDialog_Click(this, null);
 						}
 					}
-					MessageBus.sendMessage(3, null);
+					MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectListChanged, null);
 				}
 		}
 	}

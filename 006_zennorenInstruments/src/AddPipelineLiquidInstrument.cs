@@ -278,7 +278,7 @@ namespace zennoren.Instruments
                             // right button does not.
                             IsRepeatInstrument = true;
                             Deactivate();
-                            MessageBus.sendMessage(2);
+                            MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ModelChanged);
                             return;
                         }
                     }
@@ -298,7 +298,7 @@ namespace zennoren.Instruments
 
                         IsRepeatInstrument = true;
                         Deactivate();
-                        MessageBus.sendMessage(2);
+                        MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ModelChanged);
                         return;
                     }
                 }
@@ -324,7 +324,7 @@ namespace zennoren.Instruments
 
                 IsRepeatInstrument = false;
                 Deactivate();
-                MessageBus.sendMessage(2);
+                MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ModelChanged);
             }
         }
 

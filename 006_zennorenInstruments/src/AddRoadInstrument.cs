@@ -47,7 +47,7 @@ namespace zennoren.Instruments
 					// A road that is also a zone triggers the same query the map territory tool
 					// uses to synchronise maps.
 					if (obj is IZone)
-						MessageBus.sendQuery(4101);
+						MessageBus.sendQuery((int)zennoren.Info.ZennoRenQueryCode.VALIDATE_PEOPLE_DISTRIBUTION_OBJECTS);
 				}
 			}
 		}

@@ -121,7 +121,7 @@ namespace zennoren.Instruments
 						transModel.SetMemento(lstObjs);
 				}
 				Deactivate();
-				MessageBus.sendMessage(3, null);
+				MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectListChanged, null);
 			}
 		}
 		#endregion

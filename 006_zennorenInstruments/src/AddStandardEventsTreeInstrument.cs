@@ -108,7 +108,7 @@ namespace zennoren.Instruments
                         MessageBox.Show(e.Message, "ZennoRen", MessageBoxButton.OK, MessageBoxImage.Warning);
                         // Queued on the dispatcher so the fault list is shown after the warning
                         // box is dismissed.
-                        Application.Current.Dispatcher.InvokeAsync(() => MessageBus.sendQuery(MessageBusEvents.ShowFaultObjects, "Object", e.FaultObjects));
+                        Application.Current.Dispatcher.InvokeAsync(() => MessageBus.sendQuery((int)zennoren.Info.ZennoRenQueryCode.FOCUS_OBJECT, "Object", e.FaultObjects));
                     }
                 }
             }
@@ -120,7 +120,7 @@ namespace zennoren.Instruments
                 // Runs on every path, including cancellation and errors, before observers are told
                 // that calculation finished.
                 _model?.getFirstObject<IFactory>()?.Clear();
-                MessageBus.sendMessage(BusMessages.CalculationFinished);
+                MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.CALCULATION_FINISHED);
             }
         }
     }

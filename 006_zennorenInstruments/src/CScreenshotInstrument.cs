@@ -109,7 +109,7 @@ namespace zennoren.Instruments
                         // Stores the folder for the open-folder tool, which enables itself only
                         // while this folder exists.
                         ParameterBus.setParameter("LastFolderScreenshot",dir);
-                        MessageBus.sendMessage(9);
+                        MessageBus.sendMessage(telrara.Buses.MessageDefinitions.RedrawScene);
                         if (ConfigBus.getParameter<bool>("OpenFolderAfterCreateScreenshot", false))
                         {
                             System.Diagnostics.Process.Start("explorer.exe", "\"" + dir + "\"");

@@ -51,7 +51,7 @@ namespace zennoren.Instruments
                 Owner = ParameterBus.getParameter<Window>("MainWindow"),
                 Filter = obj => obj is IObjectWithSubstance || obj is IFuelStation || obj is IZone || obj is IResult || obj is IPeopleGroup,
                 SelectObjectAction = obj => MessageBus.sendQuery(
-                    4117, "Object", obj)
+                    (int)zennoren.Info.ZennoRenQueryCode.FOCUS_OBJECT, "Object", obj)
             };
 
             _findObjectsWindow.ShowDialog();

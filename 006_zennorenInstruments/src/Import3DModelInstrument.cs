@@ -2,6 +2,7 @@ using telrara.Buses;
 using telrara.Controls;
 using telrara.Instruments;
 using System.Windows;
+using Import3DModel;
 
 namespace zennoren.Instruments
 {

@@ -36,9 +36,9 @@ namespace zennoren.Instruments
         public override void select()
         {
             base.select();
-            MessageBus.sendMessage((int)ECommonMessageType.HideAllObjectsDescriptions);
+            MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.HIDE_ALL_OBJECTS_DESCRIPTIONS);
 
-            using (var cursorLock = CLockCursor.Lock(_model.Cursor))
+            using (var cursorLock = telrara.Helpers.CLockCursor.Lock(_model.Cursor))
             {
                 var position = _model.getFirstObject<IFactory>();
                 if (position != null)
@@ -99,7 +99,7 @@ namespace zennoren.Instruments
 
                                 // Listeners are told about the new trees only after every object
                                 // succeeded.
-                                MessageBus.sendMessage((int)ECommonMessageType.EventsTreeUpdate);
+                                MessageBus.sendMessage(MessageDefinitions.ObjectListChanged);
                             }
                             catch (BaseClasses.ZennoRenNotSupportedException ex)
                             {
@@ -110,7 +110,7 @@ namespace zennoren.Instruments
 
                                 System.Windows.Application.Current.Dispatcher.InvokeAsync(() =>
                                 {
-                                    MessageBus.sendQuery((int)EZennoRenQueryType.SelectObject, "Object", ex.FaultObjects);
+                                    MessageBus.sendQuery((int)zennoren.Info.ZennoRenQueryCode.FOCUS_OBJECT, "Object", ex.FaultObjects);
                                 });
                                 return;
                             }
@@ -120,17 +120,17 @@ namespace zennoren.Instruments
             }
 
             // Without a model-correct answer, the calculation is skipped.
-            CQuery query = new CQuery((int)ECommonQueryType.IsModelCorrect);
+            CQuery query = new CQuery((int)zennoren.Info.ZennoRenQueryCode.CHECK_IS_MODEL_CORRECT);
             MessageBus.sendQuery(query);
             if (!query.getParameter("IsModelCorrect", false))
                 return;
 
-            using (var cursorLock = CLockCursor.Lock(_model.Cursor))
+            using (var cursorLock = telrara.Helpers.CLockCursor.Lock(_model.Cursor))
             {
                 // This flag must be set before the refresh query, which reads it to choose the
                 // fast mode.
                 ParameterBus.setParameter("CalculationFast", true);
-                MessageBus.sendQuery((int)EZennoRenQueryType.RefreshCalculation);
+                MessageBus.sendQuery((int)zennoren.Info.ZennoRenQueryCode.UPDATE_CALCULATION);
             }
         }
     }

@@ -36,9 +36,9 @@ namespace zennoren.Instruments
         public override void select()
         {
             base.select();
-            MessageBus.sendMessage((int)ECommonMessageType.HideAllObjectsDescriptions);
+            MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.HIDE_ALL_OBJECTS_DESCRIPTIONS);
 
-            using (var cursorLock = CLockCursor.Lock(_model.Cursor))
+            using (var cursorLock = telrara.Helpers.CLockCursor.Lock(_model.Cursor))
             {
                 IFactory position = _model.getFirstObject<IFactory>();
                 if (position != null)
@@ -95,7 +95,7 @@ namespace zennoren.Instruments
                                 if (exc != null)
                                     throw exc;
 
-                                MessageBus.sendMessage((int)ECommonMessageType.EventsTreeUpdate);
+                                MessageBus.sendMessage(MessageDefinitions.ObjectListChanged);
                             }
                             catch (BaseClasses.ZennoRenNotSupportedException ex)
                             {
@@ -105,7 +105,7 @@ namespace zennoren.Instruments
                                 // command returns.
                                 System.Windows.Application.Current.Dispatcher.InvokeAsync(() =>
                                 {
-                                    MessageBus.sendQuery((int)EZennoRenQueryType.SelectObject, "Object", ex.FaultObjects);
+                                    MessageBus.sendQuery((int)zennoren.Info.ZennoRenQueryCode.FOCUS_OBJECT, "Object", ex.FaultObjects);
                                 });
                                 return;
                             }
@@ -114,17 +114,17 @@ namespace zennoren.Instruments
                 }
             }
 
-            CQuery query = new CQuery((int)ECommonQueryType.IsModelCorrect);
+            CQuery query = new CQuery((int)zennoren.Info.ZennoRenQueryCode.CHECK_IS_MODEL_CORRECT);
             MessageBus.sendQuery(query);
             if (!query.getParameter("IsModelCorrect", false))
                 return;
 
-            using (var cursorLock = CLockCursor.Lock(_model.Cursor))
+            using (var cursorLock = telrara.Helpers.CLockCursor.Lock(_model.Cursor))
             {
                 // This flag must be set before the refresh, which reads it; false means a full
                 // calculation.
                 ParameterBus.setParameter("CalculationFast", false);
-                MessageBus.sendQuery((int)EZennoRenQueryType.RefreshCalculation);
+                MessageBus.sendQuery((int)zennoren.Info.ZennoRenQueryCode.UPDATE_CALCULATION);
             }
         }
     }

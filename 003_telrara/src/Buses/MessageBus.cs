@@ -45,14 +45,22 @@ namespace telrara.Buses
                 handler(arg);
         }
 
-        /// <summary> One executor of a class is registered at a time: a new one replaces the one before. </summary>
+        /// <summary>
+        /// One executor of a class is registered at a time: a new one replaces the one before, whose
+        /// message handlers go with it.
+        /// </summary>
         public static void registerExecutor(CExecutor executor)
         {
+            List<CExecutor> replaced;
             lock (_executors)
             {
-                _executors.RemoveAll(e => e.GetType() == executor.GetType());
+                replaced = _executors.Where(e => e.GetType() == executor.GetType()).ToList();
+                _executors.RemoveAll(replaced.Contains);
                 _executors.Add(executor);
             }
+            lock (_subscribers)
+                foreach (var list in _subscribers.Values)
+                    list.RemoveAll(h => replaced.Contains(h.Target));
         }
 
         /// <summary> Hands the query to every registered executor of its code, in registration order. </summary>

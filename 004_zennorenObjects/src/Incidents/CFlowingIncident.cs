@@ -512,7 +512,7 @@ namespace zennoren.Objects.Incidents
                             // deleted quietly through the bus. Undo is locked, and no dialog or
                             // cursor change takes place. The method then returns before any flow
                             // value is set.
-                            CQuery delQuery = new CQuery(13);
+                            CQuery delQuery = new CQuery((int)telrara.Data.CQueryType.DELETE_OBJECT);
                             delQuery.setParameter("IsShowQueryDialog", false);
                             delQuery.setParameter("IsChangeCursorAfterDeleting", false);
                             delQuery.setParameter("IsLockUndo", true);

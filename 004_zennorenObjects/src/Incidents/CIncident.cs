@@ -138,7 +138,7 @@ namespace zennoren.Objects.Incidents
             propQrate.OnChangedByUser = (_) =>
             {
                 IIncidentExtentions.UpdateQ(this);
-                MessageBus.sendMessage(12, this);
+                MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectPropertyChanged, this);
             };
             addProperty(propQrate);
 

@@ -106,7 +106,7 @@ namespace zennoren.Objects.People {
 				UpdateVisibility();
 				// Message 2 is sent only when visibility really changed and notifications are on.
 				if (_isVisible != prevVis && IsChangeNotificationEnabled) {
-					MessageBus.sendMessage(2, null);
+					MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ModelChanged, null);
 				}
 			};
 			CDoubleProperty Qim = new CDoubleProperty("Qim", this, "_Qim") {
@@ -136,8 +136,8 @@ namespace zennoren.Objects.People {
 						}
 					}
 					(getObjectCast<IPeopleManager>() as ICalculatingObject)?.Clear();
-					MessageBus.sendMessage(12, this);
-					MessageBus.sendMessage(4104, this);
+					MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectPropertyChanged, this);
+					MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.EYESHOTVIEWPORTLAYOUT_UPDATE_SELECTED_ENTITY, this);
 				}
 			};
 			addProperty(Qim);

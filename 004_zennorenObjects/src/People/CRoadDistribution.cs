@@ -19,8 +19,8 @@ namespace zennoren.Objects.People {
                 // change.
                 prop.OnChangedByUser = _ => {
                     getObjectCast<IPeopleManager>()?.Clear();
-                    MessageBus.sendMessage(12, this);
-                    MessageBus.sendMessage(4104, this);
+                    MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectPropertyChanged, this);
+                    MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.EYESHOTVIEWPORTLAYOUT_UPDATE_SELECTED_ENTITY, this);
                 };
                 prop.IsVisibleForGroupObject = false;
             }

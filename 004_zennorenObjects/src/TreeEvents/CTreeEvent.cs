@@ -143,7 +143,7 @@ namespace zennoren.Objects.TreeEvents
 
 			if (getChildCount() > 0)
 			{
-				var q = new CQuery(13);
+				var q = new CQuery((int)telrara.Data.CQueryType.DELETE_OBJECT);
 				q.setParameter("IsShowQueryDialog", false);
 				q.setParameter("IsChangeCursorAfterDeleting", false);
 				q.setParameter("Objects", getChildsCast<IObject>());

@@ -51,7 +51,7 @@ namespace zennoren.Objects.Zones
         MinValue = 1,
         MaxValue = 100,
         OnChange = (_) => { OnGeometryChange(); },
-        OnChangedByUser = (_) => { MessageBus.sendMessage(4099); }
+        OnChangedByUser = (_) => { MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.EYESHOTVIEWPORTLAYOUT_INVALIDATE); }
       });
 
       // The model list is read from the "Other" subfolder of the 3D library folder, using the
@@ -68,10 +68,10 @@ namespace zennoren.Objects.Zones
         OnChangedByUser = (_) =>
         {
           UpdateEntities();
-          MessageBus.sendMessage(4099);
-          MessageBus.sendMessage(12, this);
-          MessageBus.sendMessage(9, this);
-          MessageBus.sendMessage(4104);
+          MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.EYESHOTVIEWPORTLAYOUT_INVALIDATE);
+          MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectPropertyChanged, this);
+          MessageBus.sendMessage(telrara.Buses.MessageDefinitions.RedrawScene, this);
+          MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.EYESHOTVIEWPORTLAYOUT_UPDATE_SELECTED_ENTITY);
         }
       });
 
@@ -86,10 +86,10 @@ namespace zennoren.Objects.Zones
         OnChangedByUser = (_) =>
         {
           UpdateEntities();
-          MessageBus.sendMessage(4099);
-          MessageBus.sendMessage(12, this);
-          MessageBus.sendMessage(9, this);
-          MessageBus.sendMessage(4104);
+          MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.EYESHOTVIEWPORTLAYOUT_INVALIDATE);
+          MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectPropertyChanged, this);
+          MessageBus.sendMessage(telrara.Buses.MessageDefinitions.RedrawScene, this);
+          MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.EYESHOTVIEWPORTLAYOUT_UPDATE_SELECTED_ENTITY);
         }
       });
 

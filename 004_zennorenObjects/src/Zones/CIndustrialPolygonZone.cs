@@ -53,7 +53,7 @@ namespace zennoren.Objects.Zones
       // sets off the geometry change.
       Vertices = Utils.ScalePointsToSquare(Vertices, Square);
 
-      MessageBus.sendMessage(4099);
+      MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.EYESHOTVIEWPORTLAYOUT_INVALIDATE);
     }
 
     /// <summary>

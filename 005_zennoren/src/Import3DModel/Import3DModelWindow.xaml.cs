@@ -426,7 +426,7 @@ namespace Import3DModel
             string s_file = System.IO.Path.GetFileNameWithoutExtension(file_name);
             if (FileNameHelper.ContainUnwantedSymbols(s_file))
             {
-                s_file = Transliteration.ConvertToLatin(s_file);
+                s_file = telrara.Helpers.Transliteration.ConvertToLatin(s_file);
             }
             dlg.FileName = s_file;
             if (!Directory.Exists(this.GetFullLibraryPath))

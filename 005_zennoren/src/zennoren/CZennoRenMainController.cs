@@ -33,6 +33,9 @@ namespace zennoren
 
             base.initialize(mainWindow);
 
+            // The program starts with a new project: the factory, its managers and the default objects.
+            MessageBus.sendQuery((int)telrara.Data.CQueryType.NEW_PROJECT);
+
             // Runs after base initialisation, because UpdateAutoSave uses _model.
             UpdateAutoSave();
         }

@@ -255,6 +255,9 @@ namespace zennoren
 
         public static Grid GetGrid() => Model?.GetGrid();
 
+        /// <summary> The results of FindSupportObjectGeometry (Import3DModelWindow compares with them). </summary>
+        public enum FindSupportObjectGeometryError { Successfully = 0, Invalid = -1, Box = 1 }
+
         /// <summary>
         /// Метод находит элемент, имя материала которого начинается с "Cylinder", в списке сущностей.
         ///

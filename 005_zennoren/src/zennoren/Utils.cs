@@ -951,6 +951,8 @@ namespace zennoren {
 			}
 		}
 
+		/// <summary> The results of GetCylinderRH: 0 a horizontal cylinder, 1 a vertical one. </summary>
+		public enum GetCylinderRHError { Successfully = 0, Vertical = 1 }
 		public static int GetCylinderRH(Entity entity, out double R, out double H)
 		{
 			var res = -1;

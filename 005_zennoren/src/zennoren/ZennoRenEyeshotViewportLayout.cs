@@ -21,6 +21,7 @@ namespace zennoren
         public ZennoRenEyeshotViewportLayout()
         {
             Focusable = true;
+            EyeShotEntityHelper.Initialize(this);
             MessageBus.subscribeToMessage((int)ZennoRenMessageCode.EYESHOTVIEWPORTLAYOUT_GRID_CHANGE, _ => Dispatcher.BeginInvoke(new Action(UpdateGrid)));
             Loaded += (s, e) => UpdateGrid();
         }

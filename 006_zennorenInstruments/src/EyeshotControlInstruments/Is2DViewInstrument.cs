@@ -32,7 +32,7 @@ namespace zennoren.Instruments.EyeshotControlInstruments
             // UpdateState runs before 4103 is posted, so any state it sets is already in place
             // when the message goes out.
             UpdateState();
-            MessageBus.sendMessage(4103, null);
+            MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.EYESHOTVIEWPORTLAYOUT_UPDATE_2D3D_VIEW, null);
         }
     }
 }

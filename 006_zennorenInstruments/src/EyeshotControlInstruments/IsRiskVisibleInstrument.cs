@@ -30,7 +30,7 @@ namespace zennoren.Instruments.EyeshotControlInstruments
         public override void select()
         {
             // This only posts message 4104. The checked state is left to the base toggle class.
-            MessageBus.sendMessage(4104, null);
+            MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.EYESHOTVIEWPORTLAYOUT_UPDATE_SELECTED_ENTITY, null);
         }
     }
 }

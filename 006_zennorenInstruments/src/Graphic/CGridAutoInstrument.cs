@@ -29,7 +29,7 @@ namespace zennoren.Instruments.Graphic
         {
             // Unlike the show/hide checkboxes, base.select is not called here. Grid auto posts the
             // same message 4100 as grid snap.
-            MessageBus.sendMessage(4100, null);
+            MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.EYESHOTVIEWPORTLAYOUT_GRID_CHANGE, null);
         }
     }
 }

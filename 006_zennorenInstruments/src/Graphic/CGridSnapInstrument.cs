@@ -27,7 +27,7 @@ namespace zennoren.Instruments.Graphic
         public override void select()
         {
             // Posts the same message 4100 as grid auto, without calling base.select.
-            MessageBus.sendMessage(4100, null);
+            MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.EYESHOTVIEWPORTLAYOUT_GRID_CHANGE, null);
         }
     }
 }

@@ -25,7 +25,7 @@ namespace zennoren.Instruments.Graphic
         {
             // Posts message 4104, the same message used by the risk and underground-equipment
             // toggles.
-            MessageBus.sendMessage(4104, null);
+            MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.EYESHOTVIEWPORTLAYOUT_UPDATE_SELECTED_ENTITY, null);
         }
     }
 }

@@ -27,7 +27,7 @@ namespace zennoren.Instruments.Graphic
         {
             // Base handling runs before message 4104 is posted. Keep this order.
             base.select();
-            MessageBus.sendMessage(4104, null);
+            MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.EYESHOTVIEWPORTLAYOUT_UPDATE_SELECTED_ENTITY, null);
         }
     }
 }

@@ -47,7 +47,7 @@ namespace BDConvertorForZennoRen.DBManager
                 var window = new DBManagerSingleWindow();
                 // The window is passed to the bus before showing, presumably to be given an owner
                 // and styling.
-                MessageBus.sendQuery(21, "Window", window);
+                MessageBus.sendQuery((int)telrara.Data.CQueryType.SET_WINDOW_TO_MENU_ON_TOP, "Window", window);
 
                 var db_path = CCommonFunctions.getFullFileNameFromCommonApp(@"db\ZennoRen.db");
                 var db_user_path = CCommonFunctions.getFullFileNameFromCommonApp(@"db\ZennoRenUser.db");
@@ -85,7 +85,7 @@ namespace BDConvertorForZennoRen.DBManager
             try
             {
                 var window = new DBManagerSingleWindow();
-                MessageBus.sendQuery(21, "Window", window);
+                MessageBus.sendQuery((int)telrara.Data.CQueryType.SET_WINDOW_TO_MENU_ON_TOP, "Window", window);
 
                 string fileName = @"db\ZennoRen.db";
                 var db_path = CCommonFunctions.getFullFileNameFromCommonApp(fileName);
@@ -147,7 +147,7 @@ namespace BDConvertorForZennoRen.DBManager
                     if (!window.dlgDB.IsSelectedSubstanceExistsInModel(out substance_result))
                     {
                         substance_result = window.dlgDB.CreateSubstanceObjectBySelectedName();
-                        MessageBus.sendMessage(3, null);
+                        MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectListChanged, null);
                     }
 
                     hasResult = true;

@@ -26,7 +26,7 @@ namespace BDConvertorForZennoRen.DBManager
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            MessageBus.sendQuery(21, "Window", this);
+            MessageBus.sendQuery((int)telrara.Data.CQueryType.SET_WINDOW_TO_MENU_ON_TOP, "Window", this);
         }
 
         public List<KeyValuePair<string, string>> getSelected()
@@ -164,7 +164,7 @@ namespace BDConvertorForZennoRen.DBManager
                     // Query 1 asks for a new model object of the class named by the selected
                     // table. If no object comes back, the result is null while the return value is
                     // still true.
-                    var query = new CQuery(1);
+                    var query = new CQuery((int)telrara.Data.CQueryType.CREATE_OBJECT);
                     query.setParameter("ClassName", window.dlgDB.CurrentTable);
                     MessageBus.sendQuery(query);
                     substance_result = query.getParameter<ISubstance>("Object");

@@ -238,7 +238,7 @@ namespace zennoren.Maps
         SetSelectedEntity(true);
 
       if (IsChangeNotificationEnabled)
-        telrara.Buses.MessageBus.sendMessage(2, null);
+        telrara.Buses.MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ModelChanged, null);
     }
 
     private void AddToScene()

@@ -42,7 +42,33 @@ namespace zennoren.Model
         {
             // Substances are merged into the manager before the base load step runs.
             MoveSubstancesToSubstanceManager();
+            // The default objects come first: the factory's afterLoad moves an old map into the map territory manager.
+            MessageBus.sendQuery((int)ZennoRenQueryCode.CHECK_DEFAULT_OBJECTS);
             base.executeAfterLoad();
+        }
+
+        /// <summary> After a project is opened, its substances missing from the substance databases are offered for copying. </summary>
+        public override void openProject(string fileName)
+        {
+            base.openProject(fileName);
+            MessageBus.sendMessage((int)ZennoRenMessageCode.CHECK_EXISTANCE_OF_SUBSTANCE_IN_PROJECT_AND_DB);
+        }
+
+        /// <summary>
+        /// A new project holds the factory with the managers that the add-object instruments take as
+        /// parents, and the default objects; it starts unchanged and with nothing to undo.
+        /// </summary>
+        public override void newProject()
+        {
+            base.newProject();
+            var factory = Utils.CreateObject("CFactory", null);
+            foreach (var manager in new[] { "CZonesManager", "CApparatesManager", "CSubstanceManager", "CPeopleManager", "CResultsManager" })
+                Utils.CreateObject(manager, factory);
+            MessageBus.sendQuery((int)ZennoRenQueryCode.CHECK_DEFAULT_OBJECTS);
+            Cursor.Object = factory;
+            clearUndo();
+            ParameterBus.setParameter("IsModelChanged", false);
+            MessageBus.sendMessage(MessageDefinitions.ObjectListChanged);
         }
         #region Work with SubstanceManager
         private void MoveSubstancesToSubstanceManager()

@@ -122,7 +122,7 @@ namespace zennoren.Objects
             // stays where it is. With no incidents, nothing is sent.
             if (children.Count > 0)
             {
-                var executor = new CQuery(13);
+                var executor = new CQuery((int)telrara.Data.CQueryType.DELETE_OBJECT);
                 executor.setParameter("IsShowQueryDialog", false);
                 executor.setParameter("IsChangeCursorAfterDeleting", false);
                 executor.setParameter("Objects", children);

@@ -215,13 +215,13 @@ namespace zennoren.Instruments.Graphic.Editing
 						// Each moved object is announced one by one. The factory calculation
 						// results are then cleared, because the geometry they were based on has
 						// changed.
-						MessageBus.sendQuery(4119, "Object", graphicObject);
+						MessageBus.sendQuery((int)zennoren.Info.ZennoRenQueryCode.CORRECT_PIPELINES, "Object", graphicObject);
 					}
 				}
 				ICalculatingObject calculatingObject = (ICalculatingObject)(this._model.getFirstObject<IFactory>());
 				calculatingObject?.Clear();
-				MessageBus.sendMessage(9, null);
-				MessageBus.sendMessage(4104, null);
+				MessageBus.sendMessage(telrara.Buses.MessageDefinitions.RedrawScene, null);
+				MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.EYESHOTVIEWPORTLAYOUT_UPDATE_SELECTED_ENTITY, null);
 				this._has_object_transform = false;
 			}
 		}
@@ -270,7 +270,7 @@ namespace zennoren.Instruments.Graphic.Editing
 							bool flag6 = cGroupObject.getObjects().Length < 2;
 							if (flag6)
 							{
-								CQuery cQuery = new CQuery(10);
+								CQuery cQuery = new CQuery((int)telrara.Data.CQueryType.SELECT_OBJECT);
 								bool flag7 = cGroupObject.getObjects().Length == 0;
 								if (flag7)
 								{
@@ -282,12 +282,12 @@ namespace zennoren.Instruments.Graphic.Editing
 								}
 								cGroupObject = null;
 								MessageBus.sendQuery(cQuery);
-								MessageBus.sendMessage(2, null);
+								MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ModelChanged, null);
 							}
 						}
 						else
 						{
-							CQuery cQuery = new CQuery(10);
+							CQuery cQuery = new CQuery((int)telrara.Data.CQueryType.SELECT_OBJECT);
 							cQuery.setParameter("Object", item);
 							MessageBus.sendQuery(cQuery);
 						}
@@ -303,12 +303,12 @@ namespace zennoren.Instruments.Graphic.Editing
 							});
 						}
 						cGroupObject.addObject(item, true);
-						MessageBus.sendMessage(2, null);
+						MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ModelChanged, null);
 					}
 				}
 				else
 				{
-					CQuery cQuery = new CQuery(10);
+					CQuery cQuery = new CQuery((int)telrara.Data.CQueryType.SELECT_OBJECT);
 					cQuery.setParameter("Object", item);
 					MessageBus.sendQuery(cQuery);
 				}
@@ -317,10 +317,10 @@ namespace zennoren.Instruments.Graphic.Editing
 			if (flag9)
 			{
 				base.getCurrentObject();
-				CQuery cQuery = new CQuery(10);
+				CQuery cQuery = new CQuery((int)telrara.Data.CQueryType.SELECT_OBJECT);
 				cQuery.setParameter("Object", cGroupObject);
 				MessageBus.sendQuery(cQuery);
-				MessageBus.sendMessage(2, null);
+				MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ModelChanged, null);
 			}
 		}
 

@@ -100,7 +100,7 @@ namespace zennoren.Instruments.Graphic.Editing
 						bool flag5 = objectsInRect.Count > 0;
 						if (flag5)
 						{
-							CQuery cQuery = new CQuery(10);
+							CQuery cQuery = new CQuery((int)telrara.Data.CQueryType.SELECT_OBJECT);
 							cQuery.setParameter("Object", objectsInRect[0]);
 							MessageBus.sendQuery(cQuery);
 						}

@@ -51,7 +51,7 @@ namespace zennoren.Controls.PropertyEditors
                     (LinkedProperty as telrara.Objects.CComboBoxMultiProperty).setValue(win.SelectedApparates.ToDictionary(x => x.getId(), x => (object)x));
                     // Message code 3 is broadcast with the owning object after the value is
                     // replaced.
-                    telrara.Buses.MessageBus.sendMessage(3, LinkedProperty.LinkedObject);
+                    telrara.Buses.MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectListChanged, LinkedProperty.LinkedObject);
                 }
             }
         }

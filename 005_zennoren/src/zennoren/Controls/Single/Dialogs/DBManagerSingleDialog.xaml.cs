@@ -675,7 +675,7 @@ namespace zennoren.Controls.Single.Dialogs
             if (kvptarget != null)
             {
                 //создаем объект с новыми параметрами
-                CQuery q3 = new CQuery(1, "ClassName", tableName);
+                CQuery q3 = new CQuery((int)telrara.Data.CQueryType.CREATE_OBJECT, "ClassName", tableName);
                 MessageBus.sendQuery(q3);
                 sub = q3.getParameter<IBurnableSubstance>("Object", null);
 
@@ -782,9 +782,9 @@ namespace zennoren.Controls.Single.Dialogs
             if (model != null)
             {
                 IObjectWithSubstance so = model.Cursor.Object as IObjectWithSubstance;
-                if (so != null) MessageBus.sendMessage(10, so);
+                if (so != null) MessageBus.sendMessage(telrara.Buses.MessageDefinitions.SetCursorObject, so);
             }
-            MessageBus.sendMessage(3, null);
+            MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectListChanged, null);
         }
     }
 }

@@ -832,7 +832,7 @@ namespace zennoren.Controls.Single.Dialogs
 
 			if (selected == null) return null;
 
-			CQuery getClassQuery = new CQuery(1, "ClassName", selectedTableName);
+			CQuery getClassQuery = new CQuery((int)telrara.Data.CQueryType.CREATE_OBJECT, "ClassName", selectedTableName);
 
 			telrara.Buses.MessageBus.sendQuery(getClassQuery);
 
@@ -892,10 +892,10 @@ namespace zennoren.Controls.Single.Dialogs
 			IObjectWithSubstance cur_object_with_substance=null;
 			if (model != null && (cur_object_with_substance=model.Cursor.Object as IObjectWithSubstance) != null)
 			{
-				MessageBus.sendMessage(12, cur_object_with_substance);
+				MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectPropertyChanged, cur_object_with_substance);
 			}
 
-			MessageBus.sendMessage(3);
+			MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectListChanged);
         }
 
 		public static bool Show_dialog(IBurnableSubstance substance)
@@ -1059,7 +1059,7 @@ namespace zennoren.Controls.Single.Dialogs
 					}
 
 					substance_result = dbManagerWindow.CreateSubstanceObjectBySelectedName();
-					MessageBus.sendMessage(3);
+					MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectListChanged);
 					return true;
 				}
 

@@ -1,0 +1,85 @@
+using System.Collections.Generic;
+using System.Linq;
+using telrara.Buses;
+using telrara.Controllers;
+using telrara.Instruments;
+using telrara.Model;
+using telrara.Objects;
+using zennoren.BaseClasses;
+using zennoren.Objects;
+using Xunit;
+
+namespace zennoren.Tests.Instruments
+{
+    /// <summary>
+    /// The new project the start and NewProjectInstrument make, and the add-object and delete
+    /// instruments working in it, driven by select() as the program registers them.
+    /// </summary>
+    public class ProjectAndAddObjectTests : System.IDisposable
+    {
+        private readonly zennoren.Model.CZennoRenTransactionModel _model = new zennoren.Model.CZennoRenTransactionModel();
+        private readonly List<object> _created;
+
+        public ProjectAndAddObjectTests()
+        {
+            ParameterBus.setParameter("Model", _model);
+            ParameterBus.setParameter("Library3DModelsFolder", System.IO.Path.GetTempPath());
+            ParameterBus.setParameter("IsModelChanged", false);
+            _created = CComponentRegistry.register(new[] { typeof(zennoren.Info.ZennoRenQueryCode).Assembly, typeof(CTransactionModel).Assembly }, _model, null, null);
+            select("NewProjectInstrument");
+        }
+
+        /// <summary> An empty project again, so the bus's later substance checks find nothing of this test's. </summary>
+        public void Dispose() => _model.newProject();
+
+        private void select(string typeName) => ((CInstrument)_created.Single(c => c.GetType().Name == typeName)).select();
+
+        private IFactory Factory => _model.getFirstObject<IFactory>();
+
+        private IObject child(IObject parent, string className) => parent.getChildsCast<IObject>().SingleOrDefault(c => c.GetType().Name == className);
+
+        [Fact]
+        public void ANewProjectHoldsTheFactoryItsManagersAndTheDefaultObjectsUnchanged()
+        {
+            var first = Factory;
+            select("NewProjectInstrument");
+            Assert.False(_model.containsObject(first));
+            Assert.Equal(new[] { "CApparatesManager", "CMapTerritoryManager", "CPeopleManager", "CResultsManager", "CSubstanceManager", "CZonesManager" },
+                Factory.getChildsCast<IObject>().Select(c => c.GetType().Name).OrderBy(n => n));
+            Assert.Same(Factory, _model.Cursor.Object);
+            Assert.False(ParameterBus.getParameter("IsModelChanged", true));
+            Assert.False(_model.Undo());
+        }
+
+        [Fact]
+        public void AddInstrumentsCreateUnderTheirManagersAndDeleteRemovesUndoably()
+        {
+            select("AddMapTerritoryInstrument");
+            Assert.NotNull(child(child(Factory, "CMapTerritoryManager"), "CMapTerritory"));
+
+            select("AddPeopleGroupInstrument");
+            var group = child(child(Factory, "CPeopleManager"), "CPeopleGroup");
+            Assert.Same(group, _model.Cursor.Object);
+
+            select("DeleteObjectInstrument");
+            Assert.False(_model.containsObject(group));
+            MessageBus.sendQuery((int)telrara.Data.CQueryType.UNDO);
+            Assert.True(_model.containsObject(group));
+        }
+
+        [Fact]
+        public void EvaporationSurfaceAndDepressurizationGoUnderTheCurrentLiquidApparatus()
+        {
+            var tank = Utils.CreateObject("CTankFixedCoverLiquid", child(Factory, "CApparatesManager"));
+            ((IObjectWithSetSubstance)tank).Substance = (IBurnableSubstance)Utils.CreateObject("CSingleLiquid", child(Factory, "CSubstanceManager"));
+
+            _model.Cursor.Object = tank;
+            select("AddEvaporationSurfaceInstrument");
+            Assert.NotNull(child(tank, "CEvaporationSurface"));
+
+            _model.Cursor.Object = tank;
+            select("AddDepressurizationIncidentInstrument");
+            Assert.Same(child(tank, "CDepressurizationIncident"), _model.Cursor.Object);
+        }
+    }
+}
