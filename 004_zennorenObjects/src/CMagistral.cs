@@ -61,7 +61,7 @@ namespace zennoren.Objects
         LinearPath _linearPath;
         protected double _linearPathWidth;
         protected Entity _entity;
-        protected List<Entity> _EntityComponents;
+        protected List<Entity> _EntityComponents = new List<Entity>();
         protected IBurnableSubstance _Substance;
 
         Block _block;

@@ -50,7 +50,7 @@ namespace zennoren.Objects
 		protected List<Point3D> _Vertices;
 		LinearPath _linearPath;
 		protected double _linearPathWidth;
-		protected List<Entity> _EntityComponents;
+		protected List<Entity> _EntityComponents = new List<Entity>();
 		Block _block;
 		protected Entity _entity;
 		protected int _order;

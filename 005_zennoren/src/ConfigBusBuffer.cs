@@ -412,9 +412,9 @@ using zennoren.BaseClasses.ConfigBusBuffers; namespace zennoren.BaseClasses
         /// <summary>
         /// The brush is built once from the stored colour. Later changes to SelectedObjectColor do
         /// not update it unless its Color is set too, as in ResetSelectedObjectColorToDefaultValue.
+        /// A SolidColorBrush made on first read (the settings dialog), so the buffer loads without WPF.
         /// </summary>
-        private SolidColorBrush _SelectedObjectColorBrush
-                = new SolidColorBrush() { Color = ColorHelper.ToColorWMC(ConfigBus.getParameter("SelectedObjectColor", System.Drawing.Color.Lime.ToArgb())) };
+        private object _SelectedObjectColorBrush;
         /// <summary>
         /// Цвет линий ребер редактируемого контура
         /// </summary>
@@ -572,7 +572,7 @@ using zennoren.BaseClasses.ConfigBusBuffers; namespace zennoren.BaseClasses
         /// <summary>
         /// Цвет выделенного объекта
         /// </summary>
-        public SolidColorBrush SelectedObjectColorBrush { get { return _SelectedObjectColorBrush; } }
+        public SolidColorBrush SelectedObjectColorBrush { get { return (SolidColorBrush)(_SelectedObjectColorBrush ?? (_SelectedObjectColorBrush = new SolidColorBrush() { Color = ColorHelper.ToColorWMC(_SelectedObjectColorInt) })); } }
         /// <summary>
         /// A new brush is built on each read, so it always reflects the current integer colour.
         /// </summary>

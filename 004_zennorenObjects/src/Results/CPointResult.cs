@@ -24,7 +24,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using devDept.Eyeshot;
-using System.Windows.Media;
+using Color = System.Drawing.Color;
 using zennoren.BaseClasses.LaTeX;
 
 namespace zennoren.Objects.Results
@@ -267,7 +267,7 @@ namespace zennoren.Objects.Results
                                 var sumFrequency = g.Sum(item => item.Item2);
                                 // An out-of-range index has no legend entry of its own and borrows
                                 // the colour of the last range.
-                                var color = rangeIndex < explosionLegend.Count ? explosionLegend[rangeIndex].Color : explosionLegend.Last().Color;
+                                var color = ColorHelper.ToColorSDC(rangeIndex < explosionLegend.Count ? explosionLegend[rangeIndex].Argb : explosionLegend.Last().Argb);
                                 return (rangeIndex, caption, sumFrequency, color);
                             })
                             .OrderByDescending(item => item.Item1)
@@ -290,7 +290,7 @@ namespace zennoren.Objects.Results
                         // so the bar chart always shows the full scale. The overflow index is not
                         // added here, so it shows up only when it actually occurs.
                         foreach (var value in Enumerable.Range(0, explosionLegend.Count).Except(valuesSeriesList.Select(item => item.rangeIndex)))
-                            valuesSeriesList.Add((value, rangeCaptions[value], 0, explosionLegend[value].Color));
+                            valuesSeriesList.Add((value, rangeCaptions[value], 0, ColorHelper.ToColorSDC(explosionLegend[value].Argb)));
                         // The list is sorted again after the zero rows are appended, so the
                         // highest range comes first, the same order as the table.
                         valuesSeriesList.Sort((item1, item2) => item2.rangeIndex.CompareTo(item1.rangeIndex));
@@ -384,7 +384,7 @@ namespace zennoren.Objects.Results
                                 var rangeIndex = g.Key;
                                 var caption = rangeCaptions[rangeIndex];
                                 var sumFrequency = g.Sum(item => item.Item2);
-                                var color = rangeIndex < fireLegend.Count ? fireLegend[rangeIndex].Color : fireLegend.Last().Color;
+                                var color = ColorHelper.ToColorSDC(rangeIndex < fireLegend.Count ? fireLegend[rangeIndex].Argb : fireLegend.Last().Argb);
                                 return (rangeIndex, caption, sumFrequency, color);
                             })
                             .OrderByDescending(item => item.Item1)
@@ -402,7 +402,7 @@ namespace zennoren.Objects.Results
                         }
 
                         foreach (var value in Enumerable.Range(0, fireLegend.Count).Except(valuesSeriesList.Select(item => item.rangeIndex)))
-                            valuesSeriesList.Add((value, rangeCaptions[value], 0, fireLegend[value].Color));
+                            valuesSeriesList.Add((value, rangeCaptions[value], 0, ColorHelper.ToColorSDC(fireLegend[value].Argb)));
                         valuesSeriesList.Sort((item1, item2) => item2.rangeIndex.CompareTo(item1.rangeIndex));
 
                         var valuesQChart = GetOFPHorisontalBarChart(valuesSeriesList, $"Плотность теплового потока, {telrara.Properties.Resources.mukVattPerM2}");
@@ -653,17 +653,17 @@ namespace zennoren.Objects.Results
         private Nevron.GraphicsCore.NColor GetColorForOFP(OFPType ofpType)
         {
             // Explosion falls through to the default red.
-            var barColor = Colors.Red;
+            var barColor = Color.Red;
             switch (ofpType)
             {
                 case OFPType.Fire:
-                    barColor = Colors.DarkOrange;
+                    barColor = Color.DarkOrange;
                     break;
                 case OFPType.Flash:
-                    barColor = Colors.Yellow;
+                    barColor = Color.Yellow;
                     break;
                 default:
-                    barColor = Colors.Red;
+                    barColor = Color.Red;
                     break;
             }
             return new Nevron.GraphicsCore.NArgbColor(barColor.R, barColor.G, barColor.B);

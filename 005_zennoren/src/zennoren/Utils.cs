@@ -194,10 +194,10 @@ namespace zennoren {
 			return res;
 		}
 
-		public static System.Windows.Media.Color[] GetColorTable(LegendRangesList legendRanges)
+		public static int[] GetColorTable(LegendRangesList legendRanges)
 		{
 			var pixelsCountResh = CalcPixelCountForTexture(legendRanges);
-			return legendRanges.Zip(pixelsCountResh, (range, count) => Enumerable.Repeat(range.Color, count)).SelectMany(c => c).ToArray();
+			return legendRanges.Zip(pixelsCountResh, (range, count) => Enumerable.Repeat(range.Argb, count)).SelectMany(c => c).ToArray();
 		}
 
 		public static Color ColorFromAhsb(int a, float h, float s, float b)

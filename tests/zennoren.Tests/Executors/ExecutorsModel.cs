@@ -1,3 +1,4 @@
+using System.Linq;
 using telrara.Buses;
 using telrara.Controllers;
 using telrara.Model;
@@ -19,6 +20,7 @@ namespace zennoren.Tests.Executors
         public ExecutorsModel()
         {
             ParameterBus.setParameter("Model", Model);
+            EyeShotEntityHelper.Initialize(new devDept.Eyeshot.Model());
             ParameterBus.setParameter("Library3DModelsFolder", System.IO.Path.GetTempPath());
             CComponentRegistry.register(new[] { typeof(zennoren.Model.CZennoRenTransactionModel).Assembly, typeof(CTransactionModel).Assembly }, Model, null, null);
             Factory = (IFactory)add("CFactory", null);
@@ -41,5 +43,42 @@ namespace zennoren.Tests.Executors
         }
 
         public static int code(zennoren.Info.ZennoRenQueryCode code) => (int)code;
+
+        /// <summary> Sends the query and waits for the executor's closing ModelChanged (the calculation runs asynchronously). </summary>
+        public static bool sendAndWait(zennoren.Info.ZennoRenQueryCode code)
+        {
+            using (var done = new System.Threading.ManualResetEventSlim())
+            {
+                var handler = MessageBus.subscribeToMessage(MessageDefinitions.ModelChanged, _ => done.Set());
+                try
+                {
+                    // Off xunit's synchronization context, so the executor's await resumes on the pool.
+                    System.Threading.Tasks.Task.Run(() => send((int)code)).Wait();
+                    return done.Wait(20000);
+                }
+                finally
+                {
+                    MessageBus.unsubscribeFromMessage(MessageDefinitions.ModelChanged, handler);
+                }
+            }
+        }
+
+        /// <summary> The climate of a city of the shipped database, set on the plant as the climate dialog sets it. </summary>
+        public void setClimate(string city)
+        {
+            System.Collections.Generic.Dictionary<string, double> values;
+            using (var db = new zennoren.DB_SQLITE.CZennoRenClimateDBSQLITE())
+            {
+                db.Open(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(GetType().Assembly.Location), "data", "db"));
+                values = db.GetClimate(city);
+            }
+            var climate = (IClimate)Factory;
+            climate.T = values["Temperature"];
+            climate.Tmean = values["Tmean"];
+            climate.WindlessPercent = (int)values["CWind"];
+            climate.WindPercent = System.Enum.GetValues(typeof(EWindDirection)).Cast<EWindDirection>().ToDictionary(d => d, d => (int)values["PWind" + d]);
+            climate.WindVelocity = values["WindVelocity"];
+            climate.ClearActualWindRates();
+        }
     }
 }

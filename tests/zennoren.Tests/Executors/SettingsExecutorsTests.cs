@@ -17,8 +17,8 @@ namespace zennoren.Tests.Executors
         {
             var m = new ExecutorsModel();
             var apparates = m.manager<IApparatesManager>();
-            var lines = new[] { m.add("CMagistralLiquid", apparates), m.add("CMagistralLiquid", apparates) };
-            var gasLine = m.add("CMagistralGas", apparates);
+            var lines = new[] { line(m.add("CMagistralLiquid", apparates)), line(m.add("CMagistralLiquid", apparates)) };
+            var gasLine = line(m.add("CMagistralGas", apparates));
             var gasColor = gasLine.getPropertyValue<int>("Color");
 
             ExecutorsModel.send(ExecutorsModel.code(ZennoRenQueryCode.APPLY_OBJECT_COLORS_TO_ALL_OBJECTS),
@@ -26,6 +26,13 @@ namespace zennoren.Tests.Executors
 
             Assert.All(lines, l => Assert.Equal(unchecked((int)0xFF102030), l.getPropertyValue<int>("Color")));
             Assert.Equal(gasColor, gasLine.getPropertyValue<int>("Color"));
+        }
+
+        /// <summary> A line as its instrument leaves it: with its drawn vertices. </summary>
+        private static telrara.Objects.IObject line(telrara.Objects.IObject line)
+        {
+            line.setPropertyValue("Vertices", new List<devDept.Geometry.Point3D> { new devDept.Geometry.Point3D(0, 0, 0), new devDept.Geometry.Point3D(10, 0, 0) });
+            return line;
         }
 
         [Fact]

@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Windows.Media;
 using telrara.Data;
 using telrara.Buses;
 
@@ -41,34 +40,37 @@ namespace zennoren.BaseClasses
             }
         }
 
+        /// <summary> An opaque colour as the ARGB int the legend ranges hold. </summary>
+        private static int FromRgb(byte r, byte g, byte b) => System.Drawing.Color.FromArgb(r, g, b).ToArgb();
+
         /// <summary>
         /// Colours run from blue for low values to red for high. Each array length must match its
         /// level array, because Zip stops at the shorter of the two.
         /// </summary>
-        public static Color[] Gradient_5_Colors { get; } = new Color[] {
-            Color.FromRgb(0, 0,0xFF), Color.FromRgb(0, 0xFF, 0xFF), Color.FromRgb(0, 0xFF, 0),
-            Color.FromRgb(0xFF, 0xFF, 0), Color.FromRgb(0xFF, 0, 0)    
+        public static int[] Gradient_5_Colors { get; } = new int[] {
+            FromRgb(0, 0,0xFF), FromRgb(0, 0xFF, 0xFF), FromRgb(0, 0xFF, 0),
+            FromRgb(0xFF, 0xFF, 0), FromRgb(0xFF, 0, 0)    
         };
 
-        public static Color[] Gradient_6_Colors { get; } = new Color[] {
-            Color.FromRgb(0, 0, 0xFF), Color.FromRgb(0, 127, 0xFF), Color.FromRgb(0, 0xFF, 0xFF), Color.FromRgb(0, 0xFF, 0),
-            Color.FromRgb(0xFF, 0xFF, 0), Color.FromRgb(0xFF, 0, 0)    
+        public static int[] Gradient_6_Colors { get; } = new int[] {
+            FromRgb(0, 0, 0xFF), FromRgb(0, 127, 0xFF), FromRgb(0, 0xFF, 0xFF), FromRgb(0, 0xFF, 0),
+            FromRgb(0xFF, 0xFF, 0), FromRgb(0xFF, 0, 0)    
         };
 
-        public static Color[] Gradient_7_Colors { get; } = new Color[] {
-            Color.FromRgb(0, 0, 0xFF), Color.FromRgb(0, 127, 0xFF), Color.FromRgb(0, 0xFF, 0xFF), Color.FromRgb(0, 0xFF, 0),
-            Color.FromRgb(0xFF, 0xFF, 0), Color.FromRgb(0xFF, 127, 0), Color.FromRgb(0xFF, 0, 0)    
+        public static int[] Gradient_7_Colors { get; } = new int[] {
+            FromRgb(0, 0, 0xFF), FromRgb(0, 127, 0xFF), FromRgb(0, 0xFF, 0xFF), FromRgb(0, 0xFF, 0),
+            FromRgb(0xFF, 0xFF, 0), FromRgb(0xFF, 127, 0), FromRgb(0xFF, 0, 0)    
         };
 
-        public static Color[] Gradient_8_Colors { get; } = new Color[] {
-            Color.FromRgb(0, 0, 0xFF), Color.FromRgb(0, 127, 0xFF), Color.FromRgb(0, 0xFF, 0xFF), Color.FromRgb(0, 0xFF, 150),
-            Color.FromRgb(0xB4, 0xFF, 0), Color.FromRgb(0xFF, 0xFF, 0), Color.FromRgb(0xFF, 127, 0), Color.FromRgb(0xFF, 0, 0)    
+        public static int[] Gradient_8_Colors { get; } = new int[] {
+            FromRgb(0, 0, 0xFF), FromRgb(0, 127, 0xFF), FromRgb(0, 0xFF, 0xFF), FromRgb(0, 0xFF, 150),
+            FromRgb(0xB4, 0xFF, 0), FromRgb(0xFF, 0xFF, 0), FromRgb(0xFF, 127, 0), FromRgb(0xFF, 0, 0)    
         };
 
-        public static Color[] Gradient_10_Colors { get; } = new Color[] {
-            Color.FromRgb(100, 0,0xE1), Color.FromRgb(0, 0,0xFF), Color.FromRgb(0, 127, 0xFF), Color.FromRgb(0, 0xFF, 0xFF),
-            Color.FromRgb(0, 0xFF, 150), Color.FromRgb(0xB4, 0xFF, 0), Color.FromRgb(0xFF, 0xFF, 0), Color.FromRgb(0xFF, 127, 0),
-            Color.FromRgb(0xFF, 0, 0), Color.FromRgb(200, 0, 0)    
+        public static int[] Gradient_10_Colors { get; } = new int[] {
+            FromRgb(100, 0,0xE1), FromRgb(0, 0,0xFF), FromRgb(0, 127, 0xFF), FromRgb(0, 0xFF, 0xFF),
+            FromRgb(0, 0xFF, 150), FromRgb(0xB4, 0xFF, 0), FromRgb(0xFF, 0xFF, 0), FromRgb(0xFF, 127, 0),
+            FromRgb(0xFF, 0, 0), FromRgb(200, 0, 0)    
         };
 
         /// <summary>
@@ -88,7 +90,7 @@ namespace zennoren.BaseClasses
         /// One red band at level 1.
         /// </summary>
         public static LegendRangesList FlashLegendRanges { get; } = new LegendRangesList(
-            new LegendRange[] { new LegendRange(Colors.Red, 1) });
+            new LegendRange[] { new LegendRange(System.Drawing.Color.Red.ToArgb(), 1) });
 
         public static readonly bool IsFlashLegendSmooth = false;
 

@@ -50,16 +50,14 @@ namespace zennoren.BaseClasses.Graphic
         public LegendRangesList LegendRanges => ConfigBus.getParameter(LegendRanges_key, LegendDefaultSettings.GetLegendRangesByName(LegendRanges_key));
         public bool IsSmooth => ConfigBus.getParameter(IsSmooth_key, LegendDefaultSettings.GetLegendSmoothByName(IsSmooth_key));
 
-        public System.Windows.Media.Color[] GetMediaColorTable()
+        /// <summary> The legend colours as ARGB ints (no WPF type: the fields are drawn by the calculations, also under Mono). </summary>
+        public int[] GetMediaColorTable()
         {
             // A smooth legend uses one colour per range; otherwise the table is expanded by the
             // helper so that it shows discrete steps.
             return IsSmooth ?
-                    LegendRanges.Select(color).ToArray() :
+                    LegendRanges.Select(r => r.Argb).ToArray() :
                     Utils.GetColorTable(LegendRanges).ToArray();
-            // A named function, not a lambda: the class's shared lambda holder then keeps no WPF
-            // type, so the legend loads where WPF does not (the calculations under Mono).
-            System.Windows.Media.Color color(LegendRange r) => r.Color;
         }
 
         /// <summary>
@@ -68,7 +66,7 @@ namespace zennoren.BaseClasses.Graphic
         public System.Drawing.Color[] GetDrawingColorTable(int alpha)
         {
             var colors = GetMediaColorTable();
-            return colors.Select(c => System.Drawing.Color.FromArgb(alpha, c.R, c.G, c.B)).ToArray();
+            return colors.Select(c => System.Drawing.Color.FromArgb(alpha, System.Drawing.Color.FromArgb(c))).ToArray();
         }
 
         public string GetFormattedLevelString(int ind)

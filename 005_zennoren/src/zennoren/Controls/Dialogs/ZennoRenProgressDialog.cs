@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.CompilerServices;
 using System.Windows;
 using telrara.Controls;
 using telrara.Model;
@@ -14,9 +15,10 @@ namespace zennoren.Controls.Dialogs
         #region Fields
 
         /// <summary>
-        /// ProgressDialog
+        /// ProgressDialog; the field is an object so that the class loads where WPF is absent
         /// </summary>
-        private static ProgressDialog _dialog;
+        private static object _shownDialog;
+        private static ProgressDialog _dialog { get => (ProgressDialog)_shownDialog; set => _shownDialog = value; }
 
         /// <summary>Всего итераций в прогрессбаре
         /// </summary>
@@ -62,6 +64,34 @@ namespace zennoren.Controls.Dialogs
         /// <param name="action">Код, который будет выполняться</param>
         public static void StartProgress(string title, string message, int count, bool isBtnCancelVisible, bool isSubProgressVisible, IModel model, Action action)
         {
+            // Without a running WPF application (tests under Mono) nothing is shown and the action
+            // runs here, as with ParallelProgressDialog.
+            if (!isApplicationRunning())
+            {
+                using (new AutoSaveDisabler(model))
+                    action();
+                return;
+            }
+            showProgress(title, message, count, isBtnCancelVisible, isSubProgressVisible, model, action);
+        }
+
+        private static bool isApplicationRunning()
+        {
+            try
+            {
+                return applicationRunning();
+            }
+            catch (Exception ex) when (ex is System.IO.FileNotFoundException || ex is TypeLoadException)
+            {
+                return false;
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static bool applicationRunning() => Application.Current != null;
+
+        private static void showProgress(string title, string message, int count, bool isBtnCancelVisible, bool isSubProgressVisible, IModel model, Action action)
+        {
             // окно прогресса создаём в главном потоке вывода на экран
             Application.Current.Dispatcher.Invoke(() =>
             {
@@ -90,8 +120,14 @@ namespace zennoren.Controls.Dialogs
             _progress += n;
             // The bar is driven in percent: 30 of 120 steps gives 25; a count of zero gives a
             // non-finite value.
-            _dialog?.setProgress((double)_progress / _count * 100);
+            if (_shownDialog != null)
+                setDialogProgress((double)_progress / _count * 100);
         }
+
+        // The dialog's calls stay apart from their callers, which so run where WPF is absent
+        // (no dialog shown).
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void setDialogProgress(double percent) => _dialog.setProgress(percent);
 
         public static void StartSubProgress(string message, int count)
         {
@@ -115,8 +151,14 @@ namespace zennoren.Controls.Dialogs
         /// </summary>
         public static void CloseDialog()
         {
-            if (_dialog == null)
+            if (_shownDialog == null)
                 return;
+            closeShownDialog();
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void closeShownDialog()
+        {
             // выполняем в главном потоке
             Application.Current.Dispatcher.Invoke( () =>
             {
@@ -132,13 +174,16 @@ namespace zennoren.Controls.Dialogs
         /// </summary>
         public static void KillCurrentAction()
         {
-            if (_dialog == null)
+            if (_shownDialog == null)
                 return;
             // The action is stopped first, then the window is closed.
-            _dialog.KillCurrentAction();
+            killDialogAction();
 
             CloseDialog();
         }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void killDialogAction() => _dialog.KillCurrentAction();
 
         #endregion
     }

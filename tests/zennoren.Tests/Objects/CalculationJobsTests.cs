@@ -1,0 +1,134 @@
+using System.Collections.Generic;
+using System.Linq;
+using devDept.Geometry;
+using telrara.Objects;
+using zennoren.BaseClasses;
+using zennoren.BaseClasses.Apparates;
+using zennoren.BaseClasses.Calculation;
+using zennoren.BaseClasses.Incidents;
+using zennoren.BaseClasses.People;
+using zennoren.BaseClasses.Results;
+using zennoren.BaseClasses.TreeEvents;
+using zennoren.BaseClasses.Zones;
+using zennoren.Info;
+using zennoren.Objects;
+using zennoren.Tests.Executors;
+using Xunit;
+
+namespace zennoren.Tests.Objects
+{
+    /// <summary>
+    /// The calculations of issue 10 as the program runs them: a plant with its climate and zone,
+    /// an apparatus with the substance manager's substance and its standard incidents and event
+    /// trees, then the full calculation query to its executor.
+    /// </summary>
+    public class CalculationJobsTests
+    {
+        /// <summary> A plant zone of 400 m around the origin, in St Petersburg's climate, with one apparatus at the origin. </summary>
+        public static IObjectWithSetSubstance plant(ExecutorsModel m, string apparatusClass, System.Action<IObject> edit = null)
+        {
+            m.setClimate("Санкт-Петербург");
+            var zone = m.add<IPolygonZone>("CFactoryZone", m.manager<IZonesManager>());
+            zone.Vertices = new List<Point3D> { new Point3D(-200, -200, 0), new Point3D(200, -200, 0), new Point3D(200, 200, 0), new Point3D(-200, 200, 0) };
+            var apparatus = m.add<IObjectWithSetSubstance>(apparatusClass, m.manager<IApparatesManager>());
+            apparatus.CreateDefaultSubstance();
+            edit?.Invoke(apparatus);
+            apparatus.SetStandardEventsTree();
+            return apparatus;
+        }
+
+        private static void calculate(ExecutorsModel m)
+        {
+            Assert.True(ExecutorsModel.sendAndWait(ZennoRenQueryCode.UPDATE_CALCULATION));
+            Assert.True(m.Factory.IsCalculated);
+        }
+
+        private static void assertFallsWithDistance(IEnumerable<(double distance, double value)> values)
+        {
+            var ordered = values.OrderBy(v => v.distance).ToList();
+            Assert.True(ordered[0].value > 0);
+            Assert.All(ordered.Zip(ordered.Skip(1), (a, b) => (a, b)), p => Assert.True(p.b.value <= p.a.value));
+        }
+
+        [Fact]
+        public void ALeakFromALiquidTankSpillsAPoolWhoseFireGivesADangerZone()
+        {
+            var m = new ExecutorsModel();
+            var tank = plant(m, "CTankFixedCoverLiquid");
+
+            calculate(m);
+
+            var leak = tank.getChildsCast<IFlowingIncident>().First();
+            Assert.True(leak.FlowingSquare > 0);
+            var radius = System.Math.Sqrt(leak.FlowingSquare / System.Math.PI);
+            Assert.All(leak.RiskPolygon.Points, p => Assert.Equal(radius, System.Math.Sqrt(p.X * p.X + p.Y * p.Y), 6));
+            var fire = ((IObject)leak).GetAllChildsCast<ILiquidFireCalcTask>().First();
+            assertFallsWithDistance(fire.HeatFluxValuesByWind[m.Factory.getObjectCast<IClimate>().WindVelocity].Select(v => (v.X, v.Q)));
+            Assert.Contains(((IRiskObject)fire.getParent()).RiskValuesInPoints, r => r > 0);
+        }
+
+        [Fact]
+        public void AGasTankGivesItsExplosionOverpressureAndItsFireBall()
+        {
+            var m = new ExecutorsModel();
+            var liquefied = new KeyValuePair<string, int>(EGasState.Liquified.ToLocalizedString(), (int)EGasState.Liquified);
+            var tank = plant(m, "CTankSphericalGas", t => Assert.True(t.getProperty("GasState").setValue(liquefied)));
+
+            calculate(m);
+
+            var explosion = ((IObject)tank).GetAllChildsCast<zennoren.Calculation.IExplosionCalcTask>().First();
+            assertFallsWithDistance(explosion.DPValues.Select(v => (v.Item1, v.Item2)));
+            var fireBall = ((IObject)tank).GetAllChildsCast<zennoren.Calculation.IFireSphereCalcTask>().First();
+            Assert.True(fireBall.Ds > 0);
+            Assert.Contains(((IRiskObject)fireBall.getParent()).RiskValuesInPoints, r => r > 0);
+        }
+    
+        [Fact]
+        public void APipelinesIncidentsFollowItsLengthAndTheirEventTreesGetTheirProbabilities()
+        {
+            var m = new ExecutorsModel();
+            var tank = plant(m, "CTankFixedCoverLiquid");
+            var pipe = m.add<IObjectWithSubstance>("CPipelineLiquid", tank);
+            pipe.setPropertyValue("Vertices", new List<Point3D> { new Point3D(0, 0, 0), new Point3D(60, 80, 0) });
+            pipe.setPropertyValue("d", 100.0);
+            pipe.setPropertyValue("IsUsingStandardEventsTree", true);
+
+            pipe.SetStandardEventsTree();
+
+            var length = pipe.getPropertyValue<double>("L");
+            Assert.Equal(100, length, 6);
+            var incidents = pipe.getChildsCast<IIncident>();
+            Assert.NotEmpty(incidents);
+            foreach (var incident in incidents)
+            {
+                Assert.Equal(incident.Qrate * length * pipe.getPropertyValue<double>("QLive"), incident.Q, 15);
+                ExecutorsModel.send(ExecutorsModel.code(ZennoRenQueryCode.UPDATE_EVENTSTREE_STATE), "CurrentObject", incident);
+                var outcomes = new List<ITreeEvent>();
+                ((IObject)incident).getAllChildsCast(outcomes, e => e.getChildCount() == 0);
+                Assert.Equal(1, outcomes.Sum(e => e.P), 9);
+            }
+        }
+    
+        [Fact]
+        public void PeopleInTheZoneGetTheirIndividualRiskAndAPointResultItsPotentialRisk()
+        {
+            var m = new ExecutorsModel();
+            plant(m, "CTankFixedCoverLiquid");
+            var staff = m.add<IPeopleGroup>("CPeopleGroup", m.manager<IPeopleManager>());
+            var point = m.add<IPointResult>("CPointResult", m.manager<IResultsManager>());
+            point.Location = new Point3D(30, 0, 0);
+            ExecutorsModel.send(ExecutorsModel.code(ZennoRenQueryCode.VALIDATE_PEOPLE_DISTRIBUTION_OBJECTS));
+            var inZone = staff.getChildsCast<IPeopleZoneDistribution>().Single();
+            inZone.setPropertyValue("Qim", 0.25);
+
+            calculate(m);
+
+            Assert.True(inZone.Rim > 0);
+            Assert.Equal(inZone.Rim, staff.PersonalRiskInIndustrialZone, 15);
+            Assert.Equal(staff.PersonalRiskInIndustrialZone, m.manager<IPeopleManager>().getObjectCast<IPeopleManager>().PersonalRiskInIndustrialZone, 15);
+            var apparatesRisk = ((IRiskObject)m.manager<IApparatesManager>()).RiskValuesInPoints;
+            Assert.True(point.PotentialRisk > 0);
+            Assert.Equal(apparatesRisk[point.CalcPoint], point.PotentialRisk);
+        }
+    }
+}
