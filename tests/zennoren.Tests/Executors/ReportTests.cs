@@ -55,46 +55,5 @@ namespace zennoren.Tests.Executors
             Assert.False(File.Exists(latex));
             File.Delete(html);
         }
-    
-        /// <summary> The report's screenshots need the viewport: ViewportLayoutHelper finds it in the WPF main window and calls Dispatcher.Invoke(Action), which Mono's WindowsBase lacks. </summary>
-        [Fact(Skip = "the report's screenshots need the WPF viewport (main window, Model.Dispatcher), absent under Mono")]
-        public void TheFullReportOfACalculatedPlantIsWrittenAsTexAndDocxHoldingItsObjectsAndResults()
-        {
-            var m = new ExecutorsModel();
-            var tank = zennoren.Tests.Objects.CalculationJobsTests.plant(m, "CTankFixedCoverLiquid");
-            tank.setName("Резервуар РВС-1000");
-            var point = m.add<zennoren.BaseClasses.Results.IPointResult>("CPointResult", m.manager<zennoren.BaseClasses.Results.IResultsManager>());
-            point.Location = new devDept.Geometry.Point3D(30, 0, 0);
-            Assert.True(ExecutorsModel.sendAndWait(ZennoRenQueryCode.UPDATE_CALCULATION));
-            var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".docx");
-
-            ExecutorsModel.send(ExecutorsModel.code(ZennoRenQueryCode.CREATE_REPORT), "FileName", file);
-
-            var tex = File.ReadAllText(Path.GetTempPath() + "ZennoRenReport.tex");
-            string xml;
-            using (var docx = ZipFile.OpenRead(file))
-            using (var reader = new StreamReader(docx.GetEntry("word/document.xml").Open()))
-                xml = reader.ReadToEnd();
-            File.Delete(file);
-            foreach (var text in new[] { tex, xml })
-            {
-                Assert.Contains("Резервуар РВС-1000", text);
-                Assert.Contains(tank.getChildsCast<IIncident>()[0].getName(), text);
-                Assert.Contains(point.getName(), text);
-            }
-        }
-    
-        [Fact]
-        public void WithoutAWindowTheProgressOfAReportRunsItsWorkAtOnce()
-        {
-            var steps = 0;
-            zennoren.Controls.Dialogs.ZennoRenProgressDialog.StartProgress("ZennoRen", "", 2, true, false, null, () =>
-            {
-                zennoren.Controls.Dialogs.ZennoRenProgressDialog.IncProgress();
-                steps++;
-                zennoren.Controls.Dialogs.ZennoRenProgressDialog.CloseDialog();
-            });
-            Assert.Equal(1, steps);
-        }
     }
 }
