@@ -110,6 +110,8 @@ namespace zennoren.Objects
         {
             base.initialize();
 
+            setCanBeDeletedByUser(false);
+
             // Идентификация
 
             base.addProperty(new CStringProperty

@@ -23,6 +23,7 @@ namespace telrara.Data
         SET_WINDOW_TO_MENU_ON_TOP = 21,
         UPDATE_LAYERS = 40,
         SHOW_MAP = 41,
+        /// <summary> A one-object pick: makes "Object" the current object. </summary>
         SWITCH_MAP_TO_SINGLE_MAP = 42,
     }
 }

@@ -16,6 +16,7 @@ namespace telrara.Executors
             addOperationCode((int)CQueryType.GET_UNDO_COMMAND_NAMES);
             addOperationCode((int)CQueryType.GET_REDO_COMMAND_NAMES);
             addOperationCode((int)CQueryType.SELECT_OBJECT);
+            addOperationCode((int)CQueryType.SWITCH_MAP_TO_SINGLE_MAP);
         }
 
         public override bool isCreatable()
@@ -44,6 +45,7 @@ namespace telrara.Executors
                     query.setParameter("List", model.GetRedoCommandNames());
                     break;
                 case CQueryType.SELECT_OBJECT:
+                case CQueryType.SWITCH_MAP_TO_SINGLE_MAP:
                     model.Cursor.Object = query.getParameter<IObject>("Object");
                     break;
             }

@@ -5,8 +5,8 @@ using telrara.Buses;
 namespace telrara.Instruments
 {
     /// <summary>
-    /// Holds the program's instruments: refreshes them when the current object changes and runs an
-    /// instrument by its type name on MessageDefinitions.RunInstrument.
+    /// Holds the program's instruments: refreshes them when the current object or the model changes
+    /// and runs an instrument by its type name on MessageDefinitions.RunInstrument.
     /// </summary>
     public class CInstrumentController
     {
@@ -23,6 +23,7 @@ namespace telrara.Instruments
         public virtual void initialize()
         {
             MessageBus.subscribeToMessage(MessageDefinitions.CursorChanged, _ => onCursorChanged());
+            MessageBus.subscribeToMessage(MessageDefinitions.ModelChanged, _ => onCursorChanged());
             MessageBus.subscribeToMessage(MessageDefinitions.RunInstrument, arg => runInstrument(arg as string));
             afteractivateInstruments();
             onCursorChanged();

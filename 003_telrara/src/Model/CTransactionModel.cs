@@ -201,6 +201,7 @@ namespace telrara.Model
             _undo.Add(group);
             _redo.Clear();
             setModelChanged();
+            MessageBus.sendMessage(MessageDefinitions.ModelChanged);
         }
 
         public bool Undo()
@@ -236,6 +237,7 @@ namespace telrara.Model
             to.Add(group);
             setModelChanged();
             AfterSetMemento(changed);
+            MessageBus.sendMessage(MessageDefinitions.ModelChanged);
             return true;
         }
 

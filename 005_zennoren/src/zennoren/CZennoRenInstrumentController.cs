@@ -26,7 +26,6 @@ namespace zennoren
         public override void initialize()
         {
             base.initialize();
-            _selected_instrument = GetDefaultInstrument();
             // Each time a progress ends, the default instrument is selected and every other
             // instrument is cancelled.
             MessageBus.subscribeToMessage(MessageDefinitions.EndProgress,
@@ -73,6 +72,8 @@ namespace zennoren
                     graphic_instrument.GetSelectedInstrumentEvent += () => _selected_instrument;
                 }
             }
+            // Set before the first refresh, whose castToParent calls read the selected instrument.
+            _selected_instrument = GetDefaultInstrument();
         }
 
         /// <summary>

@@ -72,9 +72,31 @@ namespace zennoren.Tests.Instruments
             Assert.Equal(2, children.Count);
             Assert.NotSame(child, children[1]);
             Assert.IsType<ItNode>(children[1]);
+            Assert.Same(children[1], model.Cursor.Object);
 
             MessageBus.sendQuery((int)telrara.Data.CQueryType.UNDO);
             Assert.Single(root.getChildsCast<IObject>());
+        }
+
+        [Fact]
+        public void UndoRedoAndThePeopleCalculationEnableAfterTheStepsThatAllowThem()
+        {
+            var m = new zennoren.Tests.Executors.ExecutorsModel();
+            zennoren.Tests.Objects.CalculationJobsTests.plant(m, "CTankFixedCoverLiquid");
+            var created = CComponentRegistry.register(new[] { typeof(zennoren.Model.CZennoRenTransactionModel).Assembly, typeof(CTransactionModel).Assembly }, m.Model, new CZennoRenInstrumentController(), null);
+            bool enabled(string typeName) => (bool)typeof(CInstrument).GetField("_isEnabled", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(instrument<CInstrument>(created, typeName));
+            Assert.False(enabled("UndoInstrument"));
+            Assert.False(enabled("UpdatePeopleCalculationInstrument"));
+
+            instrument<CInstrument>(created, "AddPeopleGroupInstrument").select();
+            Assert.True(enabled("UndoInstrument"));
+            Assert.False(enabled("RedoInstrument"));
+
+            instrument<CInstrument>(created, "UndoInstrument").select();
+            Assert.True(enabled("RedoInstrument"));
+
+            Assert.True(zennoren.Tests.Executors.ExecutorsModel.sendAndWait(zennoren.Info.ZennoRenQueryCode.UPDATE_CALCULATION));
+            Assert.True(enabled("UpdatePeopleCalculationInstrument"));
         }
 
         [Theory]
