@@ -1,5 +1,7 @@
+using System;
 using System.Windows;
 using telrara.Buses;
+using telrara.Controls.Dialogs;
 using telrara.Data;
 using telrara.Info;
 using telrara.Model;
@@ -45,7 +47,16 @@ namespace telrara.Executors
                     fileName = fileName ?? askFileName(false, current);
                     if (fileName == null)
                         return;
-                    model.openProject(fileName);
+                    try
+                    {
+                        model.openProject(fileName);
+                    }
+                    catch (Exception ex)
+                    {
+                        // A file that is missing or no project: the current project stays.
+                        ErrorMessageDialog.ShowErrorMessageWithStackTrace(ex, telrara.Properties.Resources.Error);
+                        return;
+                    }
                     break;
                 case CQueryType.SAVE_PROJECT:
                 case CQueryType.SAVE_PROJECT_AS:
@@ -57,7 +68,17 @@ namespace telrara.Executors
                         query.setParameter("IsOperationCancelled", true);
                         return;
                     }
-                    model.saveProject(fileName);
+                    try
+                    {
+                        model.saveProject(fileName);
+                    }
+                    catch (Exception ex)
+                    {
+                        // A folder that is missing or not writable: nothing is saved.
+                        ErrorMessageDialog.ShowErrorMessageWithStackTrace(ex, telrara.Properties.Resources.Error);
+                        query.setParameter("IsOperationCancelled", true);
+                        return;
+                    }
                     MessageBus.sendMessage(MessageDefinitions.ProjectSaved, fileName);
                     break;
                 case CQueryType.CHECK_AND_SAVE_CHANGES:

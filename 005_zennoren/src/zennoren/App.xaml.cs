@@ -9,7 +9,7 @@ namespace zennoren
     /// <summary>
     /// The program's start: loads the settings, sets the run's values that the code reads
     /// (ParameterBus MainWindow, ProgramName, ProgramVersionString, Library3DModelsFolder), creates
-    /// the main window and its controller, and shows the window.
+    /// the main window and its controller, shows the window and, while it is wanted, the lessons tip.
     /// </summary>
     public partial class App : Application
     {
@@ -30,6 +30,14 @@ namespace zennoren
 
             mainWindow.Controller = new CZennoRenMainController(mainWindow);
             mainWindow.Show();
+
+            // Shown until its "don't show again" box sets ShowLessonsVideosTip to false.
+            if (ConfigBus.getParameter("ShowLessonsVideosTip", true))
+                new Window
+                {
+                    Title = ProgramName, Content = new Controls.Dialogs.LessonsVideosTip(), Owner = mainWindow, ShowInTaskbar = false,
+                    SizeToContent = SizeToContent.WidthAndHeight, WindowStartupLocation = WindowStartupLocation.CenterOwner,
+                }.Show();
         }
     }
 }

@@ -77,7 +77,9 @@ namespace zennoren
 
         private void OpenProject_Click(object sender, RoutedEventArgs e)
         {
-            MessageBus.sendQuery((int)CQueryType.OPEN_PROJECT);
+            // As NewProjectInstrument: a cancelled save question keeps the current project.
+            if (!MessageBus.sendQuery((int)CQueryType.CHECK_AND_SAVE_CHANGES).getParameter("IsOperationCancelled", false))
+                MessageBus.sendQuery((int)CQueryType.OPEN_PROJECT);
         }
 
         private void SaveProject_Click(object sender, RoutedEventArgs e)
@@ -93,6 +95,17 @@ namespace zennoren
         private void Exit_Click(object sender, RoutedEventArgs e)
         {
             Close();
+        }
+
+        /// <summary> Exit, the window's close box and the licence refusal ask to save changes; Cancel keeps the window. </summary>
+        private void MainWindow_Closing(object sender, System.ComponentModel.CancelEventArgs e)
+        {
+            e.Cancel = MessageBus.sendQuery((int)CQueryType.CHECK_AND_SAVE_CHANGES).getParameter("IsOperationCancelled", false);
+        }
+
+        private void About_Click(object sender, RoutedEventArgs e)
+        {
+            new Controls.Dialogs.AboutDialog().ShowDialog();
         }
 
         /// <summary> Clicks the first enabled control of the names, as a user's click would. </summary>

@@ -13,7 +13,8 @@ namespace zennoren.Tests.Instruments
 {
     /// <summary>
     /// The new project the start and NewProjectInstrument make, and the add-object and delete
-    /// instruments working in it, driven by select() as the program registers them.
+    /// instruments working in it, driven by select() as the program registers them (with the
+    /// program's instrument controller, which refreshes their enabled states).
     /// </summary>
     public class ProjectAndAddObjectTests : System.IDisposable
     {
@@ -25,7 +26,7 @@ namespace zennoren.Tests.Instruments
             ParameterBus.setParameter("Model", _model);
             ParameterBus.setParameter("Library3DModelsFolder", System.IO.Path.GetTempPath());
             ParameterBus.setParameter("IsModelChanged", false);
-            _created = CComponentRegistry.register(new[] { typeof(zennoren.Info.ZennoRenQueryCode).Assembly, typeof(CTransactionModel).Assembly }, _model, null, null);
+            _created = CComponentRegistry.register(new[] { typeof(zennoren.Info.ZennoRenQueryCode).Assembly, typeof(CTransactionModel).Assembly }, _model, new CZennoRenInstrumentController(), null);
             select("NewProjectInstrument");
         }
 
@@ -65,6 +66,27 @@ namespace zennoren.Tests.Instruments
             Assert.False(_model.containsObject(group));
             MessageBus.sendQuery((int)telrara.Data.CQueryType.UNDO);
             Assert.True(_model.containsObject(group));
+        }
+
+        [Fact]
+        public void ThePlantItselfCannotBeDeleted()
+        {
+            var factory = Factory;
+            Assert.Same(factory, _model.Cursor.Object);
+            select("DeleteObjectInstrument");
+            Assert.True(_model.containsObject(factory));
+        }
+
+        [Fact]
+        public void OpeningAFileThatIsNoProjectKeepsTheCurrentProject()
+        {
+            var factory = Factory;
+            var file = System.IO.Path.GetTempFileName();
+            System.IO.File.WriteAllText(file, "no project");
+            MessageBus.sendQuery((int)telrara.Data.CQueryType.OPEN_PROJECT, "FileName", file);
+            System.IO.File.Delete(file);
+            Assert.True(_model.containsObject(factory));
+            Assert.Same(factory, Factory);
         }
 
         [Fact]
