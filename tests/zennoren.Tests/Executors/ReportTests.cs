@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using telrara.Buses;
 using telrara.Info;
 using zennoren.BaseClasses;
 using zennoren.BaseClasses.TreeEvents;
@@ -13,10 +14,17 @@ namespace zennoren.Tests.Executors
     public class ReportTests
     {
         [Fact]
-        public void TheTitlePageIsADocxWithThePlantFilledIn()
+        public void TheTitlePageCarriesTheValuesEnteredInTheReportSettings()
         {
             var m = new ExecutorsModel();
-            m.Factory.setName("Нефтебаза Северная");
+            ParameterBus.setParameter("ProjectFileName", string.Empty); // a new project, not saved yet
+            // The buffer of the Report settings dialog, as its boxes set it and its button saves it.
+            var settings = new ConfigBusBuffer();
+            settings.initialize();
+            settings.StoredInProject.FactoryName = "Нефтебаза Северная";
+            settings.Report.ReportApproveName = "П.С. Орлов";
+            settings.Report.ReportCity = "Тверь, 2031";
+            settings.Save();
             var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".docx");
 
             ExecutorsModel.send(ExecutorsModel.code(ZennoRenQueryCode.CREATE_REPORT_TITLEPAGE), "FileName", file);
@@ -27,7 +35,8 @@ namespace zennoren.Tests.Executors
                 xml = reader.ReadToEnd();
             File.Delete(file);
             Assert.Contains("Нефтебаза Северная", xml);
-            Assert.Contains(DateTime.Today.Year.ToString(), xml);
+            Assert.Contains("П.С. Орлов", xml);
+            Assert.Contains("Тверь, 2031</w:t>", xml);
             Assert.DoesNotContain("FactoryName", xml);
         }
 
