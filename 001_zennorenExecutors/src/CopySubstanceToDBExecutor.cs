@@ -28,6 +28,9 @@ namespace zennoren.Executors
             var paths = telrara.Common.CCommonFunctions.getFullFileNameFromCommonApp(@"db\ZennoRen");
             mainDbPath = paths + ".db";
             userDbPath = paths + "User.db";
+            // The base database ships beside the program (data\db) and is read here; it is put (or
+            // refreshed) here at the start, before anything reads it.
+            telrara.Common.CCommonFunctions.CheckFileAndReplaceIfDifferent(telrara.Common.CCommonFunctions.getFullFileNameFromExeApp(@"data\db\ZennoRen.db"), mainDbPath);
             // The message handler ignores its payload and runs the check with a null query, which
             // execute never reads.
             telrara.Buses.MessageBus.subscribeToMessage(

@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using telrara.Common;
+using zennoren.Controls.Single.Dialogs;
 using Xunit;
 
 namespace zennoren.Tests.Views
@@ -19,6 +22,33 @@ namespace zennoren.Tests.Views
             new KeyValuePair<string, string>("Name", name),
             new KeyValuePair<string, string>("Density_kg_per_m3", density),
         };
+
+        [Fact]
+        public void ASubstanceOfTheShippedBaseDatabaseIsCopiedToTheUserDatabase()
+        {
+            var baseDb = CCommonFunctions.getFullFileNameFromCommonApp(@"db\ZennoRen.db");
+            if (File.Exists(baseDb))
+                File.Delete(baseDb); // a machine where it is not there yet
+            new zennoren.Tests.Executors.ExecutorsModel(); // the start puts the shipped base database where it is read
+
+            using (var catalogue = new zennoren.DBManager { Path = baseDb, CreateDBIfNotExist = false })
+            using (var user = new zennoren.DBManager { Path = Path.Combine(_dir, "ZennoRenUser.db"), IsUserDB = true })
+            {
+                Assert.Equal(string.Empty, catalogue.open());
+                catalogue.CurrentTable = "CSingleLiquid";
+                catalogue.getAllData(out var cols, out var rows, "Этанол");
+                DBName.AddColsNames("CSingleLiquid", cols);
+                var ethanol = new DBName("CSingleLiquid", Assert.Single(rows));
+
+                // The window's Copy: every column but ID, into the user database.
+                user.open();
+                user.CurrentTable = "CSingleLiquid";
+                user.add(ethanol.GetKeyValuePair().Where(kvp => kvp.Key != "ID").ToList());
+
+                user.getAllData(out cols, out rows, "Этанол");
+                Assert.Equal(789.0.ToString(), Assert.Single(rows)[cols.IndexOf("Density_kg_per_m3")]);
+            }
+        }
 
         [Fact]
         public void AUserRecordIsAddedEditedAndDeletedByItsId()
