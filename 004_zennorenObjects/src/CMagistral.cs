@@ -32,7 +32,7 @@ namespace zennoren.Objects
         IGraphicObject, ISelectedEntityObject, IDeactivatableObject, ISwitchableByExpence, ISwitchable, IPolylineObject, IImagedObject
     {
         protected string _Description;
-        protected bool _IsEnabled;
+        protected bool _IsEnabled = true;
         protected int _Color;
         protected double _P; // давление технологического процесса
         protected double _t; // температура технологического процесса
@@ -909,6 +909,6 @@ namespace zennoren.Objects
         /// </summary>
         public List<double> RiskValuesInPoints { get; protected set; }
         public virtual bool IsVertexLoop { get { return false; } }
-        public CFieldPoints FieldPoints { get; protected set; }
+        public CFieldPoints FieldPoints { get; protected set; } = new CFieldPoints();
     }
 }

@@ -33,7 +33,7 @@ namespace zennoren.Objects
 		ISwitchableByExpence
 	{
 		protected string _Description = null;
-		protected bool _IsEnabled;
+		protected bool _IsEnabled = true;
 		protected int _Color;
 		protected double _d;
 		protected double _L;
@@ -772,7 +772,7 @@ namespace zennoren.Objects
 
 		public virtual bool IsVertexLoop { get => false; }
 
-		public CFieldPoints FieldPoints { get; protected set; }
+		public CFieldPoints FieldPoints { get; protected set; } = new CFieldPoints();
 		#endregion
 	}
 }

@@ -47,7 +47,7 @@ namespace zennoren.Instruments
                 {
                     var list = CreateObjects();
                     t.SetMemento(list);
-                    MessageBus.sendQuery((int)telrara.Data.CQueryType.UPDATE_LAYERS);
+                    MessageBus.sendQuery((int)zennoren.Info.ZennoRenQueryCode.VALIDATE_PEOPLE_DISTRIBUTION_OBJECTS);
                 }
             }
         }

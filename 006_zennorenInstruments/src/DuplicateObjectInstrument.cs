@@ -288,7 +288,7 @@ namespace zennoren.Instruments
                             MementoPattern.CCaretaker caretaker = new MementoPattern.CCaretaker();
                             caretaker.Memento = new MementoPattern.CMemento(new MementoPattern.Commands.CActionCommand(() =>
                             {
-                                MessageBus.sendQuery((int)telrara.Data.CQueryType.UPDATE_LAYERS);
+                                MessageBus.sendQuery((int)zennoren.Info.ZennoRenQueryCode.VALIDATE_PEOPLE_DISTRIBUTION_OBJECTS);
                             }));
                             MessageBus.sendMessage(MessageDefinitions.RegisterMemento, caretaker);
                             break;
@@ -313,7 +313,7 @@ namespace zennoren.Instruments
                     MessageBus.sendMessage(MessageDefinitions.ObjectPropertyReloaded);
                     if (updatePeopleManager)
                     {
-                        MessageBus.sendQuery((int)telrara.Data.CQueryType.UPDATE_LAYERS);
+                        MessageBus.sendQuery((int)zennoren.Info.ZennoRenQueryCode.VALIDATE_PEOPLE_DISTRIBUTION_OBJECTS);
                     }
                     // Distribution properties are copied only after the layers are refreshed.
                     foreach (var copy_group in copy_groups)

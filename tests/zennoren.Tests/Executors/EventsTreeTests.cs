@@ -42,6 +42,26 @@ namespace zennoren.Tests.Executors
         }
 
         [Fact]
+        public void AFillingStationsSectionAndAGasHoseGetTheirStandardEventTrees()
+        {
+            var m = new ExecutorsModel();
+            var hose = m.add<IObjectWithSetSubstance>("CFlexibleConnectionGas", m.manager<IApparatesManager>());
+            hose.CreateDefaultSubstance();
+            var tank = m.add<IObjectWithSetSubstance>("CTankFixedCoverLiquid", m.manager<IApparatesManager>());
+            tank.CreateDefaultSubstance();
+            var station = m.add<IFuelStation>("CLiquidStation", m.manager<IApparatesManager>());
+            station.AcceptPipeline(m.add<IPipeline>("CPipelineLiquid", tank));
+            var section = station.Sections.Single();
+
+            foreach (var o in new IObjectWithSubstance[] { hose, section })
+            {
+                o.SetStandardEventsTree();
+                Assert.NotEmpty(o.getChildsCast<IIncident>());
+                Assert.All(o.getChildsCast<IIncident>(), i => Assert.NotEmpty(i.getChildsCast<ITreeElement>()));
+            }
+        }
+
+        [Fact]
         public void TheProbabilitiesOfTheTreesOutcomesAreComputedAndAddUpToOne()
         {
             var m = new ExecutorsModel();

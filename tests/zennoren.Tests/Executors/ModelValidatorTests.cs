@@ -40,6 +40,22 @@ namespace zennoren.Tests.Executors
         }
 
         [Fact]
+        public void ANewSubZoneOverlappingABoundaryIsRefused()
+        {
+            var m = new ExecutorsModel();
+            var zone = square(m, 100);
+            var boundary = m.add<IPolygonZone>("CBoundary", zone);
+            boundary.Vertices = new List<Point3D> { new Point3D(10, 10, 0), new Point3D(40, 10, 0), new Point3D(40, 40, 0), new Point3D(10, 40, 0) };
+            var subZone = m.add<IPolygonZone>("CSubZone", zone);
+            subZone.Vertices = new List<Point3D> { new Point3D(30, 30, 0), new Point3D(60, 30, 0), new Point3D(60, 60, 0), new Point3D(30, 60, 0) };
+            m.Model.Cursor.Object = null;
+
+            ExecutorsModel.send(ExecutorsModel.code(ZennoRenQueryCode.CHECK_IS_NEW_OBJECT_CORRECT), "Object", subZone, "MainObject", zone);
+
+            Assert.Contains(subZone, Assert.IsType<CGroupObject>(m.Model.Cursor.Object).getObjects());
+        }
+
+        [Fact]
         public void AModelWithoutAPlantZoneIsNotCorrect()
         {
             var m = new ExecutorsModel();

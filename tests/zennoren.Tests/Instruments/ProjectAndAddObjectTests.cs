@@ -6,6 +6,7 @@ using telrara.Instruments;
 using telrara.Model;
 using telrara.Objects;
 using zennoren.BaseClasses;
+using zennoren.BaseClasses.People;
 using zennoren.Objects;
 using Xunit;
 
@@ -65,6 +66,30 @@ namespace zennoren.Tests.Instruments
             Assert.False(_model.containsObject(group));
             MessageBus.sendQuery((int)telrara.Data.CQueryType.UNDO);
             Assert.True(_model.containsObject(group));
+        }
+
+        [Fact]
+        public void MapsAddedInTurnAreStackedInOrderAndSwitchedByTheirManager()
+        {
+            select("AddMapTerritoryInstrument");
+            select("AddMapTerritoryInstrument");
+            var manager = (IMapTerritoryManager)child(Factory, "CMapTerritoryManager");
+            var maps = manager.getChildsCast<IMapTerritory>();
+            Assert.Equal(new[] { 0, 1 }, maps.Select(map => map.Order));
+
+            manager.IsEnabled = false;
+            Assert.All(maps, map => Assert.False(map.IsEnabled));
+        }
+
+        [Fact]
+        public void ANewPeopleGroupGetsADistributionForThePlantZone()
+        {
+            var zone = Utils.CreateObject("CFactoryZone", child(Factory, "CZonesManager"));
+
+            select("AddPeopleGroupInstrument");
+
+            var group = (IPeopleGroup)_model.Cursor.Object;
+            Assert.Same(zone, group.getChildsCast<IPeopleZoneDistribution>().Single().LinkedZone);
         }
 
         [Fact]

@@ -110,6 +110,47 @@ namespace zennoren.Tests.Objects
         }
     
         [Fact]
+        public void APipelineAndAMainLineTakePartInTheCalculationAndShowTheirRisk()
+        {
+            var m = new ExecutorsModel();
+            var tank = plant(m, "CTankFixedCoverLiquid");
+            var pipe = m.add<IObjectWithSubstance>("CPipelineLiquid", tank);
+            var line = m.add<IObjectWithSetSubstance>("CMagistralLiquid", m.manager<IApparatesManager>());
+            line.CreateDefaultSubstance();
+            pipe.setPropertyValue("QLive", 1.0);
+            foreach (var (o, diameter) in new[] { (pipe, "d"), ((IObjectWithSubstance)line, "D") })
+            {
+                o.setPropertyValue("Vertices", new List<Point3D> { new Point3D(0, 0, 0), new Point3D(60, 80, 0) });
+                o.setPropertyValue(diameter, 100.0);
+                o.setPropertyValue("IsUsingStandardEventsTree", true);
+                o.SetStandardEventsTree();
+            }
+
+            calculate(m);
+
+            foreach (var o in new IObject[] { pipe, line })
+            {
+                var risk = (IRiskObject)o;
+                Assert.Contains(risk.RiskValuesInPoints, r => r > 0);
+                risk.SetSelectedEntity(true);
+                Assert.False(risk.FieldPoints.IsEmpty());
+            }
+        }
+
+        [Fact]
+        public void APolylineResultDrawnAcrossThePlantGetsItsRiskValues()
+        {
+            var m = new ExecutorsModel();
+            plant(m, "CTankFixedCoverLiquid");
+            var result = m.add("CPolylineResult", m.manager<IResultsManager>());
+            Assert.IsAssignableFrom<IPolylineObject>(result).Vertices = new List<Point3D> { new Point3D(0, 0, 0), new Point3D(50, 0, 0) };
+
+            calculate(m);
+
+            Assert.Contains(((zennoren.Objects.Results.CPolylineResult)result).PotentialRiskValues, r => r > 0);
+        }
+
+        [Fact]
         public void PeopleInTheZoneGetTheirIndividualRiskAndAPointResultItsPotentialRisk()
         {
             var m = new ExecutorsModel();

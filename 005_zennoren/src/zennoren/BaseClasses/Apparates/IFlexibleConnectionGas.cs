@@ -3,7 +3,7 @@ namespace zennoren.BaseClasses.Apparates
     /// <summary>
     /// A flexible hose for gas.
     /// </summary>
-    public interface IFlexibleConnectionGas : IFlexibleConnection
+    public interface IFlexibleConnectionGas : IFlexibleConnection, ITechApparateGas
     {
         double P { get; }
         zennoren.Objects.IGas Gas { get; }

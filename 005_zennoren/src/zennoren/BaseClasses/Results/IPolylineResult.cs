@@ -3,7 +3,7 @@ namespace zennoren.BaseClasses.Results
     /// <summary>
     /// A result along a polyline (risk profile chart).
     /// </summary>
-    public interface IPolylineResult : IResult, IChartObject
+    public interface IPolylineResult : IResult, IChartObject, IPolylineObject
     {
     }
 }

@@ -3,7 +3,7 @@ namespace zennoren.BaseClasses.Zones
     /// <summary>
     /// The industrial site's territory zone.
     /// </summary>
-    public interface IFactoryZone : IPolygonZone
+    public interface IFactoryZone : IIndustrialPolygonZone
     {
     }
 }

@@ -3,7 +3,7 @@ namespace zennoren.BaseClasses.Zones
     /// <summary>
     /// A sub-zone of the industrial site.
     /// </summary>
-    public interface ISubZone : IPolygonZone
+    public interface ISubZone : IIndustrialPolygonZone
     {
     }
 }
