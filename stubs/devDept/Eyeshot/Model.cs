@@ -3,8 +3,9 @@
 // What it does: Model is a plain WPF Control that holds what the code puts into it (entities,
 // blocks, materials, camera, grid, toolbar buttons, settings); StartWork runs the work unit's
 // DoWork on the calling thread and then raises WorkCompleted, WorkFailed (on an exception) or
-// WorkCancelled; screen mapping is a plain orthographic top view (WorldToScreen, ScreenToPlane
-// and the entity pick functions use the same mapping, screen Y downwards); RenderToBitmap gives a
+// WorkCancelled; screen mapping is a plain orthographic top view (WorldToScreen gives drawing
+// positions, screen Y upwards from the bottom; ScreenToPlane and the entity pick functions take
+// mouse positions, Y downwards from the top); RenderToBitmap gives a
 // blank bitmap of the requested size. What it does not: it draws nothing (the overlay, text and
 // render context calls do nothing; DrawOverlay runs only from PaintBackBuffer), Unlock does
 // nothing, there is no camera animation or perspective.
@@ -117,14 +118,14 @@ namespace devDept.Eyeshot
         /// <summary>Zooms in by a percentage (negative zooms out).</summary>
         public void ZoomCamera(int amount) => Camera.ZoomFactor *= Math.Max(0.01, 1 + amount / 100.0);
 
-        // ---- orthographic top view: pixels = (world - target) * ZoomFactor, Y downwards ----
+        // ---- orthographic top view: pixels = (world - target) * ZoomFactor, drawing Y upwards, mouse Y downwards ----
         private double W => ActualWidth > 0 ? ActualWidth : Width > 0 ? Width : 800;
         private double H => ActualHeight > 0 ? ActualHeight : Height > 0 ? Height : 600;
 
         /// <summary>Screen position of a world point (Z is 0).</summary>
         public Point3D WorldToScreen(Point3D p) => WorldToScreen(p.X, p.Y, p.Z);
         public Point3D WorldToScreen(double x, double y, double z)
-            => new Point3D(W / 2 + (x - Camera.Target.X) * Camera.ZoomFactor, H / 2 - (y - Camera.Target.Y) * Camera.ZoomFactor, 0);
+            => new Point3D(W / 2 + (x - Camera.Target.X) * Camera.ZoomFactor, H / 2 + (y - Camera.Target.Y) * Camera.ZoomFactor, 0);
 
         /// <summary>The world point of the plane under a screen position (seen straight down Z).</summary>
         public bool ScreenToPlane(System.Drawing.Point p, Plane plane, out Point3D point)
@@ -156,13 +157,13 @@ namespace devDept.Eyeshot
 
         protected abstract IList<Entity> SceneEntities { get; }
 
-        // Screen rectangle of an entity's box.
+        // Mouse rectangle of an entity's box (Y downwards).
         private RectangleF ScreenBox(Entity e)
         {
             Point3D a = e.BoxMin, b = e.BoxMax;
             if (a == null) return RectangleF.Empty;
             Point3D s0 = WorldToScreen(a.X, a.Y, 0), s1 = WorldToScreen(b.X, b.Y, 0);
-            return RectangleF.FromLTRB((float)Math.Min(s0.X, s1.X) - 3, (float)Math.Min(s0.Y, s1.Y) - 3, (float)Math.Max(s0.X, s1.X) + 3, (float)Math.Max(s0.Y, s1.Y) + 3);
+            return RectangleF.FromLTRB((float)Math.Min(s0.X, s1.X) - 3, (float)(H - Math.Max(s0.Y, s1.Y)) - 3, (float)Math.Max(s0.X, s1.X) + 3, (float)(H - Math.Min(s0.Y, s1.Y)) + 3);
         }
 
         private bool Pickable(Entity e, bool visibleOnly) => e.Selectable && (!visibleOnly || e.Visible);

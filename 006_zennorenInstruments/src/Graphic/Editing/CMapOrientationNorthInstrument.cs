@@ -56,9 +56,9 @@ namespace zennoren.Instruments.Graphic.Editing
 				{
 					var vVectorOrigin = new Vector2D(_points[0], _points[1]);
 					vVectorOrigin.Normalize();
-					// Rotation is the negated angle between +Y and the picked direction, in
-					// degrees.
-					map.Rotation = -Utility.RadToDeg(Vector2D.AngleBetween(Vector2D.AxisY, vVectorOrigin));
+					// Rotation is the negated signed angle between +Y and the picked direction, in
+					// radians.
+					map.Rotation = -Vector2D.SignedAngleBetween(Vector2D.AxisY, vVectorOrigin);
 				}
 				Deactivate();
 			}

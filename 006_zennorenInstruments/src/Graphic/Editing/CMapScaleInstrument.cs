@@ -56,7 +56,7 @@ namespace zennoren.Instruments.Graphic.Editing
 					Vector3D v = new Vector3D(_points[0], _points[1]);
 					double length = v.Length;
 
-					var graph = getCurrentObject() as IGraphicObject;
+					var graph = getCurrentObject() as CMapBitmap;
 					// Two identical points give zero length and are skipped to avoid dividing by
 					// zero.
 					if (graph != null && length > 0)

@@ -336,16 +336,12 @@ namespace zennoren.Controls.Single.Dialogs
 		private bool IsInputedValuesCorrect(DBName_user dBName_user)
 		{
 			// The table name must match a class name in the zennoren.Objects namespace of the
-			// loaded library.
+			// program's own assembly.
 			string type_name = "zennoren.Objects." + dBName_user.TableName;
 			IBurnableSubstance substance;
 			try
 			{
-				// The library is loaded from the Libs\Objects folder next to the entry executable.
-				string exeFolder = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
-				string filePath = exeFolder + "\\Libs\\Objects\\zennorenObjects.dll";
-				Assembly assembly = Assembly.LoadFile(filePath);
-				Type type = assembly.GetType(type_name);
+				Type type = GetType().Assembly.GetType(type_name);
 				substance = (IBurnableSubstance)Activator.CreateInstance(type);
 				substance.initialize();
 				substance.SubstanceName = dBName_user.Name;
