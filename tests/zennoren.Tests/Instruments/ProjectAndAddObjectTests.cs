@@ -6,6 +6,7 @@ using telrara.Instruments;
 using telrara.Model;
 using telrara.Objects;
 using zennoren.BaseClasses;
+using zennoren.BaseClasses.People;
 using zennoren.Objects;
 using Xunit;
 
@@ -87,6 +88,30 @@ namespace zennoren.Tests.Instruments
             System.IO.File.Delete(file);
             Assert.True(_model.containsObject(factory));
             Assert.Same(factory, Factory);
+        }
+
+        [Fact]
+        public void MapsAddedInTurnAreStackedInOrderAndSwitchedByTheirManager()
+        {
+            select("AddMapTerritoryInstrument");
+            select("AddMapTerritoryInstrument");
+            var manager = (IMapTerritoryManager)child(Factory, "CMapTerritoryManager");
+            var maps = manager.getChildsCast<IMapTerritory>();
+            Assert.Equal(new[] { 0, 1 }, maps.Select(map => map.Order));
+
+            manager.IsEnabled = false;
+            Assert.All(maps, map => Assert.False(map.IsEnabled));
+        }
+
+        [Fact]
+        public void ANewPeopleGroupGetsADistributionForThePlantZone()
+        {
+            var zone = Utils.CreateObject("CFactoryZone", child(Factory, "CZonesManager"));
+
+            select("AddPeopleGroupInstrument");
+
+            var group = (IPeopleGroup)_model.Cursor.Object;
+            Assert.Same(zone, group.getChildsCast<IPeopleZoneDistribution>().Single().LinkedZone);
         }
 
         [Fact]
