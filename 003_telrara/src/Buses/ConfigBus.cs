@@ -9,7 +9,8 @@ namespace telrara.Buses
 {
     /// <summary>
     /// The program's settings, kept in the settings file (config.cfg): one line a key, its value's
-    /// type and the value, as text for plain values and serialised for the others.
+    /// kind and the value: text ("s"), a plain value under its type's name (e.g. "Double") read back
+    /// as that type, or serialised ("b").
     /// </summary>
     public static class ConfigBus
     {
@@ -80,7 +81,7 @@ namespace telrara.Buses
             if (value is string s)
                 return "s\t" + s.Replace("\\", "\\\\").Replace("\n", "\\n").Replace("\r", "\\r").Replace("\t", "\\t");
             if (value is IConvertible c && !(value is Enum))
-                return "p\t" + c.ToString(CultureInfo.InvariantCulture);
+                return c.GetTypeCode() + "\t" + c.ToString(CultureInfo.InvariantCulture);
             using (var stream = new MemoryStream())
             {
                 new BinaryFormatter().Serialize(stream, value);
@@ -116,7 +117,7 @@ namespace telrara.Buses
                         return null;
                     }
                 default:
-                    return text;
+                    return Enum.TryParse(kind, out TypeCode type) ? Convert.ChangeType(text, type, CultureInfo.InvariantCulture) : text;
             }
         }
 

@@ -22,6 +22,17 @@ namespace zennoren.Tests.Framework
             Assert.True(ConfigBus.getParameter("Missing", true));
         }
 
+        [Fact]
+        public void TheSettingsBufferIsBuiltAgainAfterARestart()
+        {
+            var file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName(), "config.cfg");
+            ConfigBus.load(file);
+            new zennoren.BaseClasses.ConfigBusBuffers.CommonOptions { UIScale = 1.25 }.Save();
+
+            ConfigBus.load(file);
+            Assert.Equal(1.25, new zennoren.BaseClasses.ConfigBusBuffer().Common.UIScale);
+        }
+
         public class EchoExecutor : CExecutor
         {
             public const int Code = 0x7001;
