@@ -302,6 +302,8 @@ namespace zennoren.Objects
                 IsVisible = false,
                 isAffectsTheResult = true,
             });
+            // A new factory has its wind table: every direction at 0 %.
+            _WindPercent = Enum.GetValues(typeof(EWindDirection)).Cast<EWindDirection>().ToDictionary(d => d, d => 0);
             base.addProperty(new CWindProbabilityProperty
             (
                 "WindPercent",

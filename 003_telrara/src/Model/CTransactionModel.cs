@@ -31,6 +31,12 @@ namespace telrara.Model
         {
             MessageBus.subscribeToMessage(MessageDefinitions.RegisterMemento, arg => SetMemento(arg as ICaretaker));
             MessageBus.subscribeToMessage(MessageDefinitions.SetCursorObject, arg => Cursor.Object = arg as IObject);
+            // A property change of one of its objects changes the project, also where no undo record is kept.
+            MessageBus.subscribeToMessage(MessageDefinitions.PropertyValueChanged, arg =>
+            {
+                if ((arg as IProperty)?.LinkedObject?.Model == this)
+                    setModelChanged();
+            });
         }
 
         public CCursor Cursor { get; } = new CCursor();

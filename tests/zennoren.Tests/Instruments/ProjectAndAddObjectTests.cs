@@ -52,6 +52,27 @@ namespace zennoren.Tests.Instruments
         }
 
         [Fact]
+        public void ANewProjectsClimateHasItsWindTable()
+        {
+            var climate = (IClimate)Factory;
+            climate.ClearActualWindRates();
+            var rates = climate.ActualWindRates(true);
+            Assert.Equal(9, rates.Count);
+            Assert.All(rates.Values, rate => Assert.Equal(0, rate));
+        }
+
+        [Fact]
+        public void DeactivatingAnObjectMarksTheProjectChanged()
+        {
+            select("AddPeopleGroupInstrument");
+            var group = (IDeactivatableObject)_model.Cursor.Object;
+            _model.saveProject(System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.IO.Path.GetRandomFileName() + ".zrp"));
+
+            group.IsEnabled = false;
+            Assert.True(ParameterBus.getParameter("IsModelChanged", false));
+        }
+
+        [Fact]
         public void AddInstrumentsCreateUnderTheirManagersAndDeleteRemovesUndoably()
         {
             select("AddMapTerritoryInstrument");
