@@ -337,11 +337,18 @@ namespace telrara.Objects
             return false;
         }
 
-        /// <summary> The value's text form, which parse reads back (the project file keeps it). </summary>
+        /// <summary> The display text: a number in its Format and the culture's decimal separator (the report shows it); other values in their text form. </summary>
         public override string ToString()
         {
             synchronizeField();
-            return CPropertyHelper.toText(_value);
+            return (object)_value is IFormattable formattable && !(_value is Enum) ? formattable.ToString(Format, CultureInfo.CurrentCulture) : CPropertyHelper.toText(_value);
+        }
+
+        /// <summary> The text form that parse reads back exactly (the project file keeps it): a number round-trip, other values as ToString(). </summary>
+        public string toText()
+        {
+            synchronizeField();
+            return (object)_value is IFormattable && !(_value is Enum) ? CPropertyHelper.toText(_value) : ToString();
         }
 
         public virtual bool parse(string str)

@@ -49,12 +49,14 @@ namespace telrara.Objects
         bool setValue(object value);
         /// <summary> Puts back a value kept for undo, bypassing the limits. </summary>
         void restoreValue(object value);
-        /// <summary> Reads the value from its text form (ToString()). </summary>
+        /// <summary> Reads the value from its text form (toText() or ToString()). </summary>
         bool parse(string str);
         /// <summary> A user edit: parses, checks the limits and records an undo step; true when the value changed. </summary>
         bool parseWithCheckSetMemento(string str);
         string GetParseError();
         string ToFormattedString();
+        /// <summary> The text form that parse reads back exactly (the project file keeps it). </summary>
+        string toText();
         /// <summary> Runs OnChangedByUser (the editors call it after a user edit). </summary>
         void onValueChangedByUser();
         /// <summary> Records the current value as an undo step before a change made in place. </summary>

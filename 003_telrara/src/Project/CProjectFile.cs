@@ -60,7 +60,7 @@ namespace telrara.Project
                 string text;
                 try
                 {
-                    text = property.ToString() ?? string.Empty;
+                    text = property.toText() ?? string.Empty;
                 }
                 catch (Exception ex)
                 {

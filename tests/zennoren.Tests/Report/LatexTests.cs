@@ -30,6 +30,28 @@ namespace zennoren.Tests.Report
         }
 
         [Fact]
+        public void TheReportShowsAPropertyInItsFormatAndTheProjectFileKeepsItExactly()
+        {
+            var m = new zennoren.Tests.Executors.ExecutorsModel();
+            ((zennoren.BaseClasses.IClimate)m.Factory).Tmean = 12.3456;
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("ru-RU");
+            try
+            {
+                Assert.Equal("12{,}3", zennoren.BaseClasses.LaTeX.CLatexExtentions.Str(m.Factory, "Tmean"));
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
+
+            var file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.IO.Path.GetRandomFileName() + ".zrp");
+            m.Model.saveProject(file);
+            m.Model.openProject(file);
+            Assert.Equal(12.3456, m.Model.getFirstObject<zennoren.BaseClasses.IClimate>().Tmean);
+        }
+
+        [Fact]
         public void TheProbitIsTurnedIntoAProbability()
         {
             Assert.Equal(0.5, Utils.Qd(5), 6);
