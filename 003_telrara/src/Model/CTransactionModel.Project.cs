@@ -18,6 +18,7 @@ namespace telrara.Model
             MessageBus.sendMessage(MessageDefinitions.ProjectSaving, fileName);
             CProjectFile.save(getAllObjects(), fileName);
             ParameterBus.setParameter("ProjectFileName", fileName);
+            ParameterBus.setParameter("ProjectName", System.IO.Path.GetFileNameWithoutExtension(fileName));
             ParameterBus.setParameter("IsModelChanged", false);
         }
 
@@ -60,6 +61,7 @@ namespace telrara.Model
                 foreach (var pair in loaded)
                     pair.Key.IsChangeNotificationEnabled = true;
                 ParameterBus.setParameter("ProjectFileName", fileName);
+                ParameterBus.setParameter("ProjectName", System.IO.Path.GetFileNameWithoutExtension(fileName));
                 executeAfterLoad();
                 Cursor.Object = getAllObjects().FirstOrDefault(o => o.isDefaultSelectedObject());
                 clearUndo();
@@ -95,6 +97,7 @@ namespace telrara.Model
             clearModel();
             clearUndo();
             ParameterBus.setParameter("ProjectFileName", string.Empty);
+            ParameterBus.setParameter("ProjectName", null);
             ParameterBus.setParameter("IsModelChanged", false);
             MessageBus.sendMessage(MessageDefinitions.ProjectLoaded, string.Empty);
             MessageBus.sendMessage(MessageDefinitions.ObjectListChanged);

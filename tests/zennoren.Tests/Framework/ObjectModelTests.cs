@@ -114,10 +114,12 @@ namespace zennoren.Tests.Framework
             var file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".zrp");
 
             model.saveProject(file);
+            Assert.Equal(Path.GetFileNameWithoutExtension(file), ParameterBus.getParameter("ProjectName", "screenshot"));
             var saved = model.getAllObjects().Where(o => !(o is OmtResult)).ToDictionary(o => o.getId(),
                 o => o.getProperties().Where(p => p.IsSerializable).Select(p => p.ToString()).ToList());
             model.newProject();
             Assert.Empty(model.getAllObjects());
+            Assert.Equal("screenshot", ParameterBus.getParameter("ProjectName", "screenshot"));
             model.openProject(file);
 
             Assert.Equal(saved.Keys.OrderBy(k => k), model.getAllObjects().Select(o => o.getId()).OrderBy(k => k));
@@ -133,6 +135,7 @@ namespace zennoren.Tests.Framework
             Assert.Equal("B", newChild.getProperty("Kind").ToFormattedString());
             Assert.Equal(120, newChild.Table[1.5]);
             Assert.Equal(file, ParameterBus.getParameter("ProjectFileName", string.Empty));
+            Assert.Equal(Path.GetFileNameWithoutExtension(file), ParameterBus.getParameter("ProjectName", "screenshot"));
             Assert.False(ParameterBus.getParameter("IsModelChanged", true));
         }
 
