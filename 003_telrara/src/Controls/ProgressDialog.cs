@@ -11,8 +11,8 @@ namespace telrara.Controls
     /// <summary>
     /// A modal progress window that runs its action on a worker thread once shown: a message, a
     /// main bar (percent), an optional sub-progress (message and steps) and an optional Cancel
-    /// that stops the action (KillCurrentAction). It closes itself when the action ends. Its
-    /// methods may be called from any thread.
+    /// that runs OnCancel, or without it stops the action (KillCurrentAction). It closes itself
+    /// when the action ends. Its methods may be called from any thread.
     /// </summary>
     public class ProgressDialog : Window
     {
@@ -43,7 +43,7 @@ namespace telrara.Controls
                 WindowStartupLocation = WindowStartupLocation.CenterScreen;
 
             var cancel = new Button { Content = "Отмена", MinWidth = 80, Margin = new Thickness(0, 10, 0, 0), HorizontalAlignment = HorizontalAlignment.Right, IsCancel = true };
-            cancel.Click += (s, e) => KillCurrentAction();
+            cancel.Click += (s, e) => { if (OnCancel != null) OnCancel(); else KillCurrentAction(); };
             cancel.Visibility = isBtnCancelVisible ? Visibility.Visible : Visibility.Collapsed;
             _subMessage.Visibility = _subProgress.Visibility = isSubProgressVisible ? Visibility.Visible : Visibility.Collapsed;
             var panel = new StackPanel { Margin = new Thickness(12) };
@@ -55,6 +55,9 @@ namespace telrara.Controls
             ContentRendered += (s, e) => start();
             Closed += (s, e) => _isClosed = true;
         }
+
+        /// <summary> Run by Cancel in place of KillCurrentAction: it asks the running operation to stop. </summary>
+        public Action OnCancel { get; set; }
 
         private void start()
         {

@@ -54,7 +54,7 @@ namespace zennoren.Info
 		HIDE_ALL_OBJECTS_DESCRIPTIONS,
 		/// <summary> check that the project's substances are in the substance databases and offer to copy the missing ones (CopySubstanceToDBExecutor; to be sent after a project is opened) </summary>
 		CHECK_EXISTANCE_OF_SUBSTANCE_IN_PROJECT_AND_DB,
-		/// <summary> cancel the running long operation (ReportCreateExecutor stops the report) </summary>
+		/// <summary> cancel the running long operation (the progress window's Cancel sends it; ReportCreateExecutor stops the report) </summary>
 		CANCEL_CURRENT_OPERATION,
 	}
 }

@@ -99,7 +99,7 @@ namespace zennoren.Controls.Dialogs
                 using (new AutoSaveDisabler(model))
                 {
                     // создаём индикатор обработки строк
-                    _dialog = new ProgressDialog(isBtnCancelVisible, isSubProgressVisible, action) { Title = title };
+                    _dialog = new ProgressDialog(isBtnCancelVisible, isSubProgressVisible, action) { Title = title, OnCancel = () => telrara.Buses.MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.CANCEL_CURRENT_OPERATION) };
                     _dialog.setMessage(message);
                     // Counters are reset for each run because they are static and shared by every
                     // operation.
