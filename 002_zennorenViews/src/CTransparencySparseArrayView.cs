@@ -141,5 +141,18 @@ namespace zennoren.Views
         {
             update();
         }
+
+        /// <summary> Shows the stored transparency on the slider and in the text box. </summary>
+        public override void update()
+        {
+            if (_slider == null || _text_box == null)
+                return;
+            if (!_slider.Dispatcher.CheckAccess())
+            {
+                _slider.Dispatcher.BeginInvoke(new Action(update));
+                return;
+            }
+            SetTransparency(GetSparseArrayTransparency());
+        }
     }
 }

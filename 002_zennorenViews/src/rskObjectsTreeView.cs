@@ -162,6 +162,12 @@ namespace zennoren.Views
 			MessageBus.sendMessage(MessageDefinitions.ObjectListChanged);
 		}
 
+		/// <summary> A substance's node shows its substance name. </summary>
+		protected override string getNodeName(IObject obj)
+		{
+			return obj is ISubstance substance ? substance.SubstanceName : base.getNodeName(obj);
+		}
+
 		/// <summary>
 		/// Можно создать
 		/// </summary>

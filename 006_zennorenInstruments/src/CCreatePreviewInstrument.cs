@@ -32,7 +32,7 @@ namespace zennoren.Instruments
         {
             // The checkbox state is kept under the "GeneratePreview" parameter; this only asks for
             // the preview to be redrawn.
-            MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ModelChanged);
+            MessageBus.sendMessage((int)CQueryType.UPDATE_PREVIEW);
         }
     }
 }

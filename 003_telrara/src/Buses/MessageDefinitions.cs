@@ -13,7 +13,7 @@ namespace telrara.Buses
         public const int SetCursorObject = 10;
         /// <summary> The model's current object changed; the argument is the new one. </summary>
         public const int CursorChanged = 11;
-        /// <summary> A property of the argument object changed. </summary>
+        /// <summary> A property of an object changed; the argument is the property (IProperty) or the object. </summary>
         public const int ObjectPropertyChanged = 12;
         /// <summary> The argument object's properties were replaced (undo, load). </summary>
         public const int ObjectPropertyReloaded = 14;

@@ -24,5 +24,7 @@ namespace telrara.Data
         UPDATE_LAYERS = 40,
         SHOW_MAP = 41,
         SWITCH_MAP_TO_SINGLE_MAP = 42,
+        /// <summary> Sent as a message: the current object's preview is to be shown again (the GeneratePreview setting changed). </summary>
+        UPDATE_PREVIEW = 43,
     }
 }

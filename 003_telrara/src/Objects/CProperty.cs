@@ -15,7 +15,7 @@ namespace telrara.Objects
     /// A property of an object: it reads and writes the owner's field (or C# property) named by the
     /// constructor argument, by reflection, or goes through a getter/setter pair. A value change
     /// calls OnChange and, while the owner's change notification is on, announces
-    /// MessageDefinitions.ObjectPropertyChanged with the owner and PropertyValueChanged with itself. A user edit
+    /// MessageDefinitions.ObjectPropertyChanged and PropertyValueChanged with itself. A user edit
     /// (parseWithCheckSetMemento) records an undo step on the owner's model.
     /// A property without an owner field (a clone, a group's property) keeps its value itself.
     /// </summary>
@@ -288,7 +288,7 @@ namespace telrara.Objects
                 OnChangedByModel?.Invoke(this);
             if (!_isDetached && LinkedObject != null && LinkedObject.IsChangeNotificationEnabled)
             {
-                MessageBus.sendMessage(MessageDefinitions.ObjectPropertyChanged, LinkedObject);
+                MessageBus.sendMessage(MessageDefinitions.ObjectPropertyChanged, this);
                 MessageBus.sendMessage(MessageDefinitions.PropertyValueChanged, this);
             }
         }

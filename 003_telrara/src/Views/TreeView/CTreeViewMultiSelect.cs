@@ -686,11 +686,17 @@ namespace telrara.Views.TreeView
 
             return item;
         }
+        /// <summary> The text of the object's node, as the tree is built with it. </summary>
+        protected virtual string getNodeName(IObject obj)
+        {
+            return obj.getName();
+        }
+
         protected virtual void onObjectPropertyChanged(object args)
         {
             if (_trv == null)
                 return;
-            // The framework announces the changed object; a property may come as well. Of a
+            // The framework announces the changed property; an object may come as well. Of a
             // property, only Name and IsEnabled changes affect how a node looks.
             IProperty prop = args as IProperty;
             IObject obj = prop != null ? prop.LinkedObject : args as IObject;
@@ -707,7 +713,7 @@ namespace telrara.Views.TreeView
 
             if (item == null)
                 return;
-            item.DisplayName = obj.getName();
+            item.DisplayName = getNodeName(obj);
             {
                 IDeactivatableObject deactivable_obj = obj as IDeactivatableObject;
                 if (deactivable_obj != null)
