@@ -25,5 +25,7 @@ namespace telrara.Data
         SHOW_MAP = 41,
         /// <summary> A one-object pick: makes "Object" the current object. </summary>
         SWITCH_MAP_TO_SINGLE_MAP = 42,
+        /// <summary> Sent as a message: the current object's preview is to be shown again (the GeneratePreview setting changed). </summary>
+        UPDATE_PREVIEW = 43,
     }
 }

@@ -15,7 +15,7 @@ namespace telrara.Objects
     /// A property of an object: it reads and writes the owner's field (or C# property) named by the
     /// constructor argument, by reflection, or goes through a getter/setter pair. A value change
     /// calls OnChange and, while the owner's change notification is on, announces
-    /// MessageDefinitions.ObjectPropertyChanged with the owner and PropertyValueChanged with itself. A user edit
+    /// MessageDefinitions.ObjectPropertyChanged and PropertyValueChanged with itself. A user edit
     /// (parseWithCheckSetMemento) records an undo step on the owner's model.
     /// A property without an owner field (a clone, a group's property) keeps its value itself.
     /// </summary>
@@ -288,7 +288,7 @@ namespace telrara.Objects
                 OnChangedByModel?.Invoke(this);
             if (!_isDetached && LinkedObject != null && LinkedObject.IsChangeNotificationEnabled)
             {
-                MessageBus.sendMessage(MessageDefinitions.ObjectPropertyChanged, LinkedObject);
+                MessageBus.sendMessage(MessageDefinitions.ObjectPropertyChanged, this);
                 MessageBus.sendMessage(MessageDefinitions.PropertyValueChanged, this);
             }
         }
@@ -337,11 +337,18 @@ namespace telrara.Objects
             return false;
         }
 
-        /// <summary> The value's text form, which parse reads back (the project file keeps it). </summary>
+        /// <summary> The display text: a number in its Format and the culture's decimal separator (the report shows it); other values in their text form. </summary>
         public override string ToString()
         {
             synchronizeField();
-            return CPropertyHelper.toText(_value);
+            return (object)_value is IFormattable formattable && !(_value is Enum) ? formattable.ToString(Format, CultureInfo.CurrentCulture) : CPropertyHelper.toText(_value);
+        }
+
+        /// <summary> The text form that parse reads back exactly (the project file keeps it): a number round-trip, other values as ToString(). </summary>
+        public string toText()
+        {
+            synchronizeField();
+            return (object)_value is IFormattable && !(_value is Enum) ? CPropertyHelper.toText(_value) : ToString();
         }
 
         public virtual bool parse(string str)
