@@ -8,6 +8,7 @@ need=()
 command -v mono >/dev/null || need+=(mono-devel)
 command -v pandoc >/dev/null || need+=(pandoc)
 command -v g++ >/dev/null || need+=(g++)
+command -v npm >/dev/null || need+=(npm)
 if [ ${#need[@]} -gt 0 ]; then
     apt-get update -qq
     DEBIAN_FRONTEND=noninteractive apt-get install -y -qq "${need[@]}" >/dev/null

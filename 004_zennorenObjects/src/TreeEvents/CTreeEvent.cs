@@ -98,6 +98,7 @@ namespace zennoren.Objects.TreeEvents
 				// For example "\cdot 0.1\cdot 0.9" becomes "0.1\cdot 0.9".
 				variables = variables.Remove(0, 5);
 				variables = variables.Insert(0, "P = ");
+				_P = currentP; // the equation ends with the P just computed
 				variables += " = " + this.StrF("ConditionalProbability");
 				_latex.AddParagraph("Условная вероятность возникновения:");
 				_latex.AddEquation(variables + ".");

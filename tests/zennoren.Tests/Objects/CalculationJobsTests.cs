@@ -6,6 +6,7 @@ using zennoren.BaseClasses;
 using zennoren.BaseClasses.Apparates;
 using zennoren.BaseClasses.Calculation;
 using zennoren.BaseClasses.Incidents;
+using zennoren.BaseClasses.LaTeX;
 using zennoren.BaseClasses.People;
 using zennoren.BaseClasses.Results;
 using zennoren.BaseClasses.TreeEvents;
@@ -83,6 +84,21 @@ namespace zennoren.Tests.Objects
             Assert.Contains(((IRiskObject)fireBall.getParent()).RiskValuesInPoints, r => r > 0);
         }
     
+        [Fact]
+        public void AnEventTwoBranchingsDeepPrintsThePItComputed()
+        {
+            var m = new ExecutorsModel();
+            var tank = plant(m, "CTankFixedCoverLiquid");
+
+            calculate(m);
+
+            var events = new List<ITreeEvent>();
+            ((IObject)tank).getAllChildsCast(events, e => e.getParent() is ITreeBranching branching && branching.getParent() is ITreeBranching);
+            Assert.NotEmpty(events);
+            Assert.All(events, e => Assert.Contains(" = " + ((IObject)e).StrF("ConditionalProbability") + ".", ((zennoren.Objects.TreeEvents.CTreeEvent)e).LatexCode));
+            Assert.Contains(events, e => e.P > 0);
+        }
+
         [Fact]
         public void APipelinesIncidentsFollowItsLengthAndTheirEventTreesGetTheirProbabilities()
         {
