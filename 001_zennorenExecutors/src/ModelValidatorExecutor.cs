@@ -600,9 +600,10 @@ namespace zennoren.Executors
                     double s = 0;
                     foreach (var child in peopleZoneDistribution.getChildsCast<IPeopleZoneDistribution>())
                     {
-                        // The child's result is ignored. A failure in a nested level shows its
-                        // message but does not stop this level, unlike the top-level call below.
-                        CheckDistribution(child);
+                        // A failure in a nested level stops this level too, as the top-level call
+                        // below does.
+                        if (!CheckDistribution(child))
+                            return false;
                         s += child.Qim;
                     }
                     if (s > peopleZoneDistribution.Qim)
