@@ -5,6 +5,7 @@ using System.IO.Packaging;
 using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
+using System.Security;
 using System.Text;
 using System.Windows;
 using telrara.Buses;
@@ -240,12 +241,12 @@ namespace zennoren.Executors
                 pandocProcess.EnableRaisingEvents = true;
                 pandocProcess.StartInfo.RedirectStandardError = true;
                 pandocProcess.Start();
+                var stdErr = pandocProcess.StandardError.ReadToEnd();
                 pandocProcess.WaitForExit();
 
-                // Standard error is read only after the process exits, so Pandoc output larger
-                // than the pipe buffer could keep it from exiting. Any text on standard error,
+                // Standard error is read to the end before waiting for exit, so a full pipe
+                // cannot keep Pandoc from exiting. Any text on standard error,
                 // warnings included, is treated as a failed conversion.
-                var stdErr = pandocProcess.StandardError.ReadToEnd();
                 if (!string.IsNullOrWhiteSpace(stdErr))
                 {
                     CDialogRunner.show(() => MessageBox.Show(stdErr, TelraraResources.ReportCreationError, MessageBoxButton.OK, MessageBoxImage.Hand));
@@ -294,17 +295,17 @@ namespace zennoren.Executors
             // longer key that contains it. "Year" matches any occurrence of that text in the
             // template, not only the placeholder.
             wordSettings = wordSettings
-                .Replace("ReportOrganizationName", configBuffer.Report.ReportOrganizationName)
-                .Replace("ReportApprovePost", configBuffer.Report.ReportApprovePost)
-                .Replace("ReportApproveName", configBuffer.Report.ReportApproveName)
+                .Replace("ReportOrganizationName", SecurityElement.Escape(configBuffer.Report.ReportOrganizationName))
+                .Replace("ReportApprovePost", SecurityElement.Escape(configBuffer.Report.ReportApprovePost))
+                .Replace("ReportApproveName", SecurityElement.Escape(configBuffer.Report.ReportApproveName))
                 .Replace("Year", string.Format("{0:yyyy}", DateTime.Today))
-                .Replace("FactoryName", configBuffer.StoredInProject.FactoryName)
-                .Replace("FactoryAddress", configBuffer.StoredInProject.FactoryAddress)
-                .Replace("ReportCoordinatorPost", configBuffer.StoredInProject.ReportCoordinatorPost)
-                .Replace("ReportCoordinatorName", configBuffer.StoredInProject.ReportCoordinatorName)
-                .Replace("ReportAuthorPost", configBuffer.Report.ReportAuthorPost)
-                .Replace("ReportAuthorName", configBuffer.Report.ReportAuthorName)
-                .Replace("ReportCity", configBuffer.Report.ReportCity);
+                .Replace("FactoryName", SecurityElement.Escape(configBuffer.StoredInProject.FactoryName))
+                .Replace("FactoryAddress", SecurityElement.Escape(configBuffer.StoredInProject.FactoryAddress))
+                .Replace("ReportCoordinatorPost", SecurityElement.Escape(configBuffer.StoredInProject.ReportCoordinatorPost))
+                .Replace("ReportCoordinatorName", SecurityElement.Escape(configBuffer.StoredInProject.ReportCoordinatorName))
+                .Replace("ReportAuthorPost", SecurityElement.Escape(configBuffer.Report.ReportAuthorPost))
+                .Replace("ReportAuthorName", SecurityElement.Escape(configBuffer.Report.ReportAuthorName))
+                .Replace("ReportCity", SecurityElement.Escape(configBuffer.Report.ReportCity));
 
             using (var tmpPackage = (ZipPackage)Package.Open(tmpFileName, FileMode.Open, FileAccess.ReadWrite))
             using (var documentStream = tmpPackage.GetPart(wordSettingsFile).GetStream(FileMode.Open, FileAccess.Write))
@@ -437,6 +438,7 @@ namespace zennoren.Executors
                     pandocProcess.StartInfo.RedirectStandardInput = true;
                     pandocProcess.StartInfo.RedirectStandardOutput = true;
                     pandocProcess.Start();
+                    var stdErrTask = pandocProcess.StandardError.ReadToEndAsync();
 
                     var sw = new StreamWriter(pandocProcess.StandardInput.BaseStream, Encoding.UTF8);
                     sw.Write(latex);
@@ -449,9 +451,10 @@ namespace zennoren.Executors
                     buffer = stdOutReader.ReadToEnd();
                     pandocProcess.WaitForExit();
 
-                    // Standard error is read only after exit. Any non-blank text, warnings
-                    // included, is treated as a failure, and the HTML file is then not written.
-                    var stdErr = pandocProcess.StandardError.ReadToEnd();
+                    // Standard error is read alongside the output, so a full error pipe cannot stop
+                    // Pandoc either. Any non-blank text, warnings included, is treated as a failure,
+                    // and the HTML file is then not written.
+                    var stdErr = stdErrTask.Result;
                     if (!string.IsNullOrWhiteSpace(stdErr))
                     {
                         CDialogRunner.show(() => MessageBox.Show(stdErr, TelraraResources.ReportCreationError, MessageBoxButton.OK, MessageBoxImage.Hand));
