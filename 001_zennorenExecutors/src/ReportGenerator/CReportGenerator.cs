@@ -382,7 +382,7 @@ namespace zennoren.Executors.ReportGenerator
                                                 for (int i = 1; i < rows.Count; i++)
                                                     table.AddRow(string.Empty, rows[i].Item1, rows[i].Item2);
                                             }
-                                            else
+                                            else if (rows.Count == 1)
                                                 table.AddRow(specialTeamName, rows[0].Item1, rows[0].Item2);
                                         }
                                     }
@@ -678,7 +678,7 @@ namespace zennoren.Executors.ReportGenerator
                                                         }
                                                         else
                                                         {
-                                                            string dangerName = dangerEventRows.Key.getName();
+                                                            string dangerName = dangerEventRows.Key.getName().ToLatexValidString();
                                                             outputRows.Add((dangerEventRows.Key.NumberInReport.ToString(), dangerName,
                                                                 $"${danger.Str("CiviliansDeadCount")}$", $"${dangerEventRows.Key.Str("Q")}$"));
                                                         }
@@ -686,16 +686,15 @@ namespace zennoren.Executors.ReportGenerator
                                                 }
                                                 if (outputRows.Count > 1)
                                                 {
-                                                    // The incident name spans all of its rows. Unlike
-                                                    // the apparatus row, it is not LaTeX-escaped.
-                                                    table.AddRow(CLatexTable.Multirow(outputRows.Count, incidentRows.Key.getName()),
+                                                    // The incident name spans all of its rows.
+                                                    table.AddRow(CLatexTable.Multirow(outputRows.Count, incidentRows.Key.getName().ToLatexValidString()),
                                                         outputRows[0].Item1, outputRows[0].Item2, outputRows[0].Item3, outputRows[0].Item4);
                                                     //Первая строка обрабатывается отдельно
                                                     for (int i = 1; i < outputRows.Count; i++)
                                                         table.AddRow(string.Empty, outputRows[i].Item1, outputRows[i].Item2, outputRows[i].Item3, outputRows[i].Item4);
                                                 }
-                                                else
-                                                    table.AddRow(incidentRows.Key.getName(), outputRows[0].Item1, outputRows[0].Item2, outputRows[0].Item3, outputRows[0].Item4);
+                                                else if (outputRows.Count == 1)
+                                                    table.AddRow(incidentRows.Key.getName().ToLatexValidString(), outputRows[0].Item1, outputRows[0].Item2, outputRows[0].Item3, outputRows[0].Item4);
                                             }
                                         }
                                     }
@@ -1224,9 +1223,9 @@ namespace zennoren.Executors.ReportGenerator
                                     {
                                         //Инициирующее событие с максимальной площадью
                                         var liquidFire = liquidFires.OrderBy(c => c.getObjectCast<IFlowingIncident>().FlowingSquare).Last();
-                                        using (LatexDocument.NewSubSection(liquidFire.getObject<ITreeEvent>().getName()))
+                                        using (LatexDocument.NewSubSection(liquidFire.getObject<ITreeEvent>().getName().ToLatexValidString()))
                                         {
-                                            LatexDocument.AddParagraph("Инициирующее событие: " + liquidFire.getObjectCast<IIncident>().getName() + ".");
+                                            LatexDocument.AddParagraph("Инициирующее событие: " + liquidFire.getObjectCast<IIncident>().getName().ToLatexValidString() + ".");
                                             AddLiquidfireCalcTask(LatexDocument, liquidFire,
                                                 liquidFire.getObjectCast<ITreeEvent>() as IMultiChartObject);
                                         }
@@ -1236,9 +1235,9 @@ namespace zennoren.Executors.ReportGenerator
                                     if (explosions.Any())
                                     {
                                         var explosion = explosions.OrderBy(e => e.DPValues[15].Item1).Last();
-                                        using (LatexDocument.NewSubSection(explosion.getObject<ITreeEvent>().getName()))
+                                        using (LatexDocument.NewSubSection(explosion.getObject<ITreeEvent>().getName().ToLatexValidString()))
                                         {
-                                            LatexDocument.AddParagraph("Инициирующее событие: " + explosion.getObjectCast<IIncident>().getName() + ".");
+                                            LatexDocument.AddParagraph("Инициирующее событие: " + explosion.getObjectCast<IIncident>().getName().ToLatexValidString() + ".");
                                             AddNotLiquidfireCalcTask(LatexDocument, explosion);
                                         }
                                     }
@@ -1247,9 +1246,9 @@ namespace zennoren.Executors.ReportGenerator
                                     if (flashes.Any())
                                     {
                                         var flash = flashes.OrderBy(f => f.R).Last();
-                                        using (LatexDocument.NewSubSection(flash.getObject<ITreeEvent>().getName()))
+                                        using (LatexDocument.NewSubSection(flash.getObject<ITreeEvent>().getName().ToLatexValidString()))
                                         {
-                                            LatexDocument.AddParagraph("Инициирующее событие: " + flash.getObjectCast<IIncident>().getName() + ".");
+                                            LatexDocument.AddParagraph("Инициирующее событие: " + flash.getObjectCast<IIncident>().getName().ToLatexValidString() + ".");
                                             AddNotLiquidfireCalcTask(LatexDocument, flash);
                                         }
                                     }
@@ -1258,9 +1257,9 @@ namespace zennoren.Executors.ReportGenerator
                                         .GroupBy(qq => qq.GetType()))
                                     {
                                         var burner = burners.OrderBy(qq => qq.Lf).Last();
-                                        using (LatexDocument.NewSubSection(burner.getObject<ITreeEvent>().getName()))
+                                        using (LatexDocument.NewSubSection(burner.getObject<ITreeEvent>().getName().ToLatexValidString()))
                                         {
-                                            LatexDocument.AddParagraph("Инициирующее событие: " + burner.getObjectCast<IIncident>().getName() + ".");
+                                            LatexDocument.AddParagraph("Инициирующее событие: " + burner.getObjectCast<IIncident>().getName().ToLatexValidString() + ".");
                                             AddNotLiquidfireCalcTask(LatexDocument, burner);
                                         }
                                     }
@@ -1269,9 +1268,9 @@ namespace zennoren.Executors.ReportGenerator
                                     if (fireSpheres.Any())
                                     {
                                         var fireSphere = fireSpheres.OrderBy(fs => fs.Ds).Last();
-                                        using (LatexDocument.NewSubSection(fireSphere.getObject<ITreeEvent>().getName()))
+                                        using (LatexDocument.NewSubSection(fireSphere.getObject<ITreeEvent>().getName().ToLatexValidString()))
                                         {
-                                            LatexDocument.AddParagraph("Инициирующее событие: " + fireSphere.getObjectCast<IIncident>().getName() + ".");
+                                            LatexDocument.AddParagraph("Инициирующее событие: " + fireSphere.getObjectCast<IIncident>().getName().ToLatexValidString() + ".");
                                             AddNotLiquidfireCalcTask(LatexDocument, fireSphere);
                                         }
                                     }
@@ -1340,9 +1339,9 @@ namespace zennoren.Executors.ReportGenerator
                                         //Инициирующее событие с максимальной площадью
                                         var liquidFireDanger = liquidFires.OrderBy(c => c.getObjectCast<IFlowingIncident>().FlowingSquare)
                                             .Last().getChildCast<ILiquidFireDanger>();
-                                        using (LatexDocument.NewSubSection(liquidFireDanger.getObject<ITreeEvent>().getName()))
+                                        using (LatexDocument.NewSubSection(liquidFireDanger.getObject<ITreeEvent>().getName().ToLatexValidString()))
                                         {
-                                            LatexDocument.AddParagraph("Инициирующее событие: " + liquidFireDanger.getObjectCast<IIncident>().getName() + ".");
+                                            LatexDocument.AddParagraph("Инициирующее событие: " + liquidFireDanger.getObjectCast<IIncident>().getName().ToLatexValidString() + ".");
                                             AddLiquidfireDanger(LatexDocument, liquidFireDanger,
                                                 liquidFireDanger.getObjectCast<ITreeEvent>() as IMultiChartObject);
                                         }
@@ -1352,9 +1351,9 @@ namespace zennoren.Executors.ReportGenerator
                                     if (explosions.Any())
                                     {
                                         var explosion = explosions.OrderBy(e => e.DPValues[15].Item1).Last().getChildCast<IDanger>();
-                                        using (LatexDocument.NewSubSection(explosion.getObject<ITreeEvent>().getName()))
+                                        using (LatexDocument.NewSubSection(explosion.getObject<ITreeEvent>().getName().ToLatexValidString()))
                                         {
-                                            LatexDocument.AddParagraph("Инициирующее событие: " + explosion.getObjectCast<IIncident>().getName() + ".");
+                                            LatexDocument.AddParagraph("Инициирующее событие: " + explosion.getObjectCast<IIncident>().getName().ToLatexValidString() + ".");
                                             AddNotLiquidfireDanger(LatexDocument, explosion);
                                         }
                                     }
@@ -1363,9 +1362,9 @@ namespace zennoren.Executors.ReportGenerator
                                     if (flashes.Any())
                                     {
                                         var flash = flashes.OrderBy(f => f.R).Last().getChildCast<IDanger>();
-                                        using (LatexDocument.NewSubSection(flash.getObject<ITreeEvent>().getName()))
+                                        using (LatexDocument.NewSubSection(flash.getObject<ITreeEvent>().getName().ToLatexValidString()))
                                         {
-                                            LatexDocument.AddParagraph("Инициирующее событие: " + flash.getObjectCast<IIncident>().getName() + ".");
+                                            LatexDocument.AddParagraph("Инициирующее событие: " + flash.getObjectCast<IIncident>().getName().ToLatexValidString() + ".");
                                             AddNotLiquidfireDanger(LatexDocument, flash);
                                         }
                                     }
@@ -1374,9 +1373,9 @@ namespace zennoren.Executors.ReportGenerator
                                         .GroupBy(qq => qq.GetType()))
                                     {
                                         var burner = burners.OrderBy(qq => qq.Lf).Last().getChildCast<IDanger>();
-                                        using (LatexDocument.NewSubSection(burner.getObject<ITreeEvent>().getName()))
+                                        using (LatexDocument.NewSubSection(burner.getObject<ITreeEvent>().getName().ToLatexValidString()))
                                         {
-                                            LatexDocument.AddParagraph("Инициирующее событие: " + burner.getObjectCast<IIncident>().getName() + ".");
+                                            LatexDocument.AddParagraph("Инициирующее событие: " + burner.getObjectCast<IIncident>().getName().ToLatexValidString() + ".");
                                             AddNotLiquidfireDanger(LatexDocument, burner);
                                         }
                                     }
@@ -1385,9 +1384,9 @@ namespace zennoren.Executors.ReportGenerator
                                     if (fireSpheres.Any())
                                     {
                                         var fireSphere = fireSpheres.OrderBy(fs => fs.Ds).Last().getChildCast<IDanger>();
-                                        using (LatexDocument.NewSubSection(fireSphere.getObject<ITreeEvent>().getName()))
+                                        using (LatexDocument.NewSubSection(fireSphere.getObject<ITreeEvent>().getName().ToLatexValidString()))
                                         {
-                                            LatexDocument.AddParagraph("Инициирующее событие: " + fireSphere.getObjectCast<IIncident>().getName() + ".");
+                                            LatexDocument.AddParagraph("Инициирующее событие: " + fireSphere.getObjectCast<IIncident>().getName().ToLatexValidString() + ".");
                                             AddNotLiquidfireDanger(LatexDocument, fireSphere);
                                         }
                                     }
@@ -1444,7 +1443,7 @@ namespace zennoren.Executors.ReportGenerator
                                             // CreateTreeEventsDiagram is expected to render to
                                             // that path, and the figure is registered first.
                                             string shreenshotPath = TempFilesBus.GetTempFileName($"{incident.getId()}-diagram.png");
-                                            LatexDocument.AddFigure($"Дерево сценариев при возникновении инициирующего события «{incident.getName()}»", shreenshotPath);
+                                            LatexDocument.AddFigure($"Дерево сценариев при возникновении инициирующего события «{incident.getName().ToLatexValidString()}»", shreenshotPath);
 
                                             MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.SAVE_DIAGRAM, incident);
                                         }
@@ -1458,12 +1457,12 @@ namespace zennoren.Executors.ReportGenerator
                                             $@"Частота возникновения, {telrara.Properties.Resources.muPerYear}");
                                         foreach (var incidentGroup in groups)
                                         {
-                                            table.AddRow(CLatexTable.Multicolumn(3, incidentGroup.Key.getName()));
+                                            table.AddRow(CLatexTable.Multicolumn(3, incidentGroup.Key.getName().ToLatexValidString()));
                                             foreach (IDangerEvent evnt in incidentGroup)
                                             {
                                                 table.AddRow(
                                                     evnt.NumberInReport.ToString(),
-                                                    evnt.getName(),
+                                                    evnt.getName().ToLatexValidString(),
                                                     $"${evnt.Str("Q")}$");
                                             }
                                         }
@@ -1588,7 +1587,7 @@ namespace zennoren.Executors.ReportGenerator
                                         if (incident.getChildsCast<IDangerEvent>().Count != 1)
                                         {
                                             string shreenshotPath = TempFilesBus.GetTempFileName($"{incident.getId()}-diagram.png");
-                                            LatexDocument.AddFigure($"Дерево сценариев при возникновении инициирующего события «{incident.getName()}»", shreenshotPath);
+                                            LatexDocument.AddFigure($"Дерево сценариев при возникновении инициирующего события «{incident.getName().ToLatexValidString()}»", shreenshotPath);
 
                                             MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.SAVE_DIAGRAM, incident);
                                         }
@@ -1602,12 +1601,12 @@ namespace zennoren.Executors.ReportGenerator
                                             $@"Частота возникновения, {telrara.Properties.Resources.muPerYear}");
                                         foreach (var incidentGroup in groups)
                                         {
-                                            table.AddRow(CLatexTable.Multicolumn(3, incidentGroup.Key.getName()));
+                                            table.AddRow(CLatexTable.Multicolumn(3, incidentGroup.Key.getName().ToLatexValidString()));
                                             foreach (IDangerEvent evnt in incidentGroup)
                                             {
                                                 table.AddRow(
                                                     evnt.NumberInReport.ToString(),
-                                                    evnt.getName(),
+                                                    evnt.getName().ToLatexValidString(),
                                                     $"${evnt.Str("Q")}$");
                                             }
                                         }
@@ -1730,9 +1729,9 @@ namespace zennoren.Executors.ReportGenerator
                                         {
                                             //Инициирующее событие с максимальной площадью
                                             var liquidFire = liquidFires.OrderBy(c => c.getObjectCast<IFlowingIncident>().FlowingSquare).Last();
-                                            using (LatexDocument.NewSubSection(liquidFire.getObject<ITreeEvent>().getName()))
+                                            using (LatexDocument.NewSubSection(liquidFire.getObject<ITreeEvent>().getName().ToLatexValidString()))
                                             {
-                                                LatexDocument.AddParagraph("Инициирующее событие: " + liquidFire.getObjectCast<IIncident>().getName() + ".");
+                                                LatexDocument.AddParagraph("Инициирующее событие: " + liquidFire.getObjectCast<IIncident>().getName().ToLatexValidString() + ".");
                                                 AddLiquidfireCalcTask(LatexDocument, liquidFire,
                                                     liquidFire.getObjectCast<ITreeEvent>() as IMultiChartObject);
                                             }
@@ -1742,9 +1741,9 @@ namespace zennoren.Executors.ReportGenerator
                                         if (explosions.Any())
                                         {
                                             var explosion = explosions.OrderBy(e => e.DPValues[15].Item1).Last();
-                                            using (LatexDocument.NewSubSection(explosion.getObject<ITreeEvent>().getName()))
+                                            using (LatexDocument.NewSubSection(explosion.getObject<ITreeEvent>().getName().ToLatexValidString()))
                                             {
-                                                LatexDocument.AddParagraph("Инициирующее событие: " + explosion.getObjectCast<IIncident>().getName() + ".");
+                                                LatexDocument.AddParagraph("Инициирующее событие: " + explosion.getObjectCast<IIncident>().getName().ToLatexValidString() + ".");
                                                 AddNotLiquidfireCalcTask(LatexDocument, explosion);
                                             }
                                         }
@@ -1753,9 +1752,9 @@ namespace zennoren.Executors.ReportGenerator
                                         if (flashes.Any())
                                         {
                                             var flash = flashes.OrderBy(f => f.R).Last();
-                                            using (LatexDocument.NewSubSection(flash.getObject<ITreeEvent>().getName()))
+                                            using (LatexDocument.NewSubSection(flash.getObject<ITreeEvent>().getName().ToLatexValidString()))
                                             {
-                                                LatexDocument.AddParagraph("Инициирующее событие: " + flash.getObjectCast<IIncident>().getName() + ".");
+                                                LatexDocument.AddParagraph("Инициирующее событие: " + flash.getObjectCast<IIncident>().getName().ToLatexValidString() + ".");
                                                 AddNotLiquidfireCalcTask(LatexDocument, flash);
                                             }
                                         }
@@ -1764,9 +1763,9 @@ namespace zennoren.Executors.ReportGenerator
                                             .GroupBy(qq => qq.GetType()))
                                         {
                                             var burner = burners.OrderBy(qq => qq.Lf).Last();
-                                            using (LatexDocument.NewSubSection(burner.getObject<ITreeEvent>().getName()))
+                                            using (LatexDocument.NewSubSection(burner.getObject<ITreeEvent>().getName().ToLatexValidString()))
                                             {
-                                                LatexDocument.AddParagraph("Инициирующее событие: " + burner.getObjectCast<IIncident>().getName() + ".");
+                                                LatexDocument.AddParagraph("Инициирующее событие: " + burner.getObjectCast<IIncident>().getName().ToLatexValidString() + ".");
                                                 AddNotLiquidfireCalcTask(LatexDocument, burner);
                                             }
                                         }
@@ -1775,9 +1774,9 @@ namespace zennoren.Executors.ReportGenerator
                                         if (fireSpheres.Any())
                                         {
                                             var fireSphere = fireSpheres.OrderBy(fs => fs.Ds).Last();
-                                            using (LatexDocument.NewSubSection(fireSphere.getObject<ITreeEvent>().getName()))
+                                            using (LatexDocument.NewSubSection(fireSphere.getObject<ITreeEvent>().getName().ToLatexValidString()))
                                             {
-                                                LatexDocument.AddParagraph("Инициирующее событие: " + fireSphere.getObjectCast<IIncident>().getName() + ".");
+                                                LatexDocument.AddParagraph("Инициирующее событие: " + fireSphere.getObjectCast<IIncident>().getName().ToLatexValidString() + ".");
                                                 AddNotLiquidfireCalcTask(LatexDocument, fireSphere);
                                             }
                                         }
@@ -1832,9 +1831,9 @@ namespace zennoren.Executors.ReportGenerator
                                             //Инициирующее событие с максимальной площадью
                                             var liquidFireDanger = liquidFires.OrderBy(c => c.getObjectCast<IFlowingIncident>().FlowingSquare)
                                                 .Last().getChildCast<ILiquidFireDanger>();
-                                            using (LatexDocument.NewSubSection(liquidFireDanger.getObject<ITreeEvent>().getName()))
+                                            using (LatexDocument.NewSubSection(liquidFireDanger.getObject<ITreeEvent>().getName().ToLatexValidString()))
                                             {
-                                                LatexDocument.AddParagraph("Инициирующее событие: " + liquidFireDanger.getObjectCast<IIncident>().getName() + ".");
+                                                LatexDocument.AddParagraph("Инициирующее событие: " + liquidFireDanger.getObjectCast<IIncident>().getName().ToLatexValidString() + ".");
                                                 AddLiquidfireDanger(LatexDocument, liquidFireDanger,
                                                     liquidFireDanger.getObjectCast<ITreeEvent>() as IMultiChartObject);
                                             }
@@ -1844,9 +1843,9 @@ namespace zennoren.Executors.ReportGenerator
                                         if (explosions.Any())
                                         {
                                             var explosion = explosions.OrderBy(e => e.DPValues[15].Item1).Last().getChildCast<IDanger>();
-                                            using (LatexDocument.NewSubSection(explosion.getObject<ITreeEvent>().getName()))
+                                            using (LatexDocument.NewSubSection(explosion.getObject<ITreeEvent>().getName().ToLatexValidString()))
                                             {
-                                                LatexDocument.AddParagraph("Инициирующее событие: " + explosion.getObjectCast<IIncident>().getName() + ".");
+                                                LatexDocument.AddParagraph("Инициирующее событие: " + explosion.getObjectCast<IIncident>().getName().ToLatexValidString() + ".");
                                                 AddNotLiquidfireDanger(LatexDocument, explosion);
                                             }
                                         }
@@ -1855,9 +1854,9 @@ namespace zennoren.Executors.ReportGenerator
                                         if (flashes.Any())
                                         {
                                             var flash = flashes.OrderBy(f => f.R).Last().getChildCast<IDanger>();
-                                            using (LatexDocument.NewSubSection(flash.getObject<ITreeEvent>().getName()))
+                                            using (LatexDocument.NewSubSection(flash.getObject<ITreeEvent>().getName().ToLatexValidString()))
                                             {
-                                                LatexDocument.AddParagraph("Инициирующее событие: " + flash.getObjectCast<IIncident>().getName() + ".");
+                                                LatexDocument.AddParagraph("Инициирующее событие: " + flash.getObjectCast<IIncident>().getName().ToLatexValidString() + ".");
                                                 AddNotLiquidfireDanger(LatexDocument, flash);
                                             }
                                         }
@@ -1866,9 +1865,9 @@ namespace zennoren.Executors.ReportGenerator
                                             .GroupBy(qq => qq.GetType()))
                                         {
                                             var burner = burners.OrderBy(qq => qq.Lf).Last().getChildCast<IDanger>();
-                                            using (LatexDocument.NewSubSection(burner.getObject<ITreeEvent>().getName()))
+                                            using (LatexDocument.NewSubSection(burner.getObject<ITreeEvent>().getName().ToLatexValidString()))
                                             {
-                                                LatexDocument.AddParagraph("Инициирующее событие: " + burner.getObjectCast<IIncident>().getName() + ".");
+                                                LatexDocument.AddParagraph("Инициирующее событие: " + burner.getObjectCast<IIncident>().getName().ToLatexValidString() + ".");
                                                 AddNotLiquidfireDanger(LatexDocument, burner);
                                             }
                                         }
@@ -1877,9 +1876,9 @@ namespace zennoren.Executors.ReportGenerator
                                         if (fireSpheres.Any())
                                         {
                                             var fireSphere = fireSpheres.OrderBy(fs => fs.Ds).Last().getChildCast<IDanger>();
-                                            using (LatexDocument.NewSubSection(fireSphere.getObject<ITreeEvent>().getName()))
+                                            using (LatexDocument.NewSubSection(fireSphere.getObject<ITreeEvent>().getName().ToLatexValidString()))
                                             {
-                                                LatexDocument.AddParagraph("Инициирующее событие: " + fireSphere.getObjectCast<IIncident>().getName() + ".");
+                                                LatexDocument.AddParagraph("Инициирующее событие: " + fireSphere.getObjectCast<IIncident>().getName().ToLatexValidString() + ".");
                                                 AddNotLiquidfireDanger(LatexDocument, fireSphere);
                                             }
                                         }
