@@ -237,7 +237,7 @@ namespace zennoren.Views
 					// continue.
 					if (ConfigBus.getParameter<bool>("IsHideUnderGroundApparates", false))
 					{
-						IObjectWithSubstance iows = current_obj?.getObjectCast<IObjectWithSubstance>();
+						IObjectWithSubstance iows = cur_objs.Contains(io) ? io.getObjectCast<IObjectWithSubstance>() : null;
 						if (iows != null)
 						{
 							ICistern cist = iows as ICistern;
