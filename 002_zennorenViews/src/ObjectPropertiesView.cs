@@ -216,7 +216,7 @@ namespace zennoren.Views
 						categoryPanelController = categoryPanel as telrara.Controls.PropertyEditors.ICategoryPanel;
 						if(categoryPanelController != null)
 							tmpPropertyCategoryController = categoryPanelController;
-						lastPanelHeight = 15;
+						lastPanelHeight = 15 + 35;
 					}
 
 					// The property is linked only to editors that implement IPropertyEditor; other
