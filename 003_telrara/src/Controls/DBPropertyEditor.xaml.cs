@@ -102,11 +102,14 @@ namespace telrara.Controls
         public IProperty LinkedProperty
         {
             get { return _linkedProperty; }
-            // Setting the link raises no PropertyChanged, so bound fields do not reread
-            // PropertyName, ValueProperty or IsPropertyEnabled here.
+            // Setting the link raises PropertyChanged, so bound fields reread
+            // PropertyName, ValueProperty and IsPropertyEnabled here.
             set
             {
                 _linkedProperty = value;
+                OnPropertyChanged("PropertyName");
+                OnPropertyChanged("ValueProperty");
+                OnPropertyChanged("IsPropertyEnabled");
             }
         }
 
