@@ -53,15 +53,15 @@ namespace telrara.Instruments
         }
 
         /// <summary>
-        /// Needs a subscriber on OnSelectInstrument, because the event is raised here without a
-        /// null check.
+        /// Raises OnSelectInstrument only when it has a subscriber, as select does.
         /// </summary>
         protected virtual void Deactivate()
         {
             ToggleButton tbutton = _linkedButton as ToggleButton;
             if (tbutton != null)
                 tbutton.IsChecked = false;
-            OnSelectInstrument(this , false);
+            if (OnSelectInstrument != null)
+                OnSelectInstrument(this , false);
         }
 
         /// <summary>
