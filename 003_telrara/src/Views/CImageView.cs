@@ -88,10 +88,7 @@ public abstract class CImageView : CCursorView
         public virtual object getImageSource()
         {
             string imagePath = getImagePath();
-            if (string.IsNullOrWhiteSpace(imagePath))
-                return null;
-
-            if (System.IO.File.Exists(imagePath))
+            if (!string.IsNullOrWhiteSpace(imagePath) && System.IO.File.Exists(imagePath))
             {
                 BitmapImage bi = new BitmapImage();
                 // BitmapImage.UriSource must be in a BeginInit/EndInit block.
