@@ -22,6 +22,7 @@ namespace zennoren.Objects
         public CApparatesManager()
         {
             IsNameIndexEnabled = false;
+            _enabledApparatesDangerEvents = new Lazy<CApparatesDangerEvents>(() => { return GetEnabledApparatesDangerEvents(); }, false);
         }
         public override string getDefaultName()
         {
