@@ -358,8 +358,8 @@ namespace zennoren.Objects
         {
             _entity?.DisposeAndRemove();
             _entity = null;
-            // This call has no null check, so ClearEntity expects a block from an earlier build.
-            _block_3DModel.DisposeAndRemove();
+            // There may be no block yet, for example on the first build or with the built-in mesh.
+            _block_3DModel?.DisposeAndRemove();
             _block_3DModel = null;
         }
 
