@@ -284,8 +284,9 @@ namespace zennoren.Objects
         private void CalculateAfterChilds()
         {
             var childs = getChildsCast<CIncident>().Where(ch => ch.RiskValuesInPoints != null && ch.RiskValuesInPoints.Any());
-            // With no incident holding values, the previous risk list is kept unchanged, while the
-            // point set below is still reset to empty.
+            // With no incident holding values, the previous risk list is dropped, and the point set
+            // below is reset to empty.
+            RiskValuesInPoints = null;
             if (childs.Any())
             {
                 // Sums each point's risk across all incidents that have values. The length comes
