@@ -63,7 +63,7 @@ namespace zennoren.Objects
         {
             base.afterSetParent();
             // Moves the manager ahead of its siblings in the parent's child list.
-            getParent().sortChild((IObject x, IObject y) => x is IMapTerritoryManager ? -1 : y is IMapTerritoryManager ? -1 : 0);
+            getParent().sortChild((IObject x, IObject y) => (x is IMapTerritoryManager) == (y is IMapTerritoryManager) ? 0 : x is IMapTerritoryManager ? -1 : 1);
         }
 
         /// <summary>
