@@ -242,9 +242,9 @@ namespace zennoren.Objects
         /// </summary>
         private void CreateEntity()
         {
-            // With no vertex list there is no wall to draw. _entity stays null after ClearEntity,
-            // so GetEntity returns null and selection calls do nothing.
-            if (_Vertices == null)
+            // With no vertex list, or fewer than two vertices, there is no wall to draw. _entity
+            // stays null after ClearEntity, so GetEntity returns null and selection calls do nothing.
+            if (_Vertices == null || _Vertices.Count < 2)
                 return;
             
             PolyRegion2D pr = null;
@@ -294,7 +294,7 @@ namespace zennoren.Objects
             // tall, matching the meter unit of the Height property.
             var res = (Mesh)pr.ToRegion(Plane.XY).ExtrudeAsMesh(_Height, 0.01, Mesh.natureType.Smooth);
 
-            res.ColorMethod = colorMethodType.byLayer;
+            res.ColorMethod = colorMethodType.byEntity;
             res.Color = Color;
             // EntityData lets the scene entity be mapped back to this shield object.
             res.EntityData = this;
