@@ -82,7 +82,7 @@ namespace zennoren.Objects
                 Format = "0.#####",
                 MinValue = 1e-07,
                 isAffectsTheResult = true,
-                OnChangedByUser = o => OnQLiveChange()
+                OnChangedByUser = o => OnQLiveChangeUser()
             };
             addProperty(QLive_prop);
 
