@@ -161,10 +161,8 @@ namespace zennoren.Objects.Calculation
 
                 var calcFactory = _model.getFirstObject<IFactory>();
 
-                // Add throws if the key already exists. This requires WindVelocity to differ from
-                // 0 and the dictionary to be cleared since the last preparation. The wind set
-                // starts as a copy of the windless set, not the same instance.
-                PointsForEntityByWind.Add(calcFactory.WindVelocity, new HashSet<int>(PointsForEntityByWind[0]));
+                // The wind set starts as a copy of the windless set, not the same instance.
+                PointsForEntityByWind[calcFactory.WindVelocity] = new HashSet<int>(PointsForEntityByWind[0]);
                 //Удвоенный отступ Pr - добавляем точки, в которых было выполнено условие Li < 2Pr в знамекнателе Qобщ, чтобы корректно рассчитывалась данная величина
                 var minDistance = HeatFluxValuesByWind[0].Last().X;
                 // Only offsets beyond the windless boundary are added here, because nearer ones
@@ -335,7 +333,7 @@ namespace zennoren.Objects.Calculation
             var factory = _model.getFirstObject<IFactory>();
             // GetQ unboxes args[0] as double. These velocities must therefore be passed as double,
             // because a boxed int would throw InvalidCastException.
-            var windVelocities = new[] { 0, factory.WindVelocity };
+            var windVelocities = new[] { 0, factory.WindVelocity }.Distinct();
 
             foreach (var windVelocity in windVelocities)
             {
@@ -354,8 +352,7 @@ namespace zennoren.Objects.Calculation
                         throw new ArgumentException("Calc minHeatDistance exception");
                 }
 
-                // Add throws on a repeated velocity, so this runs only after Clear, and only with
-                // a nonzero factory wind.
+                // Add throws on a repeated velocity, so this runs only after Clear.
                 HeatFluxValuesByWind.Add(windVelocity, new(double X, double Q)[PointsCount]);
                 for (var i = 0; i < PointsCount; i++)
                 {
