@@ -1086,6 +1086,7 @@ namespace zennoren.Objects.Incidents {
                 foreach (var point in polygon2D2.Points) {
                     points.Add(new Point3D(point.X, point.Y));
                 }
+                points.Add(points[0]);
                 square += new AreaProperties(points).Area;
             }
             return square;
