@@ -1062,8 +1062,8 @@ namespace zennoren.Objects.Incidents
                 if (delta >= 0.35)
                 {
                     _latex.AddParagraph("При $\\delta \\geqslant 0{,}35$ принимается, что вся масса выходящего при аварии сжиженного газа переходит в облако аэрозоля:");
-                    _m_vapor = _Qmass * tswitchoff;
-                    _latex.AddEquation(string.Format("m_п = {0} \\cdot {1} = {2}.", this.Str("Qmass"), tswitchoff, this.StrF("m_vapor")));
+                    _m_vapor = _Qmass * tswitchoff2;
+                    _latex.AddEquation(string.Format("m_п = {0} \\cdot {1} = {2}.", this.Str("Qmass"), tswitchoff2_, this.StrF("m_vapor")));
                 }
 
                 _latex.AddParagraph("Для расчета пожара пролива объем жидкости в проливе составляет:");
@@ -1129,8 +1129,7 @@ namespace zennoren.Objects.Incidents
                     }
 
                     // Here the flash part uses tswitchoff2, the outflow time after the
-                    // apparatus-volume limit, while the branch for delta ≥ 0.35 above uses the
-                    // uncapped tswitchoff.
+                    // apparatus-volume limit, as does the branch for delta ≥ 0.35 above.
                     _m_vapor = delta * _Qmass * tswitchoff2 + m_vapor_surface;
                     string m_vopor_pn_1 = m_vapor_surface.ToStringExToLatex("0.#");
                     _latex.AddParagraph("Общая масса паров составит:");
@@ -1438,6 +1437,7 @@ namespace zennoren.Objects.Incidents
                 {
                     list.Add(new Point3D(pnt.X, pnt.Y));
                 }
+                list.Add(list[0]);
                 square += new AreaProperties(list).Area;
             }
 
