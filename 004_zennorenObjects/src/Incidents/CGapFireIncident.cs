@@ -31,9 +31,9 @@ namespace zennoren.Objects.Incidents
         public override void Destroy()
         {
             base.Destroy();
-            // Dereferenced without a null check. After ClearEntity has run, _fireEntity is null
+            // Dereferenced with a null check. After ClearEntity has run, _fireEntity is null
             // here.
-            _fireEntity.DisposeAndRemove();
+            _fireEntity?.DisposeAndRemove();
             _fireEntity = null;
         }
 
