@@ -244,8 +244,8 @@ namespace zennoren.Objects.People
             RiskValuesInPoints = new List<double>(Enumerable.Range(0, _model.getFirstObject<CFactory>().CalcMesh.Points.Count).Select(i =>
                 childs.Sum(ch => ch.RiskValuesInPoints[i])));
 
-            // Only children linked to an industrial zone count here. The report below also lists
-            // industrial buildings, but this total leaves them out. Example: child Rim values of
+            // Only children linked to an industrial zone count here; industrial buildings are
+            // industrial zones too, so this matches the report below. Example: child Rim values of
             // 2e-6 and 3e-6 give a total of 5e-6 per year.
             _PersonalRiskInIndustrialZone = childs.Where(ch => ch.LinkedZone is IIndustrialZone)
                 .Sum(ch => ch.Rim);
