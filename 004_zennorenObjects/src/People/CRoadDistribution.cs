@@ -75,6 +75,9 @@ namespace zennoren.Objects.People {
                             // times vehicles per day. For example, 1000 m at 40 km/h takes 90 s,
                             // and 90 / 86400 * 1000 vehicles gives about 1.04.
                             _Qim = length / speed / 86400 * _CountPerDay;
+                            getObjectCast<IPeopleManager>()?.Clear();
+                            MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectPropertyChanged, this);
+                            MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.EYESHOTVIEWPORTLAYOUT_UPDATE_SELECTED_ENTITY, this);
                         };
                     }
                 }
