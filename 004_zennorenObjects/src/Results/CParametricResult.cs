@@ -139,7 +139,7 @@ namespace zennoren.Objects.Results
 		{
 			// Distance is inserted as written into both the caption and the LaTeX.
 			var caption = $"Величины опасных факторов пожара и вероятности поражения \\textbf{{на расстоянии {Distance}~м}} от центра пожара/взрыва";
-			using (var table = _latex.NewTable(caption, "|p{0.3\\linewidth}|p{0.3\\linewidth}|c{0.3\\linewidth}|c{0.1\\linewidth}|"))
+			using (var table = _latex.NewTable(caption, "|p{0.3\\linewidth}|p{0.3\\linewidth}|p{0.3\\linewidth}|p{0.1\\linewidth}|"))
 			{
 				var apparatesManager = _model.getFirstObject<IFactory>().getDirectChildCast<IApparatesManager>();
 				table.AddRow(new string[] { "Инициирующее событие", "Сценарий", "ОФП", "$Q_d$" });
@@ -174,7 +174,7 @@ namespace zennoren.Objects.Results
 								if (!calcTask.getChildCast<IDanger>().TableContentForParametricResults.TryGetValue(this, out string probabilityText))
 									probabilityText = " ";
 
-								table.AddRow(new string[] { multirow, e.Name, dangerText, probabilityText });
+								table.AddRow(new string[] { multirow, e.Name.ToLatexValidString(), dangerText, probabilityText });
 								multirow = "";
 							}
 						}
