@@ -202,11 +202,11 @@ namespace zennoren.Objects.Results
 
                                 foreach (var incGroup in incGroups)
                                 {
-                                    var incCaption = CLatexTable.Multirow(incGroup.Value.Count(), incGroup.Key.getName());
+                                    var incCaption = CLatexTable.Multirow(incGroup.Value.Count(), incGroup.Key.getName().ToLatexValidString());
 
                                     foreach (var ctGroup in incGroup.Value)
                                     {
-                                        var scenCaption = ctGroup.First().getName();
+                                        var scenCaption = ctGroup.First().getName().ToLatexValidString();
                                         var scenRisk = ctGroup.Sum(e => e.RiskValuesInPoints[CalcPoint]);
                                         var stringScenRisk = $@"${scenRisk.ToStringExToLatex("e3")}$";
                                         latexScenariosTable.AddRow(appCaption, incCaption, scenCaption, stringScenRisk);
