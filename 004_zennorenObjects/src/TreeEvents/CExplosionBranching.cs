@@ -20,9 +20,9 @@ namespace zennoren.Objects.TreeEvents
             IObjectWithSubstance objs = this.getObjectCast<IObjectWithSubstance>();
             if (objs == null)
                 return;
-            // A non-gas substance is assumed to be a CLiquid; any other type makes the cast null
-            // and this line throws.
-            bool isGasOrLiquidTvsp28 = (objs.Substance is CGas) || (objs.Substance as CLiquid).Tvsp < 28.0; // абсолютный
+            // A non-gas substance counts only if it is a CLiquid; an unset or other type is
+            // treated as not belonging to the more volatile group.
+            bool isGasOrLiquidTvsp28 = (objs.Substance is CGas) || (objs.Substance as CLiquid)?.Tvsp < 28.0; // абсолютный
 
             // Depressurization rates are banded as below 1, 1 to 50 inclusive, and above 50; the
             // more volatile group gets 0.08, 0.24 or 0.60, and every other substance gets 0.05.
