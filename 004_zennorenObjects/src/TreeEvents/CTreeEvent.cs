@@ -66,7 +66,7 @@ namespace zennoren.Objects.TreeEvents
 				// Assumes the parent is a CTreeBranching; any other parent at this level gives a
 				// null reference.
 				currentP *= IsOnPositiveBranch ? branching.P : (1 - branching.P); //Ветка позитивная или негативная
-				_latex.AddParagraph("Условная вероятность возникновения: $P = " + this.getParent().Str("ConditionalProbability") + "$.");
+				_latex.AddParagraph("Условная вероятность возникновения: $P = " + (IsOnPositiveBranch ? this.getParent().Str("ConditionalProbability") : (1 - branching.P).ToStringExToLatex((getProperty("ConditionalProbability") as CDoubleProperty).Format)) + "$.");
 			}
 			else if (parentLevel > 2) //more complicated
 			{
