@@ -155,7 +155,7 @@ namespace zennoren.Objects.Zones
                 ll.Dispose();
             }
         
-            if (newPts != null)
+            if (newPts != null && newPts.Count >= 2 * cnt)
             {
                 // The offset ring is dropped to ground and raised by _H into a second wall.
                 var list = newPts.GetRange(cnt, cnt).CloneListContent();
