@@ -211,7 +211,6 @@ namespace zennoren.Objects.Zones
 			OuterLoop?.Clear();
 			CalcPoints?.Clear();
 			PointsForEntity?.Clear();
-			RiskValuesInPoints?.Clear();
 
 
 			// Child zones are cleared as well, so the whole subtree must be recalculated.
