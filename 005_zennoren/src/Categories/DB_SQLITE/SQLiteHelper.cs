@@ -14,7 +14,7 @@ namespace Categories.DB_SQLITE
             string name = string.Empty;
 
             if (db_data.ContainsKey("Name"))
-                name = db_data["Name"];
+                name = db_data["Name"] ?? string.Empty;
 
             if (name.Length > 0 && !existInDB(dbConnection, table_name, name))
             {
@@ -61,11 +61,15 @@ namespace Categories.DB_SQLITE
         {
             bool isIn = false;
             string sql = "select * from " + table_name + " where Name=@name";
-            System.Data.SQLite.SQLiteCommand command = new System.Data.SQLite.SQLiteCommand(sql, dbConnection);
-            command.Parameters.AddWithValue("@name", name ?? string.Empty);
-            System.Data.SQLite.SQLiteDataReader reader = command.ExecuteReader();
-            if (reader.Read())
-                isIn = true;
+            using (System.Data.SQLite.SQLiteCommand command = new System.Data.SQLite.SQLiteCommand(sql, dbConnection))
+            {
+                command.Parameters.AddWithValue("@name", name ?? string.Empty);
+                using (System.Data.SQLite.SQLiteDataReader reader = command.ExecuteReader())
+                {
+                    if (reader.Read())
+                        isIn = true;
+                }
+            }
             return isIn;
         }
     }
