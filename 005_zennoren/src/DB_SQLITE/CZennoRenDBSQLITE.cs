@@ -69,7 +69,7 @@ namespace DB_SQLITE
         {
             string name = string.Empty;
             if (db_data.ContainsKey("Name"))
-                name = db_data["Name"];
+                name = db_data["Name"] ?? string.Empty;
             
             if (name.Length > 0)
                 if (!existInDB(dbConnection, table_name, name))
@@ -110,12 +110,15 @@ namespace DB_SQLITE
             bool res = false;
 
             string sql = "select * from " + table_name + " where Name=@name";
-            SQLiteCommand command = new SQLiteCommand(sql, dbConnection);
-            command.Parameters.AddWithValue("@name", name ?? string.Empty);
-            SQLiteDataReader reader = command.ExecuteReader();
-
-            if (reader.Read())
-                res = true;
+            using (SQLiteCommand command = new SQLiteCommand(sql, dbConnection))
+            {
+                command.Parameters.AddWithValue("@name", name ?? string.Empty);
+                using (SQLiteDataReader reader = command.ExecuteReader())
+                {
+                    if (reader.Read())
+                        res = true;
+                }
+            }
 
             return res;
         }
