@@ -96,7 +96,11 @@ namespace Import3DModel
                 var p1 = _points.Last();
                 // With one point, the arrow tip follows the cursor.
                 if (_points.Count < 2)
+                {
+                    if (_current == null)
+                        return;
                     p1 = _current;
+                }
                 var vec0 = new Vector3D(p0, p1);
                 vec0.Normalize();
 
