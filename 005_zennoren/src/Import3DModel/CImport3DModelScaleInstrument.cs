@@ -49,7 +49,7 @@ namespace Import3DModel
                 dialog.Scale = vec.Length;
 
                 
-                if (dialog.ShowDialog().Value)
+                if (vec.Length > 0 && dialog.ShowDialog().Value)
                 {
                     // For example, a picked length of 50 with 200 entered gives a scale of 4.
                     var scale = dialog.Scale / vec.Length;
