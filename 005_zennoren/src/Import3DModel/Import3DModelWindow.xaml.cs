@@ -146,6 +146,8 @@ namespace Import3DModel
                 // Scales by the ratio of new to old factor, so the entities end up scaled by the
                 // absolute value. Example: from 2 to 3 applies a factor of 1.5. A current scale of
                 // 0 would give an infinite factor.
+                if (value == 0)
+                    return;
                 Transform3DModel(new Scaling(1.0 / _Scale * value));
                 SetProperty(ref _Scale, value);
             }
@@ -200,11 +202,13 @@ namespace Import3DModel
             }
             set
             {
+                // Without a measured size (0) there is nothing to scale against; 0 would collapse the model.
+                if (value == 0 || (_LinkedBoxSize ? _BoxX_init : _BoxX) == 0)
+                    return;
                 if (_LinkedBoxSize)
                 {
                     // In linked mode the X size is turned into a uniform scale relative to
-                    // _BoxX_init; with _BoxX_init left at 0 this divides by zero. The setter never
-                    // stores the new value in _BoxX.
+                    // _BoxX_init, the X size at scale 1.
                     Scale = value / _BoxX_init;
                 }
                 else
@@ -213,6 +217,7 @@ namespace Import3DModel
                     // current one.
                     Transform3DModel(new Scaling(value / _BoxX, 1, 1));
                 }
+                SetProperty(ref _BoxX, value);
             }
         }
 
@@ -799,6 +804,7 @@ namespace Import3DModel
                 dy = maxPoint.Y - minPoint.Y;
                 dz = maxPoint.Z - minPoint.Z;
                 SetProperty(ref this._BoxX, dx, "BoxX");
+                _BoxX_init = dx / _Scale;
                 SetProperty(ref this._BoxY, dy, "BoxY");
                 SetProperty(ref this._BoxZ, dz, "BoxZ");
             }
@@ -873,6 +879,8 @@ namespace Import3DModel
                 if (res == MessageBoxResult.Yes)
                 {
                     TrySaveToFile(this._file_name);
+                    while (model1.IsBusy)
+                        telrara.Helpers.ThreadHelper.DoEvents();
                 }
             }
             var f = new devDept.Controls.Wpf.OpenFileDialog<devDept.Controls.Wpf.ImportFileAddOn>();
@@ -1110,7 +1118,7 @@ namespace Import3DModel
             this._is_update_ui = true;
             // While UpdateUI runs, the flag suppresses selection handling; the cylinder R/H
             // controls are shown only for the vertical cylinder.
-            grid_CylinderRHProperties.Visibility = SelectedPrimitiveObject.Content is CVerticalCylinderPrimitiveObject ? Visibility.Visible : Visibility.Collapsed;
+            grid_CylinderRHProperties.Visibility = SelectedPrimitiveObject?.Content is CVerticalCylinderPrimitiveObject ? Visibility.Visible : Visibility.Collapsed;
             UpdateBtnDeleteFromLibrary();
             this._is_update_ui = false;
             UpdateUIWindowTitle();
@@ -1268,6 +1276,8 @@ namespace Import3DModel
                 else if (res == MessageBoxResult.Yes)
                 {
                     TrySaveToFile(this._file_name);
+                    while (model1.IsBusy)
+                        telrara.Helpers.ThreadHelper.DoEvents();
                 }
             }
         }

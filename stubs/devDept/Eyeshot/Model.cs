@@ -56,6 +56,9 @@ namespace devDept.Eyeshot
         public event WorkCancelledEventHandler WorkCancelled;
         public event WorkFailedEventHandler WorkFailed;
 
+        /// <summary>False: StartWork runs the unit to its end before it returns.</summary>
+        public bool IsBusy => false;
+
         /// <summary>Runs the unit, then raises WorkCompleted, WorkCancelled or WorkFailed.</summary>
         public void StartWork(WorkUnit workUnit)
         {
