@@ -137,7 +137,7 @@ namespace zennoren.BaseClasses.Graphic
                 if (!Point2D.AreEqual(OuterLoop.First(), OuterLoop.Last(), 0.01))
                     OuterLoop.Add(OuterLoop.First());
 
-                _mesh = UtilityEx.Triangulate(OuterLoop, null, _list, null);
+                _mesh = UtilityEx.Triangulate(OuterLoop.CloneListContent(), null, _list.CloneListContent(), null);
             }
             else
             {
