@@ -100,12 +100,14 @@ namespace zennoren.Controls
                 {
                     // Opening the dialog is synchronous here, so Apparate.Substance already
                     // reflects the user's choice when checked below.
+                    var oldSubstance = Apparate.Substance;
                     OpenDB();
 
-                    // RemovedItems[0] is the item selected before "..."; comparing its substance
+                    // RemovedItems[0], when present, is the item selected before "..." (else the substance
+                    // held before the dialog); comparing its substance
                     // tells whether the dialog changed anything. If not, the previous item is
                     // reselected so "..." does not stay shown.
-                    var newSelVal = (e.RemovedItems[0] as ComboBoxItem).Tag;
+                    var newSelVal = e.RemovedItems.Count > 0 ? (e.RemovedItems[0] as ComboBoxItem)?.Tag : oldSubstance;
                     if (Apparate.Substance != newSelVal)
                     {
                         Apparate.getProperty("SubstanceName").onValueChangedByUser();
