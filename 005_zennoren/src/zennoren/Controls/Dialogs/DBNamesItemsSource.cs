@@ -106,6 +106,7 @@ namespace zennoren.Controls.Dialogs
                     cols = cols_names;
                 }
             }
+            if (cols == null) return key_val;
             for (int i = 0; i < _data.Count; i++)
                 key_val.Add(new KeyValuePair<String, String>(cols[i], _data[i]));
             
