@@ -193,9 +193,9 @@ namespace zennoren.Controls.Dialogs
 
 							var total = new TextBox();
 							Grid.SetColumn(total, ip + 1);
-							// Row of the remainder box: parent row index + child count + 2, i.e.
-							// just after the last child (row 0 holds the headers).
-							Grid.SetRow(total, _zones.IndexOf(peopledistribution.LinkedZone) + subDistributions.Count + 2);
+							// Row of the remainder box: the remainder row that closes the parent's
+							// sub-zone block, shifted by one (row 0 holds the headers).
+							Grid.SetRow(total, _zones.FindIndex(_zones.IndexOf(peopledistribution.LinkedZone), z => z is CMyQimObject) + 1);
 							total.Margin = new Thickness(10, 0, 0, 0);
 							total.Width = 100;
 							total.HorizontalAlignment = HorizontalAlignment.Left;
@@ -383,7 +383,7 @@ namespace zennoren.Controls.Dialogs
 			if (CheckDistributionValues(_peoplegroups))
 			{
 				var first = _peoplegroups.FirstOrDefault();
-				if (first.Model is IModel model)
+				if (first?.Model is IModel model)
 				{
 					var allEqual = true;
 
@@ -447,8 +447,9 @@ namespace zennoren.Controls.Dialogs
 			double sum = 0;
 			foreach (var childPeopleZoneDistribution in peopleZoneDistribution.getChildsCast<IPeopleZoneDistribution>())
 			{
-				// Result of the nested check is ignored; only this level's result decides.
-				checkChildren(childPeopleZoneDistribution, group);
+				// A failing nested check stops this level too.
+				if (!checkChildren(childPeopleZoneDistribution, group))
+					return false;
 
 				sum += _buffers[childPeopleZoneDistribution].Qim;
 			}
