@@ -146,17 +146,18 @@ namespace zennoren.Controls.PropertyEditor
                     if( speedProp!=null )
                     {
                         var countProp=_linkedProperty.LinkedObject.getProperty("CountPerDay") as telrara.Objects.CDoubleProperty;
-                        if(countProp!=null)
+                        var linkedZone = _linkedProperty.LinkedObject.getPropertyValue<telrara.Objects.IObject>("LinkedZone") as zennoren.BaseClasses.Zones.IPolylineZone;
+                        if(countProp!=null && linkedZone!=null)
                         {
                             // CountPerDay = p / (L / v / 86400), where v is TrafficSpeed divided
                             // by 3.6 and L is the linked zone length, so L / v / 86400 is the
                             // transit time in days. Example: p = 1e-6, L = 1000, v = 36 → 10, time
-                            // = 100 s ≈ 0.001157 days, result ≈ 8.64e-4. This cast throws if
+                            // = 100 s ≈ 0.001157 days, result ≈ 8.64e-4. Nothing is recomputed if
                             // LinkedZone is not an IPolylineZone, and a zero length divides by
                             // zero.
                             double roadProbabilityPerKm = (double)_linkedProperty.getValueAsObject();
                             // Здесь единицы измерения скоростей не учитываются, но их учет не имеет значения, поскольку они в одинаковых единицах измерения
-                            double roadLength = ((_linkedProperty.LinkedObject.getPropertyValue<telrara.Objects.IObject>("LinkedZone") as zennoren.BaseClasses.Zones.IPolylineZone).Length);
+                            double roadLength = linkedZone.Length;
                             // Перевод скорости в м/с ( см. комментарий ниже  )
                             double speed = speedProp.getValue() * 1000.0 / 3600;
                             // Вычисление вероятности опасного события у объекта при заданной вероятности на 1 км. пути
