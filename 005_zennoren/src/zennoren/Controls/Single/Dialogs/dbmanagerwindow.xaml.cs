@@ -726,7 +726,7 @@ namespace zennoren.Controls.Single.Dialogs
 		{
 			if (e.Key == Key.Return)
 			{
-				if (Select.Visibility == Visibility.Visible)
+				if (Select.Visibility == Visibility.Visible && Select.IsEnabled)
 				{
 					DialogResult = true;
 					Close();
