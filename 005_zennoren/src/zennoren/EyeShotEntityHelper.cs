@@ -388,7 +388,7 @@ namespace zennoren
                 {
                     // Region triangle indices refer to input vertices, so doubling gives the
                     // bottom point and doubling plus one the top point.
-                    triangles.Add(new IndexTriangle(s.V1 * 2, s.V2 * 2, s.V3 * 2));
+                    triangles.Add(new IndexTriangle(s.V1 * 2, s.V3 * 2, s.V2 * 2));
                     triangles.Add(new IndexTriangle(s.V1 * 2 + 1, s.V2 * 2 + 1, s.V3 * 2 + 1));
                 }
             }
