@@ -205,14 +205,14 @@ namespace zennoren.GEO
         /// </summary>
         public void PixelToProj(double[] xy)
         {
-            // Pixel Y is added to MinY without flipping, unlike the mapping point in CalcExtent.
+            // Pixel Y is measured down from MaxY, flipped like the mapping point in CalcExtent.
             if (_extent != null)
             {
                 // Convert pixel coordinates to Spherical Mercator
                 for (int i = 0; i < xy.Length; i += 2)
                 {
                     xy[i] = (xy[i] - ImageRectangle.X) * _extent.Width / ImageRectangle.Width + _extent.MinX;
-                    xy[i + 1] = (xy[i + 1] - ImageRectangle.Y) * _extent.Height / ImageRectangle.Height + _extent.MinY;
+                    xy[i + 1] = _extent.MaxY - (xy[i + 1] - ImageRectangle.Y) * _extent.Height / ImageRectangle.Height;
                 }
             }
         }
