@@ -32,6 +32,9 @@ namespace zennoren.MapBrowser
             z = 0;
 
             // the url looks something like https://yandex.ru/maps/?ll=40.205664%2C47.764561&panorama%5Bpoint%5D=40.204427%2C47.763851&panorama%5Bdirection%5D=317.414055%2C9.234164&panorama%5Bspan%5D=120.000000%2C54.179688&z=16.48
+            int queryStart = url.IndexOf('?');
+            if (queryStart > 0)
+                url = HttpUtility.UrlDecode(url.Substring(queryStart));
             string[] parts = url.Split('=', ',', '&');
             // After splitting on '=', ',' and '&', "?ll=10.5,20.5" becomes "?ll", "10.5", "20.5".
             // Longitude comes before latitude.
@@ -44,9 +47,11 @@ namespace zennoren.MapBrowser
                 if (llIdx >= 0)
                     llIdx = Array.FindIndex(parts, llIdx, s => s == "ll");
             }
+            if (llIdx < 0)
+                llIdx = Array.FindIndex(parts, s => s == "ll");
 
             // Without a "z" token parsing fails, even if ll was found.
-            int zIdx = Array.FindIndex(parts, s => s.Equals("z"));
+            int zIdx = Array.FindIndex(parts, s => s.Equals("z") || s.Equals("?z"));
             if (llIdx < 0 || zIdx < 0)
                 return false;
 
