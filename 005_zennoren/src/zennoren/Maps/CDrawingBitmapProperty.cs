@@ -58,8 +58,9 @@ namespace zennoren.Maps
         byte[] image_bytes = Convert.FromBase64String(str);
 
         using (MemoryStream stream = new MemoryStream(image_bytes))
+        using (Bitmap source = new Bitmap(stream))
         {
-          bitmap = new Bitmap(stream);
+          bitmap = new Bitmap(source);
         }
       }
 
