@@ -33,47 +33,54 @@ namespace zennoren.Objects
           CancellationToken cancellationToken
           )
         {
-            cancellationToken.ThrowIfCancellationRequested();
-            var incidents = me.getChildsCast<IIncident>();
-
-            using (var progress = ParallelProgressDialog.NewProgress(
-              $"{me.getName()}...",
-              incidents.Count))
+            var counted = false;
+            try
             {
-                foreach (var incident in incidents)
+                cancellationToken.ThrowIfCancellationRequested();
+                var incidents = me.getChildsCast<IIncident>();
+
+                using (var progress = ParallelProgressDialog.NewProgress(
+                  $"{me.getName()}...",
+                  incidents.Count))
                 {
-                    cancellationToken.ThrowIfCancellationRequested();
-
-                    progress.Caption =
-                      $"{me.getName()}. {incident.getName()}...";
-
-                    // An external incident takes this object's decrement and then waits until all
-                    // objects arrive. It is counted here and ends the loop at once, so any
-                    // incidents after it are skipped.
-                    if (incident is IExternalIncident)
+                    foreach (var incident in incidents)
                     {
-                        if (Interlocked.Decrement(ref ApparatesCountdown) == 0)
-                            TaskCompletionSource.SetResult(true);
+                        cancellationToken.ThrowIfCancellationRequested();
 
-                        await TaskCompletionSource.Task;
-                        await ((ICalculatingObject) incident)
-                          .Calculate(cancellationToken);
+                        progress.Caption =
+                          $"{me.getName()}. {incident.getName()}...";
 
-                        progress.Inc();
-                        return;
-                    }
-                    else
-                    {
-                        await ((ICalculatingObject) incident)
-                          .Calculate(cancellationToken);
+                        // An external incident takes this object's decrement and then waits until all
+                        // objects arrive. It is counted here and ends the loop at once, so any
+                        // incidents after it are skipped.
+                        if (incident is IExternalIncident)
+                        {
+                            counted = true;
+                            if (Interlocked.Decrement(ref ApparatesCountdown) == 0)
+                                TaskCompletionSource.SetResult(true);
 
-                        progress.Inc();
+                            await TaskCompletionSource.Task;
+                            await ((ICalculatingObject) incident)
+                              .Calculate(cancellationToken);
+
+                            progress.Inc();
+                            return;
+                        }
+                        else
+                        {
+                            await ((ICalculatingObject) incident)
+                              .Calculate(cancellationToken);
+
+                            progress.Inc();
+                        }
                     }
                 }
-
-                // Reached only when there is no external incident, so each object decrements
-                // exactly once.
-                if (Interlocked.Decrement(ref ApparatesCountdown) == 0)
+            }
+            finally
+            {
+                // Runs when no external incident has taken the decrement, including on cancellation
+                // or failure, so each object decrements exactly once.
+                if (!counted && Interlocked.Decrement(ref ApparatesCountdown) == 0)
                     TaskCompletionSource.SetResult(true);
             }
         }
