@@ -171,17 +171,18 @@ namespace zennoren {
 			tenPowN = Math.Max(tenPowN, 0);
 			tenPowN = (int)Math.Pow(10, tenPowN);
 			var levelsInt = legendRanges.Select(lr => (int)Math.Round(lr.MaxLevel * tenPowN)).ToList();
-			// Walks backward and drops the earlier of two equal neighbours, so repeated levels
-			// share one width. This list can then be shorter than legendRanges, and Zip in
-			// GetColorTable stops at the shorter sequence.
-			var idx = levelsInt.Count - 1;
+			// Walks backward over a copy and drops the earlier of two equal neighbours, to tell
+			// whether all levels are the same. levelsInt keeps one entry per range, so a repeated
+			// level gets zero width and Zip in GetColorTable stays aligned.
+			var distinctLevels = levelsInt.ToList();
+			var idx = distinctLevels.Count - 1;
 			while (idx >= 1)
 			{
-				if (levelsInt[idx] == levelsInt[idx - 1])
-					levelsInt.RemoveAt(idx - 1);
+				if (distinctLevels[idx] == distinctLevels[idx - 1])
+					distinctLevels.RemoveAt(idx - 1);
 				idx--;
 			}
-			if (levelsInt.Count == 1)
+			if (distinctLevels.Count == 1)
 				return new[] { 1 };
 			List<int> res = new List<int>() { levelsInt[0] };
 			// The first width is the first level itself, and the rest are the gaps between
