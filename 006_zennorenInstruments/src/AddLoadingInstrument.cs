@@ -262,7 +262,10 @@ namespace zennoren.Instruments
 					IsRepeatInstrument = true;
 				}
 				else
+				{
+					_created_objects.Remove(apparate);
 					DeleteObject(apparate);
+				}
 			}
 
 			Deactivate();
