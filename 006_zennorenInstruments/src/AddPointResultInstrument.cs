@@ -128,6 +128,7 @@ namespace zennoren.Instruments
                     // Any button other than left discards the point that was created on
                     // activation.
                     DeleteObject(obj);
+                    _created_objects.Remove(obj);
                 }
             }
             Deactivate();
@@ -175,7 +176,10 @@ namespace zennoren.Instruments
             if (delta.Length > 0.1)
             {
                 _entity.Translate(delta);
-                _lastCorrectPoint = cam_location;
+                if (Vertices == null)
+                {
+                    _lastCorrectPoint = cam_location;
+                }
                 _viewportLayout.Entities.Regen();
                 _viewportLayout.Invalidate();
             }
