@@ -68,7 +68,8 @@ namespace zennoren.Instruments
                     }
                     else
                     {
-                        currents.Add(getCurrentObject());
+                        if (getCurrentObject() != null)
+                            currents.Add(getCurrentObject());
                     }
                     foreach (var current in currents)
                     {
