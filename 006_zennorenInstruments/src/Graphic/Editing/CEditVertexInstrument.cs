@@ -241,7 +241,8 @@ namespace zennoren.Instruments.Graphic.Editing
 					var point2D = plane.Project(current);
 					var point3D = plane.PointAt(point2D);
 
-					var length = new Vector3D(current, point3D).Length;
+					var screen = Utils.WorldToScreen(_viewportLayout, new List<Point3D>() { current, point3D });
+					var length = new Vector3D(screen[0], screen[1]).Length;
 
 					if (length <= _R)
 					{
@@ -328,8 +329,7 @@ namespace zennoren.Instruments.Graphic.Editing
 
 							if (!snapped)
 							{
-								_vertices[index] = mouseLocation;
-								_object.Vertices[index] = mouseLocation;
+								_object.Vertices[index] = _vertices[index].Clone() as Point3D;
 							}
 
 							MessageBus.sendQuery((int)zennoren.Info.ZennoRenQueryCode.RENAME_CHILDREN, "Object", _object);
