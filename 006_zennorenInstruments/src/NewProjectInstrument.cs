@@ -79,6 +79,16 @@ namespace zennoren.Instruments
                 // The save finish can be reported off the UI thread, so the query is routed to the
                 // main thread.
                 MessageBus.sendQueryInMainThread(new telrara.Executors.CQuery((int)telrara.Data.CQueryType.NEW_PROJECT));
+
+                MessageBus.sendMessage((int)telrara.Data.CQueryType.UPDATE_LAYERS);
+
+                MessageBus.sendMessage((int)telrara.Data.CQueryType.NEW_PROJECT);
+
+                ConfigBus.setParameter("GridShow", true);
+
+                MessageBus.sendMessage((int)telrara.Data.CQueryType.SHOW_MAP);
+
+                MessageBus.sendMessage(MessageDefinitions.ModelChanged);
             }
         }
     }
