@@ -110,8 +110,8 @@ namespace zennoren.Objects.Zones
     public override object Clone()
     {
       object clone = base.Clone();
-      // The fresh vertex list is assigned to this object, not to the returned clone.
-      _Vertices = _Vertices.CloneListContent();
+      // The fresh vertex list is assigned to the returned clone.
+      ((CIndustrialPolylineZone)clone)._Vertices = _Vertices?.CloneListContent();
       return clone;
     }
 
