@@ -24,9 +24,9 @@ namespace zennoren.Objects.TreeEvents
             var obj = getObjectCast<IObjectWithSubstance>();
             if (obj == null)
                  return;
-            // Gases, and liquids with Tvsp below 28, take the higher probabilities. A substance
-            // that is neither CGas nor CLiquid throws a NullReferenceException here.
-            var liquid = (obj.Substance is CGas) || (obj.Substance as CLiquid).Tvsp < 28;
+            // Gases, and liquids with Tvsp below 28, take the higher probabilities; an unset or
+            // other substance takes the lower ones.
+            var liquid = (obj.Substance is CGas) || (obj.Substance as CLiquid)?.Tvsp < 28;
 
             var depress = getObjectCast<IDepressurizationIncident>();
             if (depress != null)
