@@ -20,9 +20,9 @@ namespace zennoren.Objects.TreeEvents
             IObjectWithSubstance objs = this.getObjectCast<IObjectWithSubstance>();
             if (objs == null)
                 return;
-            // A non-gas substance is assumed to be a CLiquid; any other type makes the cast null
-            // and this line throws.
-            bool isGasOrLiquidTvsp28 = (objs.Substance is CGas) || (objs.Substance as CLiquid).Tvsp < 28.0; // абсолютный
+            // A non-gas substance counts only if it is a CLiquid; an unset or other type is
+            // treated as not belonging to the more volatile group.
+            bool isGasOrLiquidTvsp28 = (objs.Substance is CGas) || (objs.Substance as CLiquid)?.Tvsp < 28.0; // абсолютный
 
             // Below 1 the probability is 0.005 whatever the substance. From 1 to 50 inclusive it
             // is 0.036 or 0.015, and above 50 it is 0.176 or 0.042.
