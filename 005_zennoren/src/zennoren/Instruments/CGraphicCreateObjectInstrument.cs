@@ -65,9 +65,9 @@ namespace zennoren.Instruments
         {
             var tbutton = _linkedButton as System.Windows.Controls.Primitives.ToggleButton;
             if(tbutton != null) tbutton.IsChecked = false;
-            // Deactivate raises OnSelectInstrument without a null check, so a listener must be
-            // attached before it is called.
-            OnSelectInstrument(this, false);
+            // Raises OnSelectInstrument only when it has a subscriber, as select does.
+            if (OnSelectInstrument != null)
+                OnSelectInstrument(this, false);
         }
 
         public bool IsDefaultInstrument => false;
