@@ -127,7 +127,7 @@ namespace zennoren.Instruments
                 }
             }
 
-            OnSelectInstrument.Invoke(this, false);
+            OnSelectInstrument?.Invoke(this, false);
 			MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.INSTRUMENT_DEACTIVATED, (object)null);
         }
         /// <summary>
