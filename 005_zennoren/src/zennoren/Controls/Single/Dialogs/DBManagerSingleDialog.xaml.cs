@@ -524,7 +524,7 @@ namespace zennoren.Controls.Single.Dialogs
         {
             if (e.Key == Key.Return)
             {
-                if (Select.Visibility == Visibility.Visible)
+                if (Select.Visibility == Visibility.Visible && Select.IsEnabled)
                 {
                     OwnerWindow.DialogResult = true;
                     OwnerWindow.Close();
@@ -598,7 +598,7 @@ namespace zennoren.Controls.Single.Dialogs
 
         private void list_box_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            if (Select.Visibility == Visibility.Visible)
+            if (Select.Visibility == Visibility.Visible && Select.IsEnabled)
             {
                 OwnerWindow.DialogResult = true;
                 OwnerWindow.Close();
