@@ -116,9 +116,9 @@ namespace zennoren.Controls.Dialogs
         #region Properties
         /// <summary>
         /// Road length is read from the linked zone each time, in metres, as the label of the
-        /// length field says.
+        /// length field says; 0 while no road is linked, and then nothing is recomputed.
         /// </summary>
-        private double _RoadLength { get => (_linkedObject.getPropertyValue<IObject>("LinkedZone") as IPolylineZone).Length; }
+        private double _RoadLength { get => (_linkedObject.getPropertyValue<IObject>("LinkedZone") as IPolylineZone)?.Length ?? 0; }
         /// <summary>
         /// Длина участка дороги.
         /// </summary>
@@ -130,7 +130,7 @@ namespace zennoren.Controls.Dialogs
                 {
                     if (CCommonFunctions.TryStrToDouble(value, out double val))
                     {
-                        if (ProbabilityProperty.setValue(val))
+                        if (ProbabilityProperty.setValue(val) && _RoadLength > 0)
                         {
                             // Speed in km/h is turned into m/s: 36 km/h gives 10 m/s.
                             double ms = TrafficSpeedProperty.getValue() * 1000 / 3600;
@@ -151,7 +151,7 @@ namespace zennoren.Controls.Dialogs
                 {
                     if (CCommonFunctions.TryStrToDouble(value, out double val))
                     {
-                        if (TrafficSpeedProperty.setValue(val))
+                        if (TrafficSpeedProperty.setValue(val) && _RoadLength > 0)
                         {
                             double ms = val * 1000 / 3600;
                             // Probability is the day share one vehicle spends on the road times
@@ -169,7 +169,7 @@ namespace zennoren.Controls.Dialogs
             {
                 if (CCommonFunctions.TryStrToDouble(value, out double val))
                 {
-                    if (CountPerDayProperty.setValue(val))
+                    if (CountPerDayProperty.setValue(val) && _RoadLength > 0)
                     {
                         double ms = TrafficSpeedProperty.getValue() * 1000 / 3600;
                         double p = _RoadLength / ms / 86400 * val;
