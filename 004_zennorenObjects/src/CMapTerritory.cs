@@ -101,7 +101,8 @@ namespace zennoren.Objects
                 {
                     _MapBitmap.Save(stream, ImageFormat.Png);
                     stream.Seek(0, SeekOrigin.Begin);
-                    obj.setPropertyValue("MapBitmap", new System.Drawing.Bitmap(stream));
+                    using (var source = new System.Drawing.Bitmap(stream))
+                        obj.setPropertyValue("MapBitmap", new System.Drawing.Bitmap(source));
                 }
             }
             obj.IsChangeNotificationEnabled = true;
