@@ -64,6 +64,23 @@ namespace zennoren.Tests.Executors
         }
 
         [Fact]
+        public void AnOverfullNestedPeopleDistributionFailsThePeopleCheck()
+        {
+            var m = new ExecutorsModel();
+            var group = m.add("CPeopleGroup", m.manager<IPeopleManager>());
+            var plantShare = m.add<IPeopleZoneDistribution>("CPeopleZoneDistribution", group);
+            plantShare.Qim = 1.0;
+            var areaShare = m.add<IPeopleZoneDistribution>("CPeopleZoneDistribution", plantShare);
+            areaShare.Qim = 0.5;
+            foreach (var share in new[] { 0.6, 0.6 })
+                m.add<IPeopleZoneDistribution>("CPeopleZoneDistribution", areaShare).Qim = share;
+
+            var query = ExecutorsModel.send(ExecutorsModel.code(ZennoRenQueryCode.CHECK_IS_PEOPLE_DISTRIBUTIONS_CORRECT));
+
+            Assert.False(query.getParameter("IsPeopleDistributionsCorrect", false));
+        }
+
+        [Fact]
         public void EachPeopleGroupGetsADistributionForEachZone()
         {
             var m = new ExecutorsModel();

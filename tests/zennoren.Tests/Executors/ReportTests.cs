@@ -41,6 +41,27 @@ namespace zennoren.Tests.Executors
         }
 
         [Fact]
+        public void ATitlePageValueWithAnAmpersandLeavesTheDocumentReadable()
+        {
+            var m = new ExecutorsModel();
+            ParameterBus.setParameter("ProjectFileName", string.Empty);
+            var settings = new ConfigBusBuffer();
+            settings.initialize();
+            settings.StoredInProject.FactoryName = "Нефть & Газ";
+            settings.Save();
+            var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".docx");
+
+            ExecutorsModel.send(ExecutorsModel.code(ZennoRenQueryCode.CREATE_REPORT_TITLEPAGE), "FileName", file);
+
+            var xml = new System.Xml.XmlDocument();
+            using (var docx = ZipFile.OpenRead(file))
+            using (var stream = docx.GetEntry("word/document.xml").Open())
+                xml.Load(stream);
+            File.Delete(file);
+            Assert.Contains("Нефть & Газ", xml.InnerText);
+        }
+
+        [Fact]
         public void ThePreviewOfAnEventIsHtmlHoldingItsProbability()
         {
             var m = new ExecutorsModel();

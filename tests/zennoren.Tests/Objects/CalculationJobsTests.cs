@@ -100,6 +100,36 @@ namespace zennoren.Tests.Objects
         }
 
         [Fact]
+        public void AnEventOnTheNoSideOfItsIncidentsBranchingPrintsItsOwnP()
+        {
+            var m = new ExecutorsModel();
+            ((IClimate)m.Factory).WindlessPercent = 0; // no calm: the gas forms no cloud
+            var tank = m.add<IObjectWithSetSubstance>("CTankSphericalGas", m.manager<IApparatesManager>());
+            tank.CreateDefaultSubstance();
+            var incident = m.add("CDestructionIncident", tank);
+            ExecutorsModel.send(ExecutorsModel.code(ZennoRenQueryCode.ADDINCIDENTEVENTSTREE), "Incident", incident);
+
+            ExecutorsModel.send(ExecutorsModel.code(ZennoRenQueryCode.UPDATE_EVENTSTREE_STATE), "CurrentObject", incident);
+
+            var safety = incident.getChildCast<ITreeElement>().getChildsCast<zennoren.Objects.TreeEvents.CTreeEvent>().Single(e => !e.IsOnPositiveBranch);
+            Assert.Contains("$P = " + ((IObject)safety).StrF("ConditionalProbability") + "$.", safety.LatexCode);
+        }
+
+        [Fact]
+        public void APoolFireOnASiteWithNoWindIsCalculatedUnderTheOneWindlessKey()
+        {
+            var m = new ExecutorsModel();
+            var tank = plant(m, "CTankFixedCoverLiquid");
+            ((IClimate)m.Factory).WindVelocity = 0;
+
+            calculate(m);
+
+            var fire = ((IObject)tank).GetAllChildsCast<ILiquidFireCalcTask>().First();
+            Assert.Equal(0.0, Assert.Single(fire.HeatFluxValuesByWind.Keys));
+            Assert.Contains(((IRiskObject)fire.getParent()).RiskValuesInPoints, r => r > 0);
+        }
+
+        [Fact]
         public void APipelinesIncidentsFollowItsLengthAndTheirEventTreesGetTheirProbabilities()
         {
             var m = new ExecutorsModel();
