@@ -79,5 +79,16 @@ namespace zennoren.Tests.Objects
             Assert.Equal("> 7", captions[legend.getRangeIndex(8)]);
             Assert.Equal("4 – 7", captions[legend.getRangeIndex(7)]);
         }
+
+        [Fact]
+        public void ALegendBandRepeatingTheLevelBeforeItDrawsNothingAndTheOtherBandsKeepTheirColours()
+        {
+            int blue = unchecked((int)0xFF0000FF), green = unchecked((int)0xFF00FF00), red = unchecked((int)0xFFFF0000);
+            ConfigBus.setParameter("RepeatedLevelLegendRanges", new LegendRangesList(new[] { new LegendRange(blue, 10), new LegendRange(green, 10), new LegendRange(red, 20) }));
+            ConfigBus.setParameter("IsRepeatedLevelLegendSmooth", false);
+            var legend = new zennoren.BaseClasses.Graphic.ZennoRenLegend { LegendRanges_key = "RepeatedLevelLegendRanges", IsSmooth_key = "IsRepeatedLevelLegendSmooth" };
+
+            Assert.Equal(new[] { blue, red }, legend.GetMediaColorTable());
+        }
     }
 }
