@@ -1,8 +1,8 @@
 // Stand-in for Nevron.Chart and Nevron.Chart.Wpf (Nevron charting). Written from the callers in
 // this repository: documents, charts, legends, axes with their scale configurators and view
 // ranges, and series that keep their data points, as the code sets them. Nothing is laid out or
-// drawn: NChartControl is an empty WPF control, paint callbacks are never called and axes have no
-// view bounds on screen.
+// drawn: NChartControl is an empty WPF control (a plain object when built with NO_WPF, for the
+// tests under Mono), paint callbacks are never called and axes have no view bounds on screen.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -341,7 +341,11 @@ namespace Nevron.Chart.Wpf
     /// The chart control of the main window: an empty WPF control that holds a chart document
     /// (charts, legends) and draws nothing; its image exporter gives blank images.
     /// </summary>
+#if NO_WPF
+    public class NChartControl
+#else
     public class NChartControl : System.Windows.Controls.Control
+#endif
     {
         public NDocument Document { get; } = new NDocument();
         public NPanelCollection<NPanel> Panels => Document.Panels;
