@@ -13,7 +13,7 @@ using Xunit;
 namespace zennoren.Tests.Instruments
 {
     /// <summary>
-    /// The instruments of 006 as the program registers them, driven by select() (no window: the
+    /// The instruments as the program registers them, driven by select() (no window: the
     /// instruments whose class loads without WPF).
     /// </summary>
     public class InstrumentsTests

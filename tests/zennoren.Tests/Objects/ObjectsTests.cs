@@ -13,7 +13,7 @@ using Xunit;
 namespace zennoren.Tests.Objects
 {
     /// <summary>
-    /// Model objects of 004 created as the program creates them: by class name through the
+    /// Model objects created as the program creates them: by class name through the
     /// CREATE_OBJECT query to the registered executor.
     /// </summary>
     public class ObjectsTests

@@ -1,7 +1,7 @@
 // CalcHelper: the program's native calculation helper, loaded through [DllImport("CalcHelper.dll")]
 // in CalcHelperDLL.cs (cdecl; AddRow with CharSet.Unicode). The behaviour of each function is
 // worked out from its callers, names and comments in the program. Built by
-// 005_zennoren/CalcHelper.targets with g++ into libCalcHelper.so beside the program (Mono strips
+// zennoren/CalcHelper.targets with g++ into libCalcHelper.so beside the program (Mono strips
 // ".dll" and probes lib<name>.so in the assembly's folder).
 #include <cmath>
 
