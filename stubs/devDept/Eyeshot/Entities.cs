@@ -242,9 +242,9 @@ namespace devDept.Eyeshot.Entities
                 plane.PointAt(new Point2D(center.X + radius * Math.Cos(i * Math.PI / 32), center.Y + radius * Math.Sin(i * Math.PI / 32))))));
 
         internal List<Point2D[]> Rings
-            => ContourList.Select(c => ClipperLite_Open(((Entity)c).Vertices)).ToList();
+            => ContourList.Select(c => WithoutClosingPoint(((Entity)c).Vertices)).ToList();
 
-        private static Point2D[] ClipperLite_Open(Point3D[] v)
+        private static Point2D[] WithoutClosingPoint(Point3D[] v)
             => (v.Length > 1 && v[0].Equals(v[v.Length - 1]) ? v.Take(v.Length - 1) : v).Select(p => new Point2D(p.X, p.Y)).ToArray();
 
         protected override Point3D[] BoxPoints() => ContourList.SelectMany(c => ((Entity)c).Vertices).ToArray();

@@ -35,15 +35,15 @@ namespace telrara.Controls.Dialogs
         }
         private List<DBRecord> LoadCollectionData()
         {
-            List<DBRecord> customers = new List<DBRecord>();
+            List<DBRecord> records = new List<DBRecord>();
             if (DB != null)
             {
                 foreach (var item in DB)
                 {
-                    customers.Add(new DBRecord() { Name = item.Key, Value = item.Value });
+                    records.Add(new DBRecord() { Name = item.Key, Value = item.Value });
                 }
             }
-            return customers;
+            return records;
         }
 
         public Dictionary<string, double> DB { get; set; }

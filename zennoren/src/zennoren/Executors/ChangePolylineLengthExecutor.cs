@@ -60,12 +60,12 @@ namespace zennoren.Executors
 
             // The old end is cloned before scaling because the vertices are then overwritten in
             // place.
-            var maxVertex = polyline.Vertices.Last().Clone() as Point3D;
-            var maxLength = GetLength(polyline.Vertices);
+            var oldEnd = polyline.Vertices.Last().Clone() as Point3D;
+            var oldLength = GetLength(polyline.Vertices);
             // Uniform XY scale about the first vertex. Example: a polyline of length 20 with
             // target 30 gives alpha 1.5. Z is unchanged. A zero-length polyline divides by zero
             // here.
-            var alpha = (double)lengthProp.getValueAsObject() / maxLength;
+            var alpha = (double)lengthProp.getValueAsObject() / oldLength;
             var trans = new Scaling(polyline.Vertices[0], alpha, alpha, 1);
             for (var i = 0; i < polyline.Vertices.Count; i++)
                 polyline.Vertices[i] = trans * polyline.Vertices[i];
@@ -97,7 +97,7 @@ namespace zennoren.Executors
                         {
                             // Points within 0.5 of the old end move to the new end, so attached
                             // equipment follows the stretch.
-                            if (Point3D.Distance(maxVertex, point.Location) < 0.5)
+                            if (Point3D.Distance(oldEnd, point.Location) < 0.5)
                             {
                                 point.Location = newPoint.Clone() as Point3D;
                                 point.OnGeometryChange();
@@ -108,7 +108,7 @@ namespace zennoren.Executors
                         {
                             for (var i = 0; i < childPolyline.Vertices.Count; i++)
                             {
-                                if (Point3D.Distance(maxVertex, childPolyline.Vertices[i]) < R)
+                                if (Point3D.Distance(oldEnd, childPolyline.Vertices[i]) < R)
                                 {
                                     childPolyline.Vertices[i] = newPoint.Clone() as Point3D;
                                     isSet = true;

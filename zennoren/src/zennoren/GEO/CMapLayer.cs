@@ -91,7 +91,7 @@ namespace zennoren.GEO
         /// <summary>
         /// Earth radius in meters
         /// </summary>
-        public const double EarthRadiusKms = 6378137;
+        public const double EarthRadiusMeters = 6378137;
 
         #region "System Public method"
 
@@ -126,7 +126,7 @@ namespace zennoren.GEO
         {
             latitude = Clamp(latitude, MinLatitude, MaxLatitude);
             // Latitude is converted to radians by dividing by 180, the value of MaxLongitude.
-            return Math.Cos(latitude * Math.PI / MaxLongitude) * 2 * Math.PI * EarthRadiusKms / MapSize(levelOfDetail);
+            return Math.Cos(latitude * Math.PI / MaxLongitude) * 2 * Math.PI * EarthRadiusMeters / MapSize(levelOfDetail);
         }
         public static double WebMercResolution(double latitude, double levelOfDetail)
         {

@@ -205,8 +205,8 @@ namespace zennoren.Objects
 			SwitchOffMethod.Items.Add(ESwitchOffMethod.soAutomaticX.ToLocalizedString(), (int)ESwitchOffMethod.soAutomaticX);
 			SwitchOffMethod.Items.Add(ESwitchOffMethod.soByExpense.ToLocalizedString(), (int)ESwitchOffMethod.soByExpense);
 			SwitchOffMethod.OnChange = delegate (object obj) {
-				var kvp = obj as CComboBoxProperty;
-				ESwitchOffMethod switchOffMethod = (ESwitchOffMethod)kvp.getValue().Value;
+				var switchOffMethodProperty = obj as CComboBoxProperty;
+				ESwitchOffMethod switchOffMethod = (ESwitchOffMethod)switchOffMethodProperty.getValue().Value;
 				// For fixed methods the time comes from the method itself. The flow-dependent
 				// method uses the table instead, and for the length-dependent one the time is left
 				// as it is.

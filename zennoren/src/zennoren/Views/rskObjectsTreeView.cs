@@ -331,14 +331,14 @@ namespace zennoren.Views
 				if (sourceObject.getParent() != null)
 				{
 					bottom_index_append = 1;
-					var treeViewItemList = sourceObject as IOrderedObject;
-					if (treeViewItemList != null)
+					var orderedSource = sourceObject as IOrderedObject;
+					if (orderedSource != null)
 					{
 						var parent_objects = sourceObject.getParent().getChildsCast<IObject>();
 						foreach (var item in parent_objects)
 						{
-							var treeViewItemChild = item as IOrderedObject;
-							if (treeViewItemChild != null && treeViewItemList.Order + 1 == treeViewItemChild.Order)
+							var orderedSibling = item as IOrderedObject;
+							if (orderedSibling != null && orderedSource.Order + 1 == orderedSibling.Order)
 							{
 								sourceObject = item;
 								bottom_index_append = 0;

@@ -203,8 +203,8 @@ namespace zennoren.Executors.ReportGenerator
                                     using (LatexDocument.NewSubSubSection(shield.getName().ToLatexValidString()))
                                     {
                                         string latexTableCaption = string.Empty;
-                                        if (shield.getProperty("Description") is CStringProperty zoneDescription)
-                                            latexTableCaption = zoneDescription.getValue().ToLatexValidString();
+                                        if (shield.getProperty("Description") is CStringProperty shieldDescription)
+                                            latexTableCaption = shieldDescription.getValue().ToLatexValidString();
                                         using (CLatexTable table = LatexDocument.NewTable(latexTableCaption, 0.7, 0.3))
                                         {
                                             table.AddRow("Параметр", "Значение");

@@ -675,8 +675,8 @@ namespace zennoren.Objects.Calculation
         public override void SetSelectedEntity(bool selected)
         {
             // All wind states are hidden first, so at most the active one stays visible.
-            foreach (var ewsfp in FieldPointsByWind)
-                ewsfp.Value.Visible = false;
+            foreach (var windFieldPoints in FieldPointsByWind)
+                windFieldPoints.Value.Visible = false;
 
             if (selected && ConfigBus.getParameter("IsRiskVisible", true))
             {

@@ -613,11 +613,11 @@ namespace zennoren.Objects.Incidents {
             var strFlowedOutVolume = this.Str("FlowedOutVolume");
 
             // Определяем, подключен ли к сосуду трубопровод и насос. Насос имеется случае, если сосуд подключен к нефтеловушке
-            var roolParent = techApparateLiquid.getParent();
-            while (roolParent is IPipeline) {
-                roolParent = roolParent.getParent();
+            var upstreamObject = techApparateLiquid.getParent();
+            while (upstreamObject is IPipeline) {
+                upstreamObject = upstreamObject.getParent();
             }
-            if (roolParent is CPumperLiquid oilSeparatorPumper) {
+            if (upstreamObject is CPumperLiquid oilSeparatorPumper) {
 
                 // MaxValue is passed as the mass flow. The switch-off time is then not driven by
                 // the actual flow.
@@ -703,11 +703,11 @@ namespace zennoren.Objects.Incidents {
             var techApparateLiquidVapor = techApparateGas as ITechApparateVapor;
             var strFillRate = techApparateLiquidVapor.Str("FillRate");
 
-            var roolParent = techApparateGas.getParent();
-            while (roolParent is IPipeline) {
-                roolParent = roolParent.getParent();
+            var upstreamObject = techApparateGas.getParent();
+            while (upstreamObject is IPipeline) {
+                upstreamObject = upstreamObject.getParent();
             }
-            if (roolParent is CPumperGas gasSeparatorPumper) {
+            if (upstreamObject is CPumperGas gasSeparatorPumper) {
 
                 // Время отключения ищем для жидкой фазы в функции GetSwitchOffTime
                 double tSwitchOff = GetSwitchOffTime(gasSeparatorPumper, double.MaxValue);
@@ -865,13 +865,13 @@ namespace zennoren.Objects.Incidents {
             string strFlowedOutVolume;
 
             // Определяем, подключен ли к сосуду трубопровод и газопоршневая установка. Установка имеется случае, если сосуд подключен к сепаратору
-            var roolParent = techApparateGas.getParent();
-            while (roolParent is IPipeline) {
-                roolParent = roolParent.getParent();
+            var upstreamObject = techApparateGas.getParent();
+            while (upstreamObject is IPipeline) {
+                upstreamObject = upstreamObject.getParent();
             }
             // A compressor found above the pipelines feeds the vessel. Its inflow during
             // switch-off is added at the compressor pressure.
-            if (roolParent is CPumperGas tankSeparatorCompressor) {
+            if (upstreamObject is CPumperGas tankSeparatorCompressor) {
 
                 // Время отключения ищем для сжатого газа в функции GetSwitchOffTime
                 double tSwitchOff = GetSwitchOffTime(tankSeparatorCompressor, double.MaxValue);

@@ -121,17 +121,17 @@ namespace zennoren.Objects.Incidents
         {
             // Risk field points are built lazily on the first selection, and only if there are
             // points to show.
-            var isSikRivisible = selected && ConfigBus.getParameter<bool>("IsRiskVisible", true);
-            if (isSikRivisible && FieldPoints.IsEmpty() && PointsForEntity.Any())
+            var isRiskVisible = selected && ConfigBus.getParameter<bool>("IsRiskVisible", true);
+            if (isRiskVisible && FieldPoints.IsEmpty() && PointsForEntity.Any())
             {
                 CreateFieldPoints();
             }
-            FieldPoints.Visible = isSikRivisible;
+            FieldPoints.Visible = isRiskVisible;
 
             if (_fireEntity != null)
             {
                 // The fire outline and the risk field are never shown at the same time.
-                _fireEntity.Visible = selected && !isSikRivisible;
+                _fireEntity.Visible = selected && !isRiskVisible;
             }
         }
     }

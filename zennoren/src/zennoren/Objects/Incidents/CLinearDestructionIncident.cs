@@ -96,11 +96,11 @@ namespace zennoren.Objects.Incidents
             var li = getObjectCast<IPolylineObject>();
             if (li is not null)
             {
-                using (var randomRegion = new devDept.Eyeshot.Entities.Region(
+                using (var lineBufferRegion = new devDept.Eyeshot.Entities.Region(
                                               Utils.GetLineRegion(li.Vertices.ToArray(), 0.1)
                                                    .QuickOffset(radius, cornerType.Round, 0.1)))
                 {
-                    RiskPolygon = new Polygon2D(randomRegion.ContourList
+                    RiskPolygon = new Polygon2D(lineBufferRegion.ContourList
                                                   .Cast<LinearPath>()
                                                   .First()
                                                   .Vertices);
