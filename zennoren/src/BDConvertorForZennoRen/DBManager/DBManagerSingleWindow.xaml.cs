@@ -16,8 +16,8 @@ namespace BDConvertorForZennoRen.DBManager
         public DBManagerSingleWindow()
         {
             InitializeComponent();
-            // CenterOwner works only if an owner is set; the message with code 21 below is
-            // expected to provide one.
+            // CenterOwner works only if an owner is set; the SET_WINDOW_TO_MENU_ON_TOP query below
+            // is expected to provide one.
             WindowStartupLocation = WindowStartupLocation.CenterOwner;
             this.DataContext = this;
             dlgDB.OwnerWindow = this;
@@ -143,7 +143,7 @@ namespace BDConvertorForZennoRen.DBManager
                 if (dialogResult == true)
                 {
                     // A substance already in the model is reused; otherwise a new object is
-                    // created and message 3 is sent to tell the rest of the program.
+                    // created and ObjectListChanged is sent to tell the rest of the program.
                     if (!window.dlgDB.IsSelectedSubstanceExistsInModel(out substance_result))
                     {
                         substance_result = window.dlgDB.CreateSubstanceObjectBySelectedName();

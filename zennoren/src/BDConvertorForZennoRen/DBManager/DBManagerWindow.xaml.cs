@@ -161,7 +161,7 @@ namespace BDConvertorForZennoRen.DBManager
 
                 if (select != null)
                 {
-                    // Query 1 asks for a new model object of the class named by the selected
+                    // CREATE_OBJECT asks for a new model object of the class named by the selected
                     // table. If no object comes back, the result is null while the return value is
                     // still true.
                     var query = new CQuery((int)telrara.Data.CQueryType.CREATE_OBJECT);

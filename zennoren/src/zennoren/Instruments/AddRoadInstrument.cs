@@ -126,7 +126,7 @@ namespace zennoren.Instruments
 						transModel.SetMemento(lstObjs);
 					}
 				}
-				// Unlike the other drawing tools, no message 3 is sent after finishing.
+				// Unlike the other drawing tools, no ObjectListChanged is sent after finishing.
 				Deactivate();
 			}
 		}

@@ -352,8 +352,8 @@ namespace zennoren.Objects
                 di5.PropertyOnWhichDepends = operationsPerYear;
                 di5.UpdateQ();
 
-                // Query 4113 is sent with the new incident after it is fully configured; each
-                // incident sends its own query.
+                // ADDINCIDENTEVENTSTREE is sent with the new incident after it is fully configured;
+                // each incident sends its own query.
                 var query = new telrara.Executors.CQuery((int)zennoren.Info.ZennoRenQueryCode.ADDINCIDENTEVENTSTREE);
                 query.setParameter("Incident", di5);
                 telrara.Buses.MessageBus.sendQuery(query);

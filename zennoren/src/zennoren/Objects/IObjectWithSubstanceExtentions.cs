@@ -125,7 +125,7 @@ namespace zennoren.Objects
               .Where(x => x is IIncident)
               .ToList();
 
-            // Deletion goes through query 13 without a dialog and without undo, and the cursor
+            // Deletion goes through DELETE_OBJECT without a dialog and without undo, and the cursor
             // stays where it is. With no incidents, nothing is sent.
             if (children.Count > 0)
             {

@@ -49,7 +49,7 @@ namespace zennoren.Controls.PropertyEditors
                 if (win.ShowDialog() == true)
                 {
                     (LinkedProperty as telrara.Objects.CComboBoxMultiProperty).setValue(win.SelectedApparates.ToDictionary(x => x.getId(), x => (object)x));
-                    // Message code 3 is broadcast with the owning object after the value is
+                    // ObjectListChanged is broadcast with the owning object after the value is
                     // replaced.
                     telrara.Buses.MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ObjectListChanged, LinkedProperty.LinkedObject);
                 }

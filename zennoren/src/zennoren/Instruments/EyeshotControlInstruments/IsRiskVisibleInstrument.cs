@@ -29,7 +29,8 @@ namespace zennoren.Instruments.EyeshotControlInstruments
         }
         public override void select()
         {
-            // This only posts message 4104. The checked state is left to the base toggle class.
+            // This only posts EYESHOTVIEWPORTLAYOUT_UPDATE_SELECTED_ENTITY. The checked state is left
+            // to the base toggle class.
             MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.EYESHOTVIEWPORTLAYOUT_UPDATE_SELECTED_ENTITY, null);
         }
     }

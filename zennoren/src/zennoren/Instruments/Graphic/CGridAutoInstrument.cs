@@ -28,7 +28,7 @@ namespace zennoren.Instruments.Graphic
         public override void select()
         {
             // Unlike the show/hide checkboxes, base.select is not called here. Grid auto posts the
-            // same message 4100 as grid snap.
+            // same EYESHOTVIEWPORTLAYOUT_GRID_CHANGE as grid snap.
             MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.EYESHOTVIEWPORTLAYOUT_GRID_CHANGE, null);
         }
     }

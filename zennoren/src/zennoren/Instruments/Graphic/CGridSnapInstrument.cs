@@ -26,7 +26,8 @@ namespace zennoren.Instruments.Graphic
         }
         public override void select()
         {
-            // Posts the same message 4100 as grid auto, without calling base.select.
+            // Posts the same EYESHOTVIEWPORTLAYOUT_GRID_CHANGE as grid auto, without calling
+            // base.select.
             MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.EYESHOTVIEWPORTLAYOUT_GRID_CHANGE, null);
         }
     }

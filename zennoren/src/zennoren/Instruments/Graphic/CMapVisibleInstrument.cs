@@ -23,8 +23,8 @@ namespace zennoren.Instruments.Graphic
         }
         public override void select()
         {
-            // Posts message 4104, the same message used by the risk and underground-equipment
-            // toggles.
+            // Posts EYESHOTVIEWPORTLAYOUT_UPDATE_SELECTED_ENTITY, the same message used by the risk
+            // and underground-equipment toggles.
             MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.EYESHOTVIEWPORTLAYOUT_UPDATE_SELECTED_ENTITY, null);
         }
     }

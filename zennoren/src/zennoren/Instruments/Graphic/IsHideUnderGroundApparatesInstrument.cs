@@ -24,7 +24,8 @@ namespace zennoren.Instruments.Graphic
 
         public override void select()
         {
-            // Base handling runs before message 4104 is posted. Keep this order.
+            // Base handling runs before EYESHOTVIEWPORTLAYOUT_UPDATE_SELECTED_ENTITY is posted. Keep
+            // this order.
             base.select();
             MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.EYESHOTVIEWPORTLAYOUT_UPDATE_SELECTED_ENTITY, null);
         }

@@ -158,7 +158,7 @@ namespace zennoren.Objects.Calculation
         {
             var burner = _parent as CBurnerCalcTask;
             var burnerDangerRate = burner is CHorizontalBurnerCalcTask ? 1d / 12 : 1d;
-            foreach (var ind in Enumerable.Range(0, 16))
+            foreach (var ind in Enumerable.Range(0, PointsCount))
             {
                 var r = burner.HeatFluxValues[ind].Item1;
                 // For a horizontal flame, the first eleven isoline radii lie in direct flame

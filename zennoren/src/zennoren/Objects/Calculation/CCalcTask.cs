@@ -69,7 +69,7 @@ namespace zennoren.Objects.Calculation
 
             if (getChildCount() > 0)
             {
-                // Query code 13 is the one used here to delete the collected child objects.
+                // DELETE_OBJECT is the query used here to delete the collected child objects.
                 var query = new CQuery((int)telrara.Data.CQueryType.DELETE_OBJECT);
                 query.setParameter("IsShowQueryDialog", false);
                 query.setParameter("IsChangeCursorAfterDeleting", false);

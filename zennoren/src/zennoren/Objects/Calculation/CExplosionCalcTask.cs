@@ -77,9 +77,9 @@ namespace zennoren.Objects.Calculation
         }
 
 
-        public (double, double)[] DPValues { get; protected set; } = new (double, double)[16];
+        public (double, double)[] DPValues { get; protected set; } = new (double, double)[PointsCount];
 
-        public (double, double)[] IValues { get; protected set; } = new (double, double)[16];
+        public (double, double)[] IValues { get; protected set; } = new (double, double)[PointsCount];
 
         /// <summary>
         /// Множество пар "точка инициирования" - "значения импульса фазы сжатия на расстояниях от нее"

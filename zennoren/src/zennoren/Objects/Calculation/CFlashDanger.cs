@@ -190,9 +190,9 @@ namespace zennoren.Objects.Calculation
 
             // Sixteen evenly spaced entries, all at full danger. Entry 15 sits exactly at the
             // radius, so interpolation has no zero entry to fall to.
-            for (int i = 0; i < 16; i++)
+            for (int i = 0; i < PointsCount; i++)
             {
-                var r = (i + 1) * _DangerRadius / 16;
+                var r = (i + 1) * _DangerRadius / PointsCount;
                 DangerValues[i] = (r, dangerInFlash);
             }
         }

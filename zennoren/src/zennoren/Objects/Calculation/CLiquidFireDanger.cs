@@ -350,9 +350,9 @@ namespace zennoren.Objects.Calculation
                 var dangerouslessDist = Utils.Interpolate(4, heatFlux[length - 2].Item2, heatFlux[length - 1].Item2, heatFlux[length - 2].Item1, heatFlux[length - 1].Item1);
                 // Dictionary.Add throws on a repeated wind key. Clear must run before the isolines
                 // are rebuilt. Each curve must also hold at least 16 samples.
-                DangerValuesByWind.Add(ws, new (double Xk, double Yk)[16]);
+                DangerValuesByWind.Add(ws, new (double Xk, double Yk)[PointsCount]);
                 // Only the first 16 heat-flux samples become chart points of the danger curve.
-                for (int k = 0; k < 16; k++)
+                for (int k = 0; k < PointsCount; k++)
                 {
                     var x = heatFlux[k].Item1;
                     var q = heatFlux[k].Item2;

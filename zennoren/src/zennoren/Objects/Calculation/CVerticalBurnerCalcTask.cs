@@ -169,10 +169,10 @@ namespace zennoren.Objects.Calculation
             // The 16 grid distances run from flame edge + 1 + q·1.4^-15 up to flame edge + 1 + q,
             // so the last entry lies exactly at the found level distance and points bunch near the
             // flame.
-            for (int i = 0; i < 16; i++)
+            for (int i = 0; i < PointsCount; i++)
             {
                 //рассчитываем значения на экспоненциально увеличивающихся расстояниях
-                double d = _Df / 2 + 1 + Math.Pow(1.4, i - 16 + 1) * q;
+                double d = _Df / 2 + 1 + Math.Pow(1.4, i - PointsCount + 1) * q;
                 // HeatFluxValues is indexed directly, so it must already hold at least 16 entries
                 // from the base call.
                 HeatFluxValues[i] = (d, GetQ(d));

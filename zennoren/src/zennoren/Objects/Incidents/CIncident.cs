@@ -134,7 +134,8 @@ namespace zennoren.Objects.Incidents
             propQrate.MinValue = 1E-15;
             propQrate.isAffectsTheResult = true;
             propQrate.IsVisible = false;
-            // A user edit recalculates Q and then broadcasts message 12 so that listeners refresh.
+            // A user edit recalculates Q and then broadcasts ObjectPropertyChanged so that listeners
+            // refresh.
             propQrate.OnChangedByUser = (_) =>
             {
                 IIncidentExtentions.UpdateQ(this);

@@ -104,7 +104,7 @@ namespace zennoren.Objects.People {
 			Action<object> onQimChange = a => {
 				bool prevVis = _isVisible;
 				UpdateVisibility();
-				// Message 2 is sent only when visibility really changed and notifications are on.
+				// ModelChanged is sent only when visibility really changed and notifications are on.
 				if (_isVisible != prevVis && IsChangeNotificationEnabled) {
 					MessageBus.sendMessage(telrara.Buses.MessageDefinitions.ModelChanged, null);
 				}

@@ -138,7 +138,7 @@ namespace zennoren.Objects.TreeEvents
 
 		public override void Clear()
 		{
-			// Children are cleared before query 13 is sent with them as "Objects"; the query runs
+			// Children are cleared before DELETE_OBJECT is sent with them as "Objects"; the query runs
 			// without a dialog and with undo locked.
 			this.ClearChilds(this);
 

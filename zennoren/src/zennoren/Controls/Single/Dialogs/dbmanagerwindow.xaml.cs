@@ -879,8 +879,8 @@ namespace zennoren.Controls.Single.Dialogs
 			var substance = CreateSubstanceObjectBySelectedName();
 
 			// The button is disabled at once so the same record cannot be added twice. The
-			// substance built above is not passed on; the code sends message 12 with the object
-			// under the model cursor, if there is one, and then message 3.
+			// substance built above is not passed on; the code sends ObjectPropertyChanged with the
+			// object under the model cursor, if there is one, and then ObjectListChanged.
 			btnAddToProject.IsEnabled = false;
 
 			IModel model = ParameterBus.getParameter<IModel>("Model");
