@@ -499,7 +499,7 @@ namespace zennoren {
 			anglesIntervalBegin -= Math.PI / 4d;
 			anglesIntervalEnd += Math.PI / 4d;
 			Utils.ShiftInterval(ref anglesIntervalBegin, ref anglesIntervalEnd, 2d * Math.PI);
-			var wds = ((EWindDirection[])Enum.GetValues(typeof(EWindDirection))).Cast<EWindDirection>();
+			var wds = Enum.GetValues(typeof(EWindDirection)).Cast<EWindDirection>();
 			var res = wds.ToDictionary((wd) => wd, (wd) => 0d);
 			foreach (var wd in wds)
 			{

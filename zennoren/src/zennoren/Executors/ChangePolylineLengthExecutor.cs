@@ -82,42 +82,38 @@ namespace zennoren.Executors
 
             if(manager!=null)
             {
-                IObject manager_asIObject = manager as IObject;
-                if (manager_asIObject != null)
+                var children = new List<IGraphicObject>();
+                manager.getAllChildsCast(children);
+                var newPoint = polyline.Vertices[polyline.Vertices.Count - 1];
+                // The polyline itself is excluded so that its own vertices are not re-snapped.
+                children.Remove(gObj);
+                foreach (var child in children)
                 {
-                    var children = new List<IGraphicObject>();
-                    manager_asIObject.getAllChildsCast(children);
-                    var newPoint = polyline.Vertices[polyline.Vertices.Count - 1];
-                    // The polyline itself is excluded so that its own vertices are not re-snapped.
-                    children.Remove(gObj);
-                    foreach (var child in children)
+                    var isSet = false;
+                    if (child is IPointObject point)
                     {
-                        var isSet = false;
-                        if (child is IPointObject point)
+                        // Points within 0.5 of the old end move to the new end, so attached
+                        // equipment follows the stretch.
+                        if (Point3D.Distance(oldEnd, point.Location) < 0.5)
                         {
-                            // Points within 0.5 of the old end move to the new end, so attached
-                            // equipment follows the stretch.
-                            if (Point3D.Distance(oldEnd, point.Location) < 0.5)
+                            point.Location = newPoint.Clone() as Point3D;
+                            point.OnGeometryChange();
+                            isSet = true;
+                        }
+                    }
+                    else if (child is IPolylineObject childPolyline)
+                    {
+                        for (var i = 0; i < childPolyline.Vertices.Count; i++)
+                        {
+                            if (Point3D.Distance(oldEnd, childPolyline.Vertices[i]) < R)
                             {
-                                point.Location = newPoint.Clone() as Point3D;
-                                point.OnGeometryChange();
+                                childPolyline.Vertices[i] = newPoint.Clone() as Point3D;
                                 isSet = true;
                             }
                         }
-                        else if (child is IPolylineObject childPolyline)
-                        {
-                            for (var i = 0; i < childPolyline.Vertices.Count; i++)
-                            {
-                                if (Point3D.Distance(oldEnd, childPolyline.Vertices[i]) < R)
-                                {
-                                    childPolyline.Vertices[i] = newPoint.Clone() as Point3D;
-                                    isSet = true;
-                                }
-                            }
-                        }
-                        if (isSet)
-                            child.OnGeometryChange();
                     }
+                    if (isSet)
+                        child.OnGeometryChange();
                 }
             }
 

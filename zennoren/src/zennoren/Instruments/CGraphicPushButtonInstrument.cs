@@ -128,7 +128,7 @@ namespace zennoren.Instruments
             }
 
             OnSelectInstrument?.Invoke(this, false);
-			MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.INSTRUMENT_DEACTIVATED, (object)null);
+			MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.INSTRUMENT_DEACTIVATED, null);
         }
         /// <summary>
         /// With no toggle button this always deactivates. Otherwise it deactivates only while the

@@ -185,7 +185,7 @@ namespace zennoren.Objects
 
         public override void CreateDefaultSubstance()
         {
-            var substancesManager = ((IObject)_model.getFirstObject<IFactory>()).getDirectChildCast<CSubstanceManager>();
+            var substancesManager = _model.getFirstObject<IFactory>().getDirectChildCast<CSubstanceManager>();
 
             // Если в менеджере нет ни одной жидкости, то создадим 
             var newSubstance = substancesManager.getChildsCast<CLiquid>()

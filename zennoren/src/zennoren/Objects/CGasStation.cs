@@ -113,7 +113,7 @@ namespace zennoren.Objects
             // sections this is false, so P and d are shown and Q is hidden.
             bool bGasUsing = Sections.Any(x =>
             {
-                if ((x as IObject).getObjectCast<ITechApparateGas>() is ITechApparateGas gas)
+                if (x.getObjectCast<ITechApparateGas>() is ITechApparateGas gas)
                 {
                     if (gas.GasState == EGasState.Compressed)
                         return true;

@@ -123,12 +123,12 @@ namespace zennoren.Objects
             // Tag is an int flag: 0 means not used, 1 means used in the calculation. Properties
             // reset to 0 are left out of the report.
             foreach (IProperty prop in getProperties())
-                prop.Tag = (int)0;
+                prop.Tag = 0;
 
             // Name and description are flagged after the reset so they always stay in the report
             // whatever the calculation touches.
-            getProperty(nameof(SubstanceName)).Tag = (int)1;
-            getProperty(nameof(Description)).Tag = (int)1;
+            getProperty(nameof(SubstanceName)).Tag = 1;
+            getProperty(nameof(Description)).Tag = 1;
         }
 
         /// <summary>
@@ -139,7 +139,7 @@ namespace zennoren.Objects
         {
             // getProperty must find propName; an unknown name leads to an access on a null
             // property.
-            getProperty(propName).Tag = (int)1;
+            getProperty(propName).Tag = 1;
         }
 
         /// <summary>

@@ -168,7 +168,7 @@ namespace zennoren.Views
                     // character.
                     text = (index > 0) ? text.Substring(0, index) + "\n" + text.Substring(index + 1) : text;
                 }
-                text += $"\nQ = {((IObject)incident).getProperty("Q").ToFormattedString()}";
+                text += $"\nQ = {incident.getProperty("Q").ToFormattedString()}";
             }
             else
             {
@@ -182,8 +182,8 @@ namespace zennoren.Views
                     else
                         text = shapeObject.getName();
 
-                    text += $"\nP = {((IObject)eventObject).getProperty("ConditionalProbability").ToFormattedString()}";
-                    text += $"\nQ = {((IObject)eventObject).getProperty("Q").ToFormattedString()}";
+                    text += $"\nP = {eventObject.getProperty("ConditionalProbability").ToFormattedString()}";
+                    text += $"\nQ = {eventObject.getProperty("Q").ToFormattedString()}";
                 }
                 else
                     text = shapeObject.getName();

@@ -363,8 +363,8 @@ namespace zennoren.Controls.Dialogs
             MessageBus.sendQuery(query);
             if (query.ResultCode == telrara.Info.ResultCode.QUERY_RESULT)
             {
-                double lon = (double)query.getParameter<double>("Longitude");
-                double lat = (double)query.getParameter<double>("Latitude");
+                double lon = query.getParameter<double>("Longitude");
+                double lat = query.getParameter<double>("Latitude");
                 double max_distance = 200;//км
         
                 //2) Выборка города в БД в радиусе 200 км от данной координаты

@@ -329,8 +329,8 @@ namespace zennoren.Controls.Dialogs
 
 			if (pd.getObject<IPeopleGroup>() is IPeopleGroup)
 			{
-				var textBoxTotalSum = _textBoxesSum[(IPeopleGroup)pd.getObject<IPeopleGroup>()];
-				var totalSum = ((IPeopleGroup)pd.getObject<IPeopleGroup>()).getChildsCast<IPeopleZoneDistribution>().Sum(x => _buffers[x].Qim);
+				var textBoxTotalSum = _textBoxesSum[pd.getObject<IPeopleGroup>()];
+				var totalSum = pd.getObject<IPeopleGroup>().getChildsCast<IPeopleZoneDistribution>().Sum(x => _buffers[x].Qim);
 				textBoxTotalSum.Text = totalSum.ToString("0.#####");
 				textBoxTotalSum.Foreground = totalSum > 1 ? Brushes.Red : Brushes.Black;
 			}
@@ -342,7 +342,7 @@ namespace zennoren.Controls.Dialogs
 			foreach (var peopleGroup in peopleGroups)
 			{
 				double sum = 0;
-				foreach (var peopleZoneDistribution in ((IObject)peopleGroup).getChildsCast<IPeopleZoneDistribution>())
+				foreach (var peopleZoneDistribution in peopleGroup.getChildsCast<IPeopleZoneDistribution>())
 				{
 					// A failing sub-zone check stops validation at once, before group sums are
 					// checked.
@@ -356,7 +356,7 @@ namespace zennoren.Controls.Dialogs
 				if (sum > 1)
 				{
 					//ошибка, превышена сумма группы
-					var msg = string.Format(Properties.Resources.PeoplePresentProbabilityError, ((IObject)peopleGroup).getName());
+					var msg = string.Format(Properties.Resources.PeoplePresentProbabilityError, peopleGroup.getName());
 					MessageBox.Show(msg, "Проверка модели", MessageBoxButton.OK, MessageBoxImage.Warning);
 					return false;
 				}
@@ -365,7 +365,7 @@ namespace zennoren.Controls.Dialogs
 				if (sum.Equals(0))
 				{
 					//ошибка, нулевая вероятность группы
-					var msg = string.Format(Properties.Resources.PeoplePresentProbabilityIsZeroError, ((IObject)peopleGroup).getName());
+					var msg = string.Format(Properties.Resources.PeoplePresentProbabilityIsZeroError, peopleGroup.getName());
 					MessageBox.Show(msg, "Проверка модели", MessageBoxButton.OK, MessageBoxImage.Warning);
 					return false;
 				}
@@ -461,14 +461,14 @@ namespace zennoren.Controls.Dialogs
 				if (sum > 1)
 				{
 					var msg = string.Format(Properties.Resources.PeoplePresentChildProbabilityError, peopleZoneDistribution.getName() ?? "");
-					MessageBox.Show(msg, "Проверка модели. " + ((IObject)group).getName(), MessageBoxButton.OK, MessageBoxImage.Warning);
+					MessageBox.Show(msg, "Проверка модели. " + group.getName(), MessageBoxButton.OK, MessageBoxImage.Warning);
 					return false;
 				}
 				var msg2 = string.Format(Properties.Resources.PeoplePresentChildProbabilityError, peopleZoneDistribution.getName());
 					msg2 += "\n"+ Properties.Resources.PeoplePresentChildProbabilityQuestion;
 				// Answering Yes raises the parent to the child sum in the buffer; false is still
 				// returned so the user sees the change and presses OK again.
-				if (MessageBox.Show(msg2, "Проверка модели. " + ((IObject)group).getName(), MessageBoxButton.YesNo, MessageBoxImage.Warning) == MessageBoxResult.Yes)
+				if (MessageBox.Show(msg2, "Проверка модели. " + group.getName(), MessageBoxButton.YesNo, MessageBoxImage.Warning) == MessageBoxResult.Yes)
 					_buffers[peopleZoneDistribution].Qim = sum;
 				return false;
 			}

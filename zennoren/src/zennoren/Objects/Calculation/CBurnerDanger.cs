@@ -236,14 +236,14 @@ namespace zennoren.Objects.Calculation
             // written.
             if (results is null)
                 return;
-            var cases = (results as IObject).getChildsCast<IParametricResult>();
+            var cases = results.getChildsCast<IParametricResult>();
             if (!cases.Any())
                 return;
             var burner = _parent as CBurnerCalcTask;
             var dangerEvent = burner.getObjectCast<IDangerEvent>();
             foreach (var item in cases)
             {
-                if (!(item.ApparatesToGenerateReports).ContainsKey((dangerEvent.getObjectCast<IObjectWithSubstance>() as IObject).getId()))
+                if (!(item.ApparatesToGenerateReports).ContainsKey(dangerEvent.getObjectCast<IObjectWithSubstance>().getId()))
                     continue;
                 var report = item.DangerEventsReports[dangerEvent];
                 // Within the horizontal flame length, death is certain but only within the 30°

@@ -139,7 +139,7 @@ namespace zennoren.Objects.Calculation
                 }
                 else
                 {
-                    IPolylineObject incident = ((IObjectWithSubstance)this.getObject<IObjectWithSubstance>()) as IPolylineObject;
+                    IPolylineObject incident = this.getObject<IObjectWithSubstance>() as IPolylineObject;
                     List<Point3D> vertices = incident.Vertices;
                     PointsForEntity = new HashSet<int>(distances.SelectMany(dist => Utils.GetOffsetPolygonPoints(vertices, false, dist)).Select(p => calcMesh.AddPoint(p)));
                 }

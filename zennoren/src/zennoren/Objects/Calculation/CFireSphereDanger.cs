@@ -261,7 +261,7 @@ namespace zennoren.Objects.Calculation
             lineSeries.DataLabelStyle.Visible = false;
             lineSeries.BorderStyle.Color = System.Drawing.Color.Red;
             lineSeries.BorderStyle.Width = new NLength(
-                (float)2.0,
+                2f,
                 NGraphicsUnit.Point
             );
 

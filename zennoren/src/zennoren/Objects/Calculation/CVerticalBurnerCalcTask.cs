@@ -203,7 +203,7 @@ namespace zennoren.Objects.Calculation
             }
             else if (v is IGas vGas)
             {
-                EGasState gasState = ((IObject)instB).getObjectCast<ITechApparateGas>()?.GasState ?? (instB as IMagistralGas)?.GasState ?? throw new NotSupportedException();
+                EGasState gasState = instB.getObjectCast<ITechApparateGas>()?.GasState ?? (instB as IMagistralGas)?.GasState ?? throw new NotSupportedException();
                 Ep = vGas.GetEf(D, gasState, reporter);
             }
             else
@@ -322,7 +322,7 @@ namespace zennoren.Objects.Calculation
                 if (SPRs.Any())
                 {
                     IDangerEvent dangerEvent = this.getObjectCast<IDangerEvent>();
-                    CIncident incident = ((IObject)dangerEvent).getObjectCast<CIncident>();
+                    CIncident incident = dangerEvent.getObjectCast<CIncident>();
                     IObject parent = incident.getParent();
                     foreach (IParametricResult result in SPRs)
                     {
@@ -331,7 +331,7 @@ namespace zennoren.Objects.Calculation
                             // Each parametric result gets its own report buffer, and it is reset
                             // afterwards so later GetQ calls write nothing.
                             _prReport = new StringBuilder();
-                            string latexString = $"{parent.Name.ToLatexValidString()}. {incident.Name.ToLatexValidString()}. {((IObject)dangerEvent).Name.ToLatexValidString()}";
+                            string latexString = $"{parent.Name.ToLatexValidString()}. {incident.Name.ToLatexValidString()}. {dangerEvent.Name.ToLatexValidString()}";
                             using (new CLatexSubSubSection(_prReport, latexString))
                             {
                                 // GetQ runs while _prReport is set, so the calculation steps go

@@ -92,7 +92,7 @@ namespace zennoren.Objects.Incidents {
             EGasState gasState;
             double t;
             string strt;
-            var gasApparate = gasStationSection.getObject<ITechApparateGas>() as ITechApparateGas;
+            var gasApparate = gasStationSection.getObject<ITechApparateGas>();
             if (gasApparate != null) {
                 gasState = gasApparate.GasState;
                 t = gasApparate.t;

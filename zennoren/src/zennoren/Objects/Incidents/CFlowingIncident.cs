@@ -466,7 +466,7 @@ namespace zennoren.Objects.Incidents
             switch (supplyMethod)
             {
                 case ESupplyMethod.ByGravity:
-                    var piplineFluid_inlet = objectWithSubstance.Inlet.getObject<ITechApparateLiquid>() as ITechApparateLiquid;
+                    var piplineFluid_inlet = objectWithSubstance.Inlet.getObject<ITechApparateLiquid>();
                     if (piplineFluid_inlet != null)
                     {
                         _Qvol = 0.7 * (Math.PI * d * d * 1E-6 / 4) * Math.Sqrt(19.62 * piplineFluid_inlet.Hliquid);

@@ -46,7 +46,7 @@ namespace zennoren.Objects.Incidents
 
         protected override void CalculateIncidentProperties()
         {
-            var tank = getObject<ITankFloatCover>() as ITankFloatCover;
+            var tank = getObject<ITankFloatCover>();
             if (tank != null)
             {
                 // Fire area is the full tank cross-section, pi * D^2 / 4; for example D = 20 m
@@ -63,7 +63,7 @@ namespace zennoren.Objects.Incidents
 
         public override void CalculateInitPoints()
         {
-            var tank = getObject<ITankFloatCover>() as ITankFloatCover;
+            var tank = getObject<ITankFloatCover>();
             if (tank != null)
             {
                 // Initiation point is raised to the tank top, which is Location.Z + H.

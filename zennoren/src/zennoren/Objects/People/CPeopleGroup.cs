@@ -135,8 +135,8 @@ namespace zennoren.Objects.People
             addProperty(order);
         }
 
-        public override object Clone() => cloneSelf() as IObject;
-        public override object cloneSelf() => base.cloneSelf() as IObject;
+        public override object Clone() => cloneSelf();
+        public override object cloneSelf() => base.cloneSelf();
         public void CopyPeopleZoneDistributionProperties(IPeopleGroup src)
         {
             string[] props = { "Qim", "myQim", "myPmin", "myPmax", "myRim", "Rim" };

@@ -57,7 +57,7 @@ namespace zennoren.Objects.TreeEvents
             // When no incident is found this is null.
             InitPoint = getObjectCast<IIncident>()?.InitPoint;
 
-            var objEvent = getObject<CCloudBranching>() as CCloudBranching;     //для простых событий ищем разлив
+            var objEvent = getObject<CCloudBranching>();     //для простых событий ищем разлив
             if (objEvent != null)
             {
                 // Any liquid fire under the cloud branch means a spill, so the explosion is

@@ -58,7 +58,7 @@ namespace zennoren.Objects.TreeEvents
             // When no incident is found this is null.
             InitPoint = getObjectCast<IIncident>()?.InitPoint;
 
-            var objEvent = getObject<CCloudBranching>() as CCloudBranching;               //для простых событий ищем разлив
+            var objEvent = getObject<CCloudBranching>();               //для простых событий ищем разлив
             if (objEvent != null)
             {
                 // A liquid fire sibling means a spill exists, so the flash is centred on the risk
