@@ -61,8 +61,7 @@ namespace zennoren {
 
 		public static double Interpolate(double x, double x1, double x2, double y1, double y2)
 		{
-			var res = CalcHelperDLL.Interpolate(x, x1, x2, y1, y2);
-			return res;
+			return CalcHelperDLL.Interpolate(x, x1, x2, y1, y2);
 		}
 
 		public static double Interpolate(double[] X, double[] Y, double x)
@@ -603,8 +602,7 @@ namespace zennoren {
 			var pt23 = pt2.Concat(pt22);
 			while (Point2D.AreEqual(pt23.First(), pt23.Last(), 0.05))
 				pt23 = pt23.Take(pt23.Count() - 1);
-			var lineRegion = Region.CreatePolygon(pt23.ToArray());
-			return lineRegion;
+			return Region.CreatePolygon(pt23.ToArray());
 		}
 
 		static public List<Point2D> GetLinearPathEvenlyPoints(List<Point3D> vertices, double maxDist)
@@ -709,8 +707,7 @@ namespace zennoren {
 		/// <returns>Функциия Лапласа</returns>
 		static public double Qd(double Pr)
 		{
-			var Qd = CalcHelperDLL.Qd(Pr);
-			return Qd;
+			return CalcHelperDLL.Qd(Pr);
 		}
 		/// <summary>
 		/// Получить значение функции человеко-нагрузки
@@ -778,8 +775,7 @@ namespace zennoren {
 
 		public static Point3D GetEntityLocation(Entity entity)
 		{
-			var res = entity.BoxMin == null ? new Point3D() : (entity.BoxMin + entity.BoxMax) / 2;
-			return res;
+			return entity.BoxMin == null ? new Point3D() : (entity.BoxMin + entity.BoxMax) / 2;
 		}
 
 		public static bool HasFolderWritePermission(string destDir)
@@ -1009,8 +1005,7 @@ namespace zennoren {
 			// Reads two hex digits per byte in string order and passes them to BitConverter, which
 			// uses the machine's byte order.
 			byte[] data = Enumerable.Range(0, hex.Length).Where(x => x % 2 == 0).Select(x => Convert.ToByte(hex.Substring(x, 2), 16)).ToArray();
-			double q = BitConverter.ToDouble(data, 0);
-			return q;
+			return BitConverter.ToDouble(data, 0);
 		}
 	}
 }

@@ -68,92 +68,77 @@ namespace zennoren.Views
 			// own check.
 			if (property.ValueType == typeof(bool))
 			{
-				var boolPropEditor = new telrara.Controls.BoolPropertyEditor();
-				return boolPropEditor;
+				return new telrara.Controls.BoolPropertyEditor();
 			}
 
 			if (property.ValueType == typeof(bool?))
 			{
-				var boolPropEditor = new telrara.Controls.BoolPropertyEditor();
-				return boolPropEditor;
+				return new telrara.Controls.BoolPropertyEditor();
 			}
 
 			if (property is telrara.Objects.CFilePathProperty)
 			{
-				var fileditor = new telrara.Controls.FilePathPropertyEditor();
-				return fileditor;
+				return new telrara.Controls.FilePathPropertyEditor();
 			}
 
 			// The type checks run in this order and the first match wins, so a property class
 			// deriving from a listed one gets the editor of whichever class is checked first.
 			if (property is telrara.Objects.CListSelectProperty)
 			{
-				var comboBoxproperty = new telrara.Controls.PropertyEditors.ComboBoxPropertyEditor();
-				return comboBoxproperty;
+				return new telrara.Controls.PropertyEditors.ComboBoxPropertyEditor();
 			}
 
 			if (property is telrara.Objects.CComboBoxMultiProperty)
 			{
-				var comboBoxproperty = new telrara.Controls.PropertyEditors.ComboBoxMultiSelectPropertyEditor();
-				return comboBoxproperty;
+				return new telrara.Controls.PropertyEditors.ComboBoxMultiSelectPropertyEditor();
 			}
 			if (property is telrara.Objects.CComboBoxProperty)
 			{
-				var comboBoxproperty = new telrara.Controls.PropertyEditors.ComboBoxPropertyEditor();
-				return comboBoxproperty;
+				return new telrara.Controls.PropertyEditors.ComboBoxPropertyEditor();
 			}
 
 			if (property is telrara.Objects.CComboBoxFileListProperty)
 			{
-				var comboBoxproperty = new telrara.Controls.PropertyEditors.ComboBoxFileListPropertyEditor();
-				return comboBoxproperty;
+				return new telrara.Controls.PropertyEditors.ComboBoxFileListPropertyEditor();
 			}
 
 			if (property is telrara.Objects.CStringListProperty)
 			{
-				var stringlistproperty = new telrara.Controls.PropertyEditors.StringListPropertyEditor();
-				return stringlistproperty;
+				return new telrara.Controls.PropertyEditors.StringListPropertyEditor();
 			}
 
 			if(property is telrara.Objects.CComboBoxLinkProperty )
 			{
-				var comboBoxLinkproperty = new telrara.Controls.PropertyEditors.ComboBoxLinkPropertyEditor();
-				return comboBoxLinkproperty;
+				return new telrara.Controls.PropertyEditors.ComboBoxLinkPropertyEditor();
 			}
 
 			if (property is telrara.Objects.CDictionaryDoublesProperty)
 			{
-				var dictionaryDoublesProperty = new telrara.Controls.DictionaryDoublesPropertyEditor();
-				return dictionaryDoublesProperty;
+				return new telrara.Controls.DictionaryDoublesPropertyEditor();
 			}
 
 			if (property is Objects.Properties.CDBFlammableSubstancesProperty)
 			{
-				var substanceDatabaseEditor = new Controls.CDBFlammableSubstancesPropertyEditor();
-				return substanceDatabaseEditor;
+				return new Controls.CDBFlammableSubstancesPropertyEditor();
 			}
 
 			if (property is Objects.Properties.CMapBrowserProperty)
 			{
-				var mapBrowserProperty = new Controls.CMapBrowserPropertyEditor();
-				return mapBrowserProperty;
+				return new Controls.CMapBrowserPropertyEditor();
 			}
 
 			if (property is telrara.Objects.CColorProperty)
 			{
-				var colorPropertyEditor = new telrara.Controls.CColorPropertyEditor();
-				return colorPropertyEditor;
+				return new telrara.Controls.CColorPropertyEditor();
 			}
 
 			if (property is telrara.Objects.Properties.CDoublePropertyWithCalc)
 			{
-				var colorPropertyEditor = new telrara.Controls.CDoublePropertyWithCalcEditor();
-				return colorPropertyEditor;
+				return new telrara.Controls.CDoublePropertyWithCalcEditor();
 			}
 
 			// Any property no earlier check matches gets the generic text editor.
-			var propertyEditor = new telrara.Controls.PropertyEditor();
-			return propertyEditor;
+			return new telrara.Controls.PropertyEditor();
 		}
 
 		/// <summary>

@@ -87,8 +87,7 @@ namespace zennoren.Controls.Dialogs
 				(int)telrara.Data.CQueryType.CREATE_OBJECT);
 			query01.setParameter("ClassName", className);
 			telrara.Buses.MessageBus.sendQuery(query01);
-			var obj = query01.getParameter<IObject>("Object", null);
-			return obj;
+			return query01.getParameter<IObject>("Object", null);
 		}
 
         /// <summary>
