@@ -19,7 +19,7 @@ using Xunit;
 namespace zennoren.Tests.Objects
 {
     /// <summary>
-    /// The calculations of issue 10 as the program runs them: a plant with its climate and zone,
+    /// The calculations as the program runs them: a plant with its climate and zone,
     /// an apparatus with the substance manager's substance and its standard incidents and event
     /// trees, then the full calculation query to its executor.
     /// </summary>

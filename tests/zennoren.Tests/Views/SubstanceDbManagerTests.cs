@@ -8,7 +8,7 @@ using Xunit;
 
 namespace zennoren.Tests.Views
 {
-    /// <summary> The user records that the substance DB manager window adds, edits and deletes (job 68), through its DBManager. </summary>
+    /// <summary> The user records that the substance DB manager window adds, edits and deletes, through its DBManager. </summary>
     public class SubstanceDbManagerTests : IDisposable
     {
         private readonly string _dir = Path.Combine(Path.GetTempPath(), "zennoren-dbm-" + Guid.NewGuid().ToString("N"));

@@ -44,23 +44,23 @@ namespace zennoren.Info
 		CHANGE_POLYLINE_LENGTH,
 		/// <summary> re-query the risk area of influence of "Object" after it changed (undo/redo) </summary>
 		GET_RISK_AREA_OF_INFLUENCE,
-		/// <summary> refill the substance grid before substances are deleted (DeleteObjectExecutor; no handler yet) </summary>
+		/// <summary> refill the substance grid before substances are deleted (DeleteObjectExecutor; no handler) </summary>
 		FILL_SUBSTANCE_GRID,
 		/// <summary> rename the children of "Object" after its geometry was edited (CEditVertexInstrument) </summary>
 		RENAME_CHILDREN,
-		/// <summary> re-create the standard incidents of the pipeline "Object" (no handler yet) </summary>
+		/// <summary> re-create the standard incidents of the pipeline "Object" (no handler) </summary>
 		REARRANGE_STANDARD_INCIDENTS,
-		/// <summary> compute the fractions of the gas main line "Object" (no handler yet) </summary>
+		/// <summary> compute the fractions of the gas main line "Object" (no handler) </summary>
 		CALCULATE_FRACTIONS,
-		/// <summary> compute the standard (NOR) value of the gas apparatus "Object" (no handler yet) </summary>
+		/// <summary> compute the standard (NOR) value of the gas apparatus "Object" (no handler) </summary>
 		CALC_NOR_VALUE,
-		/// <summary> ask whether the people group's IDF is in use (no handler yet) </summary>
+		/// <summary> ask whether the people group's IDF is in use (no handler) </summary>
 		IS_IDF_USED,
-		/// <summary> the document is about to change (no handler yet) </summary>
+		/// <summary> the document is about to change (no handler) </summary>
 		DOCUMENT_CHANGE_REQUEST,
-		/// <summary> "Object" changed by the user (no handler yet) </summary>
+		/// <summary> "Object" changed by the user (no handler) </summary>
 		OBJECT_CHANGED,
-		/// <summary> create the parameters dock panel of the scenario manager (no handler yet) </summary>
+		/// <summary> create the parameters dock panel of the scenario manager (no handler) </summary>
 		CREATE_PARAMETERS_DOCK_PANEL,
     /// <summary>
     /// End marker. Keep it last so ranges can be checked against First and Last.
