@@ -28,6 +28,12 @@ namespace zennoren.Tests.Executors
             Assert.Equal(16, line.Vertices.Last().Y, 6);
             Assert.Equal(12, pump.Location.X, 6);
             Assert.Equal(16, pump.Location.Y, 6);
+
+            line.Vertices = new List<Point3D> { new Point3D(5, 5, 0), new Point3D(5, 5, 0) };
+            length.setValue(30.0);
+            length.onValueChangedByUser();
+
+            Assert.All(line.Vertices, v => Assert.Equal((5.0, 5.0), (v.X, v.Y)));
         }
 
         [Fact]

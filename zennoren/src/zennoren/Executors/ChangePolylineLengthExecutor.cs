@@ -62,9 +62,11 @@ namespace zennoren.Executors
             // place.
             var oldEnd = polyline.Vertices.Last().Clone() as Point3D;
             var oldLength = GetLength(polyline.Vertices);
+            // A polyline of zero length gives no direction to stretch along; it is left as it is.
+            if (oldLength == 0)
+                return;
             // Uniform XY scale about the first vertex. Example: a polyline of length 20 with
-            // target 30 gives alpha 1.5. Z is unchanged. A zero-length polyline divides by zero
-            // here.
+            // target 30 gives alpha 1.5. Z is unchanged.
             var alpha = (double)lengthProp.getValueAsObject() / oldLength;
             var trans = new Scaling(polyline.Vertices[0], alpha, alpha, 1);
             for (var i = 0; i < polyline.Vertices.Count; i++)
