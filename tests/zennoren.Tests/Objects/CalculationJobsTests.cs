@@ -66,6 +66,17 @@ namespace zennoren.Tests.Objects
             var fire = ((IObject)leak).GetAllChildsCast<ILiquidFireCalcTask>().First();
             assertFallsWithDistance(fire.HeatFluxValuesByWind[m.Factory.getObjectCast<IClimate>().WindVelocity].Select(v => (v.X, v.Q)));
             Assert.Contains(((IRiskObject)fire.getParent()).RiskValuesInPoints, r => r > 0);
+
+            // A liquid of low vapour pressure: the flash zone's radius is raised to the spill's,
+            // and its height still follows the evaporated mass, under the raised R/30.
+            var custom = EVaporPressureFormulaType.vpUser;
+            Assert.True(((IObject)tank.Substance).getProperty("VaporPressureFormulaType").setValue(new KeyValuePair<string, int>(custom.ToLocalizedString(), (int)custom)));
+            Assert.True(((IObject)tank.Substance).setPropertyValue("Pn", 0.5));
+            m.Factory.Clear();
+            calculate(m);
+            var flash = ((IObject)leak).GetAllChildsCast<zennoren.Calculation.IFlashCalcTask>().First();
+            Assert.Equal(radius, flash.R, 6);
+            Assert.True(flash.Z < 0.9 * flash.R / 30);
         }
 
         [Fact]

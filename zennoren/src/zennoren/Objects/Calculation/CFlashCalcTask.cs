@@ -184,10 +184,9 @@ namespace zennoren.Objects.Calculation
                 }
 
                 _latex.AddParagraph($"Высота зоны:");
-				// Z is derived from the final R rather than from the mass term, so when R was
-				// raised to the spill radius Z rises with it. Since R = 7.8·X^0.33 and Z =
-				// 0.26·X^0.33, Z = R·0.26/7.8 = R/30; e.g. R = 15 m gives Z = 0.5 m.
-				this._Z = _R / 7.8 * 0.26;
+				// Z comes from the mass term, as the equation prints it, also when R was raised
+				// to the spill radius; e.g. X = 500 gives 0.26·500^0.33 ≈ 2.0 m.
+				this._Z = 0.26 * Math.Pow(incident.m_vapor / rhoVapor / liquid.Clow, 0.33);
                 _latex.AddEquation($@"Z_{{НКПР}} = 0{{,}}26 \cdot {{\left( \frac{{m_{{п}}}}{{\rho_{{п}} \cdot C_{{НКПР}}}} \right)}}^{{0{{,}}33}} 
                     = 0{{,}}26 \cdot {{\left( \frac{{{CLatexExtentions.Str(incident, nameof(incident.m_vapor))}}}{{{rhoVaporStr} \cdot {CLatexExtentions.Str(liquid, nameof(liquid.Clow))}}} \right)}}^{{0{{,}}33}} 
                     = {CLatexExtentions.StrF(this, nameof(Z))}.");
@@ -252,9 +251,8 @@ namespace zennoren.Objects.Calculation
                     }
 
                     _latex.AddParagraph($"Высота зоны:");
-                    // Same R/30 relation as the liquid branch, applied after the spill-radius
-                    // floor; e.g. R = 12 m gives Z = 0.4 m.
-                    this._Z = _R / 7.8 * 0.26;
+                    // From the mass term, as in the liquid branch.
+                    this._Z = 0.26 * Math.Pow(incident.m_vapor / rhoGas / gas.Clow, 0.33);
                     _latex.AddEquation($@"Z_{{НКПР}} = 0{{,}}26 \cdot {{\left( \frac{{m_{{г}}}}{{\rho_{{г}} \cdot C_{{НКПР}}}} \right)}}^{{0{{,}}33}} 
                         = 0{{,}}26 \cdot {{\left( \frac{{{CLatexExtentions.Str(incident, nameof(incident.m_vapor))}}}{{{temperatureStr} \cdot {CLatexExtentions.Str(gas, nameof(gas.Clow))}}} \right)}}^{{0{{,}}33}} 
                         = {CLatexExtentions.StrF(this, nameof(Z))}.");
