@@ -228,6 +228,27 @@ namespace zennoren.Tests.Objects
             var apparatesRisk = ((IRiskObject)m.manager<IApparatesManager>()).RiskValuesInPoints;
             Assert.True(point.PotentialRisk > 0);
             Assert.Equal(apparatesRisk[point.CalcPoint], point.PotentialRisk);
+
+            // Ten civilians, half of their time in each of two areas within every flash of the
+            // tank and within its largest pool fire: each counts the ten once among its dead.
+            var civilians = m.add<IPeopleGroup>("CPeopleGroup", m.manager<IPeopleManager>());
+            Assert.True(civilians.getProperty("PeopleCategory").setValue(new KeyValuePair<string, int>(EPeopleCategory.Civilian.ToLocalizedString(), (int)EPeopleCategory.Civilian)));
+            civilians.PeopleCount = 10;
+            foreach (var x in new[] { 10.0, -20.0 })
+            {
+                var area = m.add<IPolygonZone>("CCivilianSubZone", m.manager<IZonesManager>());
+                area.Vertices = new List<Point3D> { new Point3D(x, -5, 0), new Point3D(x + 10, -5, 0), new Point3D(x + 10, 5, 0), new Point3D(x, 5, 0) };
+                var share = m.add<IPeopleZoneDistribution>(area.PeopleZoneDistributionClassName, civilians);
+                share.LinkedZone = area;
+                share.Qim = 0.5;
+            }
+            m.Factory.Clear();
+            calculate(m);
+            var flashes = ((IObject)m.manager<IApparatesManager>()).GetAllChildsCast<zennoren.Objects.Calculation.CFlashDanger>();
+            Assert.NotEmpty(flashes);
+            Assert.All(flashes, f => Assert.Equal(10, f.CiviliansDeadCount, 6));
+            var fires = ((IObject)m.manager<IApparatesManager>()).GetAllChildsCast<zennoren.Objects.Calculation.CLiquidFireDanger>();
+            Assert.Equal(10, fires.Max(f => f.CiviliansDeadCountByWind.Values.Max()), 6);
         }
     }
 }

@@ -155,11 +155,12 @@ namespace zennoren.Objects.Calculation
                 {
                     if (zoneDistributionFilter(zd.LinkedZone))
                     {
-                        // Each qualifying zone adds its mean probability times the whole group
-                        // size, so a group spread over several zones is counted once for each
-                        // zone. An empty CalcPoints makes Average throw.
+                        // Each qualifying zone adds its mean probability times the part of the
+                        // group that is there (its share Qim of the time), so a group spread over
+                        // several zones is counted once in all. An empty CalcPoints makes Average
+                        // throw.
                         var averageDanger = zd.LinkedZone.CalcPoints.Average(i => DangerValuesInPoints[i]);
-                        _CiviliansDeadCount += averageDanger * pg.PeopleCount;
+                        _CiviliansDeadCount += averageDanger * pg.PeopleCount * zd.Qim;
                     }
                 }
             }

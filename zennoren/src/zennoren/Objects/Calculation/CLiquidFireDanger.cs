@@ -275,7 +275,7 @@ namespace zennoren.Objects.Calculation
                 var zoneDistributions = peopleGroup.getChildsCast<IPeopleZoneDistribution>().Where(zd => zd.Qim > 0);
                 foreach (var zoneDistribution in zoneDistributions)
                     if (zoneDistributionFilter(zoneDistribution.LinkedZone))
-                        windStates.ForEach(ws => { CiviliansDeadCountByWind[ws] += zoneDistribution.LinkedZone.CalcPoints.Average(i => DangerValuesInPointsByWind[ws][i]) * peopleGroup.PeopleCount; });
+                        windStates.ForEach(ws => { CiviliansDeadCountByWind[ws] += zoneDistribution.LinkedZone.CalcPoints.Average(i => DangerValuesInPointsByWind[ws][i]) * peopleGroup.PeopleCount * zoneDistribution.Qim; });
             }
         }
 
