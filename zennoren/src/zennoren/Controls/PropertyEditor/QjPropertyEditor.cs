@@ -73,10 +73,12 @@ namespace zennoren.Controls.PropertyEditor
                 var val = value;
                 // With no linked property, the input is dropped without error.
                 if (_linkedProperty == null) return;
-                _linkedProperty.parse(val);
-                // The value is parsed first, and the user-change callback then runs even if
-                // parsing left the value unchanged.
-                _linkedProperty.onValueChangedByUser();
+                // As in PropertyEditorWithComment: the user-change callback runs only for text
+                // that parses; otherwise the editor asks for focus on this property.
+                if (_linkedProperty.parse(val))
+                    _linkedProperty.onValueChangedByUser();
+                else
+                    telrara.Buses.MessageBus.sendMessage((int)zennoren.Info.ZennoRenMessageCode.PROPERTY_EDITOR_NEEDS_FOCUS, _linkedProperty);
             }
         }
 
